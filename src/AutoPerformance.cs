@@ -1,0 +1,43 @@
+using UnityEngine;
+
+public class AutoPerformance : MonoBehaviour
+{
+    private float _c;
+    private float _cv;
+
+    private void Awake()
+    {
+        DontDestroyOnLoad(gameObject);
+    }
+
+    private void Start()
+    {
+        if(SystemInfo.processorCount < 4 || SystemInfo.processorFrequency < 1700 || SystemInfo.systemMemorySize < 1500 || !SystemInfo.graphicsMultiThreaded)
+        {
+            DecreaseResolution();
+        }
+    }
+
+    private void LateUpdate()
+    {
+        _c = Mathf.SmoothDamp(_c, 1f / Time.deltaTime, ref _cv, 0.5f);
+
+        // Smoothing runs from the first frame, but the check waits 25 s after each scene load
+        // while _c warms up from 0.
+        if(Time.timeSinceLevelLoad < 25)
+            return;
+
+        if(_c < 12)
+        {
+            DecreaseResolution();
+        }
+    }
+
+    private void DecreaseResolution()
+    {
+        // Scales 75% per side, e.g. 1920×1080 to 1440×810. Removing the component makes this
+        // happen once per run.
+        Screen.SetResolution((int) (Screen.width * 0.75f), (int) (Screen.height * 0.75f), true);
+        Destroy(this);
+    }
+}

@@ -1,0 +1,243 @@
+using System;
+using UnityEngine;
+
+namespace BigNumber
+{
+    /// <summary>
+    /// The value is _data / 1,000,000 × 1000^_order; for example, _data 1,500,000 at order 2 is
+    /// 1.5M.
+    /// </summary>
+    [Serializable]
+    public class AproxBigInt
+    {
+        public ushort _order;
+        public long _data;
+
+        private AproxBigInt()
+        {
+            _data = 0;
+            _order = 0;
+        }
+
+        /// <summary>
+        /// Normalizes so _data holds up to three integer digits: 12345 gives order 1 with _data
+        /// 12,345,000 (12.345K), and 1,234,567,890 gives order 3 with _data 1,234,567.
+        /// </summary>
+        public AproxBigInt(int value)
+        {
+            int data = Math.Abs(value);
+            ushort i = 0;
+            while (data >= 1000)
+            {
+                data /= 1000;
+                i++;
+            }
+            _order = i;
+            data = value;
+            if (i < 2)
+            {
+                for (int j = i; j < 2; j++)
+                {
+                    data *= 1000;
+                }
+            }
+            else if (i > 2)
+            {
+                for (int j2 = i; j2 > 2; j2--)
+                {
+                    data /= 1000;
+                }
+            }
+            _data = data;
+        }
+
+        public AproxBigInt(int data, ushort order)
+        {
+            _data = data;
+            _order = order;
+        }
+
+        /// <summary>
+        /// val is the mantissa at the given order, kept to six decimals; (1.5f, 2) is 1.5M.
+        /// </summary>
+        public AproxBigInt(float val, ushort order)
+        {
+            if (Mathf.Abs(val) >= 1000000000f)
+                throw new ArgumentException("val");
+
+            _data = (long)(val * 1000000);
+            _order = order;
+        }
+
+        private static readonly string[] Suffixes =
+        {
+            "", "K", "M", "B", "T", "Q"
+        };
+
+        /// <summary>
+        /// Divides by 1000 until the value is under 1000, counting each step in order, but data
+        /// keeps the value from the point it first drops below 1e9.
+        /// </summary>
+        static void GetInteger(long frac, out int data, out int order)
+        {
+            long aFrac = Math.Abs(frac);
+
+            long d = Math.Abs(frac);
+            order = 0;
+            while (aFrac >= 1000)
+            {
+                if (aFrac >= 1000000000)
+                {
+                    aFrac /= 1000;
+                    d = aFrac;
+                }
+                else
+                {
+                    aFrac /= 1000;
+                }
+                order++;
+            }
+
+            data = (int)d * Math.Sign(frac);
+        }
+
+        public AproxBigInt Negate()
+        {
+            var res = new AproxBigInt();
+            res._data = -this._data;
+            res._order = _order;
+            return res;
+        }
+
+        public override string ToString()
+        {
+            return ToMoneyString();
+        }
+
+        public string ToMoneyString(bool appendSign = true)
+        {
+            if (_order == 0)
+            {
+                // Order 0 shows whole units only, so _data 5,500,000 prints $5.
+                return string.Format("{0}{1:D}", appendSign ? "$" : string.Empty, _data / 1000000);
+            }
+            
+            string suffix;
+            if (_order < Suffixes.Length)
+            {
+                suffix = Suffixes[_order];
+            }
+            else
+            {
+                // Orders past Q use two letters: order 6 is "aa", 7 is "ab" and 32 is "ba".
+                int oShifted = _order - Suffixes.Length;
+                int c = oShifted / 26;
+                int d = oShifted % 26;
+                suffix = new String(new[] { (char)('a' + c), (char)('a' + d) });
+            }
+
+            return string.Format("{0}{1:F2}{2}", appendSign ? "$" : string.Empty, _data / 1000000f, suffix);
+        }
+
+        #region math
+
+        public static AproxBigInt operator +(AproxBigInt leftSide, AproxBigInt rightSide)
+        {
+            int orderDiff = leftSide._order - rightSide._order;
+
+            // When one term is three or more orders smaller, it is dropped and the other operand
+            // instance itself is returned.
+            if (orderDiff > 2) {
+                return leftSide;
+            }
+            if (orderDiff < -2) {
+                return rightSide;
+            }
+
+            int suffix = 1;
+            ushort order = leftSide._order;
+            long data;
+
+            // The larger-order mantissa is scaled up, added, then the sum is scaled back, so the
+            // result keeps the larger order and is not renormalized. For example, 1.5K + 500 gives
+            // 2,000,000,000 / 1000 = 2,000,000 at order 1, which is 2K.
+            if (orderDiff > 0)
+            {
+                for (int i = orderDiff; i > 0; i--)
+                {
+                    suffix *= 1000;
+                }
+                data = rightSide._data + leftSide._data * suffix;
+                order = leftSide._order;
+            }
+            else if (orderDiff < 0)
+            {
+                for (int i = orderDiff; i < 0; i++)
+                {
+                    suffix *= 1000;
+                }
+                data = rightSide._data * suffix + leftSide._data;
+                order = rightSide._order;
+            }
+            else
+            {
+                data = rightSide._data + leftSide._data;
+            }
+            data /= suffix;
+
+            return new AproxBigInt((int)data, order);
+        }
+
+        public static AproxBigInt operator -(AproxBigInt leftSide, AproxBigInt rightSide)
+        {
+            return leftSide + (rightSide.Negate());
+        }
+
+        public static AproxBigInt operator *(AproxBigInt leftSide, AproxBigInt rightSide)
+        {
+            int data;
+            int order;
+            GetInteger((leftSide._data * rightSide._data), out data, out order);
+            // The raw product carries a 1e12 scale. For 2 × 3 at order 0, the product 6e12 yields
+            // data 6,000,000 and order 4, and subtracting 4 leaves order 0, which is 6.
+            order -= (int)(4 - leftSide._order - rightSide._order);
+            var res = new AproxBigInt();
+            res._data = data;
+            res._order = (ushort)order;
+            return res;
+        }
+
+        public static AproxBigInt operator /(AproxBigInt leftSide, AproxBigInt rightSide)
+        {
+            if (leftSide == null)
+                throw new ArgumentNullException("leftSide");
+
+            if (rightSide == null)
+                throw new ArgumentNullException("rightSide");
+
+            if (rightSide._data == 0)
+                throw new DivideByZeroException();
+
+            float value = (float)leftSide._data / (float)rightSide._data;
+            int oDiff = leftSide._order - rightSide._order;
+            if (oDiff > 0)
+            {
+                for (int i = oDiff; i > 0; i--)
+                {
+                    value *= 1000;
+                }
+            }
+            else if (oDiff < 0)
+            {
+                for (int i = oDiff; i < 0; i++)
+                {
+                    value /= 1000;
+                }
+            }
+            // Only the whole part of the quotient is kept, so 3 / 2 gives 1.
+            return new AproxBigInt((int)value);
+        }
+
+        #endregion
+    }
+}

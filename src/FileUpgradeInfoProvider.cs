@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using CommonSimpleSignals;
+using BigNumber;
+using Game.Storage;
+using UnityEngine;
+
+/// <summary>
+/// Per-level revenue coefficient and big-number price, using the same override and fallback order
+/// as the ability provider.
+/// </summary>
+public class FileUpgradeInfoProvider : UpgradeInfoProvider
+{
+	private float[] _coefs;
+	private FastBigNumber[] _prices;
+
+	public FileUpgradeInfoProvider(string fileName, int columnOffset = 0)
+	{
+		try
+		{
+			if (RemoteParametersOverride.Active && RemoteParametersOverride.Instance.ResourceOverride.ContainsKey(fileName))
+			{
+				string path = RemoteParametersOverride.Instance.ResourceOverride[fileName];
+				path = System.IO.Path.Combine(Application.persistentDataPath, path);
+				if (System.IO.File.Exists(path))
+				{
+					string continuedTextFromFile = File.ReadAllText(path, System.Text.Encoding.UTF8);
+					if (!string.IsNullOrEmpty(continuedTextFromFile))
+					{
+						Load(continuedTextFromFile, columnOffset);
+						return;
+					}
+				}
+			}
+
+			TextAsset file = Resources.Load<TextAsset>(fileName);
+			if (file == null)
+			{
+				throw new FileNotFoundException("Файл коефициентов не найден: " + fileName, fileName);
+			}
+
+			Load(file.text, columnOffset);
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e);
+			Debug.LogErrorFormat("Error while loading file '{0}'", fileName);
+		}
+	}
+
+	/// <summary>
+	/// Levels past the table return the default infinite-building multiplier instead of throwing.
+	/// GetPrice has no such fallback.
+	/// </summary>
+	public override float GetCoef(int level)
+	{
+		if (_coefs.Length > level)
+		{
+			return _coefs[level];
+		}
+		else
+		{
+			return Defaults.InfinitBuildingRevenueMultiplier;
+		}
+	}
+
+	public override FastBigNumber GetPrice(int level)
+	{
+		return _prices[level];
+	}
+
+	public override int LevelsCount()
+	{
+		return _coefs.Length;
+	}
+	private void Load(string file, int columnOffset)
+	{
+		if (string.IsNullOrEmpty(file))
+		{
+			throw new FileNotFoundException("Файл коефициентов не найден");
+		}
+
+		StringReader streamReader = new StringReader(file);
+		var arrCoef = new System.Collections.Generic.List<float>(200);
+		var arrPrice = new System.Collections.Generic.List<FastBigNumber>(200);
+		string content = string.Empty;
+
+		while ((content = streamReader.ReadLine()) != null)
+		{
+			if (content.StartsWith("//"))
+			{
+				continue;
+			}
+
+			var parsed = content.Split('\t');
+			if (parsed.Length <= columnOffset + 2)
+			{
+				throw new IOException(
+									  string.Format("Не верный формат файла: число стольбцов меньше {0}",
+													columnOffset + 3));
+			}
+
+			var coef = float.Parse(parsed[columnOffset + 1].Replace(',', '.'));
+			// Rows whose coefficient is zero are dropped entirely, price included. Row positions
+			// therefore shift, and level indices count only non-zero rows.
+			if (Mathf.Abs(coef) < Mathf.Epsilon)
+			{
+				continue;
+			}
+
+			arrCoef.Add(coef);
+			var price = parsed[columnOffset + 2].ParseBigFloat();
+			arrPrice.Add(price);
+		}
+
+		_coefs = arrCoef.ToArray();
+		_prices = arrPrice.ToArray();
+
+		streamReader.Dispose();
+	}
+}

@@ -1,0 +1,72 @@
+using System.Collections;
+using JetBrains.Annotations;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class RateView : MonoBehaviour {
+	[SerializeField]
+	Image[] _stars;
+
+	[SerializeField]
+	Sprite _off;
+
+	[SerializeField]
+	Sprite _on;
+
+	bool _rated;
+
+	/// <summary>
+	/// Each show resets the one-rating lock and blocks input to the panel's first child for two
+	/// seconds.
+	/// </summary>
+	void OnEnable() {
+		_rated = false;
+		StopAllCoroutines();
+		StartCoroutine(Freeze());
+	}
+
+	IEnumerator Freeze() {
+		// Needs a Panel parent with at least one child; a CanvasGroup is added if that child has
+		// none.
+		var o = GetComponentInParent<Panel>().transform.GetChild(0).gameObject;
+		var canvasGroup = o.GetComponent<CanvasGroup>();
+		if (canvasGroup == null) {
+			canvasGroup = o.AddComponent<CanvasGroup>();
+		}
+
+		canvasGroup.blocksRaycasts = false;
+		yield return new WaitForSeconds(2);
+		canvasGroup.blocksRaycasts = true;
+	}
+
+	[UsedImplicitly]
+	public void SetStars(int c) {
+		// Only the first tap counts; c must not be above the number of star images.
+		if (_rated) return;
+		_rated = true;
+		//отрисовываем
+		for (int i = 0; i < c; i++) {
+			_stars[i].sprite = _on;
+		}
+
+		StartCoroutine(Delay(c));
+	}
+
+	[UsedImplicitly]
+	public void GoToStore() {
+		// Passes 5 so Delay always takes the store branch.
+		StartCoroutine(Delay(5));
+	}
+
+	IEnumerator Delay(int c) {
+		yield return new WaitForSeconds(1);
+		GetComponentInParent<Panel>().Hide();
+		//перекидываем в магазин или показываем сообщение
+		if (c >= 4) {
+			Application.OpenURL("market://details?id=com.lorlato.tapinc");
+		}
+		else {
+			MessageBox.Show(MessageBox.ViewType.Boss, "Rate/Msg/Title", "Rate/Msg/Info", null, null, "Msg/Boss/Win/Ok");
+		}
+	}
+}
