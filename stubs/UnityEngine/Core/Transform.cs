@@ -48,6 +48,7 @@ namespace UnityEngine
 			return new Vector3(s.x != 0 ? v.x / s.x : 0, s.y != 0 ? v.y / s.y : 0, s.z != 0 ? v.z / s.z : 0);
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
+		public Vector3 TransformDirection(float x, float y, float z) => rotation * new Vector3(x, y, z);
 		public Vector3 InverseTransformDirection(Vector3 d) => rotation.inverse * d;
 
 		// ---- hierarchy ----
