@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	/// <summary>
 	/// Unity's serialization rules as the stand-in needs them: the serialized fields of a type (public ones and
-	/// [SerializeField] private ones of the class chain, not static/readonly/[NonSerialized], no delegates,
+	/// [SerializeField] private ones of the class chain (every field for the stand-ins' own types), not static/readonly/[NonSerialized], no delegates,
 	/// interfaces or generic collections other than List&lt;T&gt;), and Instantiate's deep copy.
 	/// </summary>
 	internal static class Cloner
@@ -33,7 +33,8 @@ namespace UnityEngine
 					foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
 						if (f.IsInitOnly || f.IsNotSerialized) continue;
-						if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+						// The stand-ins' own types (this assembly) keep all their state, as the engine's native objects do.
+						if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && t.Assembly != typeof(Object).Assembly) continue;
 						if (!IsSerializableType(f.FieldType)) continue;
 						l.Add(f);
 					}
@@ -86,7 +87,7 @@ namespace UnityEngine
 					if (!f.FieldType.IsPrimitive && !f.FieldType.IsEnum) { var c = Copy(f.GetValue(v), remap, depth + 1); if (c != Skip) f.SetValue(v, c); }
 				return v;
 			}
-			if (!t.IsSerializable) return HasStringCtor(t) ? v : Skip; // value-like classes are shared; others aren't serialized
+			if (!t.IsSerializable && t.Assembly != typeof(Object).Assembly) return HasStringCtor(t) ? v : Skip; // value-like classes are shared; others aren't serialized
 			var copy = NewInstance(t);
 			CopyFields(v, copy, remap, depth + 1);
 			return copy;
