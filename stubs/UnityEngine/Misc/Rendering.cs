@@ -86,7 +86,9 @@ namespace UnityEngine
 	{
 		[SerializeField] private Color m_Color = Color.white;
 		[SerializeField] private bool m_FlipX;
+		[SerializeField] private Sprite m_Sprite;
 
+		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		public Color color { get { return m_Color; } set { m_Color = value; } }
 		public bool flipX { get { return m_FlipX; } set { m_FlipX = value; } }
 	}

@@ -69,9 +69,9 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>
-	/// No drag or inertia is simulated. The normalized position is worked out from the content's place
-	/// and size against the viewport (content centred in it at anchoredPosition zero), as Unity does;
-	/// on an axis with nothing hidden it keeps the last value set.
+	/// No drag or inertia is simulated. The normalized position is worked out from the content's rect,
+	/// moved by its anchoredPosition, against the viewport's rect, as Unity does (0 = content's start at
+	/// the view's start); on an axis with nothing hidden it keeps the last value set.
 	/// </summary>
 	public class ScrollRect : UIBehaviour
 	{
@@ -102,8 +102,8 @@ namespace UnityEngine.UI
 			if (m_Content == null || view == null) return false;
 			Rect c = m_Content.rect, v = view.rect;
 			hidden = axis == 0 ? c.width - v.width : c.height - v.height;
-			contentMin = axis == 0 ? m_Content.anchoredPosition.x - c.width / 2 : m_Content.anchoredPosition.y - c.height / 2;
-			viewMin = axis == 0 ? -v.width / 2 : -v.height / 2;
+			contentMin = axis == 0 ? m_Content.anchoredPosition.x + c.xMin : m_Content.anchoredPosition.y + c.yMin;
+			viewMin = axis == 0 ? v.xMin : v.yMin;
 			return hidden > 0f;
 		}
 

@@ -22,7 +22,16 @@ namespace UnityEngine.UI
 
 		public ToggleEvent onValueChanged { get { return m_OnValueChanged ?? (m_OnValueChanged = new ToggleEvent()); } set { m_OnValueChanged = value; } }
 
-		public ToggleGroup group { get { return m_Group; } set { m_Group = value; } }
+		/// <summary>Joining a group while on turns the group's other toggles off.</summary>
+		public ToggleGroup group
+		{
+			get { return m_Group; }
+			set
+			{
+				m_Group = value;
+				if (value != null && m_IsOn && IsActive()) value.NotifyToggleOn(this);
+			}
+		}
 
 		public bool isOn
 		{
