@@ -38,7 +38,6 @@ namespace DG.Tweening
 		internal bool speedBased, unscaled, isPlaying = true, active = true, started, isComplete, isSequenced;
 		internal float elapsed; // time since the tween's start, delay included
 		internal TweenCallback onComplete, onUpdate, onStart, onKill, onStepComplete;
-		internal readonly int createdFrame = Time.frameCount;
 
 		protected Tween() { TweenManager.Add(this); }
 
@@ -261,25 +260,36 @@ namespace DG.Tweening
 		}
 	}
 
-	/// <summary>Runs the playing tweens once per engine frame; a tween whose target was destroyed is killed.</summary>
+	/// <summary>
+	/// Runs the playing tweens once per engine frame; a tween whose target was destroyed is killed. When the frame count
+	/// goes back (the engine was reset for a new run) the tweens of the old run are dropped.
+	/// </summary>
 	internal static class TweenManager
 	{
 		static readonly List<Tween> _tweens = new List<Tween>();
-		static int _lastFrame;
+		static int _seen, _lastOnFrame;
 
 		static TweenManager() { EngineLoop.OnFrame += OnFrame; }
 
-		internal static void Add(Tween t) => _tweens.Add(t);
+		internal static void Add(Tween t) { CheckReset(Time.frameCount, false); _tweens.Add(t); }
 		internal static void Remove(Tween t) => _tweens.Remove(t);
 		internal static List<Tween> All => _tweens;
 
+		static void CheckReset(int now, bool onFrame)
+		{
+			if (now < _seen || onFrame && now <= _lastOnFrame)
+			{
+				foreach (var t in _tweens) { t.active = false; t.isPlaying = false; }
+				_tweens.Clear();
+				_lastOnFrame = 0;
+			}
+			_seen = now;
+			if (onFrame) _lastOnFrame = now;
+		}
+
 		static void OnFrame()
 		{
-			int frame = Time.frameCount;
-			if (frame <= _lastFrame) // the engine was reset: tweens of the old world stop
-				foreach (var t in _tweens.ToArray())
-					if (t.createdFrame >= frame) { t.active = false; _tweens.Remove(t); }
-			_lastFrame = frame;
+			CheckReset(Time.frameCount, true);
 			foreach (var t in _tweens.ToArray())
 			{
 				if (!t.active) continue;
