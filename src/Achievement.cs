@@ -63,7 +63,7 @@ public class Achievement
 		_idx = (int)_type + _id;
 
 		var path = $"Achievements/{_type}_{_id}";
-		_info = new AchievementInfoProvider(path);
+		_info = new AchievementInfoProvider(path, false);
 		
 		Process(_id);
 	}
@@ -178,7 +178,7 @@ public class Achievement
 					// was ever computed.
 					if (Game.Instance != null)
 					{
-						Game.AllBuildingRPS(out val);
+						Game.AllBuildingRPS(out val, true);
 						_cachedBuildingRPS = new FastBigNumber(val);
 					}
 					else if (_cachedBuildingRPS != null)

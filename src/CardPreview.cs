@@ -1,6 +1,5 @@
 using DG.Tweening;
 using I2.Loc;
-using StackableControllers;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Datamodel;
 using UnityEngine;
 
 public class CardsListAll : MonoBehaviour

@@ -1,4 +1,3 @@
-using StackableControllers;
 using UnityEngine;
 using UnityEngine.UI;
 

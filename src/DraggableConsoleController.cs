@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Game.Storage;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -187,7 +186,7 @@ public class DraggableConsoleController : MonoBehaviour
         System.Text.StringBuilder str = new System.Text.StringBuilder(500);
         str.AppendLine("Console Log");
         str.AppendFormat("Version: {0}\r\n", Application.version);
-        string deviceToken = ServerData.DeviceToken;
+        string deviceToken = Game.Storage.ServerData.DeviceToken;
         str.AppendFormat("Device: {0} ({1}), device token: {2}\r\n", SystemInfo.deviceName, SystemInfo.deviceModel, deviceToken);
         str.AppendFormat("CPU: {0}: {1}MHz x {2} cores\r\n", SystemInfo.processorType, SystemInfo.processorFrequency, SystemInfo.processorCount);
         str.AppendFormat("VRAM: {0}Mb, MultiThreaded: {1}, ShaderLevel: {2}, RAM: {3}\r\n", SystemInfo.graphicsMemorySize, SystemInfo.graphicsMultiThreaded, SystemInfo.graphicsShaderLevel, SystemInfo.systemMemorySize);

@@ -15,7 +15,7 @@ public static class FacebookFriends
     public static void LoginAndGetFriends(bool silent = false) {
 
         if(!silent)
-            PanelManager.WaitPanel();
+            PanelManager.WaitPanel(true);
 
         if(!SocialLink._fbButton) {
             GetFriends();

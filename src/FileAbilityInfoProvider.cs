@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using CommonSimpleSignals;
 using BigNumber;
 using UnityEngine;
 using Random = System.Random;

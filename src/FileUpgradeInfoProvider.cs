@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using CommonSimpleSignals;
 using BigNumber;
-using Game.Storage;
 using UnityEngine;
 
 /// <summary>
@@ -60,7 +58,7 @@ public class FileUpgradeInfoProvider : UpgradeInfoProvider
 		}
 		else
 		{
-			return Defaults.InfinitBuildingRevenueMultiplier;
+			return Game.Storage.Defaults.InfinitBuildingRevenueMultiplier;
 		}
 	}
 

@@ -20,7 +20,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Color = UnityEngine.Color;
 using Debug = UnityEngine.Debug;
-using Logger = Da.Logger;
 using Random = UnityEngine.Random;
 
 
@@ -898,6 +897,7 @@ public class Game : MonoBehaviour
         }
         _timer = LogicPeriod;
 
+        Storage.SaveData.LastTimestamp = CoreExtensions.Now;
         EventManager.OnLogicTick();
 
         if (!Storage.SaveData.RateShown)
@@ -1718,7 +1718,7 @@ public class Game : MonoBehaviour
 
         if (ConcilRating.ConcilInfo != null)
         {
-            if (ConcilRating.ConcilInfo.state == ServerResponse.CouncilState.Running)
+            if (ConcilRating.ConcilInfo.state == ServerResponseConcilInfoRawData.State.reign)
             {
                 if (ConcilRating.TimeToVoting.TotalMinutes > 0)
                 {

@@ -125,7 +125,7 @@ public class MessageBoxView : MonoBehaviour
     }
 
     [UsedImplicitly]
-    public void Close(int buttonIdx)
+    public void Close(int buttonIdx = 0)
     {
         gameObject.SetActive(false);
         if (_onClose != null)

@@ -75,7 +75,7 @@ public class NewRullerMessageBoxView : MessageBoxView
             Game.Instance.TechCardManager[cards[i].ID].Level++;
         }
         TechCardManager.RefrashBonuses();
-        ChestController.Instance.Show(cards);
+        ChestController.Instance.Show(cards, 0, 0);
         SoundManager.PlayAward();
         EventManager.OnMoneyChanged();
         Game.Storage.Save(false);

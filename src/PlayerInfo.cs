@@ -1,5 +1,5 @@
 using BigNumber;
-using Storage.Data;
+using static Storage.Data;
 
 /// <summary>
 /// Exposes the persisted player state and the "all buildings" revenue upgrades bought at each

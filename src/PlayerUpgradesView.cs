@@ -161,7 +161,7 @@ public class PlayerUpgradesView : MonoBehaviour
         else
             len += fn;
 
-        var coef = Game.Storage.Defaults.InfinitBuildingRevenueUpgradePriceCoef;
+        float coef = Game.Storage.Defaults.InfinitBuildingRevenueUpgradePriceCoef;
         // The capacity is only a hint; the list also receives every existing upgrade.
         var upgrades = new List<MetaItem>(len);
         upgrades.AddRange(_allPlayerUpgrades);

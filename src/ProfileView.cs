@@ -104,7 +104,7 @@ public class ProfileView : MonoBehaviour
         _battlesWon.text = string.Format(LocalizationManager.GetTermTranslationOrNot("Statistics/Main/BattlesWon"), profile.data.profile.wins_count);
 
         _flag.sprite = Resources.Load<Sprite>("FlagsISO/" + profile.data.profile.country);
-        _avatar.sprite = Game.Storage.SaveData.PlayerType == ServerResponse.Gender.male ? _avatarMan : _avatarWoman;
+        _avatar.sprite = Game.Storage.SaveData.PlayerType == Storage.Data.PlayerGenderAndRace.Man ? _avatarMan : _avatarWoman;
         Fill(profile);
     }
 
@@ -124,7 +124,7 @@ public class ProfileView : MonoBehaviour
         _battlesWon.text = string.Format(LocalizationManager.GetTermTranslationOrNot("Statistics/Main/BattlesWon"), profile.wins_count);
 
         _flag.sprite = Resources.Load<Sprite>("FlagsISO/" + profile.country);
-        _avatar.sprite = profile.gender == ServerResponse.Gender.male ? _avatarMan : _avatarWoman;
+        _avatar.sprite = profile.gender == ServerResponseProfileSummaryRaw.Gender.m ? _avatarMan : _avatarWoman;
     }
 
     public void ShowProfileOther(string playerHash)
@@ -266,7 +266,7 @@ public class ProfileView : MonoBehaviour
             var b = ServerApi.PvpInfoLast.battles[i];
             if(b.type != ServerResponsePvpInfoRaw.BattleType.attack)
                 continue;
-            if(b.status != ServerResponsePvpInfoRaw.BattleStatus.active)
+            if(b.status != ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                 continue;
             activeBattles++;
         }

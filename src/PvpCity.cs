@@ -3,7 +3,6 @@ using BigNumber;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
-using CountryInfo = CountryInfoProvider.CountryInfo;
 
 /// <summary>
 /// Draws the local player's or a rival's city; IsLocal and IsoCode are static, so every instance

@@ -50,7 +50,7 @@ public class PvpEmoji : MonoBehaviour
 	{
 		if (icon >= 0)
 		{
-			if (Gender == ServerResponsePvpRivalsRaw.Gender.male)
+			if (Gender == ServerResponsePvpRivalsRaw.Gender.m)
 			{
 				_icon.sprite = _spritesMan[icon];
 			}
@@ -61,7 +61,7 @@ public class PvpEmoji : MonoBehaviour
 		}
 		else
 		{
-			if (Gender == ServerResponsePvpRivalsRaw.Gender.male)
+			if (Gender == ServerResponsePvpRivalsRaw.Gender.m)
 			{
 				_icon.sprite = _spritesMan[Random.Range(0, _spritesMan.Length)];
 			}

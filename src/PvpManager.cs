@@ -369,7 +369,7 @@ public class PvpManager : MonoBehaviour
                 {
                     var battle = PvpInfo.battles[i];
                     if (battle.type != ServerResponsePvpInfoRaw.BattleType.attack ||
-                        battle.status != ServerResponsePvpInfoRaw.BattleStatus.inprogress) continue;
+                        battle.status != ServerResponsePvpInfoRaw.BattleStatus.in_progress) continue;
                     cbattles++;
                 }
 
@@ -525,7 +525,7 @@ public class PvpManager : MonoBehaviour
                 }
                 EventManager.OnCrystalsChanged();
             }
-            else if (!(battle.status == ServerResponsePvpInfoRaw.BattleStatus.inprogress || battle.status == ServerResponsePvpInfoRaw.BattleStatus.win ||
+            else if (!(battle.status == ServerResponsePvpInfoRaw.BattleStatus.in_progress || battle.status == ServerResponsePvpInfoRaw.BattleStatus.win ||
                        battle.status == ServerResponsePvpInfoRaw.BattleStatus.overdue))
             {
                 if (!alreadySeen)
@@ -609,7 +609,7 @@ public class PvpManager : MonoBehaviour
                 {
                     var b = PvpInfo.battles[i];
                     if (b.type == ServerResponsePvpInfoRaw.BattleType.attack && b.status ==
-                        ServerResponsePvpInfoRaw.BattleStatus.inprogress)
+                        ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                     {
                         battlesInProcess++;
                         if (b.DefendUntil < minAttackDate)
@@ -617,7 +617,7 @@ public class PvpManager : MonoBehaviour
                     }
 
                     if (b.type != ServerResponsePvpInfoRaw.BattleType.defense || b.status !=
-                        ServerResponsePvpInfoRaw.BattleStatus.inprogress)
+                        ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                         continue;
                     _defenseTimer.Show(b.DefendUntil);
                     _clicker.SetHQ(b.tap_attack);
@@ -747,7 +747,7 @@ public class PvpManager : MonoBehaviour
         for (int i = 0; i < PvpInfo.battles.Length; i++)
         {
             var battle = PvpInfo.battles[i];
-            if (battle.type != ServerResponsePvpInfoRaw.BattleType.attack || battle.status != ServerResponsePvpInfoRaw.BattleStatus.inprogress)
+            if (battle.type != ServerResponsePvpInfoRaw.BattleType.attack || battle.status != ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                 continue;
             counter++;
         }
@@ -855,7 +855,7 @@ public class PvpManager : MonoBehaviour
         _cloudController.HideMap(false);
         yield return new WaitForSeconds(1);
         _pvpCity.SetToRemote(rival);
-        _tsAvatar.sprite = rival.gender == ServerResponsePvpRivalsRaw.Gender.male ? _tsAvaMan : _tsAvaWoman;
+        _tsAvatar.sprite = rival.gender == ServerResponsePvpRivalsRaw.Gender.m ? _tsAvaMan : _tsAvaWoman;
         _tsNick.text = rival.name;
         _tsPower.text = ((uint) rival.power).MoneyFormat();
         _tsPrice.text = AttackCost.ToString();
@@ -1194,7 +1194,7 @@ public class PvpManager : MonoBehaviour
 
         bool specBatlle = battles.Exists(battle => battle.status == ServerResponsePvpInfoRaw.BattleStatus.canceled);
 
-        battles.RemoveAll(b => b.status == ServerResponsePvpInfoRaw.BattleStatus.inprogress ||
+        battles.RemoveAll(b => b.status == ServerResponsePvpInfoRaw.BattleStatus.in_progress ||
                                b.status == ServerResponsePvpInfoRaw.BattleStatus.canceled ||
                                b.status == ServerResponsePvpInfoRaw.BattleStatus.overdue);
 

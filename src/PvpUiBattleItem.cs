@@ -352,7 +352,7 @@ public class PvpUiBattleItem : MonoBehaviour
         if ((long)Game.Storage.Crystals < PvpManager.Instance.AttackCost)
         {
             GetComponentInParent<Panel>().Hide();
-            PvpManager.Instance.MessageBox.Init("Map/Revange/Title", "Map/Revange/InfoNoCrystalls", null, null, "Map/Revange/OK");
+            PvpManager.Instance.MessageBox.Init("Map/Revange/Title", "Map/Revange/InfoNoCrystalls", null, null, "Map/Revange/OK", null);
             PvpManager.Instance.PvpState = PvpManager.State.Idle;
         }
         else

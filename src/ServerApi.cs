@@ -6,11 +6,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using Facebook.MiniJSON;
-using GameData;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Logger = Engine.Logger;
 using Random = UnityEngine.Random;
 
 /// <summary>

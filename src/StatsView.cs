@@ -391,7 +391,7 @@ public class StatsView : MonoBehaviour
         // In the standard state it counts down to voting in red; in the voting state it counts
         // down to the end of voting in green. Negative spans or other states leave the previous
         // text unchanged.
-        if (ConcilRating.TimeToVoting.TotalSeconds >= 0 && ConcilRating.ConcilInfo.state == ServerResponseConcilInfoRawData.State.standard)
+        if (ConcilRating.TimeToVoting.TotalSeconds >= 0 && ConcilRating.ConcilInfo.state == ServerResponseConcilInfoRawData.State.reign)
         {
             ts = ConcilRating.TimeToVoting;
             color = "red";

@@ -63,7 +63,7 @@ public class TournamentBattleResults : MonoBehaviour
 		Clear(_templateEnemy.transform.parent);
 		Fill(_templateEnemy,Response.boosts);
 		_enemyDamage.text = Response.damage.ToString("0");
-		_avatarEnemy.sprite = (ServerResponseTournamentInfoRaw.Gender) Player.gender == ServerResponseTournamentInfoRaw.Gender.male?_man:_woman;
+		_avatarEnemy.sprite = Player.gender == ServerResponsePvpInfoRaw.Gender.m?_man:_woman;
 		_nickEnemy.text = Player.name;
 		_flagEnemy.sprite = Resources.Load<Sprite>("FlagsISO/"+Player.country);
 		_enemyBlock.SetActive(false);
@@ -79,7 +79,7 @@ public class TournamentBattleResults : MonoBehaviour
 		Clear(_templateYou.transform.parent);
 		Fill(_templateYou,PvpManager.Instance.UsedBoosts.ToArray());
 		_youDamage.text = PvpManager.Instance.Clicker.TapCount.ToString("0");
-		_avatarSelf.sprite = (PlayerType)Game.Storage.SaveData.PlayerType == PlayerType.Male?_man:_woman;
+		_avatarSelf.sprite = Game.Storage.SaveData.PlayerType == Storage.Data.PlayerGenderAndRace.Man?_man:_woman;
 		_nickSelf.text = Game.Storage.SaveData.PlayerName;
 		_flagSelf.sprite = Resources.Load<Sprite>("FlagsISO/"+Game.Storage.SaveData.CountryCode);
 		_selfBkg.sprite = _bkgCommon;

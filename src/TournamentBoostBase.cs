@@ -43,9 +43,9 @@ public class TournamentBoostBase : MonoBehaviour
 	[UsedImplicitly]
 	public void Use()
 	{
-		// A boost can be used only during the Blitz state after the countdown, when it is not
+		// A boost can be used only during the Attacking state after the countdown, when it is not
 		// already running and when copies remain.
-		if (PvpManager.Instance.PvpState != PvpManager.State.Blitz)
+		if (PvpManager.Instance.PvpState != PvpManager.State.Attacking)
 			return;
 		if (PvpManager.Instance.CountDownBeforeAttack > 0)
 			return;

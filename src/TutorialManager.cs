@@ -25,6 +25,14 @@ public class TutorialManager : MonoBehaviour
     {
         None, Tap, Building, AutoCollect, Prestige
     } 
+
+    /// <summary>Values of Statistics.TutorialStep: 0 before sign-up, 1 the first lesson, 11 all done.</summary>
+    public enum Step
+    {
+        FacebookLoginNeed = 0,
+        Target_Building1 = 1,
+        Done = 11
+    }
     
     [SerializeField]
     private GameObject _initDialog;

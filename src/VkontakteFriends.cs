@@ -8,7 +8,7 @@ public static class VkontakteFriends
     public static void LoginAndGetFriends(bool silent = false)
     {
         if(!silent)
-            PanelManager.WaitPanel();
+            PanelManager.WaitPanel(true);
 
         // A false _vkButton skips the login step. GetFriends does nothing while it is true.
         if(!SocialLink._vkButton) {

@@ -61,7 +61,7 @@ namespace CustomSerialization {
 				// The type is written only when it differs from the lowest listed values. If the
 				// key is missing, Read leaves PlayerType as a new Data has it, so that default
 				// must stay consistent with this test.
-				if(data.PlayerType > Storage.Data.PlayerGenderAndRace.MaleSomal) {
+				if(data.PlayerType > Storage.Data.PlayerGenderAndRace.Man) {
 					wr.WritePropertyName("l");
 					wr.WriteValue((int)data.PlayerType);
 				}

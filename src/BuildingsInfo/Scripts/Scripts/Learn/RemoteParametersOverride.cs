@@ -6,13 +6,10 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Game.Storage;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using UnityEngine;
 
-namespace BuildingsInfo.Scripts.Scripts.Learn
-{
     /// <summary>
     /// Single shared holder of the balance settings. Its public members are read from params.json
     /// by Newtonsoft.Json, and the tech section is read separately from cards.json.
@@ -20,6 +17,7 @@ namespace BuildingsInfo.Scripts.Scripts.Learn
     public class RemoteParametersOverride
     {
         private static RemoteParametersOverride _instance;
+        private static CommonInfo Defaults { get { return Game.Storage.Defaults; } }
         /// <summary>
         /// Allows one restore-and-reload retry per process. Nothing shown resets it, so a second
         /// failure in the same run is only logged.
@@ -432,7 +430,7 @@ namespace BuildingsInfo.Scripts.Scripts.Learn
             if (callback == null)
             {
                 PanelManager.CloseAll();
-                MessageBox.Show(MessageBox.ViewType.Boss, "xxX CHEATS Xxx", "Необходимо перезапустить приложение", "Перезапустить", i =>
+                MessageBox.Show(MessageBox.ViewType.Boss, "xxX CHEATS Xxx", "Необходимо перезапустить приложение", "Перезапустить", action: i =>
                 {
                     Application.Quit();
                 });
@@ -443,4 +441,3 @@ namespace BuildingsInfo.Scripts.Scripts.Learn
             }
         }
     }
-}

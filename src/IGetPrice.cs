@@ -1,0 +1,5 @@
+/// <summary>Something bought for crystals, with its price.</summary>
+public interface IGetPrice
+{
+    uint GetPrice();
+}

@@ -1,0 +1,5 @@
+/// <summary>Where a building's upgrade table comes from.</summary>
+public enum UpgradeInfoProviderType
+{
+    File
+}
