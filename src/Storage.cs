@@ -358,7 +358,7 @@ public class Storage
             InternalSave((string)o);
         });
         t.IsBackground = true;
-        t.Priority = ThreadPriority.BelowNormal;
+        t.Priority = System.Threading.ThreadPriority.BelowNormal;
         t.Name = "__SavingRoutine__";
         var path = Path;
         t.Start(path);

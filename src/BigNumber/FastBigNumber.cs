@@ -83,6 +83,7 @@ namespace BigNumber
 		public static FastBigNumber operator +(FastBigNumber a, FastBigNumber b) { return new FastBigNumber(a._value + b._value); }
 		public static FastBigNumber operator -(FastBigNumber a, FastBigNumber b) { return new FastBigNumber(a._value - b._value); }
 		public static FastBigNumber operator -(FastBigNumber a) { return new FastBigNumber(-a._value); }
+		public static FastBigNumber operator ++(FastBigNumber a) { return new FastBigNumber(a._value + 1); }
 		public static FastBigNumber operator *(FastBigNumber a, FastBigNumber b) { return new FastBigNumber(a._value * b._value); }
 		// Integer division and remainder truncate toward zero, as C# integers do.
 		public static FastBigNumber operator /(FastBigNumber a, FastBigNumber b) { return new FastBigNumber(a._value / b._value); }
@@ -140,6 +141,11 @@ namespace BigNumber
 		public static int ToInt32(FastBigNumber value)
 		{
 			return (int)value._value;
+		}
+
+		public int ToInt32()
+		{
+			return (int)_value;
 		}
 
 		public uint ToUInt32()
