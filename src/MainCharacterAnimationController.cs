@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.playGenesis.VkUnityPlugin.VkApi;
+using static com.playGenesis.VkUnityPlugin.VkApi;
 using DG.Tweening;
 using EZ_Pooling;
 using Facebook.Unity;
