@@ -774,7 +774,7 @@ public class Game : MonoBehaviour
         {
             yield return new WaitForSeconds(0.5f);
         }
-        LampsExchange.OpenIfNeed();
+        UiDailyRevenue.OpenIfNeed();
     }
 
 
