@@ -11,11 +11,11 @@ public class BottonPanelSeparator : MonoBehaviour
 
     public void SetPlayerUpgrades()
     {
-        _title.text = LocalizationManager.GetTermTranslation("Separator/PlayerUpgrades");
+        _title.text = LocalizationManager.GetTermTranslationOrNot("Separator/PlayerUpgrades");
     }
 
     public void SetAbilities()
     {
-        _title.text = LocalizationManager.GetTermTranslation("Separator/Abilities");
+        _title.text = LocalizationManager.GetTermTranslationOrNot("Separator/Abilities");
     }
 }

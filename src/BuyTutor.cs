@@ -34,7 +34,7 @@ public class BuyTutor : MonoBehaviour
     {
         var tutor = Instance;
         tutor._onAbilityAnswer = onAnswer;
-        tutor._abilityText.text = string.Format(LocalizationManager.GetTermTranslation("BuyTutor/Ability"),
+        tutor._abilityText.text = string.Format(LocalizationManager.GetTermTranslationOrNot("BuyTutor/Ability"),
             LocalizationManager.GetTermTranslation(((PlayerUpgradesView.MetaItemType) (5 + abilityId)).ToString()), price);
         tutor.Open(tutor._ability, anchor);
     }
@@ -46,7 +46,7 @@ public class BuyTutor : MonoBehaviour
     {
         var tutor = Instance;
         tutor._onMissingAnswer = next;
-        tutor._missingText.text = string.Format(LocalizationManager.GetTermTranslation("BuyTutor/Missing" + currency),
+        tutor._missingText.text = string.Format(LocalizationManager.GetTermTranslationOrNot("BuyTutor/Missing" + currency),
             missingAmount);
         tutor.Open(tutor._missing, anchor);
     }

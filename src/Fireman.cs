@@ -33,7 +33,7 @@ public class Fireman : MonoBehaviour
     {
         if (!buildingInfo.FiremanIsActive)
         {
-            Hide(_building);
+            Hide(building);
             return;
         }
         _buildingInfo = buildingInfo;

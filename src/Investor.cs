@@ -70,7 +70,7 @@ public class Investor : MonoBehaviour
         SoundManager.PlayFeiShow();
         InvestorMessageBoxView.IsRewardedVideo = true;
         MessageBox.Show(MessageBox.ViewType.Investor, "Msg/Investor/Title",
-            string.Format(LocalizationManager.GetTermTranslation("Msg/Investor/" + type), value),
+            string.Format(LocalizationManager.GetTermTranslationOrNot("Msg/Investor/" + type), value),
             "Msg/Investor/SeeAdv", "Msg/Investor/Free", null, btn =>
             {
                 if (btn != 1)
