@@ -69,9 +69,7 @@ namespace DG.Tweening
 		public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
 			=> DOTween.To(() => target.anchoredPosition.y, v => target.anchoredPosition = new Vector2(target.anchoredPosition.x, v), endValue, duration).On(target);
 		/// <summary>The game's own shortcut: the anchored X position.</summary>
-		public static Tweener DOMoveAnchoredX(this RectTransform target, float endValue, float duration) => target.DOAnchorPosX(endValue, duration);
 		/// <summary>The game's own shortcut: the anchored Y position.</summary>
-		public static Tweener DOMoveAnchoredY(this RectTransform target, float endValue, float duration) => target.DOAnchorPosY(endValue, duration);
 		public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
 			=> DOTween.To(() => target.sizeDelta, v => target.sizeDelta = v, endValue, duration).On(target);
 		public static Tweener DOShakeAnchorPos(this RectTransform target, float duration, float strength = 100f, int vibrato = 10, float randomness = 90f, bool snapping = false, bool fadeOut = true)
