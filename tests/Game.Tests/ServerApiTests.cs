@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using UnityEngine;
+using Xunit;
+
+/// <summary>ServerApi against the stand-in server, with the frame loop running the requests.</summary>
+public class ServerApiTests : IDisposable
+{
+    private readonly Server _server = new Server();
+
+    public ServerApiTests()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "serverapi-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+        var port = _server.Start();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", "api.game-server.example=http://127.0.0.1:" + port);
+        EngineLoop.Reset();
+        // Sign-up replies read TutorialManager.Instance; an inactive one is enough (its Awake needs the scene).
+        var tutorial = new GameObject("Tutorial");
+        tutorial.SetActive(false);
+        typeof(TutorialManager).GetProperty("Instance").GetSetMethod(true).Invoke(null, new object[] { tutorial.AddComponent<TutorialManager>() });
+        StorageHolder.Init();
+        Game.Storage.SetInitState();
+        new PlayerInfo().Reset();
+        ServerApi.SelfProfileSummary = null;
+        ServerApi.PvpInfoLast = null;
+        ServerApi.MoonInfo = null;
+        ServerApi.Offers = null;
+    }
+
+    public void Dispose()
+    {
+        _server.Stop();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+    }
+
+    private static T Wait<T>(Func<T> value) where T : class
+    {
+        for (int i = 0; i < 200 && value() == null; i++)
+            EngineLoop.Step();
+        return value();
+    }
+
+    private bool SignUp()
+    {
+        bool? signedUp = null;
+        ServerApi.SignUp("Tester", "DE", b => signedUp = b);
+        return Wait(() => signedUp.HasValue ? (object) signedUp : null) is true;
+    }
+
+    [Fact]
+    public void SignUpStoresTheTokensAndProgressComesBackOnRestore()
+    {
+        Assert.True(SignUp());
+        var profile = _server.Profiles.Single(p => p.Name == "Tester");
+        Assert.Equal("DE", profile.Country);
+        Assert.Equal(profile.DeviceToken, ServerConnection.DeviceToken);
+        Assert.Equal(profile.ProfileToken, ServerConnection.ProfileToken);
+
+        var save = Game.Storage.SaveData;
+        save.PlayerName = "Tester & Co";
+        save.Power = 7;
+        save.Statistics.GameRestartCount = 2;
+        bool? uploaded = null;
+        ServerApi.Progress(false, b => uploaded = b);
+        Assert.True(Wait(() => uploaded.HasValue ? (object) uploaded : null) is true);
+        Assert.Equal(7, profile.Power);
+        Assert.Equal(2, profile.Level);
+
+        Storage.Data restored = null;
+        ServerApi.Restore(false, (b, data) => restored = data);
+        Assert.NotNull(Wait(() => restored));
+        Assert.Equal("Tester & Co", restored.PlayerName);
+        Assert.Equal(7u, restored.Power);
+        Assert.Equal(2, restored.Statistics.GameRestartCount);
+    }
+
+    [Fact]
+    public void RepliesAreHandedOnToTheGame()
+    {
+        Assert.True(SignUp());
+        ServerResponseConcilInfoRawData info = null;
+        ServerApi.ConcilInfo(data => info = data);
+        ServerApi.PvpGetInfo();
+        ServerApi.TopDailyRevenue();
+        ServerApi.GetProfileSummary();
+        ServerResponseConcilTop top = null;
+        ServerApi.GetTopFor("RU", t => top = t);
+        Wait(() => top);
+
+        Assert.Same(info, ConcilRating.ConcilInfo);
+        Assert.Equal(_server.Council.Ruler, info.ruler.iso);
+        Assert.Equal(info.prev_id, Game.Storage.SaveData.CouncilPrevId);
+        Assert.Equal(_server.AttackPrice, ServerApi.PvpInfoLast.attack_price);
+        Assert.True(DailyReport.DailyTop.success);
+        Assert.NotEmpty(DailyReport.DailyTop.data.players);
+        Assert.Equal("Tester", ServerApi.SelfProfileSummary.data.profile.name);
+        Assert.Equal(new[] { "Ivan", "Olga" }, top.top.Select(p => p.name));
+        Wait(() => ServerApi.MoonInfo);
+        Assert.NotNull(ServerApi.MoonInfo);
+
+        _server.StartVoting();
+        var iso = _server.Council.Candidates.First(c => c != "DE");
+        bool? voted = null;
+        ServerApi.ConcilInfo(data => ServerApi.ConcilVote(iso, b => voted = b));
+        Assert.True(Wait(() => voted.HasValue ? (object) voted : null) is true);
+        Assert.Equal(iso, Game.Storage.SaveData.CouncilVoteFor);
+        Assert.Equal(_server.Council.Id, Game.Storage.SaveData.CouncilId);
+    }
+
+    [Fact]
+    public void AFailedRequestStillCallsBack()
+    {
+        Assert.True(SignUp());
+        _server.Stop();
+        DailyReport.DailyTop = null;
+        var calls = 0;
+        ServerResponsePvpInfoRaw info = new ServerResponsePvpInfoRaw();
+        ServerApi.PvpGetInfo(raw => { info = raw; calls++; });
+        bool? restoredOk = null;
+        ServerApi.Restore(false, (b, data) => { restoredOk = b || data != null; calls++; });
+        ServerResponsePvpTapRaw tap = null;
+        ServerApi.PvpTap(1, 5, true, r => { tap = r; calls++; });
+        ServerApi.TopDailyRevenue();
+        Wait(() => DailyReport.DailyTop);
+
+        Assert.Equal(3, calls);
+        Assert.Null(info);
+        Assert.False(restoredOk);
+        Assert.NotNull(tap.errors);
+        Assert.False(DailyReport.DailyTop.success);
+    }
+}
