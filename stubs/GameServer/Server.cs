@@ -520,13 +520,13 @@ namespace GameServer
             {
                 new
                 {
-                    id = 1, crystals = 50, product_id = 1, popup_delay = 30, title = "Offer1", description = "Offer1", date_end = end, discount = 50,
+                    id = 1, crystals = 50, product_id = 1, popup_delay = 300, title = "Offer1", description = "Offer1", date_end = end, discount = 50,
                     payment_type = "crystals",
                     sets = new[] { new { id = 1, weight = 1, goods = new[] { new { card_id = 1, amount = 1, type = "card" }, new { card_id = 2, amount = 1, type = "card" } } } }
                 },
                 new
                 {
-                    id = 2, crystals = 0, product_id = 2, popup_delay = 30, title = "Offer2", description = "Offer2", date_end = end, discount = 30,
+                    id = 2, crystals = 0, product_id = 2, popup_delay = 300, title = "Offer2", description = "Offer2", date_end = end, discount = 30,
                     payment_type = "money",
                     sets = new[] { new { id = 2, weight = 1, goods = new[] { new { card_id = 0, amount = 500, type = "crystals" } } } }
                 }
