@@ -14,7 +14,8 @@ public static class CoreExtensions
 
     // The device clock starts at the wall clock and runs with the engine's unscaled time, so frames move it
     // and runs repeat. It never runs back: when the engine's time starts over, it goes on from its last reading.
-    private static DateTime _deviceBase = DateTime.Now;
+    // Like a real clock it moves on between two readings, by a tick when they fall in one frame.
+    private static DateTime _deviceBase = DateTime.Now, _lastReading;
     private static float _engineBase, _engineLast;
     // Server time minus device time, measured at the first server reply of each session.
     private static TimeSpan _serverOffset;
@@ -34,7 +35,8 @@ public static class CoreExtensions
                 _engineBase = t;
             }
             _engineLast = t;
-            return _deviceBase + TimeSpan.FromSeconds(t - _engineBase);
+            var now = _deviceBase + TimeSpan.FromSeconds(t - _engineBase);
+            return _lastReading = now > _lastReading ? now : _lastReading.AddTicks(1);
         }
     }
 

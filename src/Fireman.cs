@@ -16,6 +16,11 @@ public class Fireman : MonoBehaviour
     private BuildingInfo _buildingInfo;
     private Transform _building;
 
+    private uint Price
+    {
+        get { return (uint) (_buildingInfo.FiremanCrystals * TechCardManager.FiremanPriceBonus); }
+    }
+
     public static TimeSpan Duration(BuildingInfo buildingInfo)
     {
         return buildingInfo.FiremanDuration;
@@ -38,7 +43,7 @@ public class Fireman : MonoBehaviour
         }
         _buildingInfo = buildingInfo;
         _building = building;
-        _price.text = buildingInfo.FiremanCrystals.ToString();
+        _price.text = Price.ToString();
         UpdateTimer();
         if (!gameObject.activeSelf)
         {
@@ -81,7 +86,7 @@ public class Fireman : MonoBehaviour
     [UsedImplicitly]
     public void CallFireman()
     {
-        uint price = (uint) _buildingInfo.FiremanCrystals;
+        uint price = Price;
         if (Game.Storage.Crystals < price)
         {
             BuyTutor.Show2(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
