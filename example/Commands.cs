@@ -1,0 +1,204 @@
+// The start: the player's commands (touches and eyes) on the running game.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Example
+{
+	/// <summary>
+	/// Runs one command a line: call &lt;object&gt;.&lt;Method&gt; [args], tap [x y], type &lt;object&gt; &lt;text&gt;, wait &lt;seconds&gt;,
+	/// screen, quit. A command it cannot carry out is reported and the run goes on.
+	/// </summary>
+	public sealed class Commands
+	{
+		/// <summary>The object that takes the touches on the city.</summary>
+		public const string TapTarget = "TapReciever";
+		const int FramesAfter = 2;
+		readonly TextWriter _out;
+		public bool Quitted { get; private set; }
+
+		public Commands(TextWriter output) { _out = output; }
+
+		/// <summary>Runs frames until the splash has loaded the city (at most <paramref name="seconds"/> of game time), then one second more.</summary>
+		public bool Boot(float seconds = 60f)
+		{
+			for (float t = 0; t < seconds && SceneManager.GetActiveScene().buildIndex == 0; t += EngineLoop.FrameTime) EngineLoop.Step();
+			EngineLoop.Run(1f);
+			_out.WriteLine("[Start] scene: " + SceneManager.GetActiveScene().name);
+			return SceneManager.GetActiveScene().buildIndex != 0;
+		}
+
+		/// <summary>Runs one command line; false once the game has quit.</summary>
+		public bool Run(string line)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) return true;
+			int sp = line.IndexOf(' ');
+			string cmd = sp < 0 ? line : line.Substring(0, sp), rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+			try
+			{
+				switch (cmd)
+				{
+					case "call": Call(rest); break;
+					case "tap": Tap(rest); break;
+					case "type": Type(rest); break;
+					case "wait": EngineLoop.Run(float.Parse(rest, CultureInfo.InvariantCulture)); break;
+					case "screen": Screen(); break;
+					case "quit": Quit(); return false;
+					default: Fail("unknown command '" + cmd + "' (call, tap, type, wait, screen, quit)"); break;
+				}
+			}
+			catch (CommandException e) { Fail(e.Message); }
+			catch (Exception e) { Fail(cmd + " failed: " + ((e as TargetInvocationException)?.InnerException ?? e)); }
+			return true;
+		}
+
+		void Fail(string message) => _out.WriteLine("[Cannot] " + message);
+
+		sealed class CommandException : Exception { public CommandException(string m) : base(m) { } }
+
+		// ---- call ----
+		void Call(string rest)
+		{
+			int sp = rest.IndexOf(' ');
+			string target = sp < 0 ? rest : rest.Substring(0, sp), args = sp < 0 ? "" : rest.Substring(sp + 1).Trim();
+			int dot = target.LastIndexOf('.');
+			if (dot <= 0) throw new CommandException("call <object>.<Method> [args]");
+			var go = Find(target.Substring(0, dot));
+			string name = target.Substring(dot + 1);
+			var words = args.Length == 0 ? new string[0] : args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			foreach (var c in go.GetComponents<MonoBehaviour>())
+				for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+					foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						if (m.Name != name || m.IsGenericMethodDefinition || !TryArgs(m.GetParameters(), words, args, out var values)) continue;
+						var result = m.Invoke(m.IsStatic ? null : c, values);
+						if (result is IEnumerator routine) c.StartCoroutine(routine);
+						if (result != null && !(result is IEnumerator)) _out.WriteLine("=> " + result);
+						EngineLoop.Run(FramesAfter * EngineLoop.FrameTime);
+						return;
+					}
+			throw new CommandException("no method " + name + " taking (" + args + ") on " + go.name);
+		}
+
+		static bool TryArgs(ParameterInfo[] ps, string[] words, string all, out object[] values)
+		{
+			// Event data is what the EventSystem would pass: a pointer at the centre of the screen.
+			values = new object[ps.Length];
+			var plain = ps.Where(p => !IsEvent(p)).ToArray();
+			if (plain.Length == 1 && plain[0].ParameterType == typeof(string) && words.Length > 1) words = new[] { all };
+			if (words.Length > plain.Length || words.Length < plain.Count(p => !p.HasDefaultValue)) return false;
+			for (int i = 0, w = 0; i < ps.Length; i++)
+			{
+				if (IsEvent(ps[i])) values[i] = Pointer(Centre);
+				else if (w < words.Length) { if (!TryConvert(words[w++], ps[i].ParameterType, out values[i])) return false; }
+				else values[i] = ps[i].DefaultValue;
+			}
+			return true;
+		}
+
+		static bool IsEvent(ParameterInfo p) => typeof(BaseEventData).IsAssignableFrom(p.ParameterType);
+
+		static bool TryConvert(string s, System.Type t, out object value)
+		{
+			value = null;
+			try
+			{
+				if (t == typeof(string)) value = s;
+				else if (t.IsEnum) value = Enum.Parse(t, s, true);
+				else if (t == typeof(bool)) value = bool.Parse(s);
+				else if (t.IsPrimitive) value = System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+				else return false;
+				return true;
+			}
+			catch (Exception) { return false; }
+		}
+
+		// ---- finding objects ----
+		/// <summary>An active object by name (or by the end of its path, "a/b"); reports one that is missing or not on screen.</summary>
+		public static GameObject Find(string name)
+		{
+			var active = UnityEngine.Object.FindObjectsOfType<GameObject>();
+			foreach (var go in active) if (Matches(go, name)) return go;
+			foreach (var root in active.Where(g => g.transform.parent == null))
+				foreach (var t in root.GetComponentsInChildren<Transform>(true))
+					if (Matches(t.gameObject, name)) throw new CommandException(name + " is not on screen");
+			throw new CommandException("no object " + name);
+		}
+
+		static bool Matches(GameObject go, string name) => name.Contains('/') ? ("/" + PathOf(go)).EndsWith("/" + name) : go.name == name;
+
+		public static string PathOf(GameObject go)
+		{
+			var parts = new List<string>();
+			for (var t = go.transform; t != null; t = t.parent) parts.Insert(0, t.gameObject.name);
+			return string.Join("/", parts);
+		}
+
+		// ---- tap and type ----
+		static Vector2 Centre => new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+
+		static PointerEventData Pointer(Vector2 at) =>
+			new PointerEventData(UnityEngine.Object.FindObjectOfType<EventSystem>()) { position = at, pressPosition = at };
+
+		/// <summary>The events the EventSystem sends for a touch on the city: down, (a frame), up and click, to the receiver's handlers.</summary>
+		void Tap(string rest)
+		{
+			var at = Centre;
+			var xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (xy.Length == 2) at = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+			var es = UnityEngine.Object.FindObjectOfType<EventSystem>();
+			if (es == null || !es.isActiveAndEnabled) throw new CommandException("input is off (no enabled EventSystem)");
+			var go = Find(TapTarget);
+			var e = Pointer(at);
+			foreach (var h in Handlers<IPointerDownHandler>(go)) h.OnPointerDown(e);
+			EngineLoop.Step();
+			foreach (var h in Handlers<IPointerUpHandler>(go)) h.OnPointerUp(e);
+			foreach (var h in Handlers<IPointerClickHandler>(go)) h.OnPointerClick(e);
+			EngineLoop.Run(FramesAfter * EngineLoop.FrameTime);
+		}
+
+		static IEnumerable<T> Handlers<T>(GameObject go) =>
+			go.GetComponents<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToList();
+
+		void Type(string rest)
+		{
+			int sp = rest.IndexOf(' ');
+			var go = Find(sp < 0 ? rest : rest.Substring(0, sp));
+			var field = go.GetComponent<InputField>();
+			if (field == null) throw new CommandException(go.name + " has no InputField");
+			field.text = sp < 0 ? "" : rest.Substring(sp + 1);
+			EngineLoop.Run(FramesAfter * EngineLoop.FrameTime);
+		}
+
+		// ---- screen and quit ----
+		void Screen()
+		{
+			foreach (var t in UnityEngine.Object.FindObjectsOfType<Text>())
+				if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
+					_out.WriteLine(PathOf(t.gameObject) + ": " + t.text.Replace("\r", "").Replace("\n", " | "));
+		}
+
+		/// <summary>The player leaves: pause, then quit; the saves (a 1.5 s delay, then a background thread) are written before it returns.</summary>
+		public void Quit()
+		{
+			if (Quitted) return;
+			Quitted = true;
+			EngineLoop.Pause(true);
+			EngineLoop.Quit();
+			EngineLoop.Run(2f);
+			Thread.Sleep(500);
+			EngineLoop.Run(0.5f);
+			_out.WriteLine("[Start] quit; opened URLs: " + Application.OpenedUrls.Count + ", Application.Quit called: " + Application.QuitRequested);
+		}
+	}
+}
