@@ -160,11 +160,18 @@ namespace Example
 			if (es == null || !es.isActiveAndEnabled) throw new CommandException("input is off (no enabled EventSystem)");
 			var go = Find(TapTarget);
 			var e = Pointer(at);
-			foreach (var h in Handlers<IPointerDownHandler>(go)) h.OnPointerDown(e);
+			foreach (var h in Handlers<IPointerDownHandler>(go)) Send(() => h.OnPointerDown(e));
 			EngineLoop.Step();
-			foreach (var h in Handlers<IPointerUpHandler>(go)) h.OnPointerUp(e);
-			foreach (var h in Handlers<IPointerClickHandler>(go)) h.OnPointerClick(e);
+			foreach (var h in Handlers<IPointerUpHandler>(go)) Send(() => h.OnPointerUp(e));
+			foreach (var h in Handlers<IPointerClickHandler>(go)) Send(() => h.OnPointerClick(e));
 			EngineLoop.Run(FramesAfter * EngineLoop.FrameTime);
+		}
+
+		/// <summary>As the EventSystem does, a handler's exception is logged and the other handlers still get the event.</summary>
+		static void Send(Action handler)
+		{
+			try { handler(); }
+			catch (Exception x) { Debug.LogException(x); }
 		}
 
 		static IEnumerable<T> Handlers<T>(GameObject go) =>
