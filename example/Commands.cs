@@ -69,13 +69,13 @@ namespace Example
 		// ---- call ----
 		void Call(string rest)
 		{
-			int sp = rest.IndexOf(' ');
-			string target = sp < 0 ? rest : rest.Substring(0, sp), args = sp < 0 ? "" : rest.Substring(sp + 1).Trim();
+			var target = First(rest, out var args);
 			int dot = target.LastIndexOf('.');
 			if (dot <= 0) throw new CommandException("call <object>.<Method> [args]");
 			var go = Find(target.Substring(0, dot));
 			string name = target.Substring(dot + 1);
-			var words = args.Length == 0 ? new string[0] : args.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			var words = new List<string>();
+			for (var a = args; a.Length > 0;) words.Add(First(a, out a));
 			foreach (var c in go.GetComponents<MonoBehaviour>())
 				for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
 					foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -90,9 +90,23 @@ namespace Example
 			throw new CommandException("no method " + name + " taking (" + args + ") on " + go.name);
 		}
 
-		static bool TryArgs(ParameterInfo[] ps, string[] words, string all, out object[] values)
+		/// <summary>The first word of a line (a "quoted" part may hold spaces, e.g. "[P] Shop".Show) and the rest.</summary>
+		static string First(string s, out string rest)
+		{
+			s = s.Trim();
+			var sb = new System.Text.StringBuilder();
+			bool quoted = false;
+			int i = 0;
+			for (; i < s.Length && (quoted || s[i] != ' '); i++)
+				if (s[i] == '"') quoted = !quoted; else sb.Append(s[i]);
+			rest = s.Substring(i).Trim();
+			return sb.ToString();
+		}
+
+		static bool TryArgs(ParameterInfo[] ps, List<string> list, string all, out object[] values)
 		{
 			// Event data is what the EventSystem would pass: a pointer at the centre of the screen.
+			var words = list.ToArray();
 			values = new object[ps.Length];
 			var plain = ps.Where(p => !IsEvent(p)).ToArray();
 			if (plain.Length == 1 && plain[0].ParameterType == typeof(string) && words.Length > 1) words = new[] { all };
@@ -179,11 +193,11 @@ namespace Example
 
 		void Type(string rest)
 		{
-			int sp = rest.IndexOf(' ');
-			var go = Find(sp < 0 ? rest : rest.Substring(0, sp));
+			var go = Find(First(rest, out var text));
 			var field = go.GetComponent<InputField>();
 			if (field == null) throw new CommandException(go.name + " has no InputField");
-			field.text = sp < 0 ? "" : rest.Substring(sp + 1);
+			field.text = text;
+			if (SceneBuilder.TextChanged.TryGetValue(field, out var handler)) Send(() => handler(text));
 			EngineLoop.Run(FramesAfter * EngineLoop.FrameTime);
 		}
 

@@ -1,4 +1,5 @@
 // The start: the code that builds each of the game's scenes when it is loaded.
+using System.Collections.Generic;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -117,36 +118,83 @@ namespace Example
 			Set(tutor, "_initDialogButtonText", Child<Text>(initButton, "initDialogButtonText").gameObject);
 			Set(tutor, "_initDialogSpinner", Child<RectTransform>(initButton, "initDialogSpinner"));
 			var nickname = Child<InputField>(initDialog.transform, "nicknameStep0");
+			TextChanged[nickname] = initButton.gameObject.AddComponent<ValidatePlayerName>().Validate;
+			var edit = b.Get<EditPlayerController>();
+			var editInput = Child<InputField>(edit, "input");
+			Set(edit, "_input", editInput);
+			TextChanged[editInput] = edit.Validate;
 			Set(tutor, "_nicknameStep0", nickname);
 			Set(game, "_nicknameStep0", nickname);
 			Set(tutor, "_countryDropdown", Child<Dropdown>(initDialog.transform, "countryDropdown"));
 			Set(panels, "_initialDialog", initDialog);
 			initDialog.SetActive(false);
 
-			// Game's prefabs (inactive templates the pool copies) and effects.
-			Transform Prefab(string name, params System.Type[] types)
+			// Templates and arrays the code copies or indexes.
+			foreach (var view in new Component[] { b.Get<PlayerUpgradesView>(), b.Get<TechCardManager>() })
+			{
+				var row = b.Template<PlayerUpgradeItem>("template", true);
+				Set(row, "_popupText", Child<Text>(Child<Image>(row, "popupText"), "Text").transform.parent);
+				Set(view, "_template", row);
+				Set(view, "_separatorTemplate", b.Template<BottonPanelSeparator>("separatorTemplate"));
+			}
+			Set(b.Get<StatisticsView>(), "_superabilityCount", Many<Text>(b.Get<StatisticsView>(), "superabilityCount", 5));
+			var cardsShop = b.Get<CardsShop>();
+			var offers = new CardsShop.CardOffer[4];
+			for (int i = 0; i < offers.Length; i++)
+			{
+				var o = Child<Image>(cardsShop, "Offer" + i);
+				offers[i] = new CardsShop.CardOffer { GetPrice = b.Add<CardsShopItemPrice>(o.transform, "Price", false), Icon = Child<Image>(o, "Icon"),
+					Price = Child<Text>(o, "PriceText"), Bkg = o, ButtonBkg = Child<Image>(o, "ButtonBkg") };
+			}
+			Set(cardsShop, "_offers", offers);
+			var offersView = b.Get<OffersView>();
+			var rewardCry = Prefab("rewardCry").AddComponent<Image>();
+			Child<Text>(rewardCry, "Amount");
+			var rewardTech = Prefab("rewardTech").AddComponent<Image>();
+			var mask = Child<RectTransform>(rewardTech, "[Mask]");
+			Child<Image>(mask, "Icon");
+			Child<Image>(mask, "[GoldenFrame]");
+			Child<Text>(rewardTech, "Amount");
+			Set(offersView, "_rewardCry", rewardCry);
+			Set(offersView, "_rewardTech", rewardTech);
+			// The icons the code looks up by key: tasks, tech cards, laws.
+			var icons = new List<IconHolder.Item>();
+			foreach (var id in new[] { "Tap", "TapTutor", "Building", "Mafia", "Autocollect", "SuperAbility", "Resurrection", "Vote" })
+				icons.Add(new IconHolder.Item { Key = "Task" + id });
+			foreach (var card in Resources.LoadAll<TechCard>("Tech Cards")) icons.Add(new IconHolder.Item { Key = card.ID });
+			for (int i = 0; i < 24; i++) icons.Add(new IconHolder.Item { Key = "Law" + i });
+			foreach (var icon in icons) icon.Sprite = Resources.Load<Sprite>("Icons/" + icon.Key);
+			b.Get<IconHolder>().Items = icons.ToArray();
+
+			// Game's prefabs (the pool copies them) and effects (inactive until shown).
+			Transform Effect(string name, params System.Type[] types)
 			{
 				var go = new GameObject(name, types);
 				go.transform.SetParent(game.transform, false);
 				go.SetActive(false);
 				return go.transform;
 			}
-			var gold = Prefab("BucksGoldRain", typeof(SkeletonGraphic), typeof(DropItem));
-			Set(gold.GetComponent<DropItem>(), "_isGold", true);
-			Set(gold.GetComponent<DropItem>(), "_animIdle", new[] { "gold_loop", "gold_land", "gold2_loop", "gold2_land" });
-			var bucks = Prefab("Bucks", typeof(DropItem));
-			var bundle = Prefab("BucksBundle", typeof(DropItem));
-			Set(bucks.GetComponent<DropItem>(), "_isBuks", true);
-			Set(bundle.GetComponent<DropItem>(), "_isBuks", true);
+			Transform Drop(string name, bool gold)
+			{
+				var drop = Prefab(name).AddComponent<DropItem>();
+				Set(drop, gold ? "_isGold" : "_isBuks", true);
+				if (gold) drop.gameObject.AddComponent<SkeletonGraphic>();
+				Set(drop, "_animIdle", gold ? new[] { "gold_loop", "gold_land", "gold2_loop", "gold2_land" } : new[] { "idle" });
+				return drop.transform;
+			}
+			var flying = Prefab("FlyingoffMoney");
+			flying.AddComponent<Text>();
+			flying.AddComponent<FlyingOffMoney>();
+			var buildingLock = Prefab("BuildingLock");
+			buildingLock.AddComponent<SpriteRenderer>();
 			Set(game, "_resources", new Game.Resources
 			{
-				Bucks = bucks, BucksBundle = bundle, BucksGoldRain = gold,
-				FlyingoffMoney = Prefab("FlyingoffMoney", typeof(Text), typeof(FlyingOffMoney)),
-				CashExplosion = Prefab("CashExplosion"), CashExplosionCollect = Prefab("CashExplosionCollect"),
-				GoodDeal = Prefab("GoodDeal", typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>(),
-				Workaholic = Prefab("Workaholic", typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>(),
-				BuildingLock = Prefab("BuildingLock", typeof(SpriteRenderer)).gameObject,
-				LawVotingPopup = Prefab("LawVotingPopup", typeof(DisableTimer)).GetComponent<DisableTimer>(),
+				Bucks = Drop("Bucks", false), BucksBundle = Drop("BucksBundle", false), BucksGoldRain = Drop("BucksGoldRain", true),
+				FlyingoffMoney = flying.transform, BuildingLock = buildingLock,
+				CashExplosion = Effect("CashExplosion"), CashExplosionCollect = Effect("CashExplosionCollect"),
+				GoodDeal = Effect("GoodDeal", typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>(),
+				Workaholic = Effect("Workaholic", typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>(),
+				LawVotingPopup = Effect("LawVotingPopup", typeof(DisableTimer)).GetComponent<DisableTimer>(),
 			});
 
 			Set(game, "_canvasTransform", b.CanvasTransform);
