@@ -1,4 +1,5 @@
 // The start: the code that builds each of the game's scenes when it is loaded.
+using System;
 using System.Collections.Generic;
 using Spine.Unity;
 using UnityEngine;
@@ -32,74 +33,51 @@ namespace Example
 		/// box per type, and the managers and popups the code finds.</summary>
 		static void City()
 		{
-			var b = new SceneBuilder("Canvas", typeof(SoundManager), typeof(IapManager));
-			b.OnRoot<ReferencesHolder>();
-			b.Add<EventSystem>();
-			var game = b.Add<Game>();
-			var tap = b.Add<TapReciever>();
-			b.Add<BuildingView>(tap.transform);
-			var selector = b.Add<BuildingSelector>();
-			b.Add<BuildingSelectorViewItem>(selector.transform, "Icon");
-			var supers = new GameObject("Supers").transform;
-			supers.SetParent(b.Canvas.transform, false);
-			foreach (var t in new[] { typeof(FastMoneyAbility), typeof(TurboBuildingAbility), typeof(AutoClickAbility), typeof(BundleChanceAbility), typeof(HandOfMidasAbility) })
-			{
-				var ability = b.Add(t, supers).gameObject;
-				ability.AddComponent<Button>().targetGraphic = ability.AddComponent<Image>();
-			}
-			foreach (var t in new[] { typeof(StatsView), typeof(BuildingUpgradeView), typeof(ServerConnection), typeof(SocialLink),
+			var b = Scene(typeof(Game), typeof(StatsView), typeof(BuildingUpgradeView), typeof(ServerConnection), typeof(SocialLink),
 				typeof(LoginController), typeof(TutorialManager), typeof(TapOnScreenController), typeof(ChangeBackground), typeof(AchievementsManager),
-				typeof(IconHolder), typeof(AnimateCrystalls), typeof(MainCharacterAnimationController), typeof(PassiveRevenuePopup),
-				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor) })
-				b.Add(t);
-			var pvpNote = b.Add<PvpUiNotificationSimple>();
-			var bossWindow = new GameObject("BossWindow");
-			bossWindow.transform.SetParent(b.Canvas.transform, false);
-			b.Add<Boss>(bossWindow.transform);
-			bossWindow.SetActive(false);
-			foreach (var t in new[] { typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
-				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController) })
-				b.Add(t).gameObject.SetActive(false);
+				typeof(AnimateCrystalls), typeof(MainCharacterAnimationController), typeof(PassiveRevenuePopup),
+				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector));
+			var game = b.Get<Game>();
+			b.Add<BuildingView>(b.Add<TapReciever>().transform);
+			var selector = b.Get<BuildingSelector>();
+			b.Add<BuildingSelectorViewItem>(selector.transform, "Icon");
+			var supers = Child<RectTransform>(b.Canvas, "Supers");
+			foreach (var t in new[] { typeof(FastMoneyAbility), typeof(TurboBuildingAbility), typeof(AutoClickAbility), typeof(BundleChanceAbility), typeof(HandOfMidasAbility) })
+				Graphic(b.Add(t, supers).gameObject.AddComponent<Button>());
+			Set(b.Get<PvpUiNotificationManager>(), "_notification", b.Add<PvpUiNotificationSimple>());
+			var bossWindow = Child<RectTransform>(b.Canvas, "BossWindow");
+			b.Add<Boss>(bossWindow);
+			bossWindow.gameObject.SetActive(false);
 
 			// The panels (closed) under PanelManager, with the views they hold.
 			var panels = b.Add<PanelManager>();
-			Panel P(string name, params System.Type[] views)
-			{
-				var p = b.Add<Panel>(panels.transform, name, false);
-				foreach (var v in views) b.Add(v, p.transform);
-				p.gameObject.SetActive(false);
-				return p;
-			}
-			var upgrades = P("[P] Upgrades", typeof(PlayerUpgradesView));
-			var shop = P("[P] Shop", typeof(CardsShop), typeof(OfferWallShow));
-			var lab = P("[P] Lab", typeof(TechCardManager), typeof(CardsListAll), typeof(CardsLink));
-			var council = P("[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilRessurection), typeof(ConcilTopView), typeof(ConcilWin));
-			P("[P] Tasks", typeof(TasksManager), typeof(AchievementsView));
-			P("[P] Statistics", typeof(StatisticsView));
-			P("[P] Settings", typeof(SettingsPanel), typeof(ChangeUiLanguage));
-			P("[P] Edit Player", typeof(EditPlayerController));
-			P("[P] Edit Gender");
-			P("[P] Profile", typeof(ProfileView));
-			P("[P] Offers", typeof(OffersView));
-			var offersRevenue = P("[P] Offers Revenue", typeof(OffersRevenueView));
-			var progress = P("[P] Progress", typeof(ProgressAlert));
-			var rate = P("[P] Rate", typeof(RateView));
-			var wait = P("[P] Wait");
-			P("[P] Card", typeof(CardPreview));
-			P("[P] Bug Report", typeof(BugReportView));
-			P("[P] Cheats", typeof(Cheats));
-
-			// One message box per type, named as MessageBox finds them.
-			foreach (MessageBox.ViewType v in System.Enum.GetValues(typeof(MessageBox.ViewType)))
-			{
-				var type = v == MessageBox.ViewType.Investor ? typeof(InvestorMessageBoxView) : v == MessageBox.ViewType.NewRuller ? typeof(NewRullerMessageBoxView) : typeof(MessageBoxView);
-				var box = b.Add(type, null, "MessageBox" + v, false);
-				if (v == MessageBox.ViewType.DayliReport) b.Add(typeof(DailyReportUI), box.transform);
-				if (v == MessageBox.ViewType.Tutorial) box.gameObject.AddComponent<EventTrigger>().triggers.Add(new EventTrigger.Entry());
-				box.gameObject.SetActive(false);
-			}
-
+			var upgrades = Panel(b, panels, "[P] Upgrades", typeof(PlayerUpgradesView));
+			var shop = Panel(b, panels, "[P] Shop", typeof(CardsShop), typeof(OfferWallShow));
+			var lab = Panel(b, panels, "[P] Lab", typeof(TechCardManager), typeof(CardsListAll), typeof(CardsLink));
+			var council = Panel(b, panels, "[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilRessurection),
+				typeof(ConcilTopView), typeof(ConcilWin));
+			Panel(b, panels, "[P] Tasks", typeof(TasksManager), typeof(AchievementsView));
+			Panel(b, panels, "[P] Statistics", typeof(StatisticsView));
+			Panel(b, panels, "[P] Settings", typeof(SettingsPanel), typeof(ChangeUiLanguage));
+			Panel(b, panels, "[P] Edit Player", typeof(EditPlayerController));
+			Panel(b, panels, "[P] Edit Gender");
+			Panel(b, panels, "[P] Profile", typeof(ProfileView));
+			Panel(b, panels, "[P] Offers", typeof(OffersView));
+			var offersRevenue = Panel(b, panels, "[P] Offers Revenue", typeof(OffersRevenueView));
+			Set(b.Get<OffersRevenueView>(), "_panel", offersRevenue);
+			var progress = Panel(b, panels, "[P] Progress", typeof(ProgressAlert));
+			Set(b.Get<ProgressAlert>(), "_panel", progress);
+			Set(game, "_rate", Panel(b, panels, "[P] Rate", typeof(RateView)));
+			Set(panels, "_wait", Panel(b, panels, "[P] Wait"));
+			Panel(b, panels, "[P] Card", typeof(CardPreview));
+			Panel(b, panels, "[P] Bug Report", typeof(BugReportView));
+			Panel(b, panels, "[P] Cheats", typeof(Cheats));
 			var tutor = b.Get<TutorialManager>();
+			Set(tutor, "_shoPanel", shop);
+			Set(tutor, "_councilPanel", council);
+			Set(tutor, "_labPanel", lab);
+			Set(tutor, "_upgradesPanel", upgrades);
+
 			// What the code finds next to or above a referenced object.
 			var stats = b.Get<StatsView>();
 			Set(stats, "_war", Child<Text>(Child<Image>(stats, "War"), "war"));
@@ -111,23 +89,34 @@ namespace Example
 			Set(character, "_animsIdle", new[] { "idle" });
 			Set(character, "_animGold", new[] { "catch_gold" });
 			b.Get<ChangeBackground>().gameObject.AddComponent<Image>().sprite = Resources.Load<Sprite>("bg_original");
-			var initDialog = new GameObject("InitDialog");
-			initDialog.transform.SetParent(tutor.transform, false);
-			var initButton = Child<Button>(initDialog.transform, "InitDialogButton");
+			var alert = b.Get<ProgressAlert>();
+			Child<Button>(alert, "OK");
+			var sides = alert.gameObject.AddComponent<ToggleGroup>();
+			foreach (var side in new[] { "_remote", "_local" })
+			{
+				var ui = b.Add<ProgressAlertToggleUi>(alert.transform, side.TrimStart('_'), false);
+				var toggle = ui.gameObject.AddComponent<Toggle>();
+				toggle.group = sides;
+				Set(ui, "_toggle", toggle);
+				Set(alert, side, ui);
+			}
+			// The first-run dialog: nickname, country, and the button with its text and spinner.
+			var initDialog = Child<RectTransform>(tutor, "InitDialog");
+			var initButton = Child<Button>(initDialog, "InitDialogButton");
 			Set(tutor, "_initDialog", initDialog);
-			Set(tutor, "_initDialogButtonText", Child<Text>(initButton, "initDialogButtonText").gameObject);
+			Set(panels, "_initialDialog", initDialog);
+			Set(tutor, "_initDialogButtonText", Child<Text>(initButton, "initDialogButtonText"));
 			Set(tutor, "_initDialogSpinner", Child<RectTransform>(initButton, "initDialogSpinner"));
-			var nickname = Child<InputField>(initDialog.transform, "nicknameStep0");
+			var nickname = Child<InputField>(initDialog, "nicknameStep0");
 			TextChanged[nickname] = initButton.gameObject.AddComponent<ValidatePlayerName>().Validate;
+			Set(tutor, "_nicknameStep0", nickname);
+			Set(game, "_nicknameStep0", nickname);
+			Set(tutor, "_countryDropdown", Child<Dropdown>(initDialog, "countryDropdown"));
+			initDialog.gameObject.SetActive(false);
 			var edit = b.Get<EditPlayerController>();
 			var editInput = Child<InputField>(edit, "input");
 			Set(edit, "_input", editInput);
 			TextChanged[editInput] = edit.Validate;
-			Set(tutor, "_nicknameStep0", nickname);
-			Set(game, "_nicknameStep0", nickname);
-			Set(tutor, "_countryDropdown", Child<Dropdown>(initDialog.transform, "countryDropdown"));
-			Set(panels, "_initialDialog", initDialog);
-			initDialog.SetActive(false);
 
 			// Templates and arrays the code copies or indexes.
 			foreach (var view in new Component[] { b.Get<PlayerUpgradesView>(), b.Get<TechCardManager>() })
@@ -147,27 +136,9 @@ namespace Example
 					Price = Child<Text>(o, "PriceText"), Bkg = o, ButtonBkg = Child<Image>(o, "ButtonBkg") };
 			}
 			Set(cardsShop, "_offers", offers);
-			var offersView = b.Get<OffersView>();
-			var rewardCry = Prefab("rewardCry").AddComponent<Image>();
-			Child<Text>(rewardCry, "Amount");
-			var rewardTech = Prefab("rewardTech").AddComponent<Image>();
-			var mask = Child<RectTransform>(rewardTech, "[Mask]");
-			Child<Image>(mask, "Icon");
-			Child<Image>(mask, "[GoldenFrame]");
-			Child<Text>(rewardTech, "Amount");
-			Set(offersView, "_rewardCry", rewardCry);
-			Set(offersView, "_rewardTech", rewardTech);
-			// The icons the code looks up by key: tasks, tech cards, laws.
-			var icons = new List<IconHolder.Item>();
-			foreach (var id in new[] { "Tap", "TapTutor", "Building", "Mafia", "Autocollect", "SuperAbility", "Resurrection", "Vote" })
-				icons.Add(new IconHolder.Item { Key = "Task" + id });
-			foreach (var card in Resources.LoadAll<TechCard>("Tech Cards")) icons.Add(new IconHolder.Item { Key = card.ID });
-			for (int i = 0; i < 24; i++) icons.Add(new IconHolder.Item { Key = "Law" + i });
-			foreach (var icon in icons) icon.Sprite = Resources.Load<Sprite>("Icons/" + icon.Key);
-			b.Get<IconHolder>().Items = icons.ToArray();
 
 			// Game's prefabs (the pool copies them) and effects (inactive until shown).
-			Transform Effect(string name, params System.Type[] types)
+			Transform Effect(string name, params Type[] types)
 			{
 				var go = new GameObject(name, types);
 				go.transform.SetParent(game.transform, false);
@@ -196,27 +167,106 @@ namespace Example
 				Workaholic = Effect("Workaholic", typeof(SkeletonGraphic)).GetComponent<SkeletonGraphic>(),
 				LawVotingPopup = Effect("LawVotingPopup", typeof(DisableTimer)).GetComponent<DisableTimer>(),
 			});
-
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
-			Set(game, "_rate", rate);
-			Set(panels, "_wait", wait);
-			Set(b.Get<PvpUiNotificationManager>(), "_notification", pvpNote);
-			Set(b.Get<OffersRevenueView>(), "_panel", offersRevenue);
-			Set(b.Get<ProgressAlert>(), "_panel", progress);
-			Set(tutor, "_shoPanel", shop);
-			Set(tutor, "_councilPanel", council);
-			Set(tutor, "_labPanel", lab);
-			Set(tutor, "_upgradesPanel", upgrades);
-			b.Fill();
+			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
+				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
 		}
 
+		/// <summary>The PvP map: PvpManager with its views (the offers panel under it), the tournament views, the battle popups.</summary>
 		static void Map()
 		{
+			var b = Scene(typeof(PvpManager), typeof(PvpCity), typeof(PvpCloudController), typeof(PvpDefenseTimer), typeof(PvpShieldTimer),
+				typeof(PvpSyncPositions), typeof(PvpTutorialManager), typeof(PvpEmoji), typeof(TournamentBoostManager), typeof(TournamentButton),
+				typeof(PvpUiNotificationManager), typeof(PinchZoom), typeof(AnimateCrystalls));
+			var pvp = b.Get<PvpManager>();
+			var panels = b.OnRoot<PanelManager>();
+			Panel(b, pvp, "[P] Offers", typeof(OffersView));
+			Panel(b, pvp, "[P] Lab", typeof(TechCardManager));
+			Panel(b, pvp, "[P] Profile", typeof(ProfileView));
+			Panel(b, pvp, "[P] Battles", typeof(PvpUiAttacksAndDefeatsView));
+			Panel(b, pvp, "[P] Tournament", typeof(TournamentTableView));
+			Panel(b, pvp, "[P] Boost Shop", typeof(TournamentBoostShop));
+			var results = Panel(b, pvp, "[P] Tournament Results", typeof(TournamentBattleResults));
+			Set(b.Get<TournamentBattleResults>(), "_panel", results);
+			Set(panels, "_wait", Panel(b, pvp, "[P] Wait"));
+			Set(b.Get<PvpUiNotificationManager>(), "_notification", b.Add<PvpUiNotification>());
+			Set(pvp, "_messageBox", b.Add<MessageBoxView>(null, "PvpMessageBox", false));
+			var clicker = b.Add<PvpClicker>();
+			Set(clicker, "_hqDatas", new[] { new PvpClicker.HqData { Codes = "", Folder = "Default" } });
+			clicker.gameObject.SetActive(false);
+			Finish(b, typeof(PvpResults), typeof(ChestController), typeof(TechUpgradePopup));
 		}
 
+		/// <summary>The moon base: MoonBaseManager with the offers panel under it, the base's animation.</summary>
 		static void Moon()
 		{
+			var b = Scene(typeof(MoonBaseManager), typeof(AnimateCrystalls));
+			var moon = b.Get<MoonBaseManager>();
+			var panels = b.OnRoot<PanelManager>();
+			Panel(b, moon, "[P] Offers", typeof(OffersView));
+			Panel(b, moon, "[P] Lab", typeof(TechCardManager));
+			Set(panels, "_wait", Panel(b, moon, "[P] Wait"));
+			var baseView = b.Add<MoonBaseAnimationController>().gameObject;
+			baseView.AddComponent<SkeletonAnimation>();
+			baseView.AddComponent<MeshRenderer>();
+			Finish(b, typeof(ChestController), typeof(TechUpgradePopup));
+		}
+
+		/// <summary>Every scene after the splash: the managers kept across scenes (their own roots, which wake first), the root
+		/// holder that the code searches under, the input, and one object per type given.</summary>
+		static SceneBuilder Scene(params Type[] types)
+		{
+			var b = new SceneBuilder("Canvas", typeof(SoundManager), typeof(IapManager));
+			b.OnRoot<ReferencesHolder>();
+			b.Add<EventSystem>();
+			foreach (var t in types) b.Add(t);
+			return b;
+		}
+
+		/// <summary>A closed panel with the views it holds.</summary>
+		static Panel Panel(SceneBuilder b, Component parent, string name, params Type[] views)
+		{
+			var p = b.Add<Panel>(parent.transform, name, false);
+			foreach (var v in views) b.Add(v, p.transform);
+			p.gameObject.SetActive(false);
+			return p;
+		}
+
+		/// <summary>The popups (closed), one message box per type (named as MessageBox finds them), the offers' reward prefabs, the
+		/// icons the code looks up by key, and the top layer with its "UI" (where AnimateCrystalls flies); then fills the rest.</summary>
+		static void Finish(SceneBuilder b, params Type[] popups)
+		{
+			foreach (var t in popups) b.Add(t).gameObject.SetActive(false);
+			foreach (MessageBox.ViewType v in Enum.GetValues(typeof(MessageBox.ViewType)))
+			{
+				var type = v == MessageBox.ViewType.Investor ? typeof(InvestorMessageBoxView) : v == MessageBox.ViewType.NewRuller ? typeof(NewRullerMessageBoxView) : typeof(MessageBoxView);
+				var box = b.Add(type, null, "MessageBox" + v, false);
+				if (v == MessageBox.ViewType.DayliReport) b.Add(typeof(DailyReportUI), box.transform);
+				if (v == MessageBox.ViewType.Tutorial) box.gameObject.AddComponent<EventTrigger>().triggers.Add(new EventTrigger.Entry());
+				box.gameObject.SetActive(false);
+			}
+			foreach (var offersView in b.Canvas.GetComponentsInChildren<OffersView>(true))
+			{
+				var rewardCry = Prefab("rewardCry").AddComponent<Image>();
+				Child<Text>(rewardCry, "Amount");
+				var rewardTech = Prefab("rewardTech").AddComponent<Image>();
+				var mask = Child<RectTransform>(rewardTech, "[Mask]");
+				Child<Image>(mask, "Icon");
+				Child<Image>(mask, "[GoldenFrame]");
+				Child<Text>(rewardTech, "Amount");
+				Set(offersView, "_rewardCry", rewardCry);
+				Set(offersView, "_rewardTech", rewardTech);
+			}
+			var icons = new List<IconHolder.Item>();
+			foreach (var id in new[] { "Tap", "TapTutor", "Building", "Mafia", "Autocollect", "SuperAbility", "Resurrection", "Vote" })
+				icons.Add(new IconHolder.Item { Key = "Task" + id });
+			foreach (var card in Resources.LoadAll<TechCard>("Tech Cards")) icons.Add(new IconHolder.Item { Key = card.ID });
+			for (int i = 0; i < 24; i++) icons.Add(new IconHolder.Item { Key = "Law" + i });
+			foreach (var icon in icons) icon.Sprite = Resources.Load<Sprite>("Icons/" + icon.Key);
+			b.Add<IconHolder>().Items = icons.ToArray();
+			Child<RectTransform>(Child<RectTransform>(b.Canvas, "Overlay"), "UI");
+			b.Fill();
 		}
 	}
 }
