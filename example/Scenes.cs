@@ -38,7 +38,13 @@ namespace Example
 				typeof(AnimateCrystalls), typeof(MainCharacterAnimationController), typeof(PassiveRevenuePopup),
 				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector));
 			var game = b.Get<Game>();
-			b.Add<BuildingView>(b.Add<TapReciever>().transform);
+			// The buildings' level animation prefabs hold the skeleton and its switch-off.
+			foreach (var info in Resources.LoadAll<BuildingInfo>("Buildings"))
+				if (info.LevelAnimation().GetComponent<SwitchoffDelayed>() == null) info.LevelAnimation().gameObject.AddComponent<SwitchoffDelayed>();
+			var render = Child<RawImage>(b.Add<BuildingView>(b.Add<TapReciever>().transform), "renderImage");
+			Set(b.Get<BuildingView>(), "_renderImage", render);
+			Child<RectTransform>(render, "BL");
+			Child<RectTransform>(render, "TR").anchoredPosition = new Vector2(300, 400);
 			var selector = b.Get<BuildingSelector>();
 			b.Add<BuildingSelectorViewItem>(selector.transform, "Icon");
 			var supers = Child<RectTransform>(b.Canvas, "Supers");

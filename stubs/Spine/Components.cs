@@ -25,10 +25,10 @@ namespace Spine.Unity
 	}
 
 	/// <summary>A skeleton on a mesh (not drawn here).</summary>
-	[RequireComponent(typeof(MeshRenderer))]
+	[RequireComponent(typeof(MeshRenderer)), PlaceholderType(typeof(SkeletonAnimation))]
 	public class SkeletonRenderer : MonoBehaviour
 	{
-		public SkeletonDataAsset skeletonDataAsset;
+		public SkeletonDataAsset skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
 
 		public virtual void Initialize(bool overwrite) { }
 	}

@@ -61,3 +61,14 @@ namespace UnityEngine.Serialization
 		public string oldName => _oldName;
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>Stand-in only: the component a blank placeholder of this type is made of (as the missing prefab would hold).</summary>
+	[AttributeUsage(AttributeTargets.Class)]
+	public sealed class PlaceholderTypeAttribute : Attribute
+	{
+		public readonly Type Type;
+		public PlaceholderTypeAttribute(Type type) { Type = type; }
+	}
+}

@@ -151,7 +151,8 @@ namespace UnityEngine
 		internal static Object Placeholder(Type type, string name)
 		{
 			if (type == typeof(GameObject)) return new GameObject(name, false);
-			if (typeof(Component).IsAssignableFrom(type)) return new GameObject(name, false).AddComponent(type);
+			if (typeof(Component).IsAssignableFrom(type))
+				return new GameObject(name, false).AddComponent(type.GetCustomAttribute<PlaceholderTypeAttribute>()?.Type ?? type);
 			var o = (Object)Cloner.NewInstance(type);
 			o.name = name;
 			return o;
