@@ -43,6 +43,7 @@ namespace Example
 				if (info.LevelAnimation().GetComponent<SwitchoffDelayed>() == null) info.LevelAnimation().gameObject.AddComponent<SwitchoffDelayed>();
 			var render = Child<RawImage>(b.Add<BuildingView>(b.Add<TapReciever>().transform), "renderImage");
 			Set(b.Get<BuildingView>(), "_renderImage", render);
+			Set(b.Get<BuildingView>(), "_prefabParent", Child<Transform>(b.Get<BuildingView>(), "prefabParent"));
 			Child<RectTransform>(render, "BL");
 			Child<RectTransform>(render, "TR").anchoredPosition = new Vector2(300, 400);
 			var selector = b.Get<BuildingSelector>();
@@ -53,6 +54,7 @@ namespace Example
 			Set(b.Get<PvpUiNotificationManager>(), "_notification", b.Add<PvpUiNotificationSimple>());
 			var bossWindow = Child<RectTransform>(b.Canvas, "BossWindow");
 			b.Add<Boss>(bossWindow);
+			b.Add<PvpEmoji>(bossWindow);
 			bossWindow.gameObject.SetActive(false);
 
 			// The panels (closed) under PanelManager, with the views they hold.
