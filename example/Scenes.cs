@@ -92,6 +92,7 @@ namespace Example
 			var character = b.Get<MainCharacterAnimationController>();
 			character.gameObject.AddComponent<SkeletonGraphic>();
 			var massive = Child<RectTransform>(character, "massiveRect");
+			massive.gameObject.AddComponent<Animation>().clip = Resources.Load<AnimationClip>("Massive");
 			Child<RectTransform>(massive, "Target");
 			Set(character, "_massiveRect", massive);
 			Set(character, "_animsIdle", new[] { "idle" });
@@ -134,6 +135,7 @@ namespace Example
 				Set(view, "_template", row);
 				Set(view, "_separatorTemplate", b.Template<BottonPanelSeparator>("separatorTemplate"));
 			}
+			Set(b.Get<TechCardManager>(), "Prefab", b.Template<LabBuyButton>("labBuyButton", true));
 			Set(b.Get<StatisticsView>(), "_superabilityCount", Many<Text>(b.Get<StatisticsView>(), "superabilityCount", 5));
 			var cardsShop = b.Get<CardsShop>();
 			var offers = new CardsShop.CardOffer[4];
@@ -177,7 +179,16 @@ namespace Example
 			});
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
-			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
+			// The crystals prompt stays on (the map finds it), its prompts off until shown.
+			var buy = b.Add<BuyTutor>();
+			foreach (var prompt in new[] { "missing", "ability" })
+			{
+				var p = Child<RectTransform>(buy, prompt);
+				Set(buy, "_" + prompt, p);
+				Set(buy, "_" + prompt + "Text", Child<Text>(p, prompt + "Text"));
+				p.gameObject.SetActive(false);
+			}
+			Finish(b, typeof(Fireman), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
 				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
 		}
 

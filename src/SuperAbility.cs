@@ -322,8 +322,10 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
             useUpTo += TimeSpan.FromSeconds(UsageTime);
             if (useUpTo > now)
             {
+                bool resumed = CurrentState != State.InUse;
                 CurrentState = State.InUse;
-                InternalUse();
+                if (resumed)
+                    InternalUse();
             }
             else if (useUpTo + TimeSpan.FromSeconds(CooldownTime) > now)
             {
