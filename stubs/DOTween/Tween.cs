@@ -106,7 +106,7 @@ namespace DG.Tweening
 			isComplete = true;
 			isPlaying = false;
 			onComplete?.Invoke();
-			if (!isSequenced) Kill();
+			if (!isSequenced) KillTween(false);
 		}
 
 		/// <summary>Eased progress of a position in the loop.</summary>
@@ -122,7 +122,7 @@ namespace DG.Tweening
 			GotoTime(elapsed + dt);
 		}
 
-		public void Kill(bool complete = false)
+		internal void KillTween(bool complete)
 		{
 			if (!active || isSequenced) return;
 			if (complete && !isComplete && TotalLoops >= 0) GotoTime(delay + LoopsDuration);
