@@ -1,6 +1,7 @@
 // Stand-in for I2 Localization (I2.Loc), written from the game's calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -17,27 +18,43 @@ namespace I2.Loc
 		static readonly string[] Codes = { "ru", "en", "zh" };
 		static readonly string[] Names = { "Russian", "English", "Chinese" };
 		static Dictionary<string, JToken> _terms;
-		static string _code = "en";
+		static string _code = "en", _rememberedFor;
 
 		public static event OnLocalizeCallback OnLocalizeEvent;
 
 		public static List<LanguageSource> Sources { get; } = new List<LanguageSource> { new LanguageSource() };
 
-		/// <summary>Setting a known code switches the language and localizes everything; other codes are ignored.</summary>
+		/// <summary>Setting a known code switches the language, remembers it and localizes everything; other codes are ignored.</summary>
 		public static string CurrentLanguageCode
 		{
-			get => _code;
+			get { Remembered(); return _code; }
 			set
 			{
+				Remembered();
 				if (Array.IndexOf(Codes, value) < 0 || value == _code) return;
 				_code = value;
+				File.WriteAllText(RememberedFile, value);
 				LocalizeAll(true);
 			}
 		}
 
+		/// <summary>As I2 keeps the chosen language for the next start (PlayerPrefs "I2 Language"): a file in the data folder, read
+		/// again when that folder changes; English when none was chosen.</summary>
+		static string RememberedFile => Path.Combine(Application.persistentDataPath, "I2 Language");
+
+		static void Remembered()
+		{
+			var dir = Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? "";
+			if (dir == _rememberedFor) return;
+			_rememberedFor = dir;
+			var f = RememberedFile;
+			var code = File.Exists(f) ? File.ReadAllText(f).Trim() : null;
+			_code = Array.IndexOf(Codes, code) >= 0 ? code : "en";
+		}
+
 		public static string CurrentLanguage
 		{
-			get => Names[Array.IndexOf(Codes, _code)];
+			get => Names[Array.IndexOf(Codes, CurrentLanguageCode)];
 			set { int i = Array.IndexOf(Names, value); if (i >= 0) CurrentLanguageCode = Codes[i]; }
 		}
 
@@ -64,6 +81,7 @@ namespace I2.Loc
 		public static bool TryGetTermTranslation(string Term, out string Translation)
 		{
 			Translation = null;
+			Remembered();
 			if (string.IsNullOrEmpty(Term) || !Terms.TryGetValue(Term, out var v)) return false;
 			if (v.Type == JTokenType.String) Translation = (string)v;
 			else if (v.Type == JTokenType.Object)
