@@ -138,6 +138,7 @@ public class StatsView : MonoBehaviour
         GameOnBuildingUpgraded(null);
         Game.Instance.ConcilRating.CalcPower();
         StorageOnMoneyChanged();
+        EventManagerOnCrystalsChanged();
     }
 
     /// <summary>
