@@ -898,6 +898,7 @@ public class Game : MonoBehaviour
         _timer = LogicPeriod;
 
         Storage.SaveData.LastTimestamp = CoreExtensions.Now;
+        Storage.SaveData.ActiveGameDuration += LogicPeriod / 3600f;
         EventManager.OnLogicTick();
 
         if (!Storage.SaveData.RateShown)
