@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Spine.Unity;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -36,7 +37,7 @@ namespace Example
 			var b = Scene(typeof(Game), typeof(StatsView), typeof(BuildingUpgradeView), typeof(ServerConnection), typeof(SocialLink),
 				typeof(LoginController), typeof(TutorialManager), typeof(TapOnScreenController), typeof(ChangeBackground), typeof(AchievementsManager),
 				typeof(AnimateCrystalls), typeof(MainCharacterAnimationController), typeof(PassiveRevenuePopup),
-				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector));
+				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector), typeof(RessurectionAnim));
 			var game = b.Get<Game>();
 			b.Add<BuildingView>(b.Add<TapReciever>().transform);
 			var selector = b.Get<BuildingSelector>();
@@ -56,7 +57,11 @@ namespace Example
 			var lab = Panel(b, panels, "[P] Lab", typeof(TechCardManager), typeof(CardsListAll), typeof(CardsLink));
 			var council = Panel(b, panels, "[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilRessurection),
 				typeof(ConcilTopView), typeof(ConcilWin));
-			Panel(b, panels, "[P] Tasks", typeof(TasksManager), typeof(AchievementsView));
+			// The tasks manager wakes with the HUD (the tutorial and the notification star use it); its rows are in the tasks panel.
+			var tasksPanel = Panel(b, panels, "[P] Tasks", typeof(AchievementsView));
+			var taskRow = b.Add<TaskItem>(tasksPanel.transform, "taskTemplate", false);
+			taskRow.gameObject.SetActive(false);
+			Set(b.Add<TasksManager>(), "_template", taskRow);
 			Panel(b, panels, "[P] Statistics", typeof(StatisticsView));
 			Panel(b, panels, "[P] Settings", typeof(SettingsPanel), typeof(ChangeUiLanguage));
 			Panel(b, panels, "[P] Edit Player", typeof(EditPlayerController));
@@ -77,6 +82,37 @@ namespace Example
 			Set(tutor, "_councilPanel", council);
 			Set(tutor, "_labPanel", lab);
 			Set(tutor, "_upgradesPanel", upgrades);
+			// The bottom bar: toggles in the panel manager's group, each bound to its panel's Toogle.
+			var bar = Child<CanvasGroup>(tutor, "bottomBar");
+			var barGroup = Child<ToggleGroup>(bar, "group");
+			barGroup.allowSwitchOff = true;
+			Set(tutor, "_bottomBar", bar);
+			Set(panels, "_toggleGroup", barGroup);
+			foreach (var (field, panel) in new[] { ("_tapUpgradesButton", upgrades), ("_shopButton", shop), ("_labButton", lab), ("_coucilButton", council) })
+			{
+				var toggle = Child<AdvancedToggle>(bar, field.TrimStart('_'));
+				toggle.group = barGroup;
+				UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, panel.Toogle);
+				Set(tutor, field, toggle);
+			}
+			// Buttons the tutorial points at: the building's buy button and the council's resurrection button.
+			var upgradeView = b.Get<BuildingUpgradeView>();
+			var buyBuilding = Child<Button>(upgradeView, "buyButton");
+			UnityEventTools.AddPersistentListener(buyBuilding.onClick, upgradeView.OnBuy);
+			Set(upgradeView, "_buyButton", buyBuilding);
+			Set(tutor, "_buyBuildingButton", buyBuilding);
+			var resurrection = Child<Button>(b.Get<ConcilRessurection>(), "powerButton");
+			UnityEventTools.AddPersistentListener(resurrection.onClick, b.Get<ConcilRessurection>().OnPowerPressed);
+			Set(tutor, "_resurrectionButton", resurrection);
+			// The HUD buttons to the tasks, the PvP map and the moon base (the tutorial mutes and replays their scene calls).
+			foreach (var (field, call) in new (string, UnityEngine.Events.UnityAction)[] { ("_tasksButton", tasksPanel.Toogle), ("_pvpButton", game.GoToMap), ("_moonButton", game.GoToMoon) })
+			{
+				var button = Child<Button>(b.Canvas, field.TrimStart('_'));
+				UnityEventTools.AddPersistentListener(button.onClick, call);
+				Set(tutor, field, button);
+				if (field != "_tasksButton") Set(game, field, button);
+			}
+			Set(b.Get<ConcilRating>(), "_concilToggle", tutor.GetType().GetField("_coucilButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(tutor));
 
 			// What the code finds next to or above a referenced object.
 			var stats = b.Get<StatsView>();
@@ -90,7 +126,7 @@ namespace Example
 			Set(character, "_animGold", new[] { "catch_gold" });
 			b.Get<ChangeBackground>().gameObject.AddComponent<Image>().sprite = Resources.Load<Sprite>("bg_original");
 			var alert = b.Get<ProgressAlert>();
-			Child<Button>(alert, "OK");
+			UnityEventTools.AddPersistentListener(Child<Button>(alert, "OK").onClick, alert.Apply);
 			var sides = alert.gameObject.AddComponent<ToggleGroup>();
 			foreach (var side in new[] { "_remote", "_local" })
 			{
@@ -98,11 +134,15 @@ namespace Example
 				var toggle = ui.gameObject.AddComponent<Toggle>();
 				toggle.group = sides;
 				Set(ui, "_toggle", toggle);
+				var id = side == "_remote" ? 0 : 1;
+				toggle.onValueChanged.AddListener(on => alert.OnToggleChanged(id));
+				UnityEventTools.AddPersistentListener(toggle.onValueChanged, ui.OnToogleChanged);
 				Set(alert, side, ui);
 			}
 			// The first-run dialog: nickname, country, and the button with its text and spinner.
 			var initDialog = Child<RectTransform>(tutor, "InitDialog");
 			var initButton = Child<Button>(initDialog, "InitDialogButton");
+			UnityEventTools.AddPersistentListener(initButton.onClick, tutor.SaveName);
 			Set(tutor, "_initDialog", initDialog);
 			Set(panels, "_initialDialog", initDialog);
 			Set(tutor, "_initDialogButtonText", Child<Text>(initButton, "initDialogButtonText"));
@@ -122,6 +162,9 @@ namespace Example
 			foreach (var view in new Component[] { b.Get<PlayerUpgradesView>(), b.Get<TechCardManager>() })
 			{
 				var row = b.Template<PlayerUpgradeItem>("template", true);
+				var buy = Child<Button>(row, "[B] Buy");
+				UnityEventTools.AddPersistentListener(buy.onClick, row.OnBuy);
+				Set(row, "_buyButton", buy);
 				Set(row, "_popupText", Child<Text>(Child<Image>(row, "popupText"), "Text").transform.parent);
 				Set(view, "_template", row);
 				Set(view, "_separatorTemplate", b.Template<BottonPanelSeparator>("separatorTemplate"));
@@ -170,7 +213,7 @@ namespace Example
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
 			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
-				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
+				typeof(CrystallPopup), typeof(DraggableConsoleController));
 		}
 
 		/// <summary>The PvP map: PvpManager with its views (the offers panel under it), the tournament views, the battle popups.</summary>
@@ -244,6 +287,7 @@ namespace Example
 				var box = b.Add(type, null, "MessageBox" + v, false);
 				if (v == MessageBox.ViewType.DayliReport) b.Add(typeof(DailyReportUI), box.transform);
 				if (v == MessageBox.ViewType.Tutorial) box.gameObject.AddComponent<EventTrigger>().triggers.Add(new EventTrigger.Entry());
+				if (v == MessageBox.ViewType.Tutorial) Child<RectTransform>(box, "PLACEHOLDER");
 				box.gameObject.SetActive(false);
 			}
 			foreach (var offersView in b.Canvas.GetComponentsInChildren<OffersView>(true))
