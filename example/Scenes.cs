@@ -162,6 +162,7 @@ namespace Example
 			foreach (var view in new Component[] { b.Get<PlayerUpgradesView>(), b.Get<TechCardManager>() })
 			{
 				var row = b.Template<PlayerUpgradeItem>("template", true);
+				row.gameObject.AddComponent<Image>();
 				var buy = Child<Button>(row, "[B] Buy");
 				UnityEventTools.AddPersistentListener(buy.onClick, row.OnBuy);
 				Set(row, "_buyButton", buy);

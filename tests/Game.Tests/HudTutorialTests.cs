@@ -1,0 +1,110 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>J17-J19: the HUD, the first-run dialog and tutorial, panels and message boxes (through <see cref="Play"/>).</summary>
+public class HudTutorialTests
+{
+	static float PowerBar => Play.Find<RectTransform>("powerFill").sizeDelta.x;
+
+	[Fact]
+	public void J17_TheHudFollowsMoneyCrystalsLevelPowerAndTheX2Timer()
+	{
+		using var p = new Play();
+		p.SignUp().Do("tap", "wait 1", "call buyButton.OnPointerClick", "call Investor.Show DoubleRevenue", "call MessageBoxInvestor.Close 1",
+			"call Investor.Show Crystalls", "call MessageBoxInvestor.Close 2", "wait 1");
+		var screen = p.Screen();
+		Assert.Contains("StatsView/balance: $5.00K", screen);
+		Assert.Contains("StatsView/rps: $40/s", screen);
+		Assert.Contains("StatsView/crystalsHeader: 26", screen);
+		Assert.Contains("StatsView/investorX2Timer: 03:59:", screen);
+		Assert.Equal(0f, PowerBar);
+
+		p.Cheat("SetBalance 30000000000000").Do("wait 2", "tap");
+		screen = p.Screen();
+		Assert.Contains("StatsView/capitalCur: $30.00T", screen);
+		Assert.Equal(276f, PowerBar);
+
+		p.Do("call coucilButton.set_isOn true", "wait 3", "call powerButton.OnPointerClick", "wait 12");
+		screen = p.Screen();
+		Assert.Contains("StatsView/crystals: Lvl 1", screen);
+		Assert.Contains("StatsView/powerPoints: 5", screen);
+		Assert.Contains("StatsView/rpc: $1/tap", screen);
+		Assert.DoesNotContain("investorX2Timer", screen);
+		Assert.Equal(0f, PowerBar);
+	}
+
+	[Fact]
+	public void J18_TheFirstRunDialogSignsUpAndTheTutorialWalksItsSteps()
+	{
+		var language = Application.systemLanguage;
+		Application.systemLanguage = SystemLanguage.German;
+		try
+		{
+			using var p = new Play();
+			var dropdown = Play.Find<Dropdown>("countryDropdown");
+			Assert.Equal("Germany", dropdown.options[dropdown.value].text);
+			p.Do("type nicknameStep0 Al", "call InitDialogButton.OnPointerClick", "wait 2");
+			Assert.False(Play.Find<Button>("InitDialogButton").interactable);
+			Assert.DoesNotContain(p.Server.Profiles, x => x.Name == "Al");
+
+			p.Do("type nicknameStep0 Alice", "call TutorialManager.SetGenderWoman true", "call InitDialogButton.OnPointerClick", "wait 3");
+			var profile = p.Server.Profiles.Single(x => x.Name == "Alice");
+			Assert.Equal("DE", profile.Country);
+			Assert.Equal(("Alice", "DE", Storage.Data.PlayerGenderAndRace.Woman, 1),
+				(Play.Save.PlayerName, Play.Save.CountryCode, Play.Save.PlayerType, Play.Save.Statistics.TutorialStep));
+
+			p.Do("tap", "wait 1");
+			Assert.Contains("Open the upgrades", p.Screen());
+			p.Do("call tapUpgradesButton.set_isOn true", "wait 2");
+			Assert.Contains("Upgrade your tap", p.Screen());
+			p.Do("call \"[B] Buy\".OnPointerClick", "wait 14");
+			Assert.Equal((2u, 3), (Play.Save.TapLevel, Play.Save.Statistics.TutorialStep));
+			p.Do("tap", "wait 3");
+			Assert.Contains("Now buy your first building", p.Screen());
+			p.Do("call buyButton.OnPointerClick", "wait 3");
+			Assert.Equal((1, 5), (Game.Instance.BuildingInfos[0].Level, Play.Save.Statistics.TutorialStep));
+
+			p.Do("call TutorialManager.OnSmallTutorTap", "wait 2");
+			Assert.True(Play.Find<Panel>("[P] Upgrades").IsVisible);
+			Assert.True(TutorialManager.BuyTutorSequence.IsPlaying());
+		}
+		finally
+		{
+			Application.systemLanguage = language;
+		}
+	}
+
+	[Fact]
+	public void J19_PanelsToggleAndCloseEachOtherAndMessageBoxButtonsReachTheirAction()
+	{
+		using var p = new Play();
+		p.SignUp().Do("call shopButton.set_isOn true", "wait 1");
+		Panel Panel(string name) => Object.FindObjectOfType<PanelManager>().GetComponentsInChildren<Panel>(true).Single(x => x.name == name);
+		Assert.True(Panel("[P] Shop").IsVisible);
+		p.Do("call tapUpgradesButton.set_isOn true", "wait 1");
+		Assert.True(Panel("[P] Upgrades").IsVisible && !Panel("[P] Shop").IsVisible);
+		p.Do("call tapUpgradesButton.set_isOn false", "wait 1");
+		Assert.False(PanelManager.IsAnyVisible);
+		p.Do("call PanelManager.ShowPanel \"[P] Statistics\"", "wait 1", "call \"[P] Statistics\".Toogle", "wait 1");
+		Assert.False(Panel("[P] Statistics").IsVisible);
+
+		var waited = 0;
+		PanelManager.WaitPanel(true, () => waited++);
+		p.Do("wait 1");
+		Assert.True(Panel("[P] Wait").IsVisible);
+		p.Do("call PanelManager.WaitPanel false", "wait 1");
+		Assert.False(Panel("[P] Wait").IsVisible);
+		Assert.Equal(1, waited);
+
+		p.Do("call Investor.Show Crystalls");
+		var screen = p.Screen();
+		Assert.Contains("MessageBoxInvestor/title: Investor", screen);
+		Assert.Contains("MessageBoxInvestor/b2Text: Take it free", screen);
+		p.Do("call MessageBoxInvestor.Close 2", "wait 1");
+		Assert.Equal(26u, Play.Save.Crystals);
+		Assert.Equal(1, Play.Save.Statistics.InvestorBonusCount);
+		Assert.False(MessageBox.AnyMessageActive);
+	}
+}
