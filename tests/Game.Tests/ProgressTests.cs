@@ -27,10 +27,11 @@ sealed class Play : IDisposable
 		Start();
 	}
 
-	/// <summary>A new start in the same folder, as after a quit.</summary>
+	/// <summary>A new start in the same folder, as after a quit (a new process: the game clock is not paused).</summary>
 	public void Start()
 	{
 		EngineLoop.Reset();
+		CoreExtensions.Pause(false);
 		SceneManager.LoadScene(0);
 		_cmd = new Commands(_out);
 		Assert.True(_cmd.Boot());
@@ -71,6 +72,7 @@ sealed class Play : IDisposable
 		EngineLoop.Reset();
 		typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
 		CoreExtensions.TimeIsCorrected = null;
+		CoreExtensions.Pause(false);
 		Server?.Stop();
 		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
 	}
