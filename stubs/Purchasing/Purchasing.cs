@@ -133,7 +133,7 @@ namespace UnityEngine.Purchasing
 	/// <summary>
 	/// The store answers unpaid: initialising succeeds (next frame) with the configured products, and every purchase
 	/// fails with PurchasingUnavailable, unless a test called <see cref="TestPaysNextPurchase"/>: then the next purchase
-	/// goes through ProcessPurchase with a receipt (which the validator still refuses).
+	/// goes through ProcessPurchase with a receipt that the validator accepts.
 	/// </summary>
 	public static class UnityPurchasing
 	{
@@ -141,6 +141,9 @@ namespace UnityEngine.Purchasing
 
 		/// <summary>Test hook: the next purchase is paid. Nothing else sets it.</summary>
 		public static void TestPaysNextPurchase() => _paysLeft++;
+
+		/// <summary>The receipts of the purchases a test paid: the only ones the validator accepts.</summary>
+		internal static readonly Dictionary<string, Security.IPurchaseReceipt> TestPaidReceipts = new Dictionary<string, Security.IPurchaseReceipt>();
 
 		/// <summary>Every purchase asked for, by product id.</summary>
 		public static readonly List<string> Purchases = new List<string>();
@@ -192,6 +195,7 @@ namespace UnityEngine.Purchasing
 					{
 						{ "Store", GooglePlay.Name }, { "TransactionID", p.transactionID }, { "Payload", "{\"json\":\"{}\",\"signature\":\"\"}" }
 					});
+					TestPaidReceipts[p.receipt] = new Security.TestReceipt { productID = productId, purchaseDate = DateTime.UtcNow, transactionID = p.transactionID };
 					Later(_listener, () => _listener.ProcessPurchase(new PurchaseEventArgs(p)));
 					return;
 				}

@@ -16,13 +16,24 @@ namespace UnityEngine.Purchasing.Security
 		string transactionID { get; }
 	}
 
-	/// <summary>No store key is held here, so no receipt validates: Validate always throws.</summary>
+	/// <summary>No store key is held here, so no receipt validates: Validate throws, except for the receipt of a purchase
+	/// that a test's own call paid (<see cref="UnityPurchasing.TestPaysNextPurchase"/>).</summary>
 	public class CrossPlatformValidator
 	{
 		public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
 		public IPurchaseReceipt[] Validate(string unityIAPReceipt)
-			=> throw new IAPSecurityException("The receipt cannot be validated: no store key is held.");
+		{
+			if (UnityPurchasing.TestPaidReceipts.TryGetValue(unityIAPReceipt ?? "", out var r)) return new IPurchaseReceipt[] { r };
+			throw new IAPSecurityException("The receipt cannot be validated: no store key is held.");
+		}
+	}
+
+	sealed class TestReceipt : IPurchaseReceipt
+	{
+		public string productID { get; set; }
+		public DateTime purchaseDate { get; set; }
+		public string transactionID { get; set; }
 	}
 
 	/// <summary>The obfuscated Google Play key: none is held.</summary>

@@ -249,8 +249,7 @@ public class ProgressTests
 	[Fact]
 	public void ResurrectionWithTheSavePurchaseKeepsMoneyAndBuildings()
 	{
-		// The server's parameters turn off the local receipt check, so the stand-in's paid purchase unlocks the product.
-		using var p = new Play(mathDir: Math("\"CommonInfo_DisableLocalPurchaseCheck\": false", "\"CommonInfo_DisableLocalPurchaseCheck\": true"));
+		using var p = new Play();
 		p.SignUp().Do("call buyButton.OnPointerClick").Cheat("SetBalance 30000000000000").Do(Council);
 		UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase();
 		p.Do("call ConcilRessurection.BuySaveAndResurrection", "wait 15");
