@@ -79,11 +79,12 @@ public class EconomyTests : IDisposable
     [Fact]
     public void J2_TapsEarnTheTapRevenueAndNowAndThenABundle()
     {
+        Game.BundleChanceMultiplier = 5; // bundles a good deal more often than now and then
         Run(Enumerable.Repeat("tap", 20).ToArray());
         Assert.Equal(20, S.SaveData.Statistics.TapCount);
         // $1 a tap; a bundle pays 20 taps' worth.
         var gain = FastBigNumber.ToInt32(S.Balance) - 10000;
-        Assert.True(gain > 20 && (gain - 20) % 19 == 0, "gain " + gain);
+        Assert.True(gain > 20 && gain < 400 && (gain - 20) % 19 == 0, "gain " + gain);
         Assert.Equal(S.Balance, S.Capital);
     }
 
