@@ -272,6 +272,8 @@ public class Achievement
 	public void BuyNext()
 	{
 		var data = SaveData;
+		// The reward of the star being claimed, read before the star count moves on.
+		var revenue = (uint) Revenue;
 		
 		switch (_type)
 		{
@@ -329,8 +331,6 @@ public class Achievement
 				break;
 		}
 
-		// A Revenue of -1 becomes uint.MaxValue and passes the check.
-		var revenue = (uint) Revenue;
 		if (revenue > 0)
 		{
 			Game.Storage.Crystals += revenue;

@@ -25,8 +25,7 @@ public class OfferWallController : MonoBehaviour
     }
 
     /// <summary>
-    /// Handlers are added on every enable and never removed here, so enabling the object again adds
-    /// a second set of handlers.
+    /// Handlers are added on every enable and removed on disable, so credits are granted once.
     /// </summary>
     private void OnEnable()
     {
@@ -36,6 +35,16 @@ public class OfferWallController : MonoBehaviour
         IronSourceEvents.onOfferwallAdCreditedEvent += OfferwallAdCreditedEvent;
         IronSourceEvents.onGetOfferwallCreditsFailedEvent += GetOfferwallCreditsFailedEvent;
         IronSourceEvents.onOfferwallAvailableEvent += OfferwallAvailableEvent;
+    }
+
+    private void OnDisable()
+    {
+        IronSourceEvents.onOfferwallClosedEvent -= OfferwallClosedEvent;
+        IronSourceEvents.onOfferwallOpenedEvent -= OfferwallOpenedEvent;
+        IronSourceEvents.onOfferwallShowFailedEvent -= OfferwallShowFailedEvent;
+        IronSourceEvents.onOfferwallAdCreditedEvent -= OfferwallAdCreditedEvent;
+        IronSourceEvents.onGetOfferwallCreditsFailedEvent -= GetOfferwallCreditsFailedEvent;
+        IronSourceEvents.onOfferwallAvailableEvent -= OfferwallAvailableEvent;
     }
 
     private void OfferwallAvailableEvent(bool obj)

@@ -209,8 +209,9 @@ public class OffersView : MonoBehaviour
             set = offer.sets[setIndex];
         }
 
-        PurchasingOfferIndex = _idx;
-        PurchasingSetIndex = setIndex;
+        // The store callback reports the offer bought through ServerApi's indices.
+        PurchasingOfferIndex = ServerApi.PurchasingOfferIndex = _idx;
+        PurchasingSetIndex = ServerApi.PurchasingSetIndex = setIndex;
         // For money the rewards wait for the store callback; the payload "offerId;setId" carries
         // the chosen set through the purchase.
         if (offer.payment_type == ServerResponseOffers.PaymentType.money)

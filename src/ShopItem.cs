@@ -540,10 +540,8 @@ public class ShopItem : MonoBehaviour, IGetPrice
                 // interactable check is meant to keep from happening.
                 Game.Storage.Crystals -= (uint)this._priceValue;
                 // Uses the revenue figure computed the last time Init ran, not the figure at the
-                // moment of purchase.
+                // moment of purchase. The money chest adds it to balance and capital.
                 Game.Instance.DropMoneyChest(this._goldRainRevenue);
-                Game.Storage.Balance += this._goldRainRevenue;
-                Game.Storage.Capital += this._goldRainRevenue;
 
                 var values = new Dictionary<string, object> { { "requestedProduct", "GoldRain" } };
                 AppMetrica.Instance.ReportEvent("Purchase", values);
