@@ -36,7 +36,8 @@ namespace Example
 			var b = Scene(typeof(Game), typeof(StatsView), typeof(BuildingUpgradeView), typeof(ServerConnection), typeof(SocialLink),
 				typeof(LoginController), typeof(TutorialManager), typeof(TapOnScreenController), typeof(ChangeBackground), typeof(AchievementsManager),
 				typeof(AnimateCrystalls), typeof(MainCharacterAnimationController), typeof(PassiveRevenuePopup),
-				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector));
+				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector),
+				typeof(OfferWallController));
 			var game = b.Get<Game>();
 			// The buildings' level animation prefabs hold the skeleton and its switch-off.
 			foreach (var info in Resources.LoadAll<BuildingInfo>("Buildings"))
@@ -75,9 +76,22 @@ namespace Example
 			Set(b.Get<ProgressAlert>(), "_panel", progress);
 			Set(game, "_rate", Panel(b, panels, "[P] Rate", typeof(RateView)));
 			Set(panels, "_wait", Panel(b, panels, "[P] Wait"));
-			Panel(b, panels, "[P] Card", typeof(CardPreview));
 			Panel(b, panels, "[P] Bug Report", typeof(BugReportView));
 			Panel(b, panels, "[P] Cheats", typeof(Cheats));
+			// The crystal shop's items (each with its buy button) and the card preview (it shows and hides itself; its first child zooms).
+			foreach (var id in new[] { ShopItem.Type.GoldRain, ShopItem.Type.ResetTimers, ShopItem.Type.DoubleRevenue, ShopItem.Type.Crystals1 })
+			{
+				var item = b.Add<ShopItem>(shop.transform, id.ToString(), false);
+				item.Id = id;
+				Child<Button>(item, "Buy");
+			}
+			Row<TaskItem>(b, b.Get<TasksManager>(), "_template", "Task").gameObject.AddComponent<LayoutElement>();
+			var daily = b.Add<UiDailyRevenue>();
+			Row<UiDailyRevenueItem>(b, daily, "_template", "Day");
+			daily.gameObject.SetActive(false);
+			var preview = b.Add<CardPreview>();
+			Child<RectTransform>(preview, "Card");
+			preview.gameObject.SetActive(false);
 			var tutor = b.Get<TutorialManager>();
 			Set(tutor, "_shoPanel", shop);
 			Set(tutor, "_councilPanel", council);
@@ -175,7 +189,7 @@ namespace Example
 			});
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
-			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
+			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup),
 				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
 		}
 
@@ -239,6 +253,15 @@ namespace Example
 			return p;
 		}
 
+		/// <summary>A list whose rows the code puts beside its template: the template is an inactive row in a "List" child.</summary>
+		static T Row<T>(SceneBuilder b, Component owner, string field, string name) where T : Component
+		{
+			var row = b.Add<T>(Child<VerticalLayoutGroup>(owner, "List").transform, name, false);
+			row.gameObject.SetActive(false);
+			Set(owner, field, row);
+			return row;
+		}
+
 		/// <summary>The popups (closed), one message box per type (named as MessageBox finds them), the offers' reward prefabs, the
 		/// icons the code looks up by key, and the top layer with its "UI" (where AnimateCrystalls flies); then fills the rest.</summary>
 		static void Finish(SceneBuilder b, params Type[] popups)
@@ -248,7 +271,7 @@ namespace Example
 			{
 				var type = v == MessageBox.ViewType.Investor ? typeof(InvestorMessageBoxView) : v == MessageBox.ViewType.NewRuller ? typeof(NewRullerMessageBoxView) : typeof(MessageBoxView);
 				var box = b.Add(type, null, "MessageBox" + v, false);
-				if (v == MessageBox.ViewType.DayliReport) b.Add(typeof(DailyReportUI), box.transform);
+				if (v == MessageBox.ViewType.DayliReport) Row<DailyTopUserItem>(b, b.Add(typeof(DailyReportUI), box.transform), "Template", "Player");
 				if (v == MessageBox.ViewType.Tutorial) box.gameObject.AddComponent<EventTrigger>().triggers.Add(new EventTrigger.Entry());
 				box.gameObject.SetActive(false);
 			}

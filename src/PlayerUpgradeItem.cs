@@ -101,7 +101,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
     {
         if (_popupTextComponent == null && _popupText != null)
         {
-            _popupTextComponent = _popupText.GetComponentInChildren<Text>();
+            _popupTextComponent = _popupText.GetComponentInChildren<Text>(true);
         }
         
         // A direct call supersedes any pending delayed refresh, letting StorageOnMoneyChanged

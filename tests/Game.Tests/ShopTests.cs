@@ -1,0 +1,182 @@
+using System;
+using System.IO;
+using System.Linq;
+using Example;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The start's city on a fresh data folder with its own server stand-in; the player's commands run on it.</summary>
+public sealed class CityRun : IDisposable
+{
+    public readonly GameServer.Server Server;
+    private readonly StringWriter _out = new StringWriter();
+    private Commands _commands;
+
+    public CityRun()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+        ServerApi.Offers = null;
+        ServerApi.SelfProfileSummary = null;
+        ServerApi.MoonInfo = null;
+        Server = Host.Setup();
+        Boot();
+    }
+
+    /// <summary>A start as the program does it: the splash, then frames until the city is up.</summary>
+    public void Boot()
+    {
+        CoreExtensions.Pause(false); // a new process: the clock runs and waits for the server's time
+        EngineLoop.Reset();
+        Scenes.Register();
+        SceneManager.LoadScene(0);
+        _commands = new Commands(_out);
+        Assert.True(_commands.Boot());
+    }
+
+    /// <summary>Runs the commands; returns what they printed (the screen).</summary>
+    public string Run(params string[] lines)
+    {
+        _out.GetStringBuilder().Clear();
+        foreach (var line in lines) _commands.Run(line);
+        return _out.ToString();
+    }
+
+    public static TechCard Card(string id) => TechCardManager.TechCards.Single(c => c.ID == id);
+
+    public void Dispose()
+    {
+        CoreExtensions.Pause(false);
+        EngineLoop.Reset();
+        typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
+        Server.Stop();
+        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+    }
+}
+
+/// <summary>J11 tech cards, J12 crystal shop, J13 server offers, J14 offerwall.</summary>
+public class ShopTests
+{
+    [Fact]
+    public void TechCardsLevelInTheLabShowInThePreviewAndComeFromTheShopChest()
+    {
+        using var city = new CityRun();
+        Game.Storage.Crystals = 1000;
+        Assert.Contains("rps: $20/s", city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1", "screen"));
+        city.Run("call TechCardManager.Buy tech4", "wait 1");
+        Assert.Equal(1, CityRun.Card("tech4").Level);
+        Assert.Equal(1.5f, Game.Instance.BuildingInfos[0].TechCardRevenueBonus, 3);
+        Assert.Contains("rps: $30/s", city.Run("screen"));
+
+        Assert.Contains("CardPreview/title: Courier Bikes", city.Run("call tech4.OnClicked", "wait 1", "screen"));
+        city.Run("call CardPreview.Close", "wait 1");
+        Assert.Null(UnityEngine.Object.FindObjectOfType<CardPreview>());
+
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
+        var card = CityRun.Card(Game.Storage.SaveData.ShopCard1);
+        int level = card.Level;
+        var screen = city.Run("call CardsShop.BuyCard 0", "wait 2", "screen");
+        Assert.Equal(level + 1, card.Level);
+        Assert.Equal(card.IsGold ? 500u : 900u, Game.Storage.Crystals);
+        Assert.Contains("ChestController/cardItem/title: " + I2.Loc.LocalizationManager.GetTermTranslation("Techcards/" + card.ID), screen);
+        city.Run("call ChestController.OnTap", "wait 1", "call ChestController.OnTap", "wait 2");
+        Assert.False(ChestController.Instance.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CardShopRenewsItsOffersWhenTheirTimeEndsAndChargesNothingForACardAtItsLimit()
+    {
+        using var city = new CityRun();
+        Game.Storage.Crystals = 1000;
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
+        var data = Game.Storage.SaveData;
+        Assert.Equal(3, new[] { data.ShopCard1, data.ShopCard2, data.ShopCard3 }.Distinct().Count());
+        data.ShopCardsOfferEnd = CoreExtensions.Now.AddSeconds(-1);
+        city.Run("wait 1.1");
+        Assert.True(data.ShopCardsOfferEnd > CoreExtensions.Now.AddHours(23));
+
+        var card = CityRun.Card(data.ShopCard1);
+        card.Level = card.JsonLimit;
+        city.Run("call CardsShop.BuyCard 0", "wait 1");
+        Assert.Equal(card.JsonLimit, card.Level);
+        Assert.Equal(1000u, Game.Storage.Crystals);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<MessageBoxView>(), v => v.name == "MessageBoxSecretary");
+    }
+
+    [Fact]
+    public void CrystalShopGoldRainDoubleRevenueResetTimersAndAnUnpaidCrystalPack()
+    {
+        using var city = new CityRun();
+        Game.Storage.Crystals = 1000;
+        city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1",
+            "call \"TechCardManager/template(Clone)\".OnBuy", "call PanelManager.CloseAll", "wait 1", "call FastMoneyAbility.OnPointerClick", "wait 35");
+        Assert.Equal(SuperAbility.State.Restoring, Game.Instance.SuperAbilities[0].AbilityState);
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
+        var crystals = Game.Storage.Crystals;
+        var balance = Game.Storage.Balance;
+        var rain = Game.Instance.BuildingInfos[0].GetRevenueForTime(CoreExtensions.Now, 24 * 60 * 60);
+
+        city.Run("call GoldRain.Buy", "wait 3");
+        Assert.True(Game.Storage.Balance == balance + rain);
+        var screen = city.Run("call DoubleRevenue.Buy", "wait 1", "screen");
+        Assert.True(BuildingInfo.Revenue24HoursX2);
+        Assert.Contains("DoubleRevenue/activatedText: 23:59:5", screen);
+        Assert.Contains("rps: $40/s", screen);
+        city.Run("call ResetTimers.Buy", "wait 1");
+        Assert.Equal(SuperAbility.State.Ready, Game.Instance.SuperAbilities[0].AbilityState);
+        Assert.Equal(crystals - 100 - 150 - 80, Game.Storage.Crystals);
+
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1", "call Crystals1.Buy", "wait 2");
+        Assert.Equal("crystals1", UnityPurchasing.Purchases.Last());
+        Assert.Equal(crystals - 330, Game.Storage.Crystals);
+        Assert.Contains(city.Server.Purchases, p => p["product_id"] == "crystals1" && p["status"] == "remote_error");
+    }
+
+    [Fact]
+    public void ServerOffersPageAndOnePaidInCrystalsGivesItsGoodsWhileOnePaidWithMoneyGivesNothing()
+    {
+        using var city = new CityRun();
+        city.Run("wait 12");
+        Game.Storage.Crystals = 100;
+        var screen = city.Run("call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen", "call OffersView.Next", "screen", "call OffersView.Prev", "screen");
+        var pages = screen.Split("Canvas/StatsView/capital:");
+        Assert.Contains("buyText: Buy for 50", pages[1]);
+        Assert.Equal(2, pages[1].Split("rewardTech(Clone)/Amount: Lvl +1").Length - 1);
+        Assert.Contains("rewardCry(Clone)/Amount: 500", pages[2]);
+        Assert.Contains("buyText: Buy for 50", pages[3]);
+        Assert.Matches(@"timeRemaining: \d+:\d\d:\d\d", pages[1]);
+
+        city.Run("call OffersView.Buy", "wait 2");
+        Assert.Equal(50u, Game.Storage.Crystals);
+        Assert.Equal(1, CityRun.Card("tech1").Level);
+        Assert.Equal(1, CityRun.Card("tech2").Level);
+        Assert.Contains(city.Server.OfferBuys, f => f["offer_id"] == "1" && f["set_id"] == "1");
+
+        city.Run("call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "call OffersView.Next", "call OffersView.Buy", "wait 2");
+        Assert.Equal("offer2", UnityPurchasing.Purchases.Last());
+        Assert.Equal(50u, Game.Storage.Crystals);
+        Assert.Single(city.Server.OfferBuys);
+    }
+
+    [Fact]
+    public void OfferwallOpensThroughTheAdsStandInAndItsCreditsComeOnceAsCrystals()
+    {
+        using var city = new CityRun();
+        // The first-run dialog is passed (credits that come while it shows are dropped).
+        city.Run("type nicknameStep0 Tester", "call TutorialManager.SaveName", "wait 2");
+        var crystals = Game.Storage.Crystals;
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1", "call OfferWallShow.ShowOfferwall", "wait 1");
+        Assert.Contains("showOfferwall:DefaultOfferWall", IronSource.Calls);
+        Assert.Equal(crystals, Game.Storage.Crystals);
+
+        // The controller goes off and on again (as its scene or panel does): the credits still come once.
+        var wall = UnityEngine.Object.FindObjectOfType<OfferWallController>().gameObject;
+        wall.SetActive(false);
+        wall.SetActive(true);
+        IronSource.TestGivesOfferwallCredits(30);
+        city.Run("call OfferWallShow.ShowOfferwall", "wait 1");
+        Assert.Equal(crystals + 30, Game.Storage.Crystals);
+    }
+}
