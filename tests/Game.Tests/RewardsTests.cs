@@ -50,10 +50,10 @@ public class RewardsTests
     {
         using var city = new CityRun();
         var crystals = Game.Storage.Crystals;
-        city.Run("call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"Task(Clone)#4\".Take", "wait 3");
+        city.Run("call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"taskTemplate(Clone)#4\".Take", "wait 3");
         Assert.Equal(crystals, Game.Storage.Crystals);
 
-        city.Run("call \"Task(Clone)#2\".Take", "wait 3", "call \"Task(Clone)#2\".Take", "wait 3");
+        city.Run("call \"taskTemplate(Clone)#2\".Take", "wait 3", "call \"taskTemplate(Clone)#2\".Take", "wait 3");
         Assert.Equal(crystals + 50, Game.Storage.Crystals);
         Assert.True(Game.Storage.SaveData.Tasks["Building"]);
         Assert.False(Game.Storage.SaveData.Tasks.ContainsKey("Mafia"));

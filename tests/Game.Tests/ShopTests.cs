@@ -109,7 +109,11 @@ public class ShopTests
     public void CrystalShopGoldRainDoubleRevenueResetTimersAndAnUnpaidCrystalPack()
     {
         using var city = new CityRun();
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
+        var goldRain = UnityEngine.Object.FindObjectsOfType<ShopItem>().Single(i => i.Id == ShopItem.Type.GoldRain).GetComponentInChildren<UnityEngine.UI.Button>();
+        Assert.False(goldRain.interactable); // 25 crystals are too few
         Game.Storage.Crystals = 1000;
+        Assert.True(goldRain.interactable);
         city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1",
             "call \"TechCardManager/template(Clone)\".OnBuy", "call PanelManager.CloseAll", "wait 1", "call FastMoneyAbility.OnPointerClick", "wait 35");
         Assert.Equal(SuperAbility.State.Restoring, Game.Instance.SuperAbilities[0].AbilityState);
@@ -138,9 +142,12 @@ public class ShopTests
     public void ServerOffersPageAndOnePaidInCrystalsGivesItsGoodsWhileOnePaidWithMoneyGivesNothing()
     {
         using var city = new CityRun();
-        city.Run("wait 12");
+        var screen = city.Run("wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
+        var buy = UnityEngine.Object.FindObjectOfType<OffersView>().GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "buyButton");
+        Assert.False(buy.interactable); // 25 crystals are too few
         Game.Storage.Crystals = 100;
-        var screen = city.Run("call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen", "call OffersView.Next", "screen", "call OffersView.Prev", "screen");
+        screen += city.Run("call OffersView.Next", "screen", "call OffersView.Prev", "screen");
+        Assert.True(buy.interactable);
         var pages = screen.Split("Canvas/StatsView/capital:");
         Assert.Contains("buyText: Buy for 50", pages[1]);
         Assert.Equal(2, pages[1].Split("rewardTech(Clone)/Amount: Lvl +1").Length - 1);
