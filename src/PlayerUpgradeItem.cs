@@ -149,9 +149,9 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
         // Crystal price is Cost scaled by the global ability discount and the ability's own one;
         // e.g. Cost 100, bonuses 0.9 and 0.8 show 72. OnBuy recomputes the same product, so both
         // places must use the same factors.
+        float bonus = TechCardManager.PriceAbilitiesAllBonus;
         if (buyWithCrystalls)
         {
-            float bonus = TechCardManager.PriceAbilitiesAllBonus;
             switch (_metaItem.Type)
             {
                 case PlayerUpgradesView.MetaItemType.UpgradeAbilityFastMoney:
@@ -186,10 +186,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
             bool availableBuy;
             if (buyWithCrystalls)
             {
-                // Crystals are compared with the unscaled Cost here while OnBuy charges the scaled
-                // price, so the button state and the actual check can differ when bonuses are not
-                // 1.
-                availableBuy = Game.Storage.Crystals >= _metaItem.Cost.ToUInt32();
+                availableBuy = Game.Storage.Crystals >= _metaItem.Cost.Multiply(bonus).ToUInt32();
                 // The hint button shows until tutorial step 6.
                 _popupButton.SetActive(Game.Storage.SaveData.Statistics.TutorialStep < 6);
             }

@@ -326,4 +326,17 @@ public class EconomyTests : IDisposable
         Shows("While you were away: $36.0", Run("screen")); // 600 collections of $60
         Assert.False(Find<PassiveRevenuePopup>().transform.Find("buttonX2").gameObject.activeSelf);
     }
+
+    [Fact]
+    public void LabBuyButtonBuysAtThePriceCardsDiscount()
+    {
+        Run("call FastMoneyAbility.OnPointerClick", "call BuyTutor.OnAbilityAnswer true");
+        S.SaveData.AvailableTechCards["tech12"] = 1; // abilities 20% cheaper
+        TechCardManager.RefrashBonuses();
+        S.Crystals = 17;
+        Shows("costLabel: 16", Run("call PanelManager.ShowPanel \"[P] Lab\"", "wait 1", "screen"));
+        Run("call TechCardManager/template(Clone)/labBuyButton(Clone).OnClick");
+        Assert.Equal(2, S.SuperAbilityLevel[0]);
+        Assert.Equal(1u, S.Crystals);
+    }
 }
