@@ -18,13 +18,13 @@ namespace GameServer
 {
     public class Profile
     {
-        public int Id, Power, Level, Wins, TournamentWins, SeedDefense, VoteLawPower, LawMode = -1;
+        public int Id, Power, Level, Wins, TournamentWins, SeedDefense, VoteLawPower, LawMode = -1, League = 1, LeagueWeek;
         public string Hash, DeviceToken, ProfileToken, Name = "", Country = "US", Gender = "m", Capital = "0";
         public string Progress, SocialNetwork, SocialId, PushToken, Status = "active";
         public bool Seeded;
         public DateTime? ShieldUntil;
         public MoonBase Base;
-        public List<string> Boosts = new List<string>();
+        public List<string> Boosts = new List<string>(), PrevReward = new List<string>();
         public Dictionary<string, Duel> Duels = new Dictionary<string, Duel>();
     }
 
@@ -91,6 +91,7 @@ namespace GameServer
         };
 
         private static readonly (string boost, int crystals)[] Shop = { ("x2", 20), ("a5", 30), ("b50", 40) };
+        private static readonly string[] Reward = { "x2", "a5" };
 
         private static readonly JsonSerializerSettings Json = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
 
@@ -641,7 +642,7 @@ namespace GameServer
             var status = b.Result == null ? InProgress : b.Result == "canceled" ? "canceled" : (b.Result == "attacker") == att ? "win" : "defeat";
             return new
             {
-                id = b.Id, taken = att ? b.TakenByAttacker : b.TakenByDefender, rival_country = other.Country, rival_name = other.Name,
+                id = b.Id, taken = b.Result == null ? (bool?) null : att ? b.TakenByAttacker : b.TakenByDefender, rival_country = other.Country, rival_name = other.Name,
                 rival_power = other.Power, rival_hash = other.Hash, type = att ? "attack" : "defense", status,
                 tap_attack = b.TapAttack, tap_defense = b.TapDefense, crystals = b.Crystals, power = b.Power, rival_id = other.Id,
                 defend_until = T(b.DefendUntil), rival_gender = other.Gender,
@@ -724,11 +725,13 @@ namespace GameServer
             }, me);
         }
 
-        private IEnumerable<object> Table(Profile me) =>
+        private List<Profile> Ranked(Profile me) =>
             new[] { me }.Concat(Profiles.Where(p => p.Seeded).Take(5))
                 .OrderByDescending(p => p == me ? me.TournamentWins : p.Duels.Count(d => d.Value.Status == "win"))
-                .ThenByDescending(p => p.Power).ThenBy(p => p.Id)
-                .Select(p =>
+                .ThenByDescending(p => p.Power).ThenBy(p => p.Id).ToList();
+
+        private IEnumerable<object> Table(Profile me) =>
+            Ranked(me).Select(p =>
                 {
                     me.Duels.TryGetValue(p.Hash, out var d);
                     return (object) new
@@ -741,14 +744,25 @@ namespace GameServer
                     };
                 });
 
+        /// <summary>A league lasts a week (its id); when a new one starts, a player in the first three rows moves a level up and gets the reward.</summary>
         private object Tournament(Profile me)
         {
             var start = Now.Date.AddDays(-(((int) Now.DayOfWeek + 6) % 7));
+            var week = (int) (start - new DateTime(2000, 1, 3)).TotalDays / 7;
+            if (me.LeagueWeek != week)
+            {
+                var passed = me.LeagueWeek != 0 && me.TournamentWins > 0 && Ranked(me).IndexOf(me) < 3;
+                me.PrevReward = passed ? Reward.ToList() : new List<string>();
+                if (passed) me.League = Math.Min(5, me.League + 1);
+                me.LeagueWeek = week;
+                me.TournamentWins = 0;
+                me.Duels.Clear();
+            }
             return new
             {
-                id = 1, level = 1, last_level = 5, table = Table(me), boosts = me.Boosts,
+                id = week, level = me.League, last_level = 5, table = Table(me), boosts = me.Boosts,
                 boosts_shop = Shop.Select(s => new { s.boost, s.crystals }),
-                reward_boosts = new[] { "x2", "a5" }, prev_reward = new string[0],
+                reward_boosts = Reward, prev_reward = me.PrevReward,
                 start_time = T(start), end_time = T(start.AddDays(7))
             };
         }
