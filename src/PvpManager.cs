@@ -685,6 +685,7 @@ public class PvpManager : MonoBehaviour
         if (i == 1)
         {
             StopAllCoroutines();
+            StartCoroutine(UpdateInfo());
             StartCoroutine(Start());
         }
         else
@@ -807,6 +808,7 @@ public class PvpManager : MonoBehaviour
         if (btn == 1)
         {
             StopAllCoroutines();
+            StartCoroutine(UpdateInfo());
             ServerApi.PvpGetRivals(RivalsRecieved);
         }
         else
