@@ -753,7 +753,7 @@ namespace GameServer
             {
                 var passed = me.LeagueWeek != 0 && me.TournamentWins > 0 && Ranked(me).IndexOf(me) < 3;
                 me.PrevReward = passed ? Reward.ToList() : new List<string>();
-                if (passed) me.League = Math.Min(5, me.League + 1);
+                if (passed) { me.League = Math.Min(5, me.League + 1); me.Boosts.AddRange(Reward); }
                 me.LeagueWeek = week;
                 me.TournamentWins = 0;
                 me.Duels.Clear();
