@@ -205,7 +205,7 @@ namespace Example
 		void Screen()
 		{
 			foreach (var t in UnityEngine.Object.FindObjectsOfType<Text>())
-				if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text))
+				if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text) && !t.GetComponentsInParent<CanvasGroup>().Any(g => g.alpha <= 0f))
 					_out.WriteLine(PathOf(t.gameObject) + ": " + t.text.Replace("\r", "").Replace("\n", " | "));
 		}
 

@@ -1,6 +1,8 @@
 // The start: the code that builds each of the game's scenes when it is loaded.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -195,7 +197,33 @@ namespace Example
 			var clicker = b.Add<PvpClicker>();
 			Set(clicker, "_hqDatas", new[] { new PvpClicker.HqData { Codes = "", Folder = "Default" } });
 			clicker.gameObject.SetActive(false);
+			// The counts sit on badges the code hides; no first-run dialog; the attack and confirm buttons (the tutorial's hand
+			// waits on them); the target card holding its texts; the timers' canvas groups; the city's ten buildings.
+			Set(pvp, "_availableAttacks", Child<Text>(Child<Image>(pvp, "attacksBadge"), "availableAttacks"));
+			Set(pvp, "_battlesLogCount", Child<Text>(Child<Image>(pvp, "battlesLogBadge"), "battlesLogCount"));
+			var attack = Child<Button>(pvp, "attackButton");
+			attack.onClick.AddListener(pvp.Attack);
+			var noDialog = Child<RectTransform>(panels, "initialDialog");
+			noDialog.gameObject.SetActive(false);
+			var card = Child<RectTransform>(pvp, "tsBlock");
+			var confirm = Child<Button>(card, "tsAttackSelectedButton");
+			confirm.onClick.AddListener(pvp.AttackSelectedPlayer);
+			foreach (var (o, f, v) in new (object, string, object)[] { (pvp, "_attackBtn", attack), (pvp, "_attackButton", attack), (pvp, "_tsBlock", card),
+				(pvp, "_tsAttackSelectedButton", confirm), (panels, "_initialDialog", noDialog), (b.Get<PvpTutorialManager>(), "_attackButton", attack), (b.Get<PvpTutorialManager>(), "_selectTargetButton", confirm) })
+				Set(o, f, v);
+			foreach (var f in typeof(PvpManager).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+				if (f.Name.StartsWith("_ts") && f.GetValue(pvp) == null && typeof(Graphic).IsAssignableFrom(f.FieldType))
+					Set(pvp, f.Name, new GameObject(f.Name.Substring(1), f.FieldType) { transform = { parent = card } }.GetComponent(f.FieldType));
+			b.Get<PvpDefenseTimer>().gameObject.AddComponent<CanvasGroup>();
+			b.Get<PvpShieldTimer>().gameObject.AddComponent<CanvasGroup>();
+			var buildings = Many<SkeletonAnimation>(b.Get<PvpCity>(), "building", 10);
+			foreach (var x in buildings) x.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+			Set(b.Get<PvpCity>(), "_buildings", buildings);
+			var logRow = b.Template<PvpUiBattleItem>("battleRow");
+			Set(b.Get<PvpUiAttacksAndDefeatsView>(), "_template", logRow);
 			Finish(b, typeof(PvpResults), typeof(ChestController), typeof(TechUpgradePopup));
+			// A battle row is drawn by its own Image.
+			foreach (var row in b.Canvas.GetComponentsInChildren<PvpUiBattleItem>(true).Append(logRow)) row.gameObject.AddComponent<Image>();
 		}
 
 		/// <summary>The moon base: MoonBaseManager with the offers panel under it, the base's animation.</summary>

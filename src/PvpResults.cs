@@ -136,14 +136,13 @@ public class PvpResults : MonoBehaviour
     {
         PanelManager.WaitPanel(false);
 
-        if (response.success)
+        // A battle the poll has settled meanwhile (a defeat on screen) is not paid again.
+        if (response.success && !Game.Storage.SaveData.LastRewardedBattleIds.ContainsKey((uint)_battle.id))
         {
             PvpManager.PerformRevenue(_battle, _buttonText.transform.position);
         }
 
-        // Dictionary.Add throws if this id is already recorded, so a second claim for the same
-        // battle stops here.
-        Game.Storage.SaveData.LastRewardedBattleIds.Add((uint)_battle.id, _battle.status);
+        Game.Storage.SaveData.LastRewardedBattleIds[(uint)_battle.id] = _battle.status;
         if (response.data != null)
         {
             Game.Storage.SaveData.Power = (uint)response.data.power;
