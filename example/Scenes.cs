@@ -219,6 +219,41 @@ namespace Example
 			var buildings = Many<SkeletonAnimation>(b.Get<PvpCity>(), "building", 10);
 			foreach (var x in buildings) x.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
 			Set(b.Get<PvpCity>(), "_buildings", buildings);
+			// The league: the rows and boosts the views copy sit (inactive) in their lists; the table's level markers; a boost
+			// that flies is drawn by an Image.
+			T Row<T>(Component owner, string list, string name) where T : Component
+			{
+				var row = b.Add<T>(Child<RectTransform>(owner, list), name, false);
+				row.gameObject.SetActive(false);
+				return row;
+			}
+			var table = b.Get<TournamentTableView>();
+			var scroll = Child<ScrollRect>(table, "scroll");
+			var tableRow = Row<TournamentTableItem>(scroll, "rows", "row");
+			scroll.content = (RectTransform)tableRow.transform.parent;
+			scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+			tableRow.gameObject.AddComponent<LayoutElement>();
+			var reward = Row<TournamentBoostBase>(table, "rewards", "reward");
+			reward.gameObject.tag = "Template";
+			var bar = Row<TournamentBoostBase>(b.Get<TournamentBoostManager>(), "bar", "boost");
+			var shop = Row<TournamentBoostShopItem>(b.Get<TournamentBoostShop>(), "items", "item");
+			var duel = b.Get<TournamentBattleResults>();
+			var fly = Prefab("fly").AddComponent<Image>().gameObject;
+			foreach (var (o, f, v) in new (Component, string, object)[] { (table, "_itemTemplate", tableRow), (table, "_template", reward),
+				(table, "_separatorTop", Child<RectTransform>(scroll.content, "separatorTop")), (table, "_separatorSecond", Child<LayoutElement>(scroll.content, "separatorSecond")),
+				(table, "_leagueProgress", Many<Image>(table, "leagueProgress", 3)), (table, "_leagueProgressText", Many<Text>(table, "leagueProgressText", 3)),
+				(b.Get<TournamentBoostManager>(), "_template", bar), (bar, "_animTemplate", fly), (b.Get<TournamentBoostShop>(), "_template", shop), (shop, "_animTemplate", fly),
+				(duel, "_templateYou", Row<TournamentBoostBase>(duel, "boostsYou", "boost")), (duel, "_templateEnemy", Row<TournamentBoostBase>(duel, "boostsEnemy", "boost")) })
+				Set(o, f, v);
+			// The crystals prompt stays on (the map finds it), its prompts off until shown.
+			var buy = b.Add<BuyTutor>();
+			foreach (var prompt in new[] { "missing", "ability" })
+			{
+				var p = Child<RectTransform>(buy, prompt);
+				Set(buy, "_" + prompt, p);
+				Set(buy, "_" + prompt + "Text", Child<Text>(p, prompt + "Text"));
+				p.gameObject.SetActive(false);
+			}
 			var logRow = b.Template<PvpUiBattleItem>("battleRow");
 			Set(b.Get<PvpUiAttacksAndDefeatsView>(), "_template", logRow);
 			Finish(b, typeof(PvpResults), typeof(ChestController), typeof(TechUpgradePopup));

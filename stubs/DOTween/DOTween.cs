@@ -114,5 +114,7 @@ namespace DG.Tweening
 		public static T Pause<T>(this T t) where T : Tween { if (t != null && t.active) t.isPlaying = false; return t; }
 		/// <summary>Kills the tween (a null or dead one is let be).</summary>
 		public static void Kill(this Tween t, bool complete = false) { if (t != null) t.KillTween(complete); }
+		/// <summary>Sends the tween to its end (a null or dead one is let be).</summary>
+		public static void Complete(this Tween t) { if (t != null) t.CompleteTween(); }
 	}
 }

@@ -133,7 +133,7 @@ namespace DG.Tweening
 			onKill?.Invoke();
 		}
 
-		public void Complete()
+		internal void CompleteTween()
 		{
 			if (!active || isSequenced || isComplete || TotalLoops < 0) return;
 			GotoTime(delay + LoopsDuration);
