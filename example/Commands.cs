@@ -138,14 +138,14 @@ namespace Example
 		}
 
 		// ---- finding objects ----
-		/// <summary>An active object by name (or by the end of its path, "a/b"; "name#2" is the second of several, in screen order);
+		/// <summary>An active object by name (or by the end of its path, "a/b"; "name#2" the second of that name, in the order made);
 		/// reports one that is missing or not on screen.</summary>
 		public static GameObject Find(string name)
 		{
-			int hash = name.LastIndexOf('#'), n = 1;
-			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
+			int n, hash = name.LastIndexOf('#');
+			if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash); else n = 1;
 			var active = UnityEngine.Object.FindObjectsOfType<GameObject>();
-			foreach (var go in active) if (Matches(go, name) && --n <= 0) return go;
+			foreach (var go in active) if (Matches(go, name) && --n == 0) return go;
 			foreach (var root in active.Where(g => g.transform.parent == null))
 				foreach (var t in root.GetComponentsInChildren<Transform>(true))
 					if (Matches(t.gameObject, name)) throw new CommandException(name + " is not on screen");

@@ -252,12 +252,12 @@ namespace Example
 			Set(pvp, "_availableAttacks", Child<Text>(Child<Image>(pvp, "attacksBadge"), "availableAttacks"));
 			Set(pvp, "_battlesLogCount", Child<Text>(Child<Image>(pvp, "battlesLogBadge"), "battlesLogCount"));
 			var attack = Child<Button>(pvp, "attackButton");
-			attack.onClick.AddListener(pvp.Attack);
+			UnityEventTools.AddPersistentListener(attack.onClick, pvp.Attack);
 			var noDialog = Child<RectTransform>(panels, "initialDialog");
 			noDialog.gameObject.SetActive(false);
 			var card = Child<RectTransform>(pvp, "tsBlock");
 			var confirm = Child<Button>(card, "tsAttackSelectedButton");
-			confirm.onClick.AddListener(pvp.AttackSelectedPlayer);
+			UnityEventTools.AddPersistentListener(confirm.onClick, pvp.AttackSelectedPlayer);
 			foreach (var (o, f, v) in new (object, string, object)[] { (pvp, "_attackBtn", attack), (pvp, "_attackButton", attack), (pvp, "_tsBlock", card),
 				(pvp, "_tsAttackSelectedButton", confirm), (panels, "_initialDialog", noDialog), (b.Get<PvpTutorialManager>(), "_attackButton", attack), (b.Get<PvpTutorialManager>(), "_selectTargetButton", confirm) })
 				Set(o, f, v);
