@@ -307,8 +307,14 @@ namespace Example
 			var logRow = b.Template<PvpUiBattleItem>("battleRow");
 			Set(b.Get<PvpUiAttacksAndDefeatsView>(), "_template", logRow);
 			Finish(b, typeof(PvpResults), typeof(ChestController), typeof(TechUpgradePopup));
-			// A battle row is drawn by its own Image.
-			foreach (var row in b.Canvas.GetComponentsInChildren<PvpUiBattleItem>(true).Append(logRow)) row.gameObject.AddComponent<Image>();
+			// A battle row is drawn by its own Image; each outcome's text sits in the block the row shows for it.
+			foreach (var row in b.Canvas.GetComponentsInChildren<PvpUiBattleItem>(true).Append(logRow))
+			{
+				row.gameObject.AddComponent<Image>();
+				foreach (var (block, text) in new[] { ("_blockWin", "_winAmount"), ("_blockDefeat", "_defeatAmount"), ("_blockCancel", "_cancelAmount"), ("_blockProgress", "_progressTime") })
+					((Text)Field(row, text)).transform.SetParent(((GameObject)Field(row, block)).transform, false);
+			}
+			static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		/// <summary>The moon base: MoonBaseManager with the offers panel under it, the base's animation.</summary>

@@ -82,7 +82,7 @@ public class PvpTests : IDisposable
         Assert.Equal(90u, Game.Storage.Crystals);
         Taps(12);
         Run("wait 15", "call PvpMessageBox.Close 3", "wait 2");
-        Assert.Contains("PvpResults/battleItem/winAmount: +5", Screen());
+        Assert.Contains("PvpResults/battleItem/blockWin/winAmount: +5", Screen());
         Run("call PvpResults.Close true", "wait 2");
         var battle = _server.Battles.Single();
         Assert.Equal(("attacker", 12, true), (battle.Result, battle.TapAttack, battle.TakenByAttacker));
