@@ -258,8 +258,10 @@ namespace Example
 			var card = Child<RectTransform>(pvp, "tsBlock");
 			var confirm = Child<Button>(card, "tsAttackSelectedButton");
 			UnityEventTools.AddPersistentListener(confirm.onClick, pvp.AttackSelectedPlayer);
-			foreach (var (o, f, v) in new (object, string, object)[] { (pvp, "_attackBtn", attack), (pvp, "_attackButton", attack), (pvp, "_tsBlock", card),
-				(pvp, "_tsAttackSelectedButton", confirm), (panels, "_initialDialog", noDialog), (b.Get<PvpTutorialManager>(), "_attackButton", attack), (b.Get<PvpTutorialManager>(), "_selectTargetButton", confirm) })
+			var tutorial = b.Get<PvpTutorialManager>();
+			foreach (var (o, f, v) in new (object, string, object)[] { (pvp, "_attackBtn", attack), (pvp, "_attackButton", attack),
+				(pvp, "_tsBlock", card), (pvp, "_tsAttackSelectedButton", confirm), (panels, "_initialDialog", noDialog),
+				(tutorial, "_attackButton", attack), (tutorial, "_selectTargetButton", confirm) })
 				Set(o, f, v);
 			foreach (var f in typeof(PvpManager).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
 				if (f.Name.StartsWith("_ts") && f.GetValue(pvp) == null && typeof(Graphic).IsAssignableFrom(f.FieldType))
@@ -290,10 +292,13 @@ namespace Example
 			var duel = b.Get<TournamentBattleResults>();
 			var fly = Prefab("fly").AddComponent<Image>().gameObject;
 			foreach (var (o, f, v) in new (Component, string, object)[] { (table, "_itemTemplate", tableRow), (table, "_template", reward),
-				(table, "_separatorTop", Child<RectTransform>(scroll.content, "separatorTop")), (table, "_separatorSecond", Child<LayoutElement>(scroll.content, "separatorSecond")),
+				(table, "_separatorTop", Child<RectTransform>(scroll.content, "separatorTop")),
+				(table, "_separatorSecond", Child<LayoutElement>(scroll.content, "separatorSecond")),
 				(table, "_leagueProgress", Many<Image>(table, "leagueProgress", 3)), (table, "_leagueProgressText", Many<Text>(table, "leagueProgressText", 3)),
-				(b.Get<TournamentBoostManager>(), "_template", bar), (bar, "_animTemplate", fly), (b.Get<TournamentBoostShop>(), "_template", shop), (shop, "_animTemplate", fly),
-				(duel, "_templateYou", Row<TournamentBoostBase>(duel, "boostsYou", "boost")), (duel, "_templateEnemy", Row<TournamentBoostBase>(duel, "boostsEnemy", "boost")) })
+				(b.Get<TournamentBoostManager>(), "_template", bar), (bar, "_animTemplate", fly),
+				(b.Get<TournamentBoostShop>(), "_template", shop), (shop, "_animTemplate", fly),
+				(duel, "_templateYou", Row<TournamentBoostBase>(duel, "boostsYou", "boost")),
+				(duel, "_templateEnemy", Row<TournamentBoostBase>(duel, "boostsEnemy", "boost")) })
 				Set(o, f, v);
 			// The crystals prompt stays on (the map finds it), its prompts off until shown.
 			var buy = b.Add<BuyTutor>();
@@ -311,7 +316,8 @@ namespace Example
 			foreach (var row in b.Canvas.GetComponentsInChildren<PvpUiBattleItem>(true).Append(logRow))
 			{
 				row.gameObject.AddComponent<Image>();
-				foreach (var (block, text) in new[] { ("_blockWin", "_winAmount"), ("_blockDefeat", "_defeatAmount"), ("_blockCancel", "_cancelAmount"), ("_blockProgress", "_progressTime") })
+				foreach (var (block, text) in new[] { ("_blockWin", "_winAmount"), ("_blockDefeat", "_defeatAmount"), ("_blockCancel", "_cancelAmount"),
+					("_blockProgress", "_progressTime") })
 					((Text)Field(row, text)).transform.SetParent(((GameObject)Field(row, block)).transform, false);
 			}
 			static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
