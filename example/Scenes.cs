@@ -85,6 +85,22 @@ namespace Example
 			Panel(b, panels, "[P] Card", typeof(CardPreview));
 			Panel(b, panels, "[P] Bug Report", typeof(BugReportView));
 			Panel(b, panels, "[P] Cheats", typeof(Cheats));
+			// The crystal shop's items (each with its buy button), the offerwall's credits poll, and the card preview (it shows and
+			// hides itself, out of the panel; its first child zooms).
+			foreach (var id in new[] { ShopItem.Type.GoldRain, ShopItem.Type.ResetTimers, ShopItem.Type.DoubleRevenue, ShopItem.Type.Crystals1 })
+			{
+				var item = b.Add<ShopItem>(shop.transform, id.ToString(), false);
+				item.Id = id;
+				Child<Button>(item, "Buy");
+			}
+			b.Add<OfferWallController>();
+			var preview = b.Get<CardPreview>();
+			preview.transform.SetParent(b.Canvas.transform, false);
+			Child<RectTransform>(preview, "Card");
+			preview.gameObject.SetActive(false);
+			// The task rows are laid out by the panel (a task taken slides out of it).
+			tasksPanel.gameObject.AddComponent<VerticalLayoutGroup>();
+			taskRow.gameObject.AddComponent<LayoutElement>();
 			var tutor = b.Get<TutorialManager>();
 			Set(tutor, "_shoPanel", shop);
 			Set(tutor, "_councilPanel", council);
@@ -358,16 +374,26 @@ namespace Example
 			return p;
 		}
 
+		/// <summary>A list whose rows the code puts beside its template: the template is an inactive row in a "List" child.</summary>
+		static T Row<T>(SceneBuilder b, Component owner, string field, string name) where T : Component
+		{
+			var row = b.Add<T>(Child<VerticalLayoutGroup>(owner, "List").transform, name, false);
+			row.gameObject.SetActive(false);
+			Set(owner, field, row);
+			return row;
+		}
+
 		/// <summary>The popups (closed), one message box per type (named as MessageBox finds them), the offers' reward prefabs, the
 		/// icons the code looks up by key, and the top layer with its "UI" (where AnimateCrystalls flies); then fills the rest.</summary>
 		static void Finish(SceneBuilder b, params Type[] popups)
 		{
 			foreach (var t in popups) b.Add(t).gameObject.SetActive(false);
+			if (b.Get<UiDailyRevenue>() is UiDailyRevenue daily) Row<UiDailyRevenueItem>(b, daily, "_template", "Day");
 			foreach (MessageBox.ViewType v in Enum.GetValues(typeof(MessageBox.ViewType)))
 			{
 				var type = v == MessageBox.ViewType.Investor ? typeof(InvestorMessageBoxView) : v == MessageBox.ViewType.NewRuller ? typeof(NewRullerMessageBoxView) : typeof(MessageBoxView);
 				var box = b.Add(type, null, "MessageBox" + v, false);
-				if (v == MessageBox.ViewType.DayliReport) b.Add(typeof(DailyReportUI), box.transform);
+				if (v == MessageBox.ViewType.DayliReport) Row<DailyTopUserItem>(b, b.Add(typeof(DailyReportUI), box.transform), "Template", "Player");
 				if (v == MessageBox.ViewType.Tutorial) box.gameObject.AddComponent<EventTrigger>().triggers.Add(new EventTrigger.Entry());
 				if (v == MessageBox.ViewType.Tutorial) Child<RectTransform>(box, "PLACEHOLDER");
 				box.gameObject.SetActive(false);
