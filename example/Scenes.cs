@@ -1,6 +1,8 @@
 // The start: the code that builds each of the game's scenes when it is loaded.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Spine.Unity;
 using UnityEditor.Events;
 using UnityEngine;
@@ -274,7 +276,80 @@ namespace Example
 			var clicker = b.Add<PvpClicker>();
 			Set(clicker, "_hqDatas", new[] { new PvpClicker.HqData { Codes = "", Folder = "Default" } });
 			clicker.gameObject.SetActive(false);
+			// The counts sit on badges the code hides; no first-run dialog; the attack and confirm buttons (the tutorial's hand
+			// waits on them); the target card holding its texts; the timers' canvas groups; the city's ten buildings.
+			Set(pvp, "_availableAttacks", Child<Text>(Child<Image>(pvp, "attacksBadge"), "availableAttacks"));
+			Set(pvp, "_battlesLogCount", Child<Text>(Child<Image>(pvp, "battlesLogBadge"), "battlesLogCount"));
+			var attack = Child<Button>(pvp, "attackButton");
+			UnityEventTools.AddPersistentListener(attack.onClick, pvp.Attack);
+			var noDialog = Child<RectTransform>(panels, "initialDialog");
+			noDialog.gameObject.SetActive(false);
+			var card = Child<RectTransform>(pvp, "tsBlock");
+			var confirm = Child<Button>(card, "tsAttackSelectedButton");
+			UnityEventTools.AddPersistentListener(confirm.onClick, pvp.AttackSelectedPlayer);
+			var tutorial = b.Get<PvpTutorialManager>();
+			foreach (var (o, f, v) in new (object, string, object)[] { (pvp, "_attackBtn", attack), (pvp, "_attackButton", attack),
+				(pvp, "_tsBlock", card), (pvp, "_tsAttackSelectedButton", confirm), (panels, "_initialDialog", noDialog),
+				(tutorial, "_attackButton", attack), (tutorial, "_selectTargetButton", confirm) })
+				Set(o, f, v);
+			foreach (var f in typeof(PvpManager).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+				if (f.Name.StartsWith("_ts") && f.GetValue(pvp) == null && typeof(Graphic).IsAssignableFrom(f.FieldType))
+					Set(pvp, f.Name, new GameObject(f.Name.Substring(1), f.FieldType) { transform = { parent = card } }.GetComponent(f.FieldType));
+			b.Get<PvpDefenseTimer>().gameObject.AddComponent<CanvasGroup>();
+			b.Get<PvpShieldTimer>().gameObject.AddComponent<CanvasGroup>();
+			var buildings = Many<SkeletonAnimation>(b.Get<PvpCity>(), "building", 10);
+			foreach (var x in buildings) x.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+			Set(b.Get<PvpCity>(), "_buildings", buildings);
+			// The league: the rows and boosts the views copy sit (inactive) in their lists; the table's level markers; a boost
+			// that flies is drawn by an Image.
+			T Row<T>(Component owner, string list, string name) where T : Component
+			{
+				var row = b.Add<T>(Child<RectTransform>(owner, list), name, false);
+				row.gameObject.SetActive(false);
+				return row;
+			}
+			var table = b.Get<TournamentTableView>();
+			var scroll = Child<ScrollRect>(table, "scroll");
+			var tableRow = Row<TournamentTableItem>(scroll, "rows", "row");
+			scroll.content = (RectTransform)tableRow.transform.parent;
+			scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+			tableRow.gameObject.AddComponent<LayoutElement>();
+			var reward = Row<TournamentBoostBase>(table, "rewards", "reward");
+			reward.gameObject.tag = "Template";
+			var bar = Row<TournamentBoostBase>(b.Get<TournamentBoostManager>(), "bar", "boost");
+			var shop = Row<TournamentBoostShopItem>(b.Get<TournamentBoostShop>(), "items", "item");
+			var duel = b.Get<TournamentBattleResults>();
+			var fly = Prefab("fly").AddComponent<Image>().gameObject;
+			foreach (var (o, f, v) in new (Component, string, object)[] { (table, "_itemTemplate", tableRow), (table, "_template", reward),
+				(table, "_separatorTop", Child<RectTransform>(scroll.content, "separatorTop")),
+				(table, "_separatorSecond", Child<LayoutElement>(scroll.content, "separatorSecond")),
+				(table, "_leagueProgress", Many<Image>(table, "leagueProgress", 3)), (table, "_leagueProgressText", Many<Text>(table, "leagueProgressText", 3)),
+				(b.Get<TournamentBoostManager>(), "_template", bar), (bar, "_animTemplate", fly),
+				(b.Get<TournamentBoostShop>(), "_template", shop), (shop, "_animTemplate", fly),
+				(duel, "_templateYou", Row<TournamentBoostBase>(duel, "boostsYou", "boost")),
+				(duel, "_templateEnemy", Row<TournamentBoostBase>(duel, "boostsEnemy", "boost")) })
+				Set(o, f, v);
+			// The crystals prompt stays on (the map finds it), its prompts off until shown.
+			var buy = b.Add<BuyTutor>();
+			foreach (var prompt in new[] { "missing", "ability" })
+			{
+				var p = Child<RectTransform>(buy, prompt);
+				Set(buy, "_" + prompt, p);
+				Set(buy, "_" + prompt + "Text", Child<Text>(p, prompt + "Text"));
+				p.gameObject.SetActive(false);
+			}
+			var logRow = b.Template<PvpUiBattleItem>("battleRow");
+			Set(b.Get<PvpUiAttacksAndDefeatsView>(), "_template", logRow);
 			Finish(b, typeof(PvpResults), typeof(ChestController), typeof(TechUpgradePopup));
+			// A battle row is drawn by its own Image; each outcome's text sits in the block the row shows for it.
+			foreach (var row in b.Canvas.GetComponentsInChildren<PvpUiBattleItem>(true).Append(logRow))
+			{
+				row.gameObject.AddComponent<Image>();
+				foreach (var (block, text) in new[] { ("_blockWin", "_winAmount"), ("_blockDefeat", "_defeatAmount"), ("_blockCancel", "_cancelAmount"),
+					("_blockProgress", "_progressTime") })
+					((Text)Field(row, text)).transform.SetParent(((GameObject)Field(row, block)).transform, false);
+			}
+			static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		/// <summary>The moon base: MoonBaseManager with the offers panel under it, the base's animation.</summary>
