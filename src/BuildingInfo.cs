@@ -272,8 +272,7 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         }
         set
         {
-            // Any assignment turns autocollect on. The value given is ignored.
-            State.AutoCollect = true;
+            State.AutoCollect = value;
         }
     }
 

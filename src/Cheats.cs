@@ -346,10 +346,10 @@ public class Cheats : MonoBehaviour
 
 	public void HalfResolution()
 	{
-		// Nothing here sets the flag, so each call shrinks the resolution by another quarter, e.g.
-		// 1920x1080 to 1440x810.
+		// Only the first call shrinks the resolution, by a quarter, e.g. 1920x1080 to 1440x810.
 		if (_resolutionSwitched)
 			return;
+		_resolutionSwitched = true;
 
 		var res = Screen.resolutions;
 		foreach (var resolution in res)

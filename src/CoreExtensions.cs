@@ -46,10 +46,14 @@ public static class CoreExtensions
     /// <summary>True once the server's time has set the clock in this session.</summary>
     public static bool IsTimeSync { get; private set; }
 
-    /// <summary>The game clock: local time, corrected by the server's time once known.</summary>
+    /// <summary>The game clock: local time, corrected by the server's time once known, plus the saved cheat offset.</summary>
     public static DateTime Now
     {
-        get { return UnbiasedNowServer; }
+        get
+        {
+            var storage = StorageHolder.Storage;
+            return storage == null ? UnbiasedNowServer : UnbiasedNowServer.AddMinutes(storage.SaveData.TimeOffsetMin);
+        }
     }
 
     /// <summary>Local time on the server's clock (server times are parsed to local time too).</summary>
@@ -77,7 +81,12 @@ public static class CoreExtensions
         if (paused && !_paused)
             _pausedAt = DeviceNow;
         if (!paused && _paused)
+        {
             _sessionPaused += DeviceNow - _pausedAt;
+            // The cheat panel's offset joins the saved one on activation.
+            if (StorageHolder.Storage != null) StorageHolder.Storage.SaveData.TimeOffsetMin += Cheats.TimeOffsetMin;
+            Cheats.TimeOffsetMin = 0;
+        }
         if (!paused)
             IsTimeSync = false;
         _paused = paused;

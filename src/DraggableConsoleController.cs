@@ -69,12 +69,12 @@ public class DraggableConsoleController : MonoBehaviour
     void Awake()
     {
         ClearConsole();
-        Application.logMessageReceived += HandleLog;
         Instance = this;
         // Silent mode is read once here from whether the cheats panel is active.
         _silentMode = !AllCheats.activeSelf;
     }
 
+    void OnEnable() { Application.logMessageReceived += HandleLog; }
     void OnDisable() { Application.logMessageReceived -= HandleLog; }
     void OnApplicationQuit() { Application.logMessageReceived -= HandleLog; }
 

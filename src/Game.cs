@@ -782,6 +782,7 @@ public class Game : MonoBehaviour
         yield return new WaitForSeconds(delay);
         ServerApi.ConcilInfo(data =>
         {
+            if (data != null) RequestPushToken();
             if (data == null)
                 StartCoroutine(CouncilInfoRoutine(10f));
             else
