@@ -131,6 +131,7 @@ namespace Example
 				else if (t.IsEnum) value = Enum.Parse(t, s, true);
 				else if (t == typeof(bool)) value = bool.Parse(s);
 				else if (t.IsPrimitive) value = System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
+				else if (typeof(Component).IsAssignableFrom(t)) value = Find(s).GetComponent(t) ?? throw new CommandException(s + " has no " + t.Name);
 				else return false;
 				return true;
 			}

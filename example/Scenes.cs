@@ -76,7 +76,7 @@ namespace Example
 			Set(game, "_rate", Panel(b, panels, "[P] Rate", typeof(RateView)));
 			Set(panels, "_wait", Panel(b, panels, "[P] Wait"));
 			Panel(b, panels, "[P] Card", typeof(CardPreview));
-			Panel(b, panels, "[P] Bug Report", typeof(BugReportView));
+			var bug = Panel(b, panels, "[P] Bug Report").gameObject.AddComponent<BugReportView>();  // Send hides its own object: the panel
 			Panel(b, panels, "[P] Cheats", typeof(Cheats));
 			var tutor = b.Get<TutorialManager>();
 			Set(tutor, "_shoPanel", shop);
@@ -175,8 +175,31 @@ namespace Example
 			});
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
+
+			// The developer tools: the cheats' input fields (their text shows in a Text the buttons pass), the log console
+			// (on, with its row prefab), the bug report's input and send button; the rate popup's stars; a settings button
+			// with its click sound.
+			var cheats = b.Get<Cheats>();
+			foreach (var input in new[] { "BalanceInput", "RpcInput", "CrystalsInput", "OffsetInput", "MoneyLimitInput" }) Typed(cheats, input);
+			var console = b.Add<DraggableConsoleController>();
+			console.Log = Prefab("Log");
+			var logRow = Child<RectTransform>(console.Log.transform, "ButtonLog").gameObject.AddComponent<ConsoleButton>();
+			logRow.LogText = Child<Text>(logRow, "LogText");
+			logRow.Icon = Child<Image>(logRow, "Icon");
+			(logRow.StackTrace = Child<Text>(logRow, "StackTrace")).gameObject.SetActive(false);
+			logRow.CollapseCount = Child<Text>(Child<Image>(logRow, "Badge"), "CollapseCount");
+			logRow.CollapseCount.transform.parent.gameObject.SetActive(false);
+			var bugText = Typed(bug, "BugInput", bug.Check);
+			Set(bug, "InputText", bugText);
+			var send = Child<Button>(bug, "Send");
+			send.onClick.AddListener(bug.Send);
+			Set(bug, "Button", send);
+			Set(b.Get<RateView>(), "_stars", Many<Image>(b.Get<RateView>(), "Star", 5));
+			var soundButton = b.Add<ClickSound>(b.Get<SettingsPanel>().transform, "SoundButton").gameObject.AddComponent<Button>();
+			Graphic(soundButton);
+			soundButton.onClick.AddListener(b.Get<SettingsPanel>().SoundPressed);
 			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
-				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
+				typeof(RessurectionAnim), typeof(CrystallPopup));
 		}
 
 		/// <summary>The PvP map: PvpManager with its views (the offers panel under it), the tournament views, the battle popups.</summary>
@@ -226,8 +249,22 @@ namespace Example
 			var b = new SceneBuilder("Canvas", typeof(SoundManager), typeof(IapManager));
 			b.OnRoot<ReferencesHolder>();
 			b.Add<EventSystem>();
+			// The camera; BugPostRender on it sends a bug report after the frame is drawn.
+			var bug = Child<Camera>(b.Canvas, "Main Camera").gameObject.AddComponent<BugPostRender>();
+			bug.Popup = Child<RectTransform>(bug, "Popup").gameObject;
+			bug.PopupText = Child<Text>(bug.Popup.transform, "PopupText");
+			bug.Popup.SetActive(false);
 			foreach (var t in types) b.Add(t);
 			return b;
+		}
+
+		/// <summary>An input field whose typed text shows in its Text child (returned), as its text component; then the bound handler runs.</summary>
+		static Text Typed(Component parent, string name, Action then = null)
+		{
+			var field = Child<InputField>(parent, name);
+			var text = Child<Text>(field, "Text");
+			TextChanged[field] = s => { text.text = s; then?.Invoke(); };
+			return text;
 		}
 
 		/// <summary>A closed panel with the views it holds.</summary>
