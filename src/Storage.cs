@@ -20,6 +20,7 @@ public class Storage
     private CommonInfo _defaults;
     private float _debugCryOverflowLogTimeout;
     private bool _savingRoutineRunning;
+    private static readonly object SaveFilesLock = new object();
     private BigNumber.FastBigNumber _balanceReservation;
     private ChangeChecker<BigNumber.FastBigNumber> _rpcChecker = new ChangeChecker<BigNumber.FastBigNumber>();
     private Dictionary<uint, BigNumber.FastBigNumber> _rpcCostCache = new Dictionary<uint, BigNumber.FastBigNumber>(20001);
@@ -510,8 +511,12 @@ public class Storage
 
         var json = GetSavedJson();
 
-        File.WriteAllBytes(path + "_", json.Encrypt());
-        File.Copy(path + "_", path, true);
+        // A forced save may come while the background one writes the same files.
+        lock (SaveFilesLock)
+        {
+            File.WriteAllBytes(path + "_", json.Encrypt());
+            File.Copy(path + "_", path, true);
+        }
 
         if (Thread.CurrentThread.Name == "__SavingRoutine__")
             Thread.CurrentThread.Interrupt();

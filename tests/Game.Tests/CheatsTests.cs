@@ -93,6 +93,9 @@ public class CheatsTests : IDisposable
         Assert.Equal((int)TutorialManager.Step.Done, _city.Save.Statistics.TutorialStep);
         _city.Run(true, "call MessageBoxTutorial.Close 0", "wait 2");
         OpenCheats();
+        _city.Do("call Cheats.InitFireman", "wait 1");
+        Assert.Single(Game.Instance.BuildingInfos, b => b.FiremanIsActive);
+        OpenCheats();
         _city.Do("call Cheats.SellBuildings");
         Assert.All(Game.Instance.BuildingInfos, b => Assert.True(b.Level == 55 && !b.Autocollect));
 
