@@ -165,6 +165,11 @@ public class ConcilLaw : MonoBehaviour
 
 	void Init()
 	{
+		ServerApi.ConcilInfo(data =>
+		{
+			if (data != null)
+				StartCoroutine(OnLawReceived(data.laws));
+		});
 	}
 
 	IEnumerator OnLawReceived(ServerResponseConcilInfoRawData.LawsData response)

@@ -985,6 +985,7 @@ public class ServerResponseConcilInfoRawData
     public CountryPower[] rating;
     public CountryVote[] voting;
     public string vote_date;
+    public LawsData laws;
 
     public DateTime DateUTC
     {

@@ -333,7 +333,8 @@ public static class ServerApi
 
     /// <summary>
     /// Council state, kept in ConcilRating.ConcilInfo (null to the callback on failure). A council
-    /// newer than the last one seen announces its ruler. The first answer also loads the player's
+    /// newer than the last one seen announces its ruler; the current law is kept as the save's law
+    /// bonus (the friends' or the others' factor). The first answer also loads the player's
     /// profile, moon base and offers when they are not loaded yet.
     /// </summary>
     public static void ConcilInfo(Action<ServerResponseConcilInfoRawData> callback)
@@ -348,6 +349,12 @@ public static class ServerApi
                 var newCouncil = save.CouncilPrevId != 0 && save.CouncilPrevId != info.prev_id && info.ruler != null;
                 save.CouncilPrevId = info.prev_id;
                 save.CouncilRuller = info.ruler != null ? info.ruler.iso : null;
+                var law = info.laws != null ? info.laws.current : null;
+                save.CurrentLaw = law == null ? null : new Storage.Data.LawBonus
+                {
+                    BonusType = law.bonus_id, id = law.id, EndTime = law.DateUTC.ToUniversalTime(),
+                    Value = ConcilRating.IsFriend ? law.factor_friends : law.factor_enemies
+                };
                 Game.Storage.Save();
                 if (newCouncil && Game.Instance != null)
                 {

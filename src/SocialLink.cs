@@ -181,6 +181,7 @@ public class SocialLink : MonoBehaviour
             VkApi.VkApiInstance.Logout();
         }
         _fbButton = true;
+        _vkButton = true;
         if(!onlyLocal)
             ServerApi.LogOutSocial();
     }

@@ -51,7 +51,13 @@ namespace GameServer
         public DateTime VoteDate;
         public List<string> Candidates = new List<string>();
         public Dictionary<int, string> Votes = new Dictionary<int, string>();
+        /// <summary>Laws: the one in force today, the one voted on for tomorrow, the past ones (newest first).</summary>
+        public Law Current, Next;
+        public readonly List<Law> History = new List<Law>();
     }
+
+    /// <summary>A law: its bonus (the game's LawBonusType), the version that passed (0 light, 1 greedy) with its power, its day.</summary>
+    public class Law { public int Id, Bonus, Mode, Power; public DateTime Date; }
 
     /// <summary>
     /// The game's server on 127.0.0.1: answers the paths ServerApi calls (under /v1/) and
@@ -590,9 +596,56 @@ namespace GameServer
             Council.VoteDate = Now.Date.AddDays(ReignDays);
         }
 
-        /// <summary>Moves the council, battles and moon bases on with the clock.</summary>
+        /// <summary>Passes the next law (the version with more power) for today; a new one comes up for the vote.</summary>
+        public void NextLaw()
+        {
+            lock (Lock)
+            {
+                Tick();
+                PassLaw();
+            }
+        }
+
+        private void PassLaw()
+        {
+            var (common, greedy) = LawPower();
+            var l = Council.Next;
+            l.Mode = greedy > common ? 1 : 0;
+            l.Power = Math.Max(common, greedy);
+            l.Date = Now.Date;
+            Council.History.Insert(0, Council.Current);
+            Council.Current = l;
+            Council.Next = new Law { Id = l.Id + 1, Bonus = 20 + (l.Id + 2) % 4 };
+            foreach (var p in Profiles) p.LawMode = -1;
+        }
+
+        /// <summary>Power behind the next law's light and greedy versions: a seeded share plus the players' law power.</summary>
+        private (int common, int greedy) LawPower() =>
+            (40 + Profiles.Where(p => p.LawMode == 0).Sum(p => p.VoteLawPower), 25 + Profiles.Where(p => p.LawMode == 1).Sum(p => p.VoteLawPower));
+
+        /// <summary>A version's factors for the ruler's friends and the others: revenue laws raise, the others (collection time, fire chance, cooldown) cut.</summary>
+        private static object LawJson(int id, int bonus, int mode, int power, DateTime? date)
+        {
+            var up = bonus == 20 || bonus < 10 ? 1 : -1;
+            return new
+            {
+                id, bonus_id = bonus, mode, power, factor_friends = 1 + up * (mode == 0 ? 0.1f : 0.25f), factor_enemies = mode == 0 ? 1f : 1 - up * 0.1f,
+                date = date?.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
+            };
+        }
+
+        /// <summary>Moves the council, laws, battles and moon bases on with the clock.</summary>
         private void Tick()
         {
+            if (Council.Next == null)
+            {
+                for (var i = 1; i <= 3; i++)
+                    Council.History.Insert(0, new Law { Id = i, Bonus = 20 + (i + 1) % 4, Mode = (i + 1) % 2, Power = 100 * i, Date = Now.Date.AddDays(i - 3) });
+                Council.Current = Council.History[0];
+                Council.History.RemoveAt(0);
+                Council.Next = new Law { Id = 4, Bonus = 21 };
+            }
+            else if (Now.Date > Council.Current.Date) PassLaw();
             if (Council.VoteDate == default)
             {
                 var top = CountryPower().OrderByDescending(c => c.Value).ThenBy(c => c.Key, StringComparer.Ordinal).First();
@@ -627,7 +680,17 @@ namespace GameServer
                 state = Council.Voting ? "voting" : "reign",
                 rating = CountryPower().OrderByDescending(c => c.Value).ThenBy(c => c.Key, StringComparer.Ordinal).Select(c => new { iso = c.Key, power = c.Value }),
                 voting = rows.Select(r => new { r.iso, r.power, percent = total > 0 ? (int) (r.power * r.factor * 100 / total) : 0, reduction_factor = r.factor }),
-                vote_date = Council.VoteDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
+                vote_date = Council.VoteDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                laws = new
+                {
+                    history = Council.History.Select(l => LawJson(l.Id, l.Bonus, l.Mode, l.Power, l.Date)),
+                    current = LawJson(Council.Current.Id, Council.Current.Bonus, Council.Current.Mode, Council.Current.Power, Council.Current.Date),
+                    next = new
+                    {
+                        id = Council.Next.Id, law_id = Council.Next.Id, bonus_id = Council.Next.Bonus,
+                        modes = new { common = LawJson(Council.Next.Id, Council.Next.Bonus, 0, LawPower().common, null), greedy = LawJson(Council.Next.Id, Council.Next.Bonus, 1, LawPower().greedy, null) }
+                    }
+                }
             }, me);
         }
 
