@@ -99,7 +99,7 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
                 // Shrinks the bar by the share of power missing from maxPower and shifts it by
                 // half, keeping the left edge fixed. Example: width 400, max 100, power 75 gives
                 // sizeDelta -100 and offset -50.
-                float flagSpriteOffset = _fill.rect.width / (float) maxPower;
+                float flagSpriteOffset = _initSliderWidth / (float) maxPower;
                 float anchorOffset = -(maxPower - power) * flagSpriteOffset;
                 _fill.sizeDelta = Vector2.right * anchorOffset;
                 _fill.anchoredPosition = Vector2.right * (anchorOffset / 2f);
