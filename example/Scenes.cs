@@ -10,7 +10,7 @@ using static Example.SceneBuilder;
 
 namespace Example
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		/// <summary>Registers the scene builders with the engine stand-in: 0 the splash, 1 the city, the PvP map, the moon base.</summary>
 		public static void Register()
@@ -175,6 +175,7 @@ namespace Example
 			});
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
+			Council(b, panels);
 			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
 				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
 		}

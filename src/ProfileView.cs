@@ -162,12 +162,15 @@ public class ProfileView : MonoBehaviour
         if (_list != null && _list.Count > 0)
             Clear();
 
-        // With no friends listed, a fetch is started and the list stays empty until a later
-        // profile update fills it.
+        // With no friends listed, a fetch is started (once for this view, when signed in) and the
+        // list stays empty until a later profile update fills it.
         if (profile.data == null || profile.data.friends == null || profile.data.friends.Length == 0)
         {
-            if(!Application.isEditor)
+            if(!Application.isEditor && !_friendsUpdated)
+            {
+                _friendsUpdated = !SocialLink._fbButton;
                 FacebookFriends.GetFriends();
+            }
             return;
         }
 

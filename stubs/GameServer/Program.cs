@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace GameServer
 {
-    /// <summary>`dotnet run --project stubs/GameServer -- --port N [--min-version N] [--math-dir DIR] [--voting]`</summary>
+    /// <summary>`dotnet run --project stubs/GameServer -- --port N [--min-version N] [--math-dir DIR] [--voting] [--end-voting-after SECONDS]`</summary>
     internal static class Program
     {
         private static void Main(string[] args)
@@ -19,6 +19,7 @@ namespace GameServer
                     case "--min-version": server.MinVersion = int.Parse(args[++i]); break;
                     case "--math-dir": server.MathDir = args[++i]; break;
                     case "--voting": server.StartVoting(); break;
+                    case "--end-voting-after": var ms = int.Parse(args[++i]) * 1000; new Thread(() => { Thread.Sleep(ms); server.EndVoting(); }) { IsBackground = true }.Start(); break;
                 }
             }
 

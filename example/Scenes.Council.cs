@@ -1,0 +1,84 @@
+// The start: the council views, the players' profiles and the profile editors in the city.
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using static Example.SceneBuilder;
+
+namespace Example
+{
+	public static partial class Scenes
+	{
+		/// <summary>The lists the council and profile views fill (an inactive row inside the container the copies go to), the five
+		/// voting rows, the law history row with its texts, the other player's profile panel, the gender editor, the editors'
+		/// buttons bound to Apply, and the council toast with its text (awake, so that it closes itself).</summary>
+		static void Council(SceneBuilder b, PanelManager panels)
+		{
+			var rating = b.Get<ConcilRating>();
+			var voting = b.Get<ConcilVoting>();
+			Set(rating, "_content2", voting.gameObject.AddComponent<CanvasGroup>());
+			// Both views switch off the one council toggle (the scene's, or one of their own).
+			var toggle = (Toggle)typeof(ConcilRating).GetField("_concilToggle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rating)
+				?? Child<AdvancedToggle>(rating, "concilToggle");
+			Set(rating, "_concilToggle", toggle);
+			Set(voting, "_coucilToggle", toggle);
+			var top = Child<RectTransform>(rating, "topPlayers");
+			Set(rating, "_topPlayersContainer", top);
+			Set(rating, "_topPlayersTemplate", Row<ConcilRatingTopItem>(b, top, "topTemplate"));
+			var items = new ConcilRatingListItem[5];
+			for (int i = 0; i < items.Length; i++)
+			{
+				items[i] = b.Add<ConcilRatingListItem>(voting.transform, "vote" + i, false);
+				Set(items[i], "_isVoting", true);
+			}
+			Set(voting, "_items", items);
+			var law = b.Get<ConcilLaw>();
+			var history = Child<RectTransform>(law, "groupHistory");
+			Set(law, "_groupHistory", history);
+			var past = Row<RectTransform>(b, history, "template");
+			Set(law, "_template", past);
+			Set(law, "_templateDate", Child<Text>(past, "date"));
+			Set(law, "_templateName", Child<Text>(past, "name"));
+			Set(law, "_templatePower", Child<Text>(past, "power"));
+			Set(b.Get<ConcilTopView>(), "_template", Row<ConcilTopViewItem>(b, b.Get<ConcilTopView>(), "template"));
+			var own = b.Get<ProfileView>();
+			Set(own, "_template", Row<ConcilTopViewItem>(b, own, "friend"));
+			var otherPanel = b.Add<Panel>(panels.transform, "[P] Profile Other", false);
+			var other = b.Add<ProfileView>(otherPanel.transform, "ProfileOther", false);
+			otherPanel.gameObject.SetActive(false);
+			Set(other, "_isOther", true);
+			Set(other, "_template", Row<ConcilTopViewItem>(b, other, "friend"));
+
+			var nick = b.Get<EditPlayerController>();
+			var gender = b.Add<EditPlayerController>(panels.transform.Find("[P] Edit Gender"), null, false);
+			Set(gender, "_type", EditPlayerController.Type.Gender);
+			var sexes = gender.gameObject.AddComponent<ToggleGroup>();
+			foreach (var sex in new[] { "_man", "_woman" })
+			{
+				var choice = Child<Toggle>(gender, sex.TrimStart('_'));
+				choice.group = sexes;
+				choice.onValueChanged.AddListener(on => gender.Validate());
+				Set(gender, sex, choice);
+			}
+			foreach (var edit in new[] { nick, gender })
+			{
+				var apply = Child<Button>(edit, "apply");
+				apply.onClick.AddListener(edit.Apply);
+				Set(edit, "_button", apply);
+			}
+
+			var game = b.Get<Game>();
+			var toast = game.LawVotingPopup.gameObject;
+			toast.AddComponent<CanvasGroup>();
+			Set(typeof(Game).GetField("_resources", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game), "LawVotingPopupText", Child<Text>(toast.transform, "text"));
+			toast.SetActive(true);
+		}
+
+		/// <summary>An inactive row in a list container (the code puts its copies beside it).</summary>
+		static T Row<T>(SceneBuilder b, Component parent, string name) where T : Component
+		{
+			var row = b.Add<T>(Child<RectTransform>(parent, "list"), name, false);
+			row.gameObject.SetActive(false);
+			return row;
+		}
+	}
+}
