@@ -21,6 +21,13 @@ namespace Example
 				?? Child<AdvancedToggle>(rating, "concilToggle");
 			Set(rating, "_concilToggle", toggle);
 			Set(voting, "_coucilToggle", toggle);
+			// A country row is 400 wide, its bar stretched across it (the code shortens the bar by the share of power missing).
+			var country = b.Template<ConcilRatingListItem>("listTemplate");
+			((RectTransform) country.transform).sizeDelta = new Vector2(400, 40);
+			var bar = Child<RectTransform>(country, "fill");
+			(bar.anchorMin, bar.anchorMax, bar.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+			Set(country, "_fill", bar);
+			Set(rating, "_listTemplate", country);
 			var top = Child<RectTransform>(rating, "topPlayers");
 			Set(rating, "_topPlayersContainer", top);
 			Set(rating, "_topPlayersTemplate", Row<ConcilRatingTopItem>(b, top, "topTemplate"));

@@ -73,6 +73,11 @@ public class CouncilTests : IDisposable
         var rows = screen.Split('\n').Where(l => l.Contains("parent/listTemplate/name:")).Select(l => l.Split(": ")[1].Trim()).ToArray();
         Assert.Equal(new[] { "Russia", "United States", "China", "India", "Spain", "Brazil", "Germany" }, rows.Take(7));
         Assert.Contains("parent/listTemplate/power: 175", screen);
+        // China's bar (150 of 175) keeps its length when the panel opens again on the same pooled rows.
+        float Bar() => Commands.Find("ConcilRating/parent").transform.GetChild(2).Find("fill").GetComponent<RectTransform>().rect.width;
+        Assert.Equal(400f * 150 / 175, Bar(), 2);
+        OpenCouncil();
+        Assert.Equal(400f * 150 / 175, Bar(), 2);
 
         screen = Run("call listTemplate.OnPointerClick", "wait 1", "screen");
         Assert.Contains("topPlayersInfo: Top players of Russia", screen);
