@@ -1,7 +1,10 @@
 // The start: the code that builds each of the game's scenes when it is loaded.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Spine.Unity;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -36,13 +39,14 @@ namespace Example
 			var b = Scene(typeof(Game), typeof(StatsView), typeof(BuildingUpgradeView), typeof(ServerConnection), typeof(SocialLink),
 				typeof(LoginController), typeof(TutorialManager), typeof(TapOnScreenController), typeof(ChangeBackground), typeof(AchievementsManager),
 				typeof(AnimateCrystalls), typeof(MainCharacterAnimationController), typeof(PassiveRevenuePopup),
-				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector));
+				typeof(PvpUiNotificationManager), typeof(ImmersiveView), typeof(EarlyCollectView), typeof(Investor), typeof(BuildingSelector), typeof(RessurectionAnim));
 			var game = b.Get<Game>();
 			// The buildings' level animation prefabs hold the skeleton and its switch-off.
 			foreach (var info in Resources.LoadAll<BuildingInfo>("Buildings"))
 				if (info.LevelAnimation().GetComponent<SwitchoffDelayed>() == null) info.LevelAnimation().gameObject.AddComponent<SwitchoffDelayed>();
 			var render = Child<RawImage>(b.Add<BuildingView>(b.Add<TapReciever>().transform), "renderImage");
 			Set(b.Get<BuildingView>(), "_renderImage", render);
+			Set(b.Get<BuildingView>(), "_prefabParent", Child<Transform>(b.Get<BuildingView>(), "prefabParent"));
 			Child<RectTransform>(render, "BL");
 			Child<RectTransform>(render, "TR").anchoredPosition = new Vector2(300, 400);
 			var selector = b.Get<BuildingSelector>();
@@ -53,6 +57,7 @@ namespace Example
 			Set(b.Get<PvpUiNotificationManager>(), "_notification", b.Add<PvpUiNotificationSimple>());
 			var bossWindow = Child<RectTransform>(b.Canvas, "BossWindow");
 			b.Add<Boss>(bossWindow);
+			b.Add<PvpEmoji>(bossWindow);
 			bossWindow.gameObject.SetActive(false);
 
 			// The panels (closed) under PanelManager, with the views they hold.
@@ -62,7 +67,11 @@ namespace Example
 			var lab = Panel(b, panels, "[P] Lab", typeof(TechCardManager), typeof(CardsListAll), typeof(CardsLink));
 			var council = Panel(b, panels, "[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilRessurection),
 				typeof(ConcilTopView), typeof(ConcilWin));
-			Panel(b, panels, "[P] Tasks", typeof(TasksManager), typeof(AchievementsView));
+			// The tasks manager wakes with the HUD (the tutorial and the notification star use it); its rows are in the tasks panel.
+			var tasksPanel = Panel(b, panels, "[P] Tasks", typeof(AchievementsView));
+			var taskRow = b.Add<TaskItem>(tasksPanel.transform, "taskTemplate", false);
+			taskRow.gameObject.SetActive(false);
+			Set(b.Add<TasksManager>(), "_template", taskRow);
 			Panel(b, panels, "[P] Statistics", typeof(StatisticsView));
 			Panel(b, panels, "[P] Settings", typeof(SettingsPanel), typeof(ChangeUiLanguage));
 			Panel(b, panels, "[P] Edit Player", typeof(EditPlayerController));
@@ -78,11 +87,58 @@ namespace Example
 			Panel(b, panels, "[P] Card", typeof(CardPreview));
 			Panel(b, panels, "[P] Bug Report", typeof(BugReportView));
 			Panel(b, panels, "[P] Cheats", typeof(Cheats));
+			// The crystal shop's items (each with its buy button), the offerwall's credits poll, and the card preview (it shows and
+			// hides itself, out of the panel; its first child zooms).
+			foreach (var id in new[] { ShopItem.Type.GoldRain, ShopItem.Type.ResetTimers, ShopItem.Type.DoubleRevenue, ShopItem.Type.Crystals1 })
+			{
+				var item = b.Add<ShopItem>(shop.transform, id.ToString(), false);
+				item.Id = id;
+				Child<Button>(item, "Buy");
+			}
+			b.Add<OfferWallController>();
+			var preview = b.Get<CardPreview>();
+			preview.transform.SetParent(b.Canvas.transform, false);
+			Child<RectTransform>(preview, "Card");
+			preview.gameObject.SetActive(false);
+			// The task rows are laid out by the panel (a task taken slides out of it).
+			tasksPanel.gameObject.AddComponent<VerticalLayoutGroup>();
+			taskRow.gameObject.AddComponent<LayoutElement>();
 			var tutor = b.Get<TutorialManager>();
 			Set(tutor, "_shoPanel", shop);
 			Set(tutor, "_councilPanel", council);
 			Set(tutor, "_labPanel", lab);
 			Set(tutor, "_upgradesPanel", upgrades);
+			// The bottom bar: toggles in the panel manager's group, each bound to its panel's Toogle.
+			var bar = Child<CanvasGroup>(tutor, "bottomBar");
+			var barGroup = Child<ToggleGroup>(bar, "group");
+			barGroup.allowSwitchOff = true;
+			Set(tutor, "_bottomBar", bar);
+			Set(panels, "_toggleGroup", barGroup);
+			foreach (var (field, panel) in new[] { ("_tapUpgradesButton", upgrades), ("_shopButton", shop), ("_labButton", lab), ("_coucilButton", council) })
+			{
+				var toggle = Child<AdvancedToggle>(bar, field.TrimStart('_'));
+				toggle.group = barGroup;
+				UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, panel.Toogle);
+				Set(tutor, field, toggle);
+			}
+			// Buttons the tutorial points at: the building's buy button and the council's resurrection button.
+			var upgradeView = b.Get<BuildingUpgradeView>();
+			var buyBuilding = Child<Button>(upgradeView, "buyButton");
+			UnityEventTools.AddPersistentListener(buyBuilding.onClick, upgradeView.OnBuy);
+			Set(upgradeView, "_buyButton", buyBuilding);
+			Set(tutor, "_buyBuildingButton", buyBuilding);
+			var resurrection = Child<Button>(b.Get<ConcilRessurection>(), "powerButton");
+			UnityEventTools.AddPersistentListener(resurrection.onClick, b.Get<ConcilRessurection>().OnPowerPressed);
+			Set(tutor, "_resurrectionButton", resurrection);
+			// The HUD buttons to the tasks, the PvP map and the moon base (the tutorial mutes and replays their scene calls).
+			foreach (var (field, call) in new (string, UnityEngine.Events.UnityAction)[] { ("_tasksButton", tasksPanel.Toogle), ("_pvpButton", game.GoToMap), ("_moonButton", game.GoToMoon) })
+			{
+				var button = Child<Button>(b.Canvas, field.TrimStart('_'));
+				UnityEventTools.AddPersistentListener(button.onClick, call);
+				Set(tutor, field, button);
+				if (field != "_tasksButton") Set(game, field, button);
+			}
+			Set(b.Get<ConcilRating>(), "_concilToggle", tutor.GetType().GetField("_coucilButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(tutor));
 
 			// What the code finds next to or above a referenced object.
 			var stats = b.Get<StatsView>();
@@ -90,13 +146,14 @@ namespace Example
 			var character = b.Get<MainCharacterAnimationController>();
 			character.gameObject.AddComponent<SkeletonGraphic>();
 			var massive = Child<RectTransform>(character, "massiveRect");
+			massive.gameObject.AddComponent<Animation>().clip = Resources.Load<AnimationClip>("Massive");
 			Child<RectTransform>(massive, "Target");
 			Set(character, "_massiveRect", massive);
 			Set(character, "_animsIdle", new[] { "idle" });
 			Set(character, "_animGold", new[] { "catch_gold" });
 			b.Get<ChangeBackground>().gameObject.AddComponent<Image>().sprite = Resources.Load<Sprite>("bg_original");
 			var alert = b.Get<ProgressAlert>();
-			Child<Button>(alert, "OK");
+			UnityEventTools.AddPersistentListener(Child<Button>(alert, "OK").onClick, alert.Apply);
 			var sides = alert.gameObject.AddComponent<ToggleGroup>();
 			foreach (var side in new[] { "_remote", "_local" })
 			{
@@ -104,11 +161,15 @@ namespace Example
 				var toggle = ui.gameObject.AddComponent<Toggle>();
 				toggle.group = sides;
 				Set(ui, "_toggle", toggle);
+				var id = side == "_remote" ? 0 : 1;
+				toggle.onValueChanged.AddListener(on => alert.OnToggleChanged(id));
+				UnityEventTools.AddPersistentListener(toggle.onValueChanged, ui.OnToogleChanged);
 				Set(alert, side, ui);
 			}
 			// The first-run dialog: nickname, country, and the button with its text and spinner.
 			var initDialog = Child<RectTransform>(tutor, "InitDialog");
 			var initButton = Child<Button>(initDialog, "InitDialogButton");
+			UnityEventTools.AddPersistentListener(initButton.onClick, tutor.SaveName);
 			Set(tutor, "_initDialog", initDialog);
 			Set(panels, "_initialDialog", initDialog);
 			Set(tutor, "_initDialogButtonText", Child<Text>(initButton, "initDialogButtonText"));
@@ -128,10 +189,15 @@ namespace Example
 			foreach (var view in new Component[] { b.Get<PlayerUpgradesView>(), b.Get<TechCardManager>() })
 			{
 				var row = b.Template<PlayerUpgradeItem>("template", true);
+				row.gameObject.AddComponent<Image>();
+				var buy = Child<Button>(row, "[B] Buy");
+				UnityEventTools.AddPersistentListener(buy.onClick, row.OnBuy);
+				Set(row, "_buyButton", buy);
 				Set(row, "_popupText", Child<Text>(Child<Image>(row, "popupText"), "Text").transform.parent);
 				Set(view, "_template", row);
 				Set(view, "_separatorTemplate", b.Template<BottonPanelSeparator>("separatorTemplate"));
 			}
+			Set(b.Get<TechCardManager>(), "Prefab", b.Template<LabBuyButton>("labBuyButton", true));
 			Set(b.Get<StatisticsView>(), "_superabilityCount", Many<Text>(b.Get<StatisticsView>(), "superabilityCount", 5));
 			var cardsShop = b.Get<CardsShop>();
 			var offers = new CardsShop.CardOffer[4];
@@ -175,9 +241,18 @@ namespace Example
 			});
 			Set(game, "_canvasTransform", b.CanvasTransform);
 			Set(game, "_buildingSelector", selector.transform);
+			// The crystals prompt stays on (the map finds it), its prompts off until shown.
+			var buyTutor = b.Add<BuyTutor>();
+			foreach (var prompt in new[] { "missing", "ability" })
+			{
+				var p = Child<RectTransform>(buyTutor, prompt);
+				Set(buyTutor, "_" + prompt, p);
+				Set(buyTutor, "_" + prompt + "Text", Child<Text>(p, prompt + "Text"));
+				p.gameObject.SetActive(false);
+			}
 			Council(b, panels);
-			Finish(b, typeof(Fireman), typeof(BuyTutor), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
-				typeof(RessurectionAnim), typeof(CrystallPopup), typeof(DraggableConsoleController));
+			Finish(b, typeof(Fireman), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
+				typeof(CrystallPopup), typeof(DraggableConsoleController));
 		}
 
 		/// <summary>The PvP map: PvpManager with its views (the offers panel under it), the tournament views, the battle popups.</summary>
@@ -202,7 +277,80 @@ namespace Example
 			var clicker = b.Add<PvpClicker>();
 			Set(clicker, "_hqDatas", new[] { new PvpClicker.HqData { Codes = "", Folder = "Default" } });
 			clicker.gameObject.SetActive(false);
+			// The counts sit on badges the code hides; no first-run dialog; the attack and confirm buttons (the tutorial's hand
+			// waits on them); the target card holding its texts; the timers' canvas groups; the city's ten buildings.
+			Set(pvp, "_availableAttacks", Child<Text>(Child<Image>(pvp, "attacksBadge"), "availableAttacks"));
+			Set(pvp, "_battlesLogCount", Child<Text>(Child<Image>(pvp, "battlesLogBadge"), "battlesLogCount"));
+			var attack = Child<Button>(pvp, "attackButton");
+			UnityEventTools.AddPersistentListener(attack.onClick, pvp.Attack);
+			var noDialog = Child<RectTransform>(panels, "initialDialog");
+			noDialog.gameObject.SetActive(false);
+			var card = Child<RectTransform>(pvp, "tsBlock");
+			var confirm = Child<Button>(card, "tsAttackSelectedButton");
+			UnityEventTools.AddPersistentListener(confirm.onClick, pvp.AttackSelectedPlayer);
+			var tutorial = b.Get<PvpTutorialManager>();
+			foreach (var (o, f, v) in new (object, string, object)[] { (pvp, "_attackBtn", attack), (pvp, "_attackButton", attack),
+				(pvp, "_tsBlock", card), (pvp, "_tsAttackSelectedButton", confirm), (panels, "_initialDialog", noDialog),
+				(tutorial, "_attackButton", attack), (tutorial, "_selectTargetButton", confirm) })
+				Set(o, f, v);
+			foreach (var f in typeof(PvpManager).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+				if (f.Name.StartsWith("_ts") && f.GetValue(pvp) == null && typeof(Graphic).IsAssignableFrom(f.FieldType))
+					Set(pvp, f.Name, new GameObject(f.Name.Substring(1), f.FieldType) { transform = { parent = card } }.GetComponent(f.FieldType));
+			b.Get<PvpDefenseTimer>().gameObject.AddComponent<CanvasGroup>();
+			b.Get<PvpShieldTimer>().gameObject.AddComponent<CanvasGroup>();
+			var buildings = Many<SkeletonAnimation>(b.Get<PvpCity>(), "building", 10);
+			foreach (var x in buildings) x.skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+			Set(b.Get<PvpCity>(), "_buildings", buildings);
+			// The league: the rows and boosts the views copy sit (inactive) in their lists; the table's level markers; a boost
+			// that flies is drawn by an Image.
+			T Row<T>(Component owner, string list, string name) where T : Component
+			{
+				var row = b.Add<T>(Child<RectTransform>(owner, list), name, false);
+				row.gameObject.SetActive(false);
+				return row;
+			}
+			var table = b.Get<TournamentTableView>();
+			var scroll = Child<ScrollRect>(table, "scroll");
+			var tableRow = Row<TournamentTableItem>(scroll, "rows", "row");
+			scroll.content = (RectTransform)tableRow.transform.parent;
+			scroll.content.gameObject.AddComponent<VerticalLayoutGroup>();
+			tableRow.gameObject.AddComponent<LayoutElement>();
+			var reward = Row<TournamentBoostBase>(table, "rewards", "reward");
+			reward.gameObject.tag = "Template";
+			var bar = Row<TournamentBoostBase>(b.Get<TournamentBoostManager>(), "bar", "boost");
+			var shop = Row<TournamentBoostShopItem>(b.Get<TournamentBoostShop>(), "items", "item");
+			var duel = b.Get<TournamentBattleResults>();
+			var fly = Prefab("fly").AddComponent<Image>().gameObject;
+			foreach (var (o, f, v) in new (Component, string, object)[] { (table, "_itemTemplate", tableRow), (table, "_template", reward),
+				(table, "_separatorTop", Child<RectTransform>(scroll.content, "separatorTop")),
+				(table, "_separatorSecond", Child<LayoutElement>(scroll.content, "separatorSecond")),
+				(table, "_leagueProgress", Many<Image>(table, "leagueProgress", 3)), (table, "_leagueProgressText", Many<Text>(table, "leagueProgressText", 3)),
+				(b.Get<TournamentBoostManager>(), "_template", bar), (bar, "_animTemplate", fly),
+				(b.Get<TournamentBoostShop>(), "_template", shop), (shop, "_animTemplate", fly),
+				(duel, "_templateYou", Row<TournamentBoostBase>(duel, "boostsYou", "boost")),
+				(duel, "_templateEnemy", Row<TournamentBoostBase>(duel, "boostsEnemy", "boost")) })
+				Set(o, f, v);
+			// The crystals prompt stays on (the map finds it), its prompts off until shown.
+			var buy = b.Add<BuyTutor>();
+			foreach (var prompt in new[] { "missing", "ability" })
+			{
+				var p = Child<RectTransform>(buy, prompt);
+				Set(buy, "_" + prompt, p);
+				Set(buy, "_" + prompt + "Text", Child<Text>(p, prompt + "Text"));
+				p.gameObject.SetActive(false);
+			}
+			var logRow = b.Template<PvpUiBattleItem>("battleRow");
+			Set(b.Get<PvpUiAttacksAndDefeatsView>(), "_template", logRow);
 			Finish(b, typeof(PvpResults), typeof(ChestController), typeof(TechUpgradePopup));
+			// A battle row is drawn by its own Image; each outcome's text sits in the block the row shows for it.
+			foreach (var row in b.Canvas.GetComponentsInChildren<PvpUiBattleItem>(true).Append(logRow))
+			{
+				row.gameObject.AddComponent<Image>();
+				foreach (var (block, text) in new[] { ("_blockWin", "_winAmount"), ("_blockDefeat", "_defeatAmount"), ("_blockCancel", "_cancelAmount"),
+					("_blockProgress", "_progressTime") })
+					((Text)Field(row, text)).transform.SetParent(((GameObject)Field(row, block)).transform, false);
+			}
+			static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
 		/// <summary>The moon base: MoonBaseManager with the offers panel under it, the base's animation.</summary>
@@ -240,17 +388,28 @@ namespace Example
 			return p;
 		}
 
+		/// <summary>A list whose rows the code puts beside its template: the template is an inactive row in a "List" child.</summary>
+		static T Row<T>(SceneBuilder b, Component owner, string field, string name) where T : Component
+		{
+			var row = b.Add<T>(Child<VerticalLayoutGroup>(owner, "List").transform, name, false);
+			row.gameObject.SetActive(false);
+			Set(owner, field, row);
+			return row;
+		}
+
 		/// <summary>The popups (closed), one message box per type (named as MessageBox finds them), the offers' reward prefabs, the
 		/// icons the code looks up by key, and the top layer with its "UI" (where AnimateCrystalls flies); then fills the rest.</summary>
 		static void Finish(SceneBuilder b, params Type[] popups)
 		{
 			foreach (var t in popups) b.Add(t).gameObject.SetActive(false);
+			if (b.Get<UiDailyRevenue>() is UiDailyRevenue daily) Row<UiDailyRevenueItem>(b, daily, "_template", "Day");
 			foreach (MessageBox.ViewType v in Enum.GetValues(typeof(MessageBox.ViewType)))
 			{
 				var type = v == MessageBox.ViewType.Investor ? typeof(InvestorMessageBoxView) : v == MessageBox.ViewType.NewRuller ? typeof(NewRullerMessageBoxView) : typeof(MessageBoxView);
 				var box = b.Add(type, null, "MessageBox" + v, false);
-				if (v == MessageBox.ViewType.DayliReport) b.Add(typeof(DailyReportUI), box.transform);
+				if (v == MessageBox.ViewType.DayliReport) Row<DailyTopUserItem>(b, b.Add(typeof(DailyReportUI), box.transform), "Template", "Player");
 				if (v == MessageBox.ViewType.Tutorial) box.gameObject.AddComponent<EventTrigger>().triggers.Add(new EventTrigger.Entry());
+				if (v == MessageBox.ViewType.Tutorial) Child<RectTransform>(box, "PLACEHOLDER");
 				box.gameObject.SetActive(false);
 			}
 			foreach (var offersView in b.Canvas.GetComponentsInChildren<OffersView>(true))

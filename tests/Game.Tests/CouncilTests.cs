@@ -28,6 +28,7 @@ public class CouncilTests : IDisposable
         ServerApi.MoonInfo = null;
         ServerApi.Offers = null;
         ConcilRating.ConcilInfo = null;
+        typeof(PassiveRevenuePopup).GetProperty("Visible").GetSetMethod(true).Invoke(null, new object[] { false });
         SocialLink._fbButton = SocialLink._vkButton = true;
         FB.LogOut();
         VkApi.CurrentToken.access_token = null;
@@ -239,8 +240,9 @@ public class CouncilTests : IDisposable
         Assert.Equal(("vk", "1"), (Me.SocialNetwork, Me.SocialId));
 
         Run("call MainCharacterAnimationController.OnShareClosed 1", "call MainCharacterAnimationController.OnShareClosed 2");
-        Assert.Equal("ShareLink:http://sharegame.example/0/DE", FB.Calls.Last());
-        Assert.Equal("https://vk.com/share.php?url=http%3A%2F%2Fsharegame.example%2F0%2FDE", Application.OpenedUrls.Last());
+        var power = ConcilRessurection.LastPower;
+        Assert.Equal("ShareLink:http://sharegame.example/" + power + "/DE", FB.Calls.Last());
+        Assert.Equal("https://vk.com/share.php?url=http%3A%2F%2Fsharegame.example%2F" + power + "%2FDE", Application.OpenedUrls.Last());
     }
 
     [Fact]
