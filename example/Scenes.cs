@@ -13,7 +13,7 @@ using static Example.SceneBuilder;
 
 namespace Example
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		/// <summary>Registers the scene builders with the engine stand-in: 0 the splash, 1 the city, the PvP map, the moon base.</summary>
 		public static void Register()
@@ -273,6 +273,7 @@ namespace Example
 			var soundButton = b.Add<ClickSound>(b.Get<SettingsPanel>().transform, "SoundButton").gameObject.AddComponent<Button>();
 			Graphic(soundButton);
 			soundButton.onClick.AddListener(b.Get<SettingsPanel>().SoundPressed);
+			Council(b, panels);
 			Finish(b, typeof(Fireman), typeof(ChestController), typeof(TechUpgradePopup), typeof(UiDailyRevenue),
 				typeof(CrystallPopup));
 		}
