@@ -11,6 +11,7 @@ public class BootTests
     [Fact]
     public void SplashDownloadsTheBalanceParametersAndLoadsTheCity()
     {
+        NewProcess.Start();
         var dir = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);

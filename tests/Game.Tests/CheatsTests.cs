@@ -20,6 +20,7 @@ public class CheatsTests : IDisposable
 
         public City()
         {
+            NewProcess.Start();
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "city-" + Guid.NewGuid().ToString("N")));
             Environment.SetEnvironmentVariable("GAME_HOSTS", null);
             Server = Host.Setup();

@@ -10,6 +10,8 @@ using Xunit;
 
 public class CoreTests
 {
+	public CoreTests() => NewProcess.Start();
+
 	[Fact]
 	public void ClockRunsWithFramesAndTakesTheServersTimeOncePerSession()
 	{

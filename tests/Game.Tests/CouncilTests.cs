@@ -19,6 +19,7 @@ public class CouncilTests : IDisposable
     /// <summary>A fresh city with a signed-up player, "Tester" of Germany, past the tutorial.</summary>
     public CouncilTests()
     {
+        NewProcess.Start();
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "council-" + Guid.NewGuid().ToString("N")));
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         _server = Host.Setup();
@@ -28,7 +29,6 @@ public class CouncilTests : IDisposable
         ServerApi.MoonInfo = null;
         ServerApi.Offers = null;
         ConcilRating.ConcilInfo = null;
-        typeof(PassiveRevenuePopup).GetProperty("Visible").GetSetMethod(true).Invoke(null, new object[] { false });
         SocialLink._fbButton = SocialLink._vkButton = true;
         FB.LogOut();
         VkApi.CurrentToken.access_token = null;

@@ -23,6 +23,7 @@ public class EconomyTests : IDisposable
 
     public EconomyTests()
     {
+        NewProcess.Start();
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "eco-" + Guid.NewGuid().ToString("N")));
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         _server = Host.Setup();

@@ -19,6 +19,7 @@ sealed class Play : IDisposable
 	/// <param name="hosts">GAME_HOSTS to use instead of a server of the test's own.</param>
 	public Play(string hosts = null, string mathDir = null)
 	{
+		NewProcess.Start();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Dir);
 		Environment.SetEnvironmentVariable("GAME_HOSTS", hosts);
 		Server = Host.Setup();

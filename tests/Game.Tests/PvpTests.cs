@@ -16,6 +16,7 @@ public class PvpTests : IDisposable
     /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city.</summary>
     public PvpTests()
     {
+        NewProcess.Start();
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "pvp-" + Guid.NewGuid().ToString("N")));
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         EngineLoop.Reset();

@@ -12,6 +12,7 @@ public class ServerApiTests : IDisposable
 
     public ServerApiTests()
     {
+        NewProcess.Start();
         var dir = Path.Combine(Path.GetTempPath(), "serverapi-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
         var port = _server.Start();

@@ -16,6 +16,7 @@ public sealed class CityRun : IDisposable
 
     public CityRun()
     {
+        NewProcess.Start();
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N")));
         Environment.SetEnvironmentVariable("GAME_HOSTS", null);
         ServerApi.Offers = null;

@@ -1,0 +1,27 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+
+/// <summary>
+/// What a new process starts with, for every fixture: tests share one process, so the game's statics that
+/// outlive a scene (the clock, the passive popup's flag, the downloaded parameters, the static events) start over.
+/// </summary>
+static class NewProcess
+{
+	public static void Start()
+	{
+		EngineLoop.Reset();
+		// The clock runs, waits for the server's time, has no cheat offset and no listener.
+		CoreExtensions.Pause(false);
+		CoreExtensions.TimeIsCorrected = null;
+		Cheats.TimeOffsetMin = 0;
+		SetStatic(typeof(PassiveRevenuePopup), "Visible", false);
+		SetStatic(typeof(RemoteParametersOverride), "Active", false);
+		// Buildings of an earlier game stay subscribed to the logic tick and would collect into this one.
+		foreach (var f in typeof(EventManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+			if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+	}
+
+	static void SetStatic(Type type, string property, object value) =>
+		type.GetProperty(property).GetSetMethod(true).Invoke(null, new[] { value });
+}
