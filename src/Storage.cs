@@ -354,9 +354,11 @@ public class Storage
         if (_savingRoutineRunning == false)
             yield break;
         InternalSaveServerData();
+        // The save is read here, on the main thread; the thread only writes it (the game changes the data meanwhile).
+        var json = GetSavedJson();
         var t = new Thread(o =>
         {
-            InternalSave((string)o);
+            InternalSave((string)o, json);
         });
         t.IsBackground = true;
         t.Priority = System.Threading.ThreadPriority.BelowNormal;
@@ -505,11 +507,11 @@ public class Storage
         return sBuilder.ToString();
     }
 
-    private void InternalSave(string path = null)
+    private void InternalSave(string path = null, string json = null)
     {
         if (path == null) path = Path;
 
-        var json = GetSavedJson();
+        if (json == null) json = GetSavedJson();
 
         // A forced save may come while the background one writes the same files.
         lock (SaveFilesLock)
