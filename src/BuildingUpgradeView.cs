@@ -1,3 +1,4 @@
+using System;
 using BigNumber;
 using I2.Loc;
 using JetBrains.Annotations;
@@ -18,6 +19,9 @@ public class BuildingUpgradeView : MonoBehaviour
     [SerializeField] private Text _costLabel;
     [SerializeField] private Button _buyButton;
     [SerializeField] private Dropdown _dropdown;
+
+    /// <summary>The count of each dropdown index: index 0 is the largest multiplier, as in PlayerUpgradesView.</summary>
+    private static readonly int[] Multipliers = { 25, 10, 5, 1 };
 
     public int UpgradeCountMultiplier
     {
@@ -145,43 +149,17 @@ public class BuildingUpgradeView : MonoBehaviour
     [UsedImplicitly]
     public void SetUpgradesCountMultiplier(int idx)
     {
-        // Dropdown index 0 is the largest multiplier, as in PlayerUpgradesView.
-        switch (idx)
-        {
-            case 3:
-                UpgradeCountMultiplier = 1;
-                break;
-            case 2:
-                UpgradeCountMultiplier = 5;
-                break;
-            case 1:
-                UpgradeCountMultiplier = 10;
-                break;
-            case 0:
-                UpgradeCountMultiplier = 25;
-                break;
-        }
+        if (idx < 0 || idx >= Multipliers.Length)
+            return;
+        UpgradeCountMultiplier = Multipliers[idx];
         Game.Storage.Save(false);
         UpdateView();
     }
 
     public void SetUpgradesCountMultiplierDropdown(int count)
     {
-        switch (count)
-        {
-            case 1:
-                _dropdown.value = 3;
-                break;
-            case 5:
-                _dropdown.value = 2;
-                break;
-            case 10:
-                _dropdown.value = 1;
-                break;
-            case 25:
-            case 999:
-                _dropdown.value = 0;
-                break;
-        }
+        int idx = Array.IndexOf(Multipliers, count == 999 ? 25 : count);
+        if (idx >= 0)
+            _dropdown.value = idx;
     }
 }
