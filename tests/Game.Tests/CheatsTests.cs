@@ -1,75 +1,13 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using BigNumber;
-using Example;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>J37: the developer cheat panel, the log console and the bug report.</summary>
 public class CheatsTests : IDisposable
 {
-    /// <summary>The start's city booted on a fresh data folder and server; commands run as the player's, none may fail.</summary>
-    public sealed class City : IDisposable
-    {
-        public readonly GameServer.Server Server;
-        readonly StringWriter _out = new StringWriter();
-        Commands _commands;
-
-        public City()
-        {
-            NewProcess.Start();
-            Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "city-" + Guid.NewGuid().ToString("N")));
-            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-            Server = Host.Setup();
-            EngineLoop.Reset();
-            Scenes.Register();
-            SceneManager.LoadScene(0);
-            _commands = new Commands(_out);
-            Assert.True(_commands.Boot());
-        }
-
-        public Storage.Data Save => Game.Storage.SaveData;
-
-        /// <summary>The player leaves (the saves are written) and starts the game again.</summary>
-        public void Restart()
-        {
-            _commands.Quit();
-            EngineLoop.Reset();
-            SceneManager.LoadScene(0);
-            _commands = new Commands(_out);
-            Assert.True(_commands.Boot());
-        }
-
-        /// <summary>Runs the lines; returns what they printed (none may be refused unless <paramref name="refusedOk"/>).</summary>
-        public string Do(params string[] lines) => Run(false, lines);
-        public string Run(bool refusedOk, params string[] lines)
-        {
-            _out.GetStringBuilder().Clear();
-            foreach (var line in lines) _commands.Run(line);
-            var text = _out.ToString();
-            if (!refusedOk) Assert.DoesNotContain("[Cannot]", text);
-            return text;
-        }
-
-        public string Screen() => Do("screen");
-
-        public void Dispose()
-        {
-            // The clock's state is the process's: no offset, not paused, no resume waiting for the server's time.
-            Cheats.TimeOffsetMin = 0;
-            CoreExtensions.Pause(false);
-            CoreExtensions.TimeIsCorrected = null;
-            if (Game.Storage != null) Game.Storage.SaveData.TimeOffsetMin = 0;
-            EngineLoop.Reset();
-            typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
-            Server.Stop();
-            Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        }
-    }
-
     readonly City _city = new City();
     public void Dispose() => _city.Dispose();
 
@@ -91,7 +29,7 @@ public class CheatsTests : IDisposable
         _city.Do("call Cheats.BuyAll");
         Assert.All(Game.Instance.BuildingInfos, b => Assert.True(b.Level == 150 && b.Autocollect));
         Assert.Equal(2500u, Game.Storage.Crystals);
-        Assert.Equal((int)TutorialManager.Step.Done, _city.Save.Statistics.TutorialStep);
+        Assert.Equal((int)TutorialManager.Step.Done, City.Save.Statistics.TutorialStep);
         _city.Run(true, "call MessageBoxTutorial.Close 0", "wait 2");
         OpenCheats();
         _city.Do("call Cheats.InitFireman", "wait 1");
@@ -130,15 +68,15 @@ public class CheatsTests : IDisposable
         OpenCheats();
         var before = CoreExtensions.Now;
         _city.Do("type OffsetInput 120", "call Cheats.SetOffset OffsetInput/Text");
-        Assert.Equal(0, _city.Save.TimeOffsetMin);
+        Assert.Equal(0, City.Save.TimeOffsetMin);
         Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 0, 1);
 
         _city.Do("call Game.OnApplicationPause true", "call Game.OnApplicationPause false");
-        Assert.Equal(120, _city.Save.TimeOffsetMin);
+        Assert.Equal(120, City.Save.TimeOffsetMin);
         Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 119.5, 120.5);
         // It is added once; a negative entry is refused.
         _city.Do("type OffsetInput -30", "call Cheats.SetOffset OffsetInput/Text", "call Game.OnApplicationPause true", "call Game.OnApplicationPause false");
-        Assert.Equal(120, _city.Save.TimeOffsetMin);
+        Assert.Equal(120, City.Save.TimeOffsetMin);
         Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 119.5, 120.5);
     }
 

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using com.playGenesis.VkUnityPlugin;
 using Example;
 using Facebook.Unity;
 using GameServer;
@@ -12,54 +10,23 @@ using Xunit;
 /// <summary>J26-J32: the council, tops, profiles, names and social sign-in, played through the start's city scene.</summary>
 public class CouncilTests : IDisposable
 {
-    private readonly Server _server;
-    private readonly StringWriter _out = new StringWriter();
-    private readonly Commands _commands;
+    private readonly City _city = new City();
+    private Server _server => _city.Server;
 
     /// <summary>A fresh city with a signed-up player, "Tester" of Germany, past the tutorial.</summary>
     public CouncilTests()
     {
-        NewProcess.Start();
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "council-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        _server = Host.Setup();
-        EngineLoop.Reset();
-        ServerApi.SelfProfileSummary = null;
-        ServerApi.PvpInfoLast = null;
-        ServerApi.MoonInfo = null;
-        ServerApi.Offers = null;
-        ConcilRating.ConcilInfo = null;
-        SocialLink._fbButton = SocialLink._vkButton = true;
-        FB.LogOut();
-        VkApi.CurrentToken.access_token = null;
-        Scenes.Register();
-        SceneManager.LoadScene(0);
-        _commands = new Commands(_out);
-        Assert.True(_commands.Boot());
         Run("wait 2", "type nicknameStep0 Tester", "call countryDropdown.set_value 24", "call TutorialManager.SaveName", "wait 2");
         Cheats.SkipTutorialStat();
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
-        _server.Stop();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-    }
+    public void Dispose() => _city.Dispose();
 
     private static Storage.Data Save => Game.Storage.SaveData;
     private Profile Me => _server.Profiles.Single(p => p.Name == "Tester" || p.Name == "Neo");
 
     /// <summary>Runs the player's commands; returns what they printed (none may fail).</summary>
-    private string Run(params string[] lines)
-    {
-        _out.GetStringBuilder().Clear();
-        foreach (var line in lines) _commands.Run(line);
-        var text = _out.ToString();
-        Assert.False(text.Contains("[Cannot]"), text);
-        return text;
-    }
+    private string Run(params string[] lines) => _city.Run(lines);
 
     private string Screen() => Run("screen");
 

@@ -1,53 +1,23 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using BigNumber;
-using Example;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Type = PlayerUpgradesView.MetaItemType;
 
 /// <summary>J2-J10, the city's economy, through the start's scenes and commands and the game's handlers.</summary>
 public class EconomyTests : IDisposable
 {
-    readonly GameServer.Server _server;
-    readonly StringWriter _out = new StringWriter();
-    Commands _cmd;
+    readonly City _city = new City();
 
     static Storage S => Game.Storage;
     static Game G => Game.Instance;
     static BuildingInfo B(int i) => G.BuildingInfos[i];
     static T Find<T>() where T : Component => UnityEngine.Object.FindObjectOfType<T>();
 
-    public EconomyTests()
-    {
-        NewProcess.Start();
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "eco-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        _server = Host.Setup();
-        Boot();
-    }
-
-    void Boot()
-    {
-        EngineLoop.Reset();
-        Scenes.Register();
-        SceneManager.LoadScene(0);
-        _cmd = new Commands(_out);
-        Assert.True(_cmd.Boot());
-    }
-
     /// <summary>Runs the commands; returns what they printed (a command the start cannot carry out fails the test).</summary>
-    string Run(params string[] lines)
-    {
-        _out.GetStringBuilder().Clear();
-        foreach (var l in lines) _cmd.Run(l);
-        var text = _out.ToString();
-        Assert.DoesNotContain("[Cannot]", text);
-        return text;
-    }
+    string Run(params string[] lines) => _city.Run(lines);
 
     static void Shows(string part, string screen) => Assert.True(screen.Contains(part), "not on screen: " + part + "\n" + screen);
 
@@ -58,24 +28,16 @@ public class EconomyTests : IDisposable
         S.Capital = new FastBigNumber(money);
     }
 
-    /// <summary>The player quits and the device clock moves on (Boot starts the game again).</summary>
+    /// <summary>The player quits and the device clock moves on (Start starts the game again).</summary>
     void Away(double hours)
     {
-        Run("quit");
+        _city.Quit();
         foreach (var b in G.BuildingInfos) b.Deinit();
         var clock = typeof(CoreExtensions).GetField("_deviceBase", BindingFlags.NonPublic | BindingFlags.Static);
         clock.SetValue(null, ((DateTime)clock.GetValue(null)).AddHours(hours));
-        CoreExtensions.Pause(false); // as in a new process
     }
 
-    public void Dispose()
-    {
-        foreach (var b in G?.BuildingInfos ?? new BuildingInfo[0]) b.Deinit();
-        EngineLoop.Reset();
-        typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
-        _server.Stop();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-    }
+    public void Dispose() => _city.Dispose();
 
     [Fact]
     public void J2_TapsEarnTheTapRevenueAndNowAndThenABundle()
@@ -217,7 +179,7 @@ public class EconomyTests : IDisposable
         Away(5);
         var balance = new FastBigNumber(45000);
         Assert.True(S.Balance < balance + 1000);
-        Boot();
+        _city.Start();
         // 6000 collections of $60, at half rate after four hours away.
         Shows("PassiveRevenuePopup/text: While you were away: $180.0", Run("screen"));
         var paid = S.Balance - balance;
@@ -323,7 +285,7 @@ public class EconomyTests : IDisposable
         Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Upgrades\"", "wait 1");
         G.PlayerUpgradesView.GetUpgradeItem(Type.AutoCollect).OnBuy();
         Away(0.5);
-        Boot();
+        _city.Start();
         Shows("While you were away: $36.0", Run("screen")); // 600 collections of $60
         Assert.False(Find<PassiveRevenuePopup>().transform.Find("buttonX2").gameObject.activeSelf);
     }

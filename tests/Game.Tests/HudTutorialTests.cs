@@ -3,15 +3,15 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J17-J19: the HUD, the first-run dialog and tutorial, panels and message boxes (through <see cref="Play"/>).</summary>
+/// <summary>J17-J19: the HUD, the first-run dialog and tutorial, panels and message boxes (through <see cref="City"/>).</summary>
 public class HudTutorialTests
 {
-	static float PowerBar => Play.Find<RectTransform>("powerFill").sizeDelta.x;
+	static float PowerBar => City.Find<RectTransform>("powerFill").sizeDelta.x;
 
 	[Fact]
 	public void J17_TheHudFollowsMoneyCrystalsLevelPowerAndTheX2Timer()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("tap", "wait 1", "call buyButton.OnPointerClick", "call Investor.Show DoubleRevenue", "call MessageBoxInvestor.Close 1",
 			"call Investor.Show Crystalls", "call MessageBoxInvestor.Close 2", "wait 1");
 		var screen = p.Screen();
@@ -42,32 +42,32 @@ public class HudTutorialTests
 		Application.systemLanguage = SystemLanguage.German;
 		try
 		{
-			using var p = new Play();
-			var dropdown = Play.Find<Dropdown>("countryDropdown");
+			using var p = new City();
+			var dropdown = City.Find<Dropdown>("countryDropdown");
 			Assert.Equal("Germany", dropdown.options[dropdown.value].text);
 			p.Do("type nicknameStep0 Al", "call InitDialogButton.OnPointerClick", "wait 2");
-			Assert.False(Play.Find<Button>("InitDialogButton").interactable);
+			Assert.False(City.Find<Button>("InitDialogButton").interactable);
 			Assert.DoesNotContain(p.Server.Profiles, x => x.Name == "Al");
 
 			p.Do("type nicknameStep0 Alice", "call TutorialManager.SetGenderWoman true", "call InitDialogButton.OnPointerClick", "wait 3");
 			var profile = p.Server.Profiles.Single(x => x.Name == "Alice");
 			Assert.Equal("DE", profile.Country);
 			Assert.Equal(("Alice", "DE", Storage.Data.PlayerGenderAndRace.Woman, 1),
-				(Play.Save.PlayerName, Play.Save.CountryCode, Play.Save.PlayerType, Play.Save.Statistics.TutorialStep));
+				(City.Save.PlayerName, City.Save.CountryCode, City.Save.PlayerType, City.Save.Statistics.TutorialStep));
 
 			p.Do("tap", "wait 1");
 			Assert.Contains("Open the upgrades", p.Screen());
 			p.Do("call tapUpgradesButton.set_isOn true", "wait 2");
 			Assert.Contains("Upgrade your tap", p.Screen());
 			p.Do("call \"[B] Buy\".OnPointerClick", "wait 14");
-			Assert.Equal((2u, 3), (Play.Save.TapLevel, Play.Save.Statistics.TutorialStep));
+			Assert.Equal((2u, 3), (City.Save.TapLevel, City.Save.Statistics.TutorialStep));
 			p.Do("tap", "wait 3");
 			Assert.Contains("Now buy your first building", p.Screen());
 			p.Do("call buyButton.OnPointerClick", "wait 3");
-			Assert.Equal((1, 5), (Game.Instance.BuildingInfos[0].Level, Play.Save.Statistics.TutorialStep));
+			Assert.Equal((1, 5), (Game.Instance.BuildingInfos[0].Level, City.Save.Statistics.TutorialStep));
 
 			p.Do("call TutorialManager.OnSmallTutorTap", "wait 2");
-			Assert.True(Play.Find<Panel>("[P] Upgrades").IsVisible);
+			Assert.True(City.Find<Panel>("[P] Upgrades").IsVisible);
 			Assert.True(TutorialManager.BuyTutorSequence.IsPlaying());
 		}
 		finally
@@ -79,7 +79,7 @@ public class HudTutorialTests
 	[Fact]
 	public void J19_PanelsToggleAndCloseEachOtherAndMessageBoxButtonsReachTheirAction()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("call shopButton.set_isOn true", "wait 1");
 		Panel Panel(string name) => Object.FindObjectOfType<PanelManager>().GetComponentsInChildren<Panel>(true).Single(x => x.name == name);
 		Assert.True(Panel("[P] Shop").IsVisible);
@@ -103,8 +103,8 @@ public class HudTutorialTests
 		Assert.Contains("MessageBoxInvestor/title: Investor", screen);
 		Assert.Contains("MessageBoxInvestor/b2Text: Take it free", screen);
 		p.Do("call MessageBoxInvestor.Close 2", "wait 1");
-		Assert.Equal(26u, Play.Save.Crystals);
-		Assert.Equal(1, Play.Save.Statistics.InvestorBonusCount);
+		Assert.Equal(26u, City.Save.Crystals);
+		Assert.Equal(1, City.Save.Statistics.InvestorBonusCount);
 		Assert.False(MessageBox.AnyMessageActive);
 	}
 }

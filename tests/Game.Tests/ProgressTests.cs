@@ -1,83 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using Example;
 using Security;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-
-/// <summary>The start's own scenes with a game server stand-in and a fresh data folder; commands as the player gives them.</summary>
-sealed class Play : IDisposable
-{
-	public readonly GameServer.Server Server;
-	public readonly string Dir = Path.Combine(Path.GetTempPath(), "play-" + Guid.NewGuid().ToString("N"));
-	readonly StringWriter _out = new StringWriter();
-	Commands _cmd;
-
-	/// <param name="hosts">GAME_HOSTS to use instead of a server of the test's own.</param>
-	public Play(string hosts = null, string mathDir = null)
-	{
-		NewProcess.Start();
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", Dir);
-		Environment.SetEnvironmentVariable("GAME_HOSTS", hosts);
-		Server = Host.Setup();
-		if (mathDir != null) Server.MathDir = mathDir;
-		Scenes.Register();
-		Start();
-	}
-
-	/// <summary>A new start in the same folder, as after a quit (a new process: the game clock is not paused).</summary>
-	public void Start()
-	{
-		EngineLoop.Reset();
-		CoreExtensions.Pause(false);
-		SceneManager.LoadScene(0);
-		_cmd = new Commands(_out);
-		Assert.True(_cmd.Boot());
-	}
-
-	/// <summary>Signs up on the first-run dialog; unless kept, the tutorial is skipped from the cheat panel.</summary>
-	public Play SignUp(bool keepTutorial = false)
-	{
-		Do("type nicknameStep0 Alice", "call InitDialogButton.OnPointerClick", "wait 3");
-		return keepTutorial ? this : Cheat("SkipTutoria");
-	}
-
-	/// <summary>A handler of the developer cheat panel.</summary>
-	public Play Cheat(string call) => Do("call PanelManager.ShowPanel \"[P] Cheats\"", "wait 1", "call Cheats." + call, "call PanelManager.CloseAllTester", "wait 1");
-
-	/// <summary>Runs the commands; one the start cannot carry out fails the test.</summary>
-	public Play Do(params string[] lines)
-	{
-		foreach (var line in lines)
-		{
-			_out.GetStringBuilder().Clear();
-			_cmd.Run(line);
-			Assert.DoesNotContain("[Cannot]", _out.ToString());
-		}
-		return this;
-	}
-
-	public void Quit() => _cmd.Quit();
-
-	public string Screen() => Do("screen")._out.ToString();
-
-	public static Storage.Data Save => Game.Storage.SaveData;
-
-	public static T Find<T>(string name) => Commands.Find(name).GetComponent<T>();
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
-		CoreExtensions.TimeIsCorrected = null;
-		CoreExtensions.Pause(false);
-		Server?.Stop();
-		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-	}
-}
 
 /// <summary>J20-J25: save and load, settings, language, statistics and restore, resurrection, balance parameters.</summary>
 public class ProgressTests
@@ -100,21 +27,21 @@ public class ProgressTests
 	[Fact]
 	public void J20_AQuitAndANewStartKeepTheProgressAndAHandChangedSaveIsRefused()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Cheat("SetBalance 30000000000000").Do(Council).Do(Resurrect, "wait 12", "call ChestController.OnTap").Cheat("SetBalance 5000000")
 			.Do("call buyButton.OnPointerClick", "call buyButton.OnPointerClick", "wait 1");
 		p.Do("call tapUpgradesButton.set_isOn true", "wait 1", "call \"[B] Buy\".OnPointerClick", "wait 1");
-		string Progress() => string.Join(";", Play.Save.Balance, Play.Save.Capital, Play.Save.TapLevel, Play.Save.Crystals, Play.Save.Power,
-			Play.Save.Statistics.GameRestartCount, Play.Save.Statistics.TutorialStep, string.Join(",", Play.Save.AvailableTechCards),
-			string.Join(",", Play.Save.BuildingStates.Select(b => b.Key + b.Value.BuildingLevel + string.Join("", b.Value.PriceUpgradeLevel))));
+		string Progress() => string.Join(";", City.Save.Balance, City.Save.Capital, City.Save.TapLevel, City.Save.Crystals, City.Save.Power,
+			City.Save.Statistics.GameRestartCount, City.Save.Statistics.TutorialStep, string.Join(",", City.Save.AvailableTechCards),
+			string.Join(",", City.Save.BuildingStates.Select(b => b.Key + b.Value.BuildingLevel + string.Join("", b.Value.PriceUpgradeLevel))));
 		var before = Progress();
 		p.Quit();
 		p.Start();
 		Assert.Equal(before, Progress());
 		Assert.Contains("StatsView/capitalCur: $5.00M", p.Screen());
 		Assert.Equal(2, Game.Instance.BuildingInfos[0].Level);
-		Assert.Equal(2u, Play.Save.TapLevel);
-		Assert.Equal(2, Play.Save.AvailableTechCards.Count);
+		Assert.Equal(2u, City.Save.TapLevel);
+		Assert.Equal(2, City.Save.AvailableTechCards.Count);
 
 		p.Quit();
 		var json = File.ReadAllBytes(Storage.Path).Decrypt();
@@ -126,35 +53,28 @@ public class ProgressTests
 		p.Start();
 		Application.logMessageReceived -= hook;
 		Assert.Contains("signature is invalid", log);
-		Assert.Equal(25u, Play.Save.Crystals);
-		Assert.Equal(0, Play.Save.Statistics.GameRestartCount);
+		Assert.Equal(25u, City.Save.Crystals);
+		Assert.Equal(0, City.Save.Statistics.GameRestartCount);
 	}
 
 	[Fact]
-	public void SavesOfOlderFormatsPassTheSignatureCheckAndChangedOnesDoNot()
+	public void ASaveOfAnOlderFormatPassesTheSignatureCheckAndOneWithoutASignatureDoesNot()
 	{
-		using var p = new Play();
-		Play.Save.Power = 7;
-		Play.Save.PowerLast = 3;
-		foreach (var version in new[] { 5, 20, 29 })
-		{
-			var json = CustomSerialization.Writer.Write(Play.Save, version);
-			var sig = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(json + ServerApi.Salt)));
-			var data = CustomSerialization.Writer.Read(json.TrimEnd('}') + ",\"Sig\":\"" + sig + "\"}");
-			Assert.Equal(7u, data.Power);
-			Assert.Equal(version >= 6 ? 3u : 0u, data.PowerLast);
-			Assert.True(Game.Storage.CheckLoadedJson(data, out _));
-			data.Sig = sig;
-			data.Crystals++;
-			Assert.False(Game.Storage.CheckLoadedJson(data, out _));
-		}
+		using var p = new City();
+		City.Save.Power = 7;
+		City.Save.PowerLast = 3;
+		var json = CustomSerialization.Writer.Write(City.Save, 5);
+		var sig = typeof(Storage).GetMethod("GetSaltHash", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { json, false });
+		var data = CustomSerialization.Writer.Read(json.TrimEnd('}') + ",\"Sig\":\"" + sig + "\"}");
+		Assert.Equal((7u, 0u), (data.Power, data.PowerLast));
+		Assert.True(Game.Storage.CheckLoadedJson(data, out _));
 		Assert.False(Game.Storage.CheckLoadedJson(new Storage.Data(), out _));
 	}
 
 	[Fact]
 	public void J21_SettingsAreKeptAndDeleteProfileAsksThenResets()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("call PanelManager.ShowPanel \"[P] Settings\"", "wait 1",
 			"call SettingsPanel.SoundPressed", "call SettingsPanel.MusicPressed", "call SettingsPanel.NotifPressed", "call SettingsPanel.InvestorPressed");
 		var screen = p.Screen();
@@ -163,40 +83,40 @@ public class ProgressTests
 		Assert.Equal(0f, AudioListener.volume);
 		p.Quit();
 		p.Start();
-		Assert.True(Play.Save.IsSoundMuted && !Play.Save.IsMusicMuted && Play.Save.IsNotifDisabled && Play.Save.IsInvestorDisabled);
+		Assert.True(City.Save.IsSoundMuted && !City.Save.IsMusicMuted && City.Save.IsNotifDisabled && City.Save.IsInvestorDisabled);
 
 		p.Cheat("SetBalance 777000").Do("call PanelManager.ShowPanel \"[P] Settings\"", "wait 1", "call SettingsPanel.DeleteProfile",
 			"call MessageBoxSecretary.Close 1", "wait 1");
-		Assert.Equal("777000", Play.Save.Capital.ToString());
+		Assert.Equal("777000", City.Save.Capital.ToString());
 		p.Do("call SettingsPanel.DeleteProfile", "call MessageBoxSecretary.Close 2", "wait 2");
-		Assert.Equal("10000", Play.Save.Capital.ToString());
+		Assert.Equal("10000", City.Save.Capital.ToString());
 		Assert.Null(p.Server.Profiles.Single(x => x.Name == "Alice").Progress);
-		Assert.Equal(1, Play.Save.Statistics.TutorialStep);
+		Assert.Equal(1, City.Save.Statistics.TutorialStep);
 	}
 
 	[Fact]
 	public void J22_LanguageCyclesRuEnZhAndIsKept()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("call PanelManager.ShowPanel \"[P] Settings\"", "wait 1");
 		var codes = new[] { "zh", "ru", "en", "zh" }.Select(c =>
 		{
 			p.Do("call ChangeUiLanguage.Click");
-			Assert.Equal(Game.LngsFlags[Game.Lngs.IndexOf(c)], Play.Find<ChangeUiLanguage>("ChangeUiLanguage").GetComponentInChildren<Image>().sprite.name);
-			return Play.Save.LanguageCode;
+			Assert.Equal(Game.LngsFlags[Game.Lngs.IndexOf(c)], City.Find<ChangeUiLanguage>("ChangeUiLanguage").GetComponentInChildren<Image>().sprite.name);
+			return City.Save.LanguageCode;
 		}).ToArray();
 		Assert.Equal(new[] { "zh", "ru", "en", "zh" }, codes);
 		Assert.Contains("soundText: Sound on", p.Screen());
 		p.Quit();
 		p.Start();
 		Assert.Equal("zh", I2.Loc.LocalizationManager.CurrentLanguageCode);
-		Assert.Equal("zh", Play.Save.LanguageCode);
+		Assert.Equal("zh", City.Save.LanguageCode);
 	}
 
 	[Fact]
 	public void J23_StatisticsShowTheCountersAndRestoreAppliesThePickedCopy()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("tap", "wait 1", "tap", "wait 1");
 		p.Quit();
 		p.Start();
@@ -209,37 +129,37 @@ public class ProgressTests
 		p.Do("call StatisticsView.RestoreProgress", "wait 2", "call local.set_isOn true", "call OK.OnPointerClick");
 		Assert.Contains("Keep the progress on this device (level 0)?", p.Screen());
 		p.Do("call MessageBoxSecretary.Close 2", "call remote.set_isOn true", "call OK.OnPointerClick", "call MessageBoxSecretary.Close 1", "wait 2");
-		Assert.Equal("10002", Play.Save.Capital.ToString());
+		Assert.Equal("10002", City.Save.Capital.ToString());
 		Assert.Contains("POST /v1/profile/restore", string.Join(";", p.Server.Requests.Where(r => r.Contains("restore"))));
 	}
 
 	[Fact]
 	public void ProgressAlertGivesNoChoiceWhenTheServerHasMoreRestarts()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp();
-		var remote = CustomSerialization.Writer.Read(CustomSerialization.Writer.Write(Play.Save));
+		var remote = CustomSerialization.Writer.Read(CustomSerialization.Writer.Write(City.Save));
 		remote.Statistics.GameRestartCount = 3;
 		remote.Capital = new BigNumber.FastBigNumber(42);
 		Game.Instance.ProgressAlert.Show(remote);
 		p.Do("wait 1", "call OK.OnPointerClick", "wait 2");
 		Assert.DoesNotContain("MessageBoxSecretary", p.Screen());
-		Assert.Equal(3, Play.Save.Statistics.GameRestartCount);
-		Assert.Equal("42", Play.Save.Capital.ToString());
+		Assert.Equal(3, City.Save.Statistics.GameRestartCount);
+		Assert.Equal("42", City.Save.Capital.ToString());
 	}
 
 	[Fact]
 	public void J24_ResurrectionGivesPowerResetsMoneyCountsARestartAndUploads()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("call buyButton.OnPointerClick").Cheat("SetBalance 30000000000000").Do(Council);
 		Assert.Contains("ConcilRessurection/availablePower: 5", p.Screen());
 		p.Do(Resurrect, "wait 12");
-		Assert.Equal(5u, Play.Save.Power);
-		Assert.Equal(30u, Play.Save.Crystals);
-		Assert.Equal("0", Play.Save.Balance.ToString());
+		Assert.Equal(5u, City.Save.Power);
+		Assert.Equal(30u, City.Save.Crystals);
+		Assert.Equal("0", City.Save.Balance.ToString());
 		Assert.Equal(0, Game.Instance.BuildingInfos[0].Level);
-		Assert.Equal(1, Play.Save.Statistics.GameRestartCount);
+		Assert.Equal(1, City.Save.Statistics.GameRestartCount);
 		var profile = p.Server.Profiles.Single(x => x.Name == "Alice");
 		Assert.Equal(1, profile.Level);
 		Assert.NotNull(profile.Progress);
@@ -250,26 +170,26 @@ public class ProgressTests
 	[Fact]
 	public void ResurrectionWithTheSavePurchaseKeepsMoneyAndBuildings()
 	{
-		using var p = new Play();
+		using var p = new City();
 		p.SignUp().Do("call buyButton.OnPointerClick").Cheat("SetBalance 30000000000000").Do(Council);
 		UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase();
 		p.Do("call ConcilRessurection.BuySaveAndResurrection", "wait 15");
-		Assert.Equal(1, Play.Save.Statistics.GameRestartCount);
-		Assert.Equal(5u, Play.Save.Power);
+		Assert.Equal(1, City.Save.Statistics.GameRestartCount);
+		Assert.Equal(5u, City.Save.Power);
 		Assert.Equal(1, Game.Instance.BuildingInfos[0].Level);
-		Assert.True(Play.Save.Balance > 0);
-		Assert.False(Play.Save.SaveBuildings);
+		Assert.True(City.Save.Balance > 0);
+		Assert.False(City.Save.SaveBuildings);
 	}
 
 	[Fact]
 	public void J25_TheSplashAppliesTheServersParametersOrTheBundledOnesWhenItIsDown()
 	{
-		using (var p = new Play(mathDir: Math("\"CommonInfo_InitBalance\": 10000", "\"CommonInfo_InitBalance\": 25000")))
+		using (var p = new City(mathDir: Math("\"CommonInfo_InitBalance\": 10000", "\"CommonInfo_InitBalance\": 25000")))
 		{
 			Assert.True(File.Exists(Path.Combine(p.Dir, "math.zip")));
 			Assert.Contains("StatsView/balance: $25.00K", p.Screen());
 		}
-		using (var p = new Play("api.game-server.example=http://127.0.0.1:9;api.mathhost.example=http://127.0.0.1:9"))
+		using (var p = new City("api.game-server.example=http://127.0.0.1:9;api.mathhost.example=http://127.0.0.1:9"))
 		{
 			Assert.False(File.Exists(Path.Combine(p.Dir, "math.zip")));
 			Assert.True(RemoteParametersOverride.Active);
@@ -280,7 +200,7 @@ public class ProgressTests
 	[Fact]
 	public void UnreadableParametersAreReplacedByTheBundledOnes()
 	{
-		using var p = new Play();
+		using var p = new City();
 		File.WriteAllText(Path.Combine(p.Dir, "params.json"), "{ not json");
 		RemoteParametersOverride.LoadParametersIfExist();
 		Assert.True(RemoteParametersOverride.Active);

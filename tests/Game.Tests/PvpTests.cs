@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using Example;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,24 +8,14 @@ using Xunit;
 /// <summary>J34 the PvP map, J35 the tournament, J36 the moon base: through the start's scenes and the game's handlers.</summary>
 public class PvpTests : IDisposable
 {
-    readonly Server _server;
-    readonly Commands _c = new Commands(TextWriter.Null);
+    readonly City _city = new City();
+    Server _server => _city.Server;
 
     /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city.</summary>
     public PvpTests()
     {
-        NewProcess.Start();
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "pvp-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        EngineLoop.Reset();
-        ServerApi.MoonInfo = null;
-        PvpManager.OtherProfile = null;
-        _server = Host.Setup();
         // The server keeps the game's clock (frames run faster than the wall clock).
         _server.Clock = () => CoreExtensions.UnbiasedNowServer.ToUniversalTime();
-        Scenes.Register();
-        SceneManager.LoadScene(0);
-        Assert.True(_c.Boot());
         ServerApi.SignUp("Tester", "DE", null);
         EngineLoop.Run(0.5f);
         var s = Game.Storage.SaveData;
@@ -39,31 +27,15 @@ public class PvpTests : IDisposable
         Game.Storage.Crystals = 100;
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        _server.Stop();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-    }
+    public void Dispose() => _city.Dispose();
 
     Profile Me => _server.Profiles.First(p => !p.Seeded);
 
-    void Run(params string[] lines)
-    {
-        foreach (var line in lines) _c.Run(line);
-    }
+    void Run(params string[] lines) => _city.Do(lines);
 
-    void Taps(int n)
-    {
-        for (int i = 0; i < n; i++) _c.Run("call PvpClicker.Tap");
-    }
+    void Taps(int n) => Run(Enumerable.Repeat("call PvpClicker.Tap", n).ToArray());
 
-    static string Screen()
-    {
-        var w = new StringWriter();
-        new Commands(w).Run("screen");
-        return w.ToString();
-    }
+    string Screen() => _city.Screen();
 
     /// <summary>An attack on the player that its attacker has finished (tapAttack taps), to defend until 15 minutes on.</summary>
     Battle Incoming(int tapAttack)

@@ -11,7 +11,7 @@ public class RewardsTests
     [Fact]
     public void TapsFillTheTapAchievementWhichIsClaimedOnceAndReportedToGooglePlay()
     {
-        using var city = new CityRun();
+        using var city = new City();
         city.Run(Enumerable.Repeat("tap", 100).ToArray());
         var screen = city.Run(Achievements, "wait 1", "screen");
         Assert.Contains("description: Taps: 100 of 100", screen);
@@ -29,7 +29,7 @@ public class RewardsTests
     [Fact]
     public void EachStarPaysItsOwnRewardUpToTheFifth()
     {
-        using var city = new CityRun();
+        using var city = new City();
         var tap = AchievementsManager.Instance.Achievements[0];
         var stats = Game.Storage.SaveData.Statistics;
         var crystals = Game.Storage.Crystals;
@@ -48,7 +48,7 @@ public class RewardsTests
     [Fact]
     public void ATaskGivesItsRewardOnceWhenItsConditionHolds()
     {
-        using var city = new CityRun();
+        using var city = new City();
         var crystals = Game.Storage.Crystals;
         city.Run("call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"taskTemplate(Clone)#4\".Take", "wait 3");
         Assert.Equal(crystals, Game.Storage.Crystals);
@@ -62,14 +62,13 @@ public class RewardsTests
     [Fact]
     public void ANewDaysRewardIsTakenOnceAndTheReportShowsYesterdaysRevenueAndTheDailyTop()
     {
-        using var city = new CityRun();
+        using var city = new City();
         var data = Game.Storage.SaveData;
         Assert.True(data.LastStatisticsTime.Year > 2017);
         data.Statistics.TutorialStep = (int)TutorialManager.Step.Done;
         data.LastStatisticsTime -= TimeSpan.FromDays(1);
         data.LastStatisticsCapital = Game.Storage.Capital - (BigNumber.FastBigNumber)1500;
-        city.Run("quit");
-        city.Boot();
+        city.Restart();
 
         var screen = city.Run("wait 3", "screen");
         Assert.Contains("MessageBoxDayliReport/message: 1.50K", screen);
@@ -86,7 +85,7 @@ public class RewardsTests
     [Fact]
     public void TheStreakCountsConsecutiveDaysStartsOverAfterAGapAndAfterDayTwenty()
     {
-        using var city = new CityRun();
+        using var city = new City();
         var data = Game.Storage.SaveData;
         data.Statistics.TutorialStep = (int)TutorialManager.Step.Done;
         foreach (var (day, gap, shown) in new[] { (5, 1, "Day 6"), (5, 3, "Day 1"), (20, 1, "Day 1") })

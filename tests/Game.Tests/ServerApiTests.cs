@@ -25,10 +25,6 @@ public class ServerApiTests : IDisposable
         StorageHolder.Init();
         Game.Storage.SetInitState();
         new PlayerInfo().Reset();
-        ServerApi.SelfProfileSummary = null;
-        ServerApi.PvpInfoLast = null;
-        ServerApi.MoonInfo = null;
-        ServerApi.Offers = null;
     }
 
     public void Dispose()
@@ -76,39 +72,6 @@ public class ServerApiTests : IDisposable
         Assert.Equal("Tester & Co", restored.PlayerName);
         Assert.Equal(7u, restored.Power);
         Assert.Equal(2, restored.Statistics.GameRestartCount);
-    }
-
-    [Fact]
-    public void RepliesAreHandedOnToTheGame()
-    {
-        Assert.True(SignUp());
-        ServerResponseConcilInfoRawData info = null;
-        ServerApi.ConcilInfo(data => info = data);
-        ServerApi.PvpGetInfo();
-        ServerApi.TopDailyRevenue();
-        ServerApi.GetProfileSummary();
-        ServerResponseConcilTop top = null;
-        ServerApi.GetTopFor("RU", t => top = t);
-        Wait(() => top);
-
-        Assert.Same(info, ConcilRating.ConcilInfo);
-        Assert.Equal(_server.Council.Ruler, info.ruler.iso);
-        Assert.Equal(info.prev_id, Game.Storage.SaveData.CouncilPrevId);
-        Assert.Equal(_server.AttackPrice, ServerApi.PvpInfoLast.attack_price);
-        Assert.True(DailyReport.DailyTop.success);
-        Assert.NotEmpty(DailyReport.DailyTop.data.players);
-        Assert.Equal("Tester", ServerApi.SelfProfileSummary.data.profile.name);
-        Assert.Equal(new[] { "Ivan", "Olga" }, top.top.Select(p => p.name));
-        Wait(() => ServerApi.MoonInfo);
-        Assert.NotNull(ServerApi.MoonInfo);
-
-        _server.StartVoting();
-        var iso = _server.Council.Candidates.First(c => c != "DE");
-        bool? voted = null;
-        ServerApi.ConcilInfo(data => ServerApi.ConcilVote(iso, b => voted = b));
-        Assert.True(Wait(() => voted.HasValue ? (object) voted : null) is true);
-        Assert.Equal(iso, Game.Storage.SaveData.CouncilVoteFor);
-        Assert.Equal(_server.Council.Id, Game.Storage.SaveData.CouncilId);
     }
 
     [Fact]

@@ -1,73 +1,22 @@
 using System;
-using System.IO;
 using System.Linq;
-using Example;
 using UnityEngine;
 using UnityEngine.Purchasing;
-using UnityEngine.SceneManagement;
 using Xunit;
-
-/// <summary>The start's city on a fresh data folder with its own server stand-in; the player's commands run on it.</summary>
-public sealed class CityRun : IDisposable
-{
-    public readonly GameServer.Server Server;
-    private readonly StringWriter _out = new StringWriter();
-    private Commands _commands;
-
-    public CityRun()
-    {
-        NewProcess.Start();
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        ServerApi.Offers = null;
-        ServerApi.SelfProfileSummary = null;
-        ServerApi.MoonInfo = null;
-        Server = Host.Setup();
-        Boot();
-    }
-
-    /// <summary>A start as the program does it: the splash, then frames until the city is up.</summary>
-    public void Boot()
-    {
-        CoreExtensions.Pause(false); // a new process: the clock runs and waits for the server's time
-        EngineLoop.Reset();
-        Scenes.Register();
-        SceneManager.LoadScene(0);
-        _commands = new Commands(_out);
-        Assert.True(_commands.Boot());
-    }
-
-    /// <summary>Runs the commands; returns what they printed (the screen).</summary>
-    public string Run(params string[] lines)
-    {
-        _out.GetStringBuilder().Clear();
-        foreach (var line in lines) _commands.Run(line);
-        return _out.ToString();
-    }
-
-    public static TechCard Card(string id) => TechCardManager.TechCards.Single(c => c.ID == id);
-
-    public void Dispose()
-    {
-        CoreExtensions.Pause(false);
-        EngineLoop.Reset();
-        typeof(RemoteParametersOverride).GetProperty("Active").GetSetMethod(true).Invoke(null, new object[] { false });
-        Server.Stop();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-    }
-}
 
 /// <summary>J11 tech cards, J12 crystal shop, J13 server offers, J14 offerwall.</summary>
 public class ShopTests
 {
+    static TechCard Card(string id) => TechCardManager.TechCards.Single(c => c.ID == id);
+
     [Fact]
     public void TechCardsLevelInTheLabShowInThePreviewAndComeFromTheShopChest()
     {
-        using var city = new CityRun();
+        using var city = new City();
         Game.Storage.Crystals = 1000;
         Assert.Contains("rps: $20/s", city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1", "screen"));
         city.Run("call TechCardManager.Buy tech4", "wait 1");
-        Assert.Equal(1, CityRun.Card("tech4").Level);
+        Assert.Equal(1, Card("tech4").Level);
         Assert.Equal(1.5f, Game.Instance.BuildingInfos[0].TechCardRevenueBonus, 3);
         Assert.Contains("rps: $30/s", city.Run("screen"));
 
@@ -76,7 +25,7 @@ public class ShopTests
         Assert.Null(UnityEngine.Object.FindObjectOfType<CardPreview>());
 
         city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
-        var card = CityRun.Card(Game.Storage.SaveData.ShopCard1);
+        var card = Card(Game.Storage.SaveData.ShopCard1);
         int level = card.Level;
         var screen = city.Run("call CardsShop.BuyCard 0", "wait 2", "screen");
         Assert.Equal(level + 1, card.Level);
@@ -89,7 +38,7 @@ public class ShopTests
     [Fact]
     public void CardShopRenewsItsOffersWhenTheirTimeEndsAndChargesNothingForACardAtItsLimit()
     {
-        using var city = new CityRun();
+        using var city = new City();
         Game.Storage.Crystals = 1000;
         city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
         var data = Game.Storage.SaveData;
@@ -98,7 +47,7 @@ public class ShopTests
         city.Run("wait 1.1");
         Assert.True(data.ShopCardsOfferEnd > CoreExtensions.Now.AddHours(23));
 
-        var card = CityRun.Card(data.ShopCard1);
+        var card = Card(data.ShopCard1);
         card.Level = card.JsonLimit;
         city.Run("call CardsShop.BuyCard 0", "wait 1");
         Assert.Equal(card.JsonLimit, card.Level);
@@ -109,7 +58,7 @@ public class ShopTests
     [Fact]
     public void CrystalShopGoldRainDoubleRevenueResetTimersAndAnUnpaidCrystalPack()
     {
-        using var city = new CityRun();
+        using var city = new City();
         city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
         var goldRain = UnityEngine.Object.FindObjectsOfType<ShopItem>().Single(i => i.Id == ShopItem.Type.GoldRain).GetComponentInChildren<UnityEngine.UI.Button>();
         Assert.False(goldRain.interactable); // 25 crystals are too few
@@ -142,7 +91,7 @@ public class ShopTests
     [Fact]
     public void ServerOffersPageAndOnePaidInCrystalsGivesItsGoodsWhileOnePaidWithMoneyGivesNothing()
     {
-        using var city = new CityRun();
+        using var city = new City();
         var screen = city.Run("wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
         var buy = UnityEngine.Object.FindObjectOfType<OffersView>().GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "buyButton");
         Assert.False(buy.interactable); // 25 crystals are too few
@@ -158,8 +107,8 @@ public class ShopTests
 
         city.Run("call OffersView.Buy", "wait 2");
         Assert.Equal(50u, Game.Storage.Crystals);
-        Assert.Equal(1, CityRun.Card("tech1").Level);
-        Assert.Equal(1, CityRun.Card("tech2").Level);
+        Assert.Equal(1, Card("tech1").Level);
+        Assert.Equal(1, Card("tech2").Level);
         Assert.Contains(city.Server.OfferBuys, f => f["offer_id"] == "1" && f["set_id"] == "1");
 
         city.Run("call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "call OffersView.Next", "call OffersView.Buy", "wait 2");
@@ -171,7 +120,7 @@ public class ShopTests
     [Fact]
     public void OfferwallOpensThroughTheAdsStandInAndItsCreditsComeOnceAsCrystals()
     {
-        using var city = new CityRun();
+        using var city = new City();
         // The first-run dialog is passed (credits that come while it shows are dropped).
         city.Run("type nicknameStep0 Tester", "call TutorialManager.SaveName", "wait 2");
         var crystals = Game.Storage.Crystals;

@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>J38: sound and music, notifications, the push token and the rating popup.</summary>
 public class SoundNotificationsTests : IDisposable
 {
-    readonly CheatsTests.City _city = new CheatsTests.City();
+    readonly City _city = new City();
     public void Dispose() => _city.Dispose();
 
     static bool MusicPlays => UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.name == "Music AudioSource").isPlaying;
@@ -19,7 +19,7 @@ public class SoundNotificationsTests : IDisposable
         _city.Do("call PanelManager.ShowPanel \"[P] Settings\"", "wait 1");
         Assert.False(MusicPlays); // a new player starts with the music off
         _city.Do("call SoundButton.OnPointerClick", "call SettingsPanel.MusicPressed");
-        Assert.True(_city.Save.IsSoundMuted);
+        Assert.True(City.Save.IsSoundMuted);
         Assert.Equal(0f, AudioListener.volume);
         Assert.True(MusicPlays);
         Assert.Contains("soundText: Sound off", _city.Screen());
@@ -46,8 +46,8 @@ public class SoundNotificationsTests : IDisposable
         var building = Game.Instance.BuildingInfos[0];
         building.FiremanBeginWork = CoreExtensions.Now.AddMinutes(-10);
         building.FiremanDuration = TimeSpan.FromHours(1);
-        _city.Save.RevenueX2End24Hours = CoreExtensions.Now.AddHours(5);
-        _city.Save.NotifCrystalsShown = true;
+        City.Save.RevenueX2End24Hours = CoreExtensions.Now.AddHours(5);
+        City.Save.NotifCrystalsShown = true;
         _city.Do("call Game.OnApplicationPause true");
         Assert.Equal(new[] { (int)NotificationTypes.VotingWillEnaddd, (int)NotificationTypes.DoubleRevenueEnd, (int)NotificationTypes.FireInBuilding }, Scheduled);
         Assert.InRange(Manager.Scheduled.Single(n => n.Id == (int)NotificationTypes.FireInBuilding).TriggerInSeconds.Value, 2990, 3000);
