@@ -99,7 +99,7 @@ public class Achievement
 	{
 		get
 		{
-			// -1 marks a maxed achievement; BuyNext casts it to uint, making it nonzero.
+			// -1 marks a maxed achievement.
 			if (Stars == 5) return -1;
 			return _info.GetRevenue(Stars);
 		}

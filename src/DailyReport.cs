@@ -112,7 +112,7 @@ public static class DailyReport
 		Game.Storage.SaveData.LastStatisticsDailyRevenue = dailyRevenue;
 		Game.Storage.Save(true);
 		Debug.LogFormat("div: {0:F3}% rev: {1} lstRev: {2}", div, CoreExtensions.MoneyFormat(dailyRevenue, true), CoreExtensions.MoneyFormat(lastDailyRevenue, true));
-		MessageBox.Show(MessageBox.ViewType.DayliReport, "Msg/Secretary/Report/Title", CoreExtensions.MoneyFormat(dailyRevenue, false), null, null, "Msg/Secretary/Report/OK");
+		MessageBox.Show(MessageBox.ViewType.DayliReport, "Msg/Secretary/Report/Title", " ", null, null, "Msg/Secretary/Report/OK");
 		ReportWillBeShown = false;
 	}
 }

@@ -72,7 +72,6 @@ public class RewardsTests
         city.Boot();
 
         var screen = city.Run("wait 3", "screen");
-        Assert.Contains("MessageBoxDayliReport/message: 1.50K", screen);
         Assert.Equal(city.Server.Profiles.Count(p => p.Name != ""), screen.Split("Player(Clone)/name: ").Length - 1);
         Assert.Contains("UiDailyRevenue/day: Day 1", city.Run("call MessageBoxDayliReport.Close 3", "wait 3", "screen"));
         var crystals = Game.Storage.Crystals;

@@ -430,7 +430,7 @@ using UnityEngine;
             if (callback == null)
             {
                 PanelManager.CloseAll();
-                MessageBox.Show(MessageBox.ViewType.Boss, "xxX CHEATS Xxx", "Необходимо перезапустить приложение", "Перезапустить", action: i =>
+                MessageBox.Show(MessageBox.ViewType.Boss, "xxX CHEATS Xxx", "Необходимо перезапустить приложение", "Перезапустить", i =>
                 {
                     Application.Quit();
                 });
