@@ -42,14 +42,8 @@ namespace UnityEngine
 				return dir;
 			}
 		}
-		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
-		public static string temporaryCachePath
-		{
-			get { var d = Path.Combine(persistentDataPath, "cache"); Directory.CreateDirectory(d); return d; }
-		}
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
-		public static bool isMobilePlatform => true;
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static string version => "1.0";
 		public static string identifier => "com.example.taptycoon";
@@ -137,10 +131,8 @@ namespace UnityEngine
 		public static int height { get; private set; } = 1920;
 		public static float dpi => 420f;
 		public static bool fullScreen { get; set; } = true;
-		public static int sleepTimeout { get; set; } = -2;
 		public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 		public static Resolution[] resolutions => new[] { currentResolution };
-		public static Rect safeArea => new Rect(0, 0, width, height);
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
 		internal static void ResetState() { width = 1080; height = 1920; }
 	}
@@ -161,7 +153,6 @@ namespace UnityEngine
 		}
 		public static string deviceName => "Android Phone";
 		public static string deviceModel => "Stand-in Phone";
-		public static string operatingSystem => "Android OS 9 / API-28";
 		public static string processorType => "ARM64 FP ASIMD AES";
 		public static int processorCount => 8;
 		public static int processorFrequency => 2000;

@@ -14,7 +14,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	/// <summary>A yield that keeps the coroutine waiting while <see cref="keepWaiting"/> is true.</summary>
 	public abstract class CustomYieldInstruction : IEnumerator
@@ -23,24 +22,6 @@ namespace UnityEngine
 		public object Current => null;
 		public bool MoveNext() => keepWaiting;
 		public virtual void Reset() { }
-	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		readonly float _until;
-		public WaitForSecondsRealtime(float time) { _until = Time.realtimeSinceStartup + time; }
-		public override bool keepWaiting => Time.realtimeSinceStartup < _until;
-	}
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> _p;
-		public WaitUntil(Func<bool> predicate) { _p = predicate; }
-		public override bool keepWaiting => !_p();
-	}
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> _p;
-		public WaitWhile(Func<bool> predicate) { _p = predicate; }
-		public override bool keepWaiting => _p();
 	}
 
 	/// <summary>A running coroutine; yielding it waits for its end.</summary>

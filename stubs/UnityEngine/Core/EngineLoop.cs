@@ -27,7 +27,7 @@ namespace UnityEngine
 
 		internal sealed class InvokeEntry
 		{
-			public MonoBehaviour target; public string method; public float at, repeat;
+			public MonoBehaviour target; public string method; public float at;
 		}
 
 		/// <summary>Runs one frame.</summary>
@@ -133,8 +133,8 @@ namespace UnityEngine
 				InvokeEntry next = null;
 				foreach (var i in _invokes) if (i.at <= Time.time && (next == null || i.at < next.at)) next = i;
 				if (next == null) return;
-				if (next.repeat > 0) next.at += next.repeat; else _invokes.Remove(next);
-				if (next.target._destroyed) { _invokes.Remove(next); continue; }
+				_invokes.Remove(next);
+				if (next.target._destroyed) continue;
 				if (!next.target.CallMessage(next.method, null, 0))
 					Debug.LogError("Trying to Invoke method: " + next.target.GetType().Name + "." + next.method + " couldn't be called.");
 			}
@@ -153,8 +153,8 @@ namespace UnityEngine
 			foreach (var d in due) DestroyNow(d.obj);
 		}
 
-		internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
-			=> _invokes.Add(new InvokeEntry { target = target, method = method, at = Time.time + Math.Max(0, time), repeat = repeat });
+		internal static void AddInvoke(MonoBehaviour target, string method, float time)
+			=> _invokes.Add(new InvokeEntry { target = target, method = method, at = Time.time + Math.Max(0, time) });
 
 		internal static void AddToScene(GameObject go)
 		{
@@ -299,15 +299,12 @@ namespace UnityEngine
 		static float _time, _unscaled, _levelLoad;
 		public static float time => _time;
 		public static float deltaTime { get; private set; }
-		public static float unscaledTime => _unscaled;
 		public static float unscaledDeltaTime { get; private set; }
 		/// <summary>Unscaled game time since start (not the wall clock, so runs repeat).</summary>
 		public static float realtimeSinceStartup => _unscaled;
 		public static float timeSinceLevelLoad => _time - _levelLoad;
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float smoothDeltaTime => deltaTime;
 
 		internal static void Advance(float dt)
 		{

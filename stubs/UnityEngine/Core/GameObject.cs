@@ -152,17 +152,6 @@ namespace UnityEngine
 		}
 
 		// ---- messages ----
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
-		{
-			bool found = false;
-			foreach (var c in _components.ToArray())
-				if (c is MonoBehaviour mb && mb.CallMessage(methodName, value)) found = true;
-			if (!found && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
 		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			foreach (var mb in GetComponentsInChildren<MonoBehaviour>(false)) mb.CallMessage(methodName, value);

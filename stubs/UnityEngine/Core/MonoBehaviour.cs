@@ -110,12 +110,7 @@ namespace UnityEngine
 		}
 
 		// ---- delayed calls ----
-		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
-		public void CancelInvoke() => EngineLoop._invokes.RemoveAll(i => i.target == this);
-		public void CancelInvoke(string methodName) => EngineLoop._invokes.RemoveAll(i => i.target == this && i.method == methodName);
-		public bool IsInvoking() => EngineLoop._invokes.Exists(i => i.target == this);
-		public bool IsInvoking(string methodName) => EngineLoop._invokes.Exists(i => i.target == this && i.method == methodName);
+		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
 
 		public static void print(object message) => Debug.Log(message);
 	}

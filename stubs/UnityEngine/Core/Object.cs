@@ -4,9 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-
 	public class UnityException : Exception
 	{
 		public UnityException(string message) : base(message) { }
@@ -21,8 +18,6 @@ namespace UnityEngine
 		internal bool _destroyed;
 
 		public virtual string name { get => _name; set => _name = value ?? ""; }
-		public HideFlags hideFlags { get; set; }
-		public int GetInstanceID() => _id;
 
 		static bool IsAlive(Object o) => (object)o != null && !o._destroyed;
 
@@ -50,10 +45,6 @@ namespace UnityEngine
 		{
 			if (!IsAlive(obj)) return;
 			EngineLoop.ScheduleDestroy(obj, t);
-		}
-		public static void DestroyImmediate(Object obj)
-		{
-			if (IsAlive(obj)) EngineLoop.DestroyNow(obj);
 		}
 
 		public static void DontDestroyOnLoad(Object target)

@@ -11,7 +11,6 @@ namespace UnityEngine.SceneManagement
 		public string name { get; internal set; }
 		public int buildIndex { get; internal set; }
 		public bool isLoaded { get; internal set; }
-		public bool IsValid() => name != null;
 	}
 
 	/// <summary>
@@ -33,7 +32,6 @@ namespace UnityEngine.SceneManagement
 		/// <summary>Stand-in only: the code that builds a scene's objects.</summary>
 		public static void RegisterScene(int buildIndex, string name, Action build) => _scenes[buildIndex] = (name, build);
 
-		public static int sceneCountInBuildSettings => _scenes.Count;
 		public static Scene GetActiveScene() => _active;
 
 		public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);

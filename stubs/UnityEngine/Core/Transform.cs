@@ -49,7 +49,6 @@ namespace UnityEngine
 		}
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 		public Vector3 TransformDirection(float x, float y, float z) => rotation * new Vector3(x, y, z);
-		public Vector3 InverseTransformDirection(Vector3 d) => rotation.inverse * d;
 
 		// ---- hierarchy ----
 		public Transform parent { get => _parent; set => SetParent(value, true); }
@@ -110,7 +109,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null); }
 
 		public IEnumerator GetEnumerator()
 		{
@@ -121,9 +119,6 @@ namespace UnityEngine
 	/// <summary>A UI transform: anchoredPosition is the local position's x/y; no layout is computed.</summary>
 	public class RectTransform : Transform
 	{
-		public enum Axis { Horizontal, Vertical }
-		public enum Edge { Left, Right, Top, Bottom }
-
 		internal Vector2 _anchorMin = new Vector2(0.5f, 0.5f), _anchorMax = new Vector2(0.5f, 0.5f);
 		internal Vector2 _pivot = new Vector2(0.5f, 0.5f), _sizeDelta = new Vector2(100, 100);
 
@@ -134,10 +129,8 @@ namespace UnityEngine
 			get => new Vector2(_localPosition.x, _localPosition.y);
 			set => _localPosition = new Vector3(value.x, value.y, _localPosition.z);
 		}
-		public Vector3 anchoredPosition3D { get => _localPosition; set => _localPosition = value; }
 		public Vector2 anchorMin { get => _anchorMin; set => _anchorMin = value; }
 		public Vector2 anchorMax { get => _anchorMax; set => _anchorMax = value; }
-		public Vector2 pivot { get => _pivot; set => _pivot = value; }
 		public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
 
 		Vector2 ParentSize => _parent is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
@@ -150,20 +143,6 @@ namespace UnityEngine
 				var size = new Vector2(ps.x * (_anchorMax.x - _anchorMin.x) + _sizeDelta.x, ps.y * (_anchorMax.y - _anchorMin.y) + _sizeDelta.y);
 				return new Rect(-_pivot.x * size.x, -_pivot.y * size.y, size.x, size.y);
 			}
-		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			var ps = ParentSize;
-			if (axis == Axis.Horizontal) _sizeDelta.x = size - ps.x * (_anchorMax.x - _anchorMin.x);
-			else _sizeDelta.y = size - ps.y * (_anchorMax.y - _anchorMin.y);
-		}
-		public void GetWorldCorners(Vector3[] corners)
-		{
-			var r = rect;
-			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin));
-			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax));
-			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax));
-			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin));
 		}
 	}
 }

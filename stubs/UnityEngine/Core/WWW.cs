@@ -121,7 +121,6 @@ namespace UnityEngine
 		public string data => text;
 		public int bytesDownloaded => isDone ? _bytes.Length : 0;
 		public float progress => isDone ? 1f : 0f;
-		public float uploadProgress => isDone ? 1f : 0f;
 		public Dictionary<string, string> responseHeaders => isDone ? _headers : new Dictionary<string, string>();
 
 		public void Dispose()
