@@ -84,28 +84,15 @@ namespace DG.Tweening
 		public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween { if (t != null && !t.isSequenced) { t.loops = loops == 0 ? 1 : loops; t.loopType = loopType; } return t; }
 		public static T SetDelay<T>(this T t, float delay) where T : Tween { if (t != null && !t.isSequenced) t.delay = delay; return t; }
 		public static T SetId<T>(this T t, object id) where T : Tween { if (t != null) t.id = id; return t; }
-		public static T SetTarget<T>(this T t, object target) where T : Tween { if (t != null) t.target = target; return t; }
-		public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { if (t != null) t.unscaled = isIndependentUpdate; return t; }
 		public static T SetSpeedBased<T>(this T t, bool isSpeedBased = true) where T : Tween { if (t != null && !t.started) t.speedBased = isSpeedBased; return t; }
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
 		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onUpdate = action; return t; }
-		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStart = action; return t; }
-		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onKill = action; return t; }
-		public static T OnStepComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onStepComplete = action; return t; }
 
 		public static Sequence Append(this Sequence s, Tween t) { s.Add(s.duration, t); return s; }
 		public static Sequence Join(this Sequence s, Tween t) { s.Add(s.LastStart, t); return s; }
 		public static Sequence Insert(this Sequence s, float atPosition, Tween t) { s.Add(atPosition, t); return s; }
-		public static Sequence Prepend(this Sequence s, Tween t)
-		{
-			if (t == null || !t.active || t.isSequenced) return s;
-			s.Shift(t.FullLength);
-			s.Add(0f, t);
-			return s;
-		}
 		public static Sequence AppendInterval(this Sequence s, float interval) { s.duration += Math.Max(0f, interval); return s; }
 		public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { s.AddCallback(s.duration, callback); return s; }
-		public static Sequence InsertCallback(this Sequence s, float atPosition, TweenCallback callback) { s.AddCallback(atPosition, callback); return s; }
 	}
 
 	public static class TweenExtensions

@@ -13,10 +13,6 @@ namespace DG.Tweening
 		// Transform
 		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
 			=> DOTween.To(() => target.position, v => target.position = v, endValue, duration).On(target);
-		public static Tweener DOMoveX(this Transform target, float endValue, float duration, bool snapping = false)
-			=> DOTween.To(() => target.position.x, v => { var p = target.position; p.x = v; target.position = p; }, endValue, duration).On(target);
-		public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
-			=> DOTween.To(() => target.position.y, v => { var p = target.position; p.y = v; target.position = p; }, endValue, duration).On(target);
 		public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
 			=> DOTween.To(() => target.localPosition, v => target.localPosition = v, endValue, duration).On(target);
 		public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)

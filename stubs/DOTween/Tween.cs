@@ -35,9 +35,9 @@ namespace DG.Tweening
 		internal int loops = 1, completedLoops;
 		internal LoopType loopType = LoopType.Restart;
 		internal Ease ease = Ease.OutQuad;
-		internal bool speedBased, unscaled, isPlaying = true, active = true, started, isComplete, isSequenced;
+		internal bool speedBased, isPlaying = true, active = true, started, isComplete, isSequenced;
 		internal float elapsed; // time since the tween's start, delay included
-		internal TweenCallback onComplete, onUpdate, onStart, onKill, onStepComplete;
+		internal TweenCallback onComplete, onUpdate;
 
 		protected Tween() { TweenManager.Add(this); }
 
@@ -65,8 +65,6 @@ namespace DG.Tweening
 			{
 				started = true;
 				Startup();
-				onStart?.Invoke();
-				if (!active) return;
 			}
 			float pos = time - delay;
 			int total = TotalLoops;
@@ -77,7 +75,6 @@ namespace DG.Tweening
 				{
 					completedLoops++;
 					Apply(duration, Forward(completedLoops - 1));
-					onStepComplete?.Invoke();
 					if (!active) return;
 					if (loopType == LoopType.Restart) ResetChildren();
 				}
@@ -85,7 +82,6 @@ namespace DG.Tweening
 				onUpdate?.Invoke();
 				if (!active || isComplete) return;
 				completedLoops = total;
-				onStepComplete?.Invoke();
 				Finish();
 				return;
 			}
@@ -93,7 +89,6 @@ namespace DG.Tweening
 			{
 				completedLoops++;
 				Apply(duration, Forward(completedLoops - 1));
-				onStepComplete?.Invoke();
 				if (!active) return;
 				if (loopType == LoopType.Restart) ResetChildren();
 			}
@@ -130,7 +125,6 @@ namespace DG.Tweening
 			active = false;
 			isPlaying = false;
 			TweenManager.Remove(this);
-			onKill?.Invoke();
 		}
 
 		internal void CompleteTween()
@@ -141,7 +135,6 @@ namespace DG.Tweening
 
 		public bool IsPlaying() => active && isPlaying && !isComplete;
 		public bool IsActive() => active;
-		public bool IsComplete() => isComplete;
 
 		public void Restart(bool includeDelay = true)
 		{
@@ -209,13 +202,6 @@ namespace DG.Tweening
 			_lastStart = at;
 			items.Add((at, t));
 			duration = Math.Max(duration, at + t.FullLength);
-		}
-
-		internal void Shift(float by)
-		{
-			for (int i = 0; i < items.Count; i++) items[i] = (items[i].at + by, items[i].tween);
-			for (int i = 0; i < callbacks.Count; i++) callbacks[i] = (callbacks[i].at + by, callbacks[i].cb);
-			duration += by;
 		}
 
 		internal void AddCallback(float at, TweenCallback cb)
@@ -294,7 +280,7 @@ namespace DG.Tweening
 			{
 				if (!t.active) continue;
 				if (t.target is UnityEngine.Object o && o == null) { t.Kill(); continue; }
-				try { t.Update(t.unscaled ? Time.unscaledDeltaTime : Time.deltaTime); }
+				try { t.Update(Time.deltaTime); }
 				catch (Exception e)
 				{
 					Debug.LogWarning("DOTween: a tween's callback or setter failed and the tween was killed: " + e);

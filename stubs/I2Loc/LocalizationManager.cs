@@ -16,7 +16,6 @@ namespace I2.Loc
 	public static class LocalizationManager
 	{
 		static readonly string[] Codes = { "ru", "en", "zh" };
-		static readonly string[] Names = { "Russian", "English", "Chinese" };
 		static Dictionary<string, JToken> _terms;
 		static string _code = "en", _rememberedFor;
 
@@ -51,16 +50,6 @@ namespace I2.Loc
 			var code = File.Exists(f) ? File.ReadAllText(f).Trim() : null;
 			_code = Array.IndexOf(Codes, code) >= 0 ? code : "en";
 		}
-
-		public static string CurrentLanguage
-		{
-			get => Names[Array.IndexOf(Codes, CurrentLanguageCode)];
-			set { int i = Array.IndexOf(Names, value); if (i >= 0) CurrentLanguageCode = Codes[i]; }
-		}
-
-		public static List<string> GetAllLanguages() => new List<string>(Names);
-
-		public static bool HasLanguage(string language) => Array.IndexOf(Names, language) >= 0 || Array.IndexOf(Codes, language) >= 0;
 
 		/// <summary>The terms file, read once.</summary>
 		static Dictionary<string, JToken> Terms

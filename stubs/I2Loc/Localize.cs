@@ -12,12 +12,6 @@ namespace I2.Loc
 		public string Term { get => mTerm; set => mTerm = value; }
 		public string FinalTerm { get => mTerm; set => mTerm = value; }
 
-		public void SetTerm(string primary)
-		{
-			mTerm = primary;
-			OnLocalize(true);
-		}
-
 		private void OnEnable() => OnLocalize();
 
 		public void OnLocalize(bool Force = false)

@@ -299,7 +299,6 @@ namespace UnityEngine
 		static float _time, _unscaled, _levelLoad;
 		public static float time => _time;
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		/// <summary>Unscaled game time since start (not the wall clock, so runs repeat).</summary>
 		public static float realtimeSinceStartup => _unscaled;
 		public static float timeSinceLevelLoad => _time - _levelLoad;
@@ -309,7 +308,6 @@ namespace UnityEngine
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt;
 			deltaTime = dt * timeScale;
 			_time += deltaTime;
 			_unscaled += dt;
@@ -318,7 +316,7 @@ namespace UnityEngine
 		internal static void ResetTime()
 		{
 			_time = _unscaled = _levelLoad = 0;
-			deltaTime = unscaledDeltaTime = 0;
+			deltaTime = 0;
 			frameCount = 0;
 			timeScale = 1f;
 		}
