@@ -8,8 +8,6 @@ public class IronSourceError
 	readonly int _code;
 	readonly string _description;
 	public IronSourceError(int errorCode, string errorDescription) { _code = errorCode; _description = errorDescription; }
-	public int getCode() => _code;
-	public string getDescription() => _description;
 	public override string ToString() => _code + " : " + _description;
 }
 

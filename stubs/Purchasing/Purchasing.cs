@@ -84,10 +84,8 @@ namespace UnityEngine.Purchasing
 		}
 		public ProductDefinition definition { get; }
 		public ProductMetadata metadata { get; }
-		public bool availableToPurchase => true;
 		public string transactionID { get; internal set; }
 		public string receipt { get; internal set; }
-		public bool hasReceipt => !string.IsNullOrEmpty(receipt);
 	}
 
 	public class ProductCollection

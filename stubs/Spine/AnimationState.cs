@@ -25,10 +25,9 @@ namespace Spine
 		public override string ToString() => Name;
 	}
 
-	/// <summary>An animation playing (or queued) on a track.</summary>
+	/// <summary>An animation playing on a track.</summary>
 	public class TrackEntry
 	{
-		internal float delay;
 		internal int completions;
 		public TrackEntry(int trackIndex, Animation animation, bool loop) { TrackIndex = trackIndex; Animation = animation; Loop = loop; }
 		public int TrackIndex { get; }
@@ -37,7 +36,6 @@ namespace Spine
 		/// <summary>Seconds played since it started.</summary>
 		public float Time { get; set; }
 		public float TimeScale { get; set; } = 1f;
-		public bool IsComplete => !Loop && Time >= Animation.Duration;
 		public event AnimationState.CompleteDelegate Complete;
 		internal void OnComplete(AnimationState s, int loopCount) => Complete?.Invoke(s, TrackIndex, loopCount);
 		public override string ToString() => Animation.Name;
@@ -58,7 +56,6 @@ namespace Spine
 		public event EventDelegate Event;
 
 		readonly List<TrackEntry> _tracks = new List<TrackEntry>();
-		readonly List<Queue<TrackEntry>> _queues = new List<Queue<TrackEntry>>();
 		readonly Component _owner;
 		readonly Func<float> _scale;
 		bool _dead;
@@ -84,7 +81,7 @@ namespace Spine
 
 		void Grow(int track)
 		{
-			while (_tracks.Count <= track) { _tracks.Add(null); _queues.Add(new Queue<TrackEntry>()); }
+			while (_tracks.Count <= track) _tracks.Add(null);
 		}
 
 		public TrackEntry GetCurrent(int trackIndex) => trackIndex >= 0 && trackIndex < _tracks.Count ? _tracks[trackIndex] : null;
@@ -92,19 +89,8 @@ namespace Spine
 		public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
 		{
 			Grow(trackIndex);
-			_queues[trackIndex].Clear();
 			var e = new TrackEntry(trackIndex, new Animation(animationName, Animation.DefaultDuration), loop);
 			Begin(trackIndex, e);
-			return e;
-		}
-
-		/// <summary>Queues an animation after the current one: <paramref name="delay"/> seconds after it started, or at its end when 0 or less.</summary>
-		public TrackEntry AddAnimation(int trackIndex, string animationName, bool loop, float delay)
-		{
-			Grow(trackIndex);
-			var e = new TrackEntry(trackIndex, new Animation(animationName, Animation.DefaultDuration), loop) { delay = delay };
-			if (_tracks[trackIndex] == null) Begin(trackIndex, e);
-			else _queues[trackIndex].Enqueue(e);
 			return e;
 		}
 
@@ -116,7 +102,6 @@ namespace Spine
 		public void ClearTrack(int trackIndex)
 		{
 			if (trackIndex < 0 || trackIndex >= _tracks.Count) return;
-			_queues[trackIndex].Clear();
 			var old = _tracks[trackIndex];
 			_tracks[trackIndex] = null;
 			if (old != null) End?.Invoke(this, trackIndex);
@@ -149,9 +134,6 @@ namespace Spine
 					e.OnComplete(this, e.completions);
 					Complete?.Invoke(this, i, e.completions);
 				}
-				if (_tracks[i] != e || _queues[i].Count == 0) continue;
-				var next = _queues[i].Peek();
-				if (e.Time >= (next.delay > 0f ? next.delay : d)) Begin(i, _queues[i].Dequeue());
 			}
 		}
 	}

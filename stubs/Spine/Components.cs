@@ -29,8 +29,6 @@ namespace Spine.Unity
 	public class SkeletonRenderer : MonoBehaviour
 	{
 		public SkeletonDataAsset skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-
-		public virtual void Initialize(bool overwrite) { }
 	}
 
 	/// <summary>A skeleton whose animation state runs on the frame loop, scaled by <see cref="timeScale"/>.</summary>
@@ -38,29 +36,9 @@ namespace Spine.Unity
 	public class SkeletonAnimation : SkeletonRenderer
 	{
 		public float timeScale = 1f;
-		public bool loop;
-		[SerializeField] private string _animationName = "";
 		[NonSerialized] private Spine.AnimationState _state;
 
 		public Spine.AnimationState state => _state ?? (_state = new Spine.AnimationState(this, () => timeScale));
-		public Spine.AnimationState AnimationState => state;
-
-		/// <summary>Setting it plays that animation on track 0 (with <see cref="loop"/>).</summary>
-		public string AnimationName
-		{
-			get => _animationName;
-			set { _animationName = value; if (string.IsNullOrEmpty(value)) state.ClearTrack(0); else state.SetAnimation(0, value, loop); }
-		}
-
-		public override void Initialize(bool overwrite)
-		{
-			if (!overwrite && _state != null) return;
-			_state?.Stop();
-			_state = null;
-			if (!string.IsNullOrEmpty(_animationName)) state.SetAnimation(0, _animationName, loop);
-		}
-
-		private void Awake() { if (!string.IsNullOrEmpty(_animationName) && _state == null) Initialize(false); }
 	}
 
 	/// <summary>A skeleton drawn in the UI (not drawn here); its state runs on the frame loop unless frozen.</summary>
