@@ -22,7 +22,7 @@ namespace Facebook.Unity
 	}
 	public interface IGraphResult : IResult { IList<object> ResultList { get; } }
 	public interface ILoginResult : IResult { AccessToken AccessToken { get; } }
-	public interface IShareResult : IResult { string PostId { get; } }
+	public interface IShareResult : IResult { }
 
 	public class AccessToken
 	{
@@ -48,7 +48,6 @@ namespace Facebook.Unity
 		public IDictionary<string, object> ResultDictionary { get; }
 		public IList<object> ResultList { get; }
 		public AccessToken AccessToken => AccessToken.CurrentAccessToken;
-		public string PostId => ResultDictionary != null && ResultDictionary.TryGetValue("postId", out var v) ? v as string : null;
 	}
 
 	/// <summary>

@@ -38,14 +38,13 @@ namespace com.playGenesis.VkUnityPlugin
 	/// <summary>
 	/// Signs in the one local account (GAME_USER_NAME / GAME_USER_ID; VK ids are numbers, so a non-numeric id gives its
 	/// digits). Requests are answered on the next frame: users.get about that account, apps.getFriendsList and
-	/// friends.get with no one; other methods fail as unknown. Every request's url is recorded in <see cref="Requests"/>.
+	/// friends.get with no one; other methods fail as unknown.
 	/// </summary>
 	public class VkApi
 	{
 		public static VkApi VkApiInstance { get; } = new VkApi();
 		public static VKToken CurrentToken { get; } = new VKToken();
 		public static VkSettings VkSetts { get; } = new VkSettings();
-		public static readonly List<string> Requests = new List<string>();
 
 		public event Action LoggedIn, LoggedOut;
 
@@ -73,7 +72,6 @@ namespace com.playGenesis.VkUnityPlugin
 
 		public void Call(VKRequest request)
 		{
-			Requests.Add(request.url);
 			request.attempt++;
 			request.fullurl = "https://api.vk.com/method/" + request.url;
 			int q = request.url.IndexOf('?');

@@ -16,7 +16,7 @@ namespace UTNotifications
 	}
 
 	/// <summary>
-	/// Records the notifications scheduled (<see cref="Scheduled"/>; cancelling clears it) and the badge. After
+	/// Records the notifications scheduled (<see cref="Scheduled"/>; cancelling clears it). After
 	/// Initialize it sends a local push token (<see cref="LocalToken"/>) on the next frame.
 	/// </summary>
 	public class Manager
@@ -28,14 +28,11 @@ namespace UTNotifications
 		public static Manager Instance { get; } = new Manager();
 
 		public static readonly List<ScheduledNotification> Scheduled = new List<ScheduledNotification>();
-		public static int Badge { get; private set; }
-		public static bool Initialized { get; private set; }
 
 		public event OnSendRegistrationIdHandler OnSendRegistrationId;
 
 		public bool Initialize(bool willHandleReceivedNotifications)
 		{
-			Initialized = true;
 			Action send = null;
 			send = () => { EngineLoop.OnFrame -= send; OnSendRegistrationId?.Invoke(LocalProvider, LocalToken); };
 			EngineLoop.OnFrame += send;
@@ -56,6 +53,6 @@ namespace UTNotifications
 
 		public void CancelAllNotifications() => Scheduled.Clear();
 
-		public void SetBadge(int badgeNumber) => Badge = badgeNumber;
+		public void SetBadge(int badgeNumber) { }
 	}
 }
