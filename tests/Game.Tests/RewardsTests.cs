@@ -60,7 +60,7 @@ public class RewardsTests
     }
 
     [Fact]
-    public void ANewDaysRewardIsTakenOnceAndTheReportShowsYesterdaysRevenueAndTheDailyTop()
+    public void ANewDaysRewardIsTakenOnceAndTheReportShowsTheDailyTop()
     {
         using var city = new City();
         var data = Game.Storage.SaveData;
