@@ -179,18 +179,22 @@ public class ProgressTests
 	{
 		using var p = new Play();
 		p.SignUp().Do("call PanelManager.ShowPanel \"[P] Settings\"", "wait 1");
-		var codes = new[] { "zh", "ru", "en", "zh" }.Select(c =>
+		// The settings' sound line and the HUD's capital title in each language.
+		var texts = new[] { ("zh", "soundText: 音效：开", "StatsView/capital: 资本"), ("ru", "soundText: Звук: вкл.", "StatsView/capital: Капитал"),
+			("en", "soundText: Sound on", "StatsView/capital: Capital"), ("zh", "soundText: 音效：开", "StatsView/capital: 资本") };
+		foreach (var (c, sound, capital) in texts)
 		{
 			p.Do("call ChangeUiLanguage.Click");
 			Assert.Equal(Game.LngsFlags[Game.Lngs.IndexOf(c)], Play.Find<ChangeUiLanguage>("ChangeUiLanguage").GetComponentInChildren<Image>().sprite.name);
-			return Play.Save.LanguageCode;
-		}).ToArray();
-		Assert.Equal(new[] { "zh", "ru", "en", "zh" }, codes);
-		Assert.Contains("soundText: Sound on", p.Screen());
+			Assert.Equal(c, Play.Save.LanguageCode);
+			Assert.Contains(sound, p.Screen());
+			Assert.Contains(capital, p.Screen());
+		}
 		p.Quit();
 		p.Start();
 		Assert.Equal("zh", I2.Loc.LocalizationManager.CurrentLanguageCode);
 		Assert.Equal("zh", Play.Save.LanguageCode);
+		Assert.Contains("StatsView/capital: 资本", p.Screen());
 	}
 
 	[Fact]
