@@ -777,6 +777,25 @@ public class MainCharacterAnimationController : MonoBehaviour
         _instance.StopAllCoroutines();
         _instance._workaholicIsRunning = true;
         _instance.StartCoroutine(_instance.PlayworkaholicRoutine());
+        Game.Instance.StartCoroutine(OfferShare());
+    }
+
+    /// <summary>
+    /// Offers the share once the resurrection is over: its chest has come and gone and no box is open. The
+    /// resurrection polls its chest every 2 s before it starts a tutorial, so that comes first.
+    /// </summary>
+    private static IEnumerator OfferShare()
+    {
+        while (!ChestController.Instance.isActiveAndEnabled)
+            yield return new WaitForSeconds(0.5f);
+        while (ChestController.Instance.isActiveAndEnabled)
+            yield return new WaitForSeconds(0.5f);
+        do
+        {
+            yield return new WaitForSeconds(2.5f);
+        } while (MessageBox.AnyMessageActive);
+
+        MessageBox.Show(MessageBox.ViewType.Secretary, "Concil/Ressurection/Title", GetShareDescription(), "Facebook", "VK", "Msg/Cheating/Close", OnShareClosed);
     }
     
     public static void OnShareClosed(int btn)
