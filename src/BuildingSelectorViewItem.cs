@@ -39,6 +39,9 @@ public class BuildingSelectorViewItem : MonoBehaviour
     [UsedImplicitly]
     public void OnClick()
     {
+        if (Game.Instance.BuildingView.Animating)
+            return;
+
         Game.Instance.CurrentBuildingIndex = Index;
     }
 }
