@@ -783,6 +783,7 @@ public class Game : MonoBehaviour
         ServerApi.ConcilInfo(data =>
         {
             if (data != null) RequestPushToken();
+            if (data != null) StatsView.ShowWar();
             if (data == null)
                 StartCoroutine(CouncilInfoRoutine(10f));
             else
