@@ -45,8 +45,16 @@ namespace Security
 				aes.IV = iv;
 				using (var decryptor = aes.CreateDecryptor())
 				{
-					var bytes = decryptor.TransformFinalBlock(data, iv.Length, data.Length - iv.Length);
-					return Encoding.UTF8.GetString(bytes);
+					try
+					{
+						var bytes = decryptor.TransformFinalBlock(data, iv.Length, data.Length - iv.Length);
+						return Encoding.UTF8.GetString(bytes);
+					}
+					catch (CryptographicException)
+					{
+						// A damaged file: an empty text, which the loaders take as a save they can't use.
+						return string.Empty;
+					}
 				}
 			}
 		}

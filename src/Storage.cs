@@ -458,7 +458,7 @@ public class Storage
     {
         if (data == null || string.IsNullOrEmpty(data.Sig))
         {
-            json = null;
+            json = string.Empty;
             return false;
         }
 
