@@ -121,6 +121,7 @@ public static class ServerApi
             if (success)
             {
                 Game.Storage.SaveData.CouncilPrevPower = (uint) response.Progress.data.vote_law_power;
+                GetProfileSummary(null, ok => { if (ok) EventManager.OnProfileUpdated(); });
                 if (response.Progress.data.merge && response.Progress.data.progress != null)
                 {
                     OfferProgress(response.Progress.data.progress);
