@@ -276,6 +276,7 @@ public class OffersView : MonoBehaviour
 
         SoundManager.PlayAward();
         EventManager.OnMoneyChanged();
+        EventManager.OnCardBought();
         Save();
     }
 
