@@ -206,8 +206,14 @@ public class CouncilTests : IDisposable
         Run("call LoginController.LoginToVK", "wait 1");
         Assert.Equal(("vk", "1"), (Me.SocialNetwork, Me.SocialId));
 
-        Run("call MainCharacterAnimationController.OnShareClosed 1", "call MainCharacterAnimationController.OnShareClosed 2");
+        // After a resurrection, once its chest is gone, the share is offered.
+        _city.Cheat("SetBalance 30000000000000");
+        OpenCouncil();
+        Run("call powerButton.OnPointerClick", "wait 12");
+        for (int i = 0; i < 4; i++) Run("call ChestController.OnTap", "wait 3");
         var power = ConcilRessurection.LastPower;
+        Assert.Contains("MessageBoxSecretary/message: I play for Germany and have " + power + " power!", Run("call MessageBoxTutorial.Close 1", "wait 3", "screen"));
+        Run("call MessageBoxSecretary.Close 1", "call MainCharacterAnimationController.OnShareClosed 2");
         Assert.Equal("ShareLink:http://sharegame.example/" + power + "/DE", FB.Calls.Last());
         Assert.Equal("https://vk.com/share.php?url=http%3A%2F%2Fsharegame.example%2F" + power + "%2FDE", Application.OpenedUrls.Last());
     }

@@ -66,6 +66,9 @@ public class EconomyTests : IDisposable
         Assert.Equal(0, G.CurrentBuildingIndex);
         Shows("BuildingUpgradeView/title: Hotel", Run("call BuildingSelector/Hotel.OnClick", "wait 1", "screen"));
         Assert.Equal(2, G.CurrentBuildingIndex);
+        // A second icon tapped during the slide waits as the arrows do.
+        Shows("BuildingUpgradeView/title: Delivery Service", Run("call \"BuildingSelector/Delivery Service.OnClick\"", "call \"BuildingSelector/Trade Center.OnClick\"", "wait 1", "screen"));
+        Assert.Equal(0, G.CurrentBuildingIndex);
     }
 
     [Fact]

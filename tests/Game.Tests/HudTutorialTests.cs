@@ -33,6 +33,9 @@ public class HudTutorialTests
 		Assert.Contains("StatsView/rpc: $1/tap", screen);
 		Assert.DoesNotContain("investorX2Timer", screen);
 		Assert.Equal(0f, PowerBar);
+		Assert.Contains("StatsView/War/war: Voting in <color=red>", screen);
+		p.Server.StartVoting(); // the next council answer comes in 300 s
+		Assert.Contains("StatsView/War/war: Voting ends in <color=green>", p.Run("wait 300", "screen"));
 	}
 
 	[Fact]

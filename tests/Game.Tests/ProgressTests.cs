@@ -55,6 +55,19 @@ public class ProgressTests
 		Assert.Contains("signature is invalid", log);
 		Assert.Equal(25u, City.Save.Crystals);
 		Assert.Equal(0, City.Save.Statistics.GameRestartCount);
+
+		// One byte changed in each file (it spoils the cipher's padding): the defaults, and saving goes on.
+		p.Cheat("SetBalance 777777").Quit();
+		foreach (var file in new[] { Storage.Path, Storage.PathServer })
+		{
+			var bytes = File.ReadAllBytes(file);
+			bytes[^17] ^= 0x5a;
+			File.WriteAllBytes(file, bytes);
+		}
+		p.Start();
+		Assert.Contains("StatsView/balance: $10.00K", p.Screen());
+		p.Cheat("SetBalance 555555").Restart();
+		Assert.Contains("StatsView/balance: $555.55K", p.Screen());
 	}
 
 	[Fact]
@@ -163,6 +176,9 @@ public class ProgressTests
 		var profile = p.Server.Profiles.Single(x => x.Name == "Alice");
 		Assert.Equal(1, profile.Level);
 		Assert.NotNull(profile.Progress);
+		var screen = p.Run("call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "screen");
+		Assert.Contains("ProfileView/powerTransferred: Power: 5", screen);
+		Assert.Contains("ProfileView/lvl: Level: 1", screen);
 		Game.Instance.ConcilRating.CalcPower();
 		Assert.Equal("84000000000000", Game.Instance.ConcilRating.Threshold.ToString());
 	}

@@ -92,7 +92,7 @@ public class ShopTests
     public void ServerOffersPageAndOnePaidInCrystalsGivesItsGoodsWhileOnePaidWithMoneyGivesNothing()
     {
         using var city = new City();
-        var screen = city.Run("wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
+        var screen = city.Run("call BuildingUpgradeView.OnBuy", "wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
         var buy = UnityEngine.Object.FindObjectOfType<OffersView>().GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "buyButton");
         Assert.False(buy.interactable); // 25 crystals are too few
         Game.Storage.Crystals = 100;
@@ -105,7 +105,7 @@ public class ShopTests
         Assert.Contains("buyText: Buy for 50", pages[3]);
         Assert.Matches(@"timeRemaining: \d+:\d\d:\d\d", pages[1]);
 
-        city.Run("call OffersView.Buy", "wait 2");
+        Assert.Contains("StatsView/rps: $22/s", city.Run("call OffersView.Buy", "wait 2", "screen")); // $20/s x1.1 of tech1, at once
         Assert.Equal(50u, Game.Storage.Crystals);
         Assert.Equal(1, Card("tech1").Level);
         Assert.Equal(1, Card("tech2").Level);
