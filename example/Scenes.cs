@@ -54,7 +54,10 @@ namespace Example
 			var supers = Child<RectTransform>(b.Canvas, "Supers");
 			foreach (var t in new[] { typeof(FastMoneyAbility), typeof(TurboBuildingAbility), typeof(AutoClickAbility), typeof(BundleChanceAbility), typeof(HandOfMidasAbility) })
 				Graphic(b.Add(t, supers).gameObject.AddComponent<Button>());
-			Set(b.Get<PvpUiNotificationManager>(), "_notification", b.Add<PvpUiNotificationSimple>());
+			// The attack popup fades on the CanvasGroup of its object.
+			var notification = b.Add<PvpUiNotificationSimple>();
+			notification.gameObject.AddComponent<CanvasGroup>();
+			Set(b.Get<PvpUiNotificationManager>(), "_notification", notification);
 			var bossWindow = Child<RectTransform>(b.Canvas, "BossWindow");
 			b.Add<Boss>(bossWindow);
 			b.Add<PvpEmoji>(bossWindow);
@@ -289,6 +292,8 @@ namespace Example
 			Panel(b, pvp, "[P] Offers", typeof(OffersView));
 			Panel(b, pvp, "[P] Lab", typeof(TechCardManager));
 			Panel(b, pvp, "[P] Profile", typeof(ProfileView));
+			// The other player's profile, as the city holds it (a battle row's tap opens it).
+			Set(b.Add<ProfileView>(Panel(b, pvp, "[P] Profile Other").transform, "ProfileOther", false), "_isOther", true);
 			Panel(b, pvp, "[P] Battles", typeof(PvpUiAttacksAndDefeatsView));
 			Panel(b, pvp, "[P] Tournament", typeof(TournamentTableView));
 			Panel(b, pvp, "[P] Boost Shop", typeof(TournamentBoostShop));
