@@ -11,18 +11,14 @@ public class PvpTests : IDisposable
     readonly City _city = new City();
     Server _server => _city.Server;
 
-    /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city.</summary>
+    /// <summary>A player signed up on the first-run dialog after one restart, past the tutorial, with 100 crystals, in the city.</summary>
     public PvpTests()
     {
         // The server keeps the game's clock (frames run faster than the wall clock).
         _server.Clock = () => CoreExtensions.UnbiasedNowServer.ToUniversalTime();
-        ServerApi.SignUp("Tester", "DE", null);
-        EngineLoop.Run(0.5f);
+        _city.SignUp();
         var s = Game.Storage.SaveData;
-        s.PlayerName = "Tester";
-        s.CountryCode = "DE";
         s.Statistics.GameRestartCount = 1;
-        s.Statistics.TutorialStep = 11;
         s.Statistics.TutorialPvpMap = true;
         Game.Storage.Crystals = 100;
     }
@@ -49,7 +45,7 @@ public class PvpTests : IDisposable
     [Fact]
     public void J34_AttackARivalTapsTakesTheRewardAndLeaves()
     {
-        Run("call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
+        Run("call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 4", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
         Assert.Contains("tsNick: John", Screen());
         Run("call tsAttackSelectedButton.OnPointerClick", "call tsAttackSelectedButton.OnPointerClick", "wait 5");
         Assert.Equal(90u, Game.Storage.Crystals);
@@ -87,7 +83,10 @@ public class PvpTests : IDisposable
     {
         Game.Storage.SaveData.Power = 20;
         Incoming(6);
-        Run("call Game.GoToMap", "wait 5");
+        // The city's first poll (10 s after it starts) shows the attack; the HUD's PvP button goes to the map.
+        Run("wait 5");
+        Assert.Contains("PvpUiNotificationSimple/text: You are under attack!", Screen());
+        Run("call pvpButton.OnPointerClick", "wait 5");
         // The popup announces the running attack and takes nothing for it.
         Assert.Contains("PvpUiNotification/battleItem/name: Alex", Screen());
         Run("wait 12");
@@ -113,6 +112,9 @@ public class PvpTests : IDisposable
         Run("call contentDefeats/battleRow.CollectRevenue", "wait 1");
         Assert.Equal(110u, Game.Storage.Crystals);
         Assert.True(won.TakenByDefender);
+        Run("call contentDefeats/battleRow.OnTap", "wait 2");
+        Assert.Contains("ProfileOther/nick: Alex", Screen());
+        Run("call \"[P] Profile Other\".Hide", "wait 1");
         Run("call contentDefeats/battleRow#2.Revange", "wait 5");
         Assert.Equal(PvpManager.State.Visit, PvpManager.Instance.PvpState);
         Assert.Contains("tsNick: Alex", Screen());
@@ -190,7 +192,7 @@ public class PvpTests : IDisposable
 
     [Theory]
     [InlineData(0, 100u)]
-    [InlineData(1, 40u)]
+    [InlineData(1, 30u)]
     public void TheMoonIsRefusedBelowItsLevelOrLamps(int restarts, uint crystals)
     {
         Game.Storage.SaveData.Statistics.GameRestartCount = restarts;
@@ -198,6 +200,8 @@ public class PvpTests : IDisposable
         Run("wait 11", "call Game.GoToMoon", "wait 1");
         Assert.Contains("MessageBoxInvestor/message: The moon base needs", Screen());
         Run("call MessageBoxInvestor.Close 3", "wait 1");
+        // Short of the 50 lamps, the buy tutor tells how many are missing.
+        Assert.Equal(crystals < 50, Screen().Contains("BuyTutor/missing/missingText: You need 20 more crystals."));
         Assert.Equal(("Main", crystals), (SceneManager.GetActiveScene().name, Game.Storage.Crystals));
         Assert.Null(Me.Base);
     }
