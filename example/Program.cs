@@ -8,6 +8,7 @@ namespace Example
 	public static class Host
 	{
 		/// <summary>GAME_DATA_DIR defaults to a folder of the start's own; unless GAME_HOSTS is set, starts the game server stand-in
+		/// (its state in GAME_DATA_DIR/server.json, its clock on the game's frames, the switches of its program from GAME_SERVER_ARGS)
 		/// on a free loopback port and points the hosts the code names at it. Returns the server it started, or null.</summary>
 		public static GameServer.Server Setup()
 		{
@@ -15,8 +16,26 @@ namespace Example
 				Environment.SetEnvironmentVariable("GAME_DATA_DIR",
 					Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "TapTycoon"));
 			if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_HOSTS"))) return null;
-			var server = new GameServer.Server();
-			var url = "http://127.0.0.1:" + server.Start(0);
+			var dir = Directory.CreateDirectory(Environment.GetEnvironmentVariable("GAME_DATA_DIR")).FullName;
+			var server = new GameServer.Server { StateFile = Path.Combine(dir, "server.json") };
+			// The server's clock starts at the wall clock and runs with the engine's time, as the game's clock does, so a wait moves
+			// both; it goes on when the engine's time starts over. The server reads it on its own threads: one reading at a time.
+			var origin = DateTime.UtcNow;
+			double passed = 0;
+			float last = 0;
+			var reading = new object();
+			server.Clock = () =>
+			{
+				lock (reading)
+				{
+					var t = UnityEngine.Time.realtimeSinceStartup;
+					passed += t >= last ? t - last : t;
+					last = t;
+					return origin.AddSeconds(passed);
+				}
+			};
+			var args = (Environment.GetEnvironmentVariable("GAME_SERVER_ARGS") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			var url = "http://127.0.0.1:" + server.Start(server.Options(args));
 			Environment.SetEnvironmentVariable("GAME_HOSTS", "api.game-server.example=" + url + ";api.mathhost.example=" + url);
 			return server;
 		}

@@ -4,24 +4,13 @@ using System.Threading;
 
 namespace GameServer
 {
-    /// <summary>`dotnet run --project stubs/GameServer -- --port N [--min-version N] [--math-dir DIR] [--voting] [--end-voting-after SECONDS]`</summary>
+    /// <summary>`dotnet run --project stubs/GameServer -- --port N [--min-version N] [--math-dir DIR] [--state FILE] [--voting] [--end-voting-after SECONDS]`</summary>
     internal static class Program
     {
         private static void Main(string[] args)
         {
             var server = new Server();
-            var port = 0;
-            for (var i = 0; i < args.Length; i++)
-            {
-                switch (args[i])
-                {
-                    case "--port": port = int.Parse(args[++i]); break;
-                    case "--min-version": server.MinVersion = int.Parse(args[++i]); break;
-                    case "--math-dir": server.MathDir = args[++i]; break;
-                    case "--voting": server.StartVoting(); break;
-                    case "--end-voting-after": var ms = int.Parse(args[++i]) * 1000; new Thread(() => { Thread.Sleep(ms); server.EndVoting(); }) { IsBackground = true }.Start(); break;
-                }
-            }
+            var port = server.Options(args);
 
             var quit = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; quit.Set(); };

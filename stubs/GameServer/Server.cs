@@ -16,9 +16,11 @@ using Newtonsoft.Json;
 
 namespace GameServer
 {
+    [JsonObject(IsReference = true)]
     public class Profile
     {
-        public int Id, Power, Level, Wins, TournamentWins, SeedDefense, VoteLawPower, LawMode = -1, League = 1, LeagueWeek;
+        /// <summary>RestoreFrom: the profile that held the social account this one signed in with (its progress is restored).</summary>
+        public int Id, Power, Level, Wins, TournamentWins, SeedDefense, VoteLawPower, LawMode = -1, League = 1, LeagueWeek, RestoreFrom;
         public string Hash, DeviceToken, ProfileToken, Name = "", Country = "US", Gender = "m", Capital = "0";
         public string Progress, SocialNetwork, SocialId, PushToken, Status = "active";
         public bool Seeded;
@@ -26,7 +28,20 @@ namespace GameServer
         public MoonBase Base;
         public List<string> Boosts = new List<string>(), PrevReward = new List<string>();
         public Dictionary<string, Duel> Duels = new Dictionary<string, Duel>();
+        public List<Offer> Offers = new List<Offer>();
     }
+
+    /// <summary>An offer on sale to one player, in the shape of the game's ServerResponseOffers.Offer; a bought set leaves it.</summary>
+    public class Offer
+    {
+        public int id, crystals, product_id, popup_delay = 300, discount;
+        public string title, description, date_end, payment_type;
+        public List<OfferSet> sets;
+    }
+
+    public class OfferSet { public int id, weight = 1; public List<Good> goods; }
+
+    public class Good { public int card_id, amount; public string type; }
 
     public class MoonBase { public int Level; public DateTime? UpgradingUntil; }
 
@@ -46,9 +61,12 @@ namespace GameServer
     public class Council
     {
         public int Id = 2, PrevId = 1, RulerPower;
-        public string Ruler, Bonus = "Revenue of all buildings +10%";
+        /// <summary>Bonus: the text of the law in force when the votes were counted.</summary>
+        public string Ruler, Bonus;
         public bool Voting;
         public DateTime VoteDate;
+        /// <summary>When the vote is counted before its day ends (--end-voting-after).</summary>
+        public DateTime? CountAt;
         public List<string> Candidates = new List<string>();
         public Dictionary<int, string> Votes = new Dictionary<int, string>();
         /// <summary>Laws: the one in force today, the one voted on for tomorrow, the past ones (newest first).</summary>
@@ -61,8 +79,9 @@ namespace GameServer
 
     /// <summary>
     /// The game's server on 127.0.0.1: answers the paths ServerApi calls (under /v1/) and
-    /// /v1/math.zip, in the shapes of the game's ServerResponse* classes, with its state in memory.
+    /// /v1/math.zip, in the shapes of the game's ServerResponse* classes, with its state in memory and in StateFile.
     /// </summary>
+    [JsonObject(MemberSerialization.OptIn)]
     public class Server
     {
         /// <summary>The password RemoteParametersOverride opens math.zip with.</summary>
@@ -77,15 +96,17 @@ namespace GameServer
         public int MinVersion;
         public int AttackPrice = 10, MaxAttacks = 3, InfoInterval = 30, TapInterval = 2, TapPeriod = 10;
         public int MoonMinLevel = 1, MoonLamps = 50, MoonBuildSeconds = 60, ReignDays = 3;
+        /// <summary>The file the state (the members marked JsonProperty) is read from by Options and written to after each change.</summary>
+        public string StateFile;
 
-        public readonly List<Profile> Profiles = new List<Profile>();
-        public readonly List<Battle> Battles = new List<Battle>();
-        public readonly Council Council = new Council();
+        [JsonProperty] public readonly List<Profile> Profiles = new List<Profile>();
+        [JsonProperty] public readonly List<Battle> Battles = new List<Battle>();
+        [JsonProperty] public readonly Council Council = new Council();
         /// <summary>Every request as "METHOD /path", and the forms of logs, bug tickets, purchases and offer buys.</summary>
         public readonly List<string> Requests = new List<string>();
         public readonly List<Dictionary<string, string>> Logs = new List<Dictionary<string, string>>(),
-            Tickets = new List<Dictionary<string, string>>(), Purchases = new List<Dictionary<string, string>>(),
-            OfferBuys = new List<Dictionary<string, string>>();
+            Tickets = new List<Dictionary<string, string>>(), Purchases = new List<Dictionary<string, string>>();
+        [JsonProperty] public readonly List<Dictionary<string, string>> OfferBuys = new List<Dictionary<string, string>>();
         public readonly object Lock = new object();
 
         private static readonly (string name, string country, string gender, int power, int level, int defense)[] Seeds =
@@ -118,6 +139,62 @@ namespace GameServer
 
         public int Port { get; private set; }
 
+        /// <summary>
+        /// The server program's switches: `--port N` (returned), `--min-version N`, `--math-dir DIR`, `--state FILE` (read back now),
+        /// `--voting` (the vote opens now), `--end-voting-after SECONDS` (the vote is counted that long on by this server's clock).
+        /// </summary>
+        public int Options(params string[] args)
+        {
+            var port = 0;
+            var voting = false;
+            var endAfter = -1;
+            for (var i = 0; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--port": port = int.Parse(args[++i]); break;
+                    case "--min-version": MinVersion = int.Parse(args[++i]); break;
+                    case "--math-dir": MathDir = args[++i]; break;
+                    case "--state": StateFile = args[++i]; break;
+                    case "--voting": voting = true; break;
+                    case "--end-voting-after": endAfter = int.Parse(args[++i]); break;
+                }
+            }
+
+            lock (Lock)
+            {
+                if (File.Exists(StateFile))
+                {
+                    Profiles.Clear();
+                    JsonConvert.PopulateObject(File.ReadAllText(StateFile), this);
+                }
+                if (voting) StartVoting();
+                if (endAfter >= 0) Council.CountAt = Now.AddSeconds(endAfter);
+            }
+            return port;
+        }
+
+        /// <summary>The clock's reading kept in the state: a clock read back behind it goes on from it, so it never runs back.</summary>
+        [JsonProperty]
+        private DateTime Time
+        {
+            get => Now;
+            set
+            {
+                var ahead = value - Now;
+                var clock = Clock;
+                if (ahead > TimeSpan.Zero) Clock = () => clock() + ahead;
+            }
+        }
+
+        /// <summary>Writes the state to StateFile through a file beside it, so a stop midway leaves the last whole one.</summary>
+        private void Save()
+        {
+            if (StateFile == null) return;
+            File.WriteAllText(StateFile + ".new", JsonConvert.SerializeObject(this));
+            File.Move(StateFile + ".new", StateFile, true);
+        }
+
         /// <summary>Listens on 127.0.0.1 (port 0: a free one) and returns the bound port.</summary>
         public int Start(int port = 0)
         {
@@ -143,6 +220,7 @@ namespace GameServer
         {
             _cts?.Cancel();
             _listener?.Stop();
+            lock (Lock) Save();
         }
 
         private DateTime Now => Clock();
@@ -217,7 +295,11 @@ namespace GameServer
                     {
                         headers.TryGetValue("Content-Type", out var ct);
                         string text;
-                        lock (Lock) text = Handle(first[0], path, headers, Form(ct, body));
+                        lock (Lock)
+                        {
+                            text = Handle(first[0], path, headers, Form(ct, body));
+                            Save();
+                        }
                         reply = Encoding.UTF8.GetBytes(text);
                     }
 
@@ -351,10 +433,14 @@ namespace GameServer
                 case "device/log": Logs.Add(f); return Ok(new { }, me);
                 case "profile/progress": return Progress(me, f);
                 case "profile/restore":
-                    return Ok(me.Progress == null || Str(f, "confirm") == "1" ? (object) new { } : new { progress = Esc(me.Progress) }, me);
+                    // The progress of the profile that held the social account signed in with, else the own; once taken, it is the own.
+                    var from = me.RestoreFrom > 0 ? Profiles[me.RestoreFrom - 1] : me;
+                    if (Str(f, "confirm") == "1") (me.Progress, me.Level, me.RestoreFrom) = (from.Progress, from.Level, 0);
+                    return Ok(from.Progress == null || Str(f, "confirm") == "1" ? (object) new { } : new { progress = Esc(from.Progress) }, me);
                 case "profile/summary": return Summary(me, f);
                 case "profile/social-login":
                     me.SocialNetwork = Str(f, "social_network"); me.SocialId = Str(f, "social_id");
+                    me.RestoreFrom = Profiles.FirstOrDefault(p => p != me && !p.Seeded && p.SocialNetwork == me.SocialNetwork && p.SocialId == me.SocialId)?.Id ?? 0;
                     return Ok(new { }, me);
                 case "profile/social-logout": me.SocialNetwork = me.SocialId = null; return Ok(new { }, me);
                 case "profile/purchase": Purchases.Add(f); return Ok(new { purchase_id = Purchases.Count }, me);
@@ -362,8 +448,14 @@ namespace GameServer
                     me.Progress = null; me.Power = me.Level = me.Wins = me.TournamentWins = 0; me.Capital = "0";
                     me.Base = null; me.Boosts.Clear(); me.Duels.Clear();
                     return Ok(new { }, me);
-                case "offers/list": return Ok(new Dictionary<string, object> { ["offers"] = Offers() }, me);
-                case "offers/buy": OfferBuys.Add(f); return Ok(new { }, me);
+                case "offers/list":
+                    return Ok(new Dictionary<string, object> { ["offers"] = me.Offers.Where(o => string.CompareOrdinal(o.date_end, T(Now)) > 0) }, me);
+                case "offers/buy":
+                    var offer = me.Offers.FirstOrDefault(o => o.id == Int(f, "offer_id"));
+                    if (offer == null || offer.sets.RemoveAll(s => s.id == Int(f, "set_id")) == 0) return Fail("E404");
+                    if (offer.sets.Count == 0) me.Offers.Remove(offer);
+                    OfferBuys.Add(f);
+                    return Ok(new { }, me);
                 case "council/info": return CouncilInfo(me);
                 case "council/vote":
                     var vote = Str(f, "iso");
@@ -393,7 +485,6 @@ namespace GameServer
                         attack_price = AttackPrice, info_interval = InfoInterval, max_attacks = MaxAttacks, recharge_time = 600,
                         tournament = Tournament(me)
                     }, me);
-                case "tournament/info": return Ok(Tournament(me), me);
                 case "pvp/rivals":
                     return Ok(new
                     {
@@ -453,10 +544,14 @@ namespace GameServer
         private Profile Rival(string s) =>
             s == null ? null : Profiles.FirstOrDefault(p => p.Hash == s) ?? Profiles.FirstOrDefault(p => p.Id.ToString() == s);
 
-        /// <summary>Sign-up with known tokens gives that profile back (with its progress); without them makes one.</summary>
+        /// <summary>Sign-up with known tokens gives that profile back (with its progress); without them makes one, with its offers.</summary>
         private string SignUp(Profile me, Dictionary<string, string> f)
         {
-            me = me ?? NewProfile();
+            if (me == null)
+            {
+                me = NewProfile();
+                me.Offers = Offers();
+            }
             if (!string.IsNullOrEmpty(Str(f, "name"))) me.Name = Str(f, "name");
             if (!string.IsNullOrEmpty(Str(f, "country"))) me.Country = Str(f, "country");
             var data = new Dictionary<string, object>
@@ -520,22 +615,23 @@ namespace GameServer
             return Ok(new { profile = ProfileJson(me), friends = friends.Select(ProfileJson) }, me);
         }
 
-        private object Offers()
+        /// <summary>A new player's offers, on sale for a week.</summary>
+        private List<Offer> Offers()
         {
             var end = Now.Date.AddDays(7).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            return new object[]
+            return new List<Offer>
             {
-                new
+                new Offer
                 {
-                    id = 1, crystals = 50, product_id = 1, popup_delay = 300, title = "Offer1", description = "Offer1", date_end = end, discount = 50,
+                    id = 1, crystals = 50, product_id = 1, title = "Offer1", description = "Offer1", date_end = end, discount = 50,
                     payment_type = "crystals",
-                    sets = new[] { new { id = 1, weight = 1, goods = new[] { new { card_id = 1, amount = 1, type = "card" }, new { card_id = 2, amount = 1, type = "card" } } } }
+                    sets = new List<OfferSet> { new OfferSet { id = 1, goods = new List<Good> { new Good { card_id = 1, amount = 1, type = "card" }, new Good { card_id = 2, amount = 1, type = "card" } } } }
                 },
-                new
+                new Offer
                 {
-                    id = 2, crystals = 0, product_id = 2, popup_delay = 300, title = "Offer2", description = "Offer2", date_end = end, discount = 30,
+                    id = 2, crystals = 0, product_id = 2, title = "Offer2", description = "Offer2", date_end = end, discount = 30,
                     payment_type = "money",
-                    sets = new[] { new { id = 2, weight = 1, goods = new[] { new { card_id = 0, amount = 500, type = "crystals" } } } }
+                    sets = new List<OfferSet> { new OfferSet { id = 2, goods = new List<Good> { new Good { card_id = 0, amount = 500, type = "crystals" } } } }
                 }
             };
         }
@@ -563,6 +659,7 @@ namespace GameServer
             {
                 Tick();
                 BeginVote();
+                Save();
             }
         }
 
@@ -581,6 +678,7 @@ namespace GameServer
             {
                 Tick();
                 CountVotes();
+                Save();
             }
         }
 
@@ -592,19 +690,11 @@ namespace GameServer
                 p.VoteLawPower = p.Country == winner.iso || (Council.Votes.TryGetValue(p.Id, out var v) && v == winner.iso) ? p.Power : 0;
             Council.Ruler = winner.iso;
             Council.RulerPower = winner.power;
+            Council.Bonus = Bonus(Council.Current);
             Council.PrevId = Council.Id++;
             Council.Voting = false;
+            Council.CountAt = null;
             Council.VoteDate = Now.Date.AddDays(ReignDays);
-        }
-
-        /// <summary>Passes the next law (the version with more power) for today; a new one comes up for the vote.</summary>
-        public void NextLaw()
-        {
-            lock (Lock)
-            {
-                Tick();
-                PassLaw();
-            }
         }
 
         private void PassLaw()
@@ -624,10 +714,19 @@ namespace GameServer
         private (int common, int greedy) LawPower() =>
             (40 + Profiles.Where(p => p.LawMode == 0).Sum(p => p.VoteLawPower), 25 + Profiles.Where(p => p.LawMode == 1).Sum(p => p.VoteLawPower));
 
-        /// <summary>A version's factors for the ruler's friends and the others: revenue laws raise, the others (collection time, fire chance, cooldown) cut.</summary>
+        private static readonly string[] LawNames = { "Revenue of all buildings", "Collection time of all buildings", "Fire chance", "Ability cooldown" };
+
+        /// <summary>A law's bonus for the ruler's friends as the winner's panel shows it, e.g. "Revenue of all buildings +10%".</summary>
+        private static string Bonus(Law l) =>
+            LawNames[l.Bonus - 20] + " " + (Up(l.Bonus) > 0 ? "+" : "-") + (l.Mode == 0 ? 10 : 25) + "%";
+
+        /// <summary>Revenue laws raise, the others (collection time, fire chance, cooldown) cut.</summary>
+        private static int Up(int bonus) => bonus == 20 || bonus < 10 ? 1 : -1;
+
+        /// <summary>A version's factors for the ruler's friends and the others.</summary>
         private static object LawJson(int id, int bonus, int mode, int power, DateTime? date)
         {
-            var up = bonus == 20 || bonus < 10 ? 1 : -1;
+            var up = Up(bonus);
             return new
             {
                 id, bonus_id = bonus, mode, power, factor_friends = 1 + up * (mode == 0 ? 0.1f : 0.25f), factor_enemies = mode == 0 ? 1f : 1 - up * 0.1f,
@@ -652,10 +751,11 @@ namespace GameServer
                 var top = CountryPower().OrderByDescending(c => c.Value).ThenBy(c => c.Key, StringComparer.Ordinal).First();
                 Council.Ruler = top.Key;
                 Council.RulerPower = top.Value;
+                Council.Bonus = Bonus(Council.Current);
                 Council.VoteDate = Now.Date.AddDays(ReignDays);
             }
             if (!Council.Voting && Now >= Council.VoteDate) BeginVote();
-            else if (Council.Voting && Now >= Council.VoteDate.AddDays(1)) CountVotes();
+            else if (Council.Voting && (Now >= Council.VoteDate.AddDays(1) || Now >= Council.CountAt)) CountVotes();
 
             foreach (var b in Battles.Where(b => b.Result == null && Now > b.DefendUntil))
             {
@@ -766,14 +866,13 @@ namespace GameServer
                 b.UsedBoosts.Add(x);
             }
 
-            var bombs = b.UsedBoosts.Where(x => x.StartsWith("b")).Sum(x => int.TryParse(x.Substring(1), out var n) ? n : 0);
             var rival = b.Defender;
             var damage = rival.Seeded ? rival.SeedDefense : 10 + rival.Level * 2;
             var win = false;
             if (!final) b.TapAttack += Int(f, "taps");
             else if (b.Result == null)
             {
-                b.TapAttack = Int(f, "taps") + bombs;
+                b.TapAttack = Int(f, "taps");
                 b.TapDefense = damage;
                 win = b.TapAttack > damage;
                 b.Result = win ? "attacker" : "defender";
