@@ -672,16 +672,6 @@ namespace GameServer
         }
 
         /// <summary>Counts the votes: the winner rules the next council; its players and voters get their power counted.</summary>
-        public void EndVoting()
-        {
-            lock (Lock)
-            {
-                Tick();
-                CountVotes();
-                Save();
-            }
-        }
-
         private void CountVotes()
         {
             var winner = VotingRows().FirstOrDefault();
