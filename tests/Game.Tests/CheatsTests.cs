@@ -63,7 +63,7 @@ public class CheatsTests : IDisposable
     }
 
     [Fact]
-    public void TimeOffsetMovesTheGameClockFromTheNextActivationOn()
+    public void TimeOffsetMovesTheGameClockFromTheNextActivationOnAndFramesStayOnIt()
     {
         OpenCheats();
         var before = CoreExtensions.Now;
@@ -71,13 +71,14 @@ public class CheatsTests : IDisposable
         Assert.Equal(0, City.Save.TimeOffsetMin);
         Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 0, 1);
 
-        _city.Do("call Game.OnApplicationPause true", "call Game.OnApplicationPause false");
+        // Ten minutes of frames stay on the clock through the activation and the server's time it takes: the server's clock runs with the frames.
+        _city.Do("wait 600", "call Game.OnApplicationPause true", "call Game.OnApplicationPause false", "wait 2");
         Assert.Equal(120, City.Save.TimeOffsetMin);
-        Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 119.5, 120.5);
+        Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 129.5, 130.5);
         // It is added once; a negative entry is refused.
         _city.Do("type OffsetInput -30", "call Cheats.SetOffset OffsetInput/Text", "call Game.OnApplicationPause true", "call Game.OnApplicationPause false");
         Assert.Equal(120, City.Save.TimeOffsetMin);
-        Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 119.5, 120.5);
+        Assert.InRange((CoreExtensions.Now - before).TotalMinutes, 129.5, 130.5);
     }
 
     [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 /// the player's commands run on it, and one the start cannot carry out fails the test.</summary>
 public sealed class City : IDisposable
 {
-	public readonly GameServer.Server Server;
+	public GameServer.Server Server;
 	public readonly string Dir = Path.Combine(Path.GetTempPath(), "city-" + Guid.NewGuid().ToString("N"));
 	readonly StringWriter _out = new StringWriter();
 	Commands _commands;
@@ -45,10 +45,18 @@ public sealed class City : IDisposable
 	/// <summary>The player leaves (the saves are written).</summary>
 	public void Quit() => _commands.Quit();
 
-	/// <summary>The player leaves and starts the game again.</summary>
-	public void Restart()
+	/// <summary>The player leaves and starts the game again; as a new run of the program with <paramref name="newProcess"/>
+	/// (the game's statics start over, the start's server starts again from its state file).</summary>
+	public void Restart(bool newProcess = false)
 	{
 		Quit();
+		if (newProcess)
+		{
+			Server.Stop();
+			NewProcess.Start();
+			Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+			Server = Host.Setup();
+		}
 		Start();
 	}
 
@@ -89,5 +97,6 @@ public sealed class City : IDisposable
 		EngineLoop.Reset();
 		Server?.Stop();
 		Environment.SetEnvironmentVariable("GAME_HOSTS", null);
+		Environment.SetEnvironmentVariable("GAME_SERVER_ARGS", null);
 	}
 }

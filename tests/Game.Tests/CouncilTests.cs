@@ -124,17 +124,21 @@ public class CouncilTests : IDisposable
     private static int CardLevels => TechCardManager.TechCards.Sum(c => c.Level);
 
     [Fact]
-    public void TheWinnerIsShownAndTheNewRulerIsAnnouncedWithACardForItsVoter()
+    public void TheStartsVoteEndsWithAWaitAndShowsItsWinnerTheLawsBonusAndTheNewRulerWithACardForItsVoter()
     {
-        StartVoting(5);
+        Environment.SetEnvironmentVariable("GAME_SERVER_ARGS", "--voting --end-voting-after 60");
+        _city.Restart(true);
+        // Power won by a resurrection, as its upload brings it; the law in force is the greedy fast collection.
+        Save.Power = 5;
+        Me.Power = 5;
+        (_server.Council.Current.Bonus, _server.Council.Current.Mode) = ((int) LawBonusType.CollectionTimeAll, 1);
         OpenCouncil();
-        Run("call ConcilVoting.VoteFor 0", "call MessageBoxBoss.Close 1", "wait 1", "call MessageBoxBoss.Close 3");
-        _server.EndVoting();
+        Run("call ConcilVoting.VoteFor 0", "call MessageBoxBoss.Close 1", "wait 1", "call MessageBoxBoss.Close 3", "wait 60");
 
         var screen = OpenCouncil();
         Assert.Contains("ConcilWin/item/name: United States", screen);
-        Assert.Contains("ConcilWin/item/power: " + _server.Council.RulerPower, screen);
-        Assert.Contains("ConcilWin/bonus: Revenue of all buildings +10%", screen);
+        Assert.Contains("ConcilWin/item/power: 180", screen);
+        Assert.Contains("ConcilWin/bonus: Collection time of all buildings -25%", screen);
         Assert.Contains("MessageBoxNewRuller/message: United States now rules the council!", screen);
         Assert.Contains("MessageBoxNewRuller/item/name: United States", screen);
 

@@ -35,10 +35,11 @@ public class ProgressTests
 			City.Save.Statistics.GameRestartCount, City.Save.Statistics.TutorialStep, string.Join(",", City.Save.AvailableTechCards),
 			string.Join(",", City.Save.BuildingStates.Select(b => b.Key + b.Value.BuildingLevel + string.Join("", b.Value.PriceUpgradeLevel))));
 		var before = Progress();
-		p.Quit();
-		p.Start();
+		p.Restart(true);
 		Assert.Equal(before, Progress());
 		Assert.Contains("StatsView/capitalCur: $5.00M", p.Screen());
+		// The server started again knows the player: the profile shows the power it holds.
+		Assert.Contains("ProfileView/powerTransferred: Power: 5", p.Run("wait 2", "call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "screen"));
 		Assert.Equal(2, Game.Instance.BuildingInfos[0].Level);
 		Assert.Equal(2u, City.Save.TapLevel);
 		Assert.Equal(2, City.Save.AvailableTechCards.Count);
@@ -114,23 +115,34 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void J23_StatisticsShowTheCountersAndRestoreAppliesThePickedCopy()
+	public void J23_StatisticsShowTheCountersAndRestoreAppliesThePickedCopyAlsoInANewFolder()
 	{
-		using var p = new City();
+		var p = new City();
 		p.SignUp().Do("tap", "wait 1", "tap", "wait 1");
-		p.Quit();
-		p.Start();
+		p.Restart(true);
 		p.Cheat("SetBalance 777000").Do("call PanelManager.ShowPanel \"[P] Statistics\"", "wait 1");
 		var screen = p.Screen();
 		Assert.Contains("StatisticsView/tapCount: 2", screen);
 		Assert.Contains("StatisticsView/resurrections: 0", screen);
 		Assert.Contains("StatisticsView/time: 0.0 h", screen);
 
+		string[] restore = { "call StatisticsView.RestoreProgress", "wait 2", "call remote.set_isOn true", "call OK.OnPointerClick", "call MessageBoxSecretary.Close 1", "wait 2" };
 		p.Do("call StatisticsView.RestoreProgress", "wait 2", "call local.set_isOn true", "call OK.OnPointerClick");
 		Assert.Contains("Keep the progress on this device (level 0)?", p.Screen());
-		p.Do("call MessageBoxSecretary.Close 2", "call remote.set_isOn true", "call OK.OnPointerClick", "call MessageBoxSecretary.Close 1", "wait 2");
+		p.Do("call MessageBoxSecretary.Close 2").Do(restore.Skip(2).ToArray());
 		Assert.Equal("10002", City.Save.Capital.ToString());
 		Assert.Contains("POST /v1/profile/restore", string.Join(";", p.Server.Requests.Where(r => r.Contains("restore"))));
+
+		// Signed in with Facebook, the progress uploaded on leaving comes back in a new folder signed in with the same account.
+		string[] facebook = { "call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "call ProfileView.GetFacebookFriends", "wait 3", "call PanelManager.CloseAll" };
+		p.Cheat("SetBalance 777000").Do(facebook).Quit();
+		p.Dispose();
+		Environment.SetEnvironmentVariable("GAME_SERVER_ARGS", "--state " + Path.Combine(p.Dir, "server.json"));
+		using var q = new City();
+		q.SignUp().Do(facebook).Do("call PanelManager.ShowPanel \"[P] Statistics\"", "wait 1", restore[0], restore[1]);
+		Assert.Contains("ProgressAlert/remote/text: Capital: <color=#558B0EFF>$777.00K</color>", q.Screen());
+		q.Do(restore.Skip(2).ToArray());
+		Assert.Equal("777000", City.Save.Capital.ToString());
 	}
 
 	[Fact]

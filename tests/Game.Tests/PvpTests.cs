@@ -14,8 +14,6 @@ public class PvpTests : IDisposable
     /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city.</summary>
     public PvpTests()
     {
-        // The server keeps the game's clock (frames run faster than the wall clock).
-        _server.Clock = () => CoreExtensions.UnbiasedNowServer.ToUniversalTime();
         ServerApi.SignUp("Tester", "DE", null);
         EngineLoop.Run(0.5f);
         var s = Game.Storage.SaveData;
@@ -161,12 +159,15 @@ public class PvpTests : IDisposable
         var duel = _server.Battles.Single();
         Assert.True(duel.IsDuel);
         Assert.Equal(new[] { "x2", "a5", "b50" }, duel.UsedBoosts.OrderByDescending(x => x.Substring(0, 1) == "x").ThenBy(x => x));
+        // The server counts the taps the game counted, the bomb's among them.
         Assert.True(duel.TapAttack > 5 * 2 + 50);
+        Assert.Contains("TournamentBattleResults/youDamage: " + duel.TapAttack, Screen());
         Assert.Empty(Me.Boosts);
         Assert.Contains("TournamentBattleResults/buttonText: You win!", Screen());
         Run("call TournamentBattleResults.Close", "wait 4");
         Assert.Equal(1, Me.TournamentWins);
-        _server.Clock = () => CoreExtensions.UnbiasedNowServer.ToUniversalTime().AddDays(7);
+        var clock = _server.Clock;
+        _server.Clock = () => clock().AddDays(7);
         Run("wait 31", "call PvpMessageBox.Close 3", "wait 3");
         Assert.Contains("ChestController/x2Item/value: 1", Screen());
         Assert.Equal(2, Me.League);

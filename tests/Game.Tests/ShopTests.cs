@@ -115,6 +115,12 @@ public class ShopTests
         Assert.Equal("offer2", UnityPurchasing.Purchases.Last());
         Assert.Equal(50u, Game.Storage.Crystals);
         Assert.Single(city.Server.OfferBuys);
+
+        // A new start lists the unpaid offer only: the bought one has left the player's list.
+        city.Restart(true);
+        screen = city.Run("wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
+        Assert.Contains("rewardCry(Clone)/Amount: 500", screen);
+        Assert.DoesNotContain("rewardTech", screen);
     }
 
     [Fact]
