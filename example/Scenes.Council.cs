@@ -1,6 +1,8 @@
 // The start: the council views, the players' profiles and the profile editors in the city.
 using System.Reflection;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using static Example.SceneBuilder;
 
@@ -9,8 +11,8 @@ namespace Example
 	public static partial class Scenes
 	{
 		/// <summary>The lists the council and profile views fill (an inactive row inside the container the copies go to), the five
-		/// voting rows, the law history row with its texts, the other player's profile panel, the gender editor, the editors'
-		/// buttons bound to Apply, and the council toast with its text (awake, so that it closes itself).</summary>
+		/// voting rows, the law history row with its texts, the resurrection view, the other player's profile panel, the gender
+		/// editor, the editors' buttons bound to Apply, and the council toast with its text (awake, so that it closes itself).</summary>
 		static void Council(SceneBuilder b, PanelManager panels)
 		{
 			var rating = b.Get<ConcilRating>();
@@ -47,6 +49,32 @@ namespace Example
 			Set(law, "_templateName", Child<Text>(past, "name"));
 			Set(law, "_templatePower", Child<Text>(past, "power"));
 			Set(b.Get<ConcilTopView>(), "_template", Row<ConcilTopViewItem>(b, b.Get<ConcilTopView>(), "template"));
+			// The resurrection view has a panel of its own in the council's, closed with it: the button that opens it (the one the
+			// tutorial points at) sits in the rating's content and in the voting's, which show once the council has answered, so the
+			// view wakes with the threshold and power worked out from that answer. The power and save buttons and what the view
+			// shows when the capital is enough are under _available, what is missing under _notAvailable.
+			var rise = b.Get<ConcilRessurection>();
+			var councilPanel = panels.transform.Find("[P] Council").GetComponent<Panel>();
+			var risePanel = rise.transform.parent.GetComponent<Panel>();
+			var closed = new UnityEvent();
+			UnityEventTools.AddPersistentListener(closed, risePanel.Hide);
+			Set(councilPanel, "_onHide", closed);
+			var content = Child<CanvasGroup>(rating, "content");
+			Set(rating, "_content", content);
+			foreach (var group in new Component[] { content, voting })
+				UnityEventTools.AddPersistentListener(Child<Button>(group, "resurrectionButton").onClick, risePanel.Show);
+			Set(b.Get<TutorialManager>(), "_resurrectionButton", content.GetComponentInChildren<Button>(true));
+			var available = Child<RectTransform>(rise, "available");
+			var power = Child<Button>(available, "powerButton");
+			UnityEventTools.AddPersistentListener(power.onClick, rise.OnPowerPressed);
+			var buy = Child<Button>(available, "buttonBuy");
+			UnityEventTools.AddPersistentListener(buy.onClick, rise.BuySaveAndResurrection);
+			var notAvailable = Child<RectTransform>(rise, "notAvailable");
+			foreach (var (f, v) in new (string, object)[] { ("_available", available), ("_notAvailable", notAvailable), ("_buttonBuy", buy),
+				("_availablePower", Child<Text>(available, "availablePower")), ("_availableLamps", Child<Text>(available, "availableLamps")),
+				("_saveBuildings", Child<Image>(available, "saveBuildings")), ("_buttonText", Child<Text>(power, "buttonText")),
+				("_buyCostText", Child<Text>(buy, "buyCostText")), ("_moneyNeed", Child<Text>(notAvailable, "moneyNeed")) })
+				Set(rise, f, v);
 			var own = b.Get<ProfileView>();
 			Set(own, "_template", Row<ConcilTopViewItem>(b, own, "friend"));
 			var otherPanel = b.Add<Panel>(panels.transform, "[P] Profile Other", false);

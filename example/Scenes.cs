@@ -65,8 +65,8 @@ namespace Example
 			var upgrades = Panel(b, panels, "[P] Upgrades", typeof(PlayerUpgradesView));
 			var shop = Panel(b, panels, "[P] Shop", typeof(CardsShop), typeof(OfferWallShow));
 			var lab = Panel(b, panels, "[P] Lab", typeof(TechCardManager), typeof(CardsListAll), typeof(CardsLink));
-			var council = Panel(b, panels, "[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilRessurection),
-				typeof(ConcilTopView), typeof(ConcilWin));
+			var council = Panel(b, panels, "[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilTopView), typeof(ConcilWin));
+			Panel(b, council, "[P] Resurrection", typeof(ConcilRessurection));
 			// The tasks manager wakes with the HUD (the tutorial and the notification star use it); its rows are in the tasks panel.
 			var tasksPanel = Panel(b, panels, "[P] Tasks", typeof(AchievementsView));
 			var taskRow = b.Add<TaskItem>(tasksPanel.transform, "taskTemplate", false);
@@ -121,15 +121,19 @@ namespace Example
 				UnityEventTools.AddVoidPersistentListener(toggle.onValueChanged, panel.Toogle);
 				Set(tutor, field, toggle);
 			}
-			// Buttons the tutorial points at: the building's buy button and the council's resurrection button.
+			// The building's buy button, which the tutorial points at (and the council's resurrection button, see Council).
 			var upgradeView = b.Get<BuildingUpgradeView>();
 			var buyBuilding = Child<Button>(upgradeView, "buyButton");
 			UnityEventTools.AddPersistentListener(buyBuilding.onClick, upgradeView.OnBuy);
 			Set(upgradeView, "_buyButton", buyBuilding);
 			Set(tutor, "_buyBuildingButton", buyBuilding);
-			var resurrection = Child<Button>(b.Get<ConcilRessurection>(), "powerButton");
-			UnityEventTools.AddPersistentListener(resurrection.onClick, b.Get<ConcilRessurection>().OnPowerPressed);
-			Set(tutor, "_resurrectionButton", resurrection);
+			// The small tutor: a hint bar (hidden until step 4) that is tapped, its text first, then the mark the task flies from.
+			var smallTutor = Child<Button>(tutor, "smallTutor");
+			UnityEventTools.AddPersistentListener(smallTutor.onClick, tutor.OnSmallTutorTap);
+			Set(tutor, "_smallTutorText", Child<Text>(smallTutor, "smallTutorText").gameObject.AddComponent<I2.Loc.Localize>());
+			Child<RectTransform>(smallTutor, "mark");
+			Set(tutor, "_smallTutor", smallTutor);
+			smallTutor.gameObject.SetActive(false);
 			// The HUD buttons to the tasks, the PvP map and the moon base (the tutorial mutes and replays their scene calls).
 			foreach (var (field, call) in new (string, UnityEngine.Events.UnityAction)[] { ("_tasksButton", tasksPanel.Toogle), ("_pvpButton", game.GoToMap), ("_moonButton", game.GoToMoon) })
 			{

@@ -26,10 +26,10 @@ public class HudTutorialTests
 		Assert.Contains("StatsView/capitalCur: $30.00T", screen);
 		Assert.Equal(276f, PowerBar);
 
-		p.Do("call coucilButton.set_isOn true", "wait 3", "call powerButton.OnPointerClick", "wait 12");
+		p.Do("call coucilButton.set_isOn true", "wait 3", "call resurrectionButton.OnPointerClick", "call powerButton.OnPointerClick", "wait 12");
 		screen = p.Screen();
 		Assert.Contains("StatsView/crystals: Lvl 1", screen);
-		Assert.Contains("StatsView/powerPoints: 5", screen);
+		Assert.Contains("StatsView/powerPoints: 6", screen);
 		Assert.Contains("StatsView/rpc: $1/tap", screen);
 		Assert.DoesNotContain("investorX2Timer", screen);
 		Assert.Equal(0f, PowerBar);

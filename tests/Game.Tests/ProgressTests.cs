@@ -95,7 +95,7 @@ public class ProgressTests
 		File.WriteAllText(parameters, File.ReadAllText(parameters).Replace(from, to));
 		return math;
 	}
-	static readonly string[] Council = { "call coucilButton.set_isOn true", "wait 3" };
+	static readonly string[] Council = { "call coucilButton.set_isOn true", "wait 3", "call resurrectionButton.OnPointerClick", "wait 1" };
 
 	[Fact]
 	public void J20_AQuitAndANewStartKeepTheProgressAndAHandChangedSaveIsRefused()
@@ -118,8 +118,8 @@ public class ProgressTests
 
 		p.Quit();
 		var json = File.ReadAllBytes(Storage.Path).Decrypt();
-		Assert.Contains("\"q\":30,", json);
-		File.WriteAllBytes(Storage.Path, json.Replace("\"q\":30,", "\"q\":99999,").Encrypt());
+		Assert.Contains("\"q\":31,", json);
+		File.WriteAllBytes(Storage.Path, json.Replace("\"q\":31,", "\"q\":99999,").Encrypt());
 		string log = "";
 		Application.LogCallback hook = (c, s, t) => log += c;
 		Application.logMessageReceived += hook;
@@ -233,10 +233,10 @@ public class ProgressTests
 	{
 		using var p = new Play();
 		p.SignUp().Do("call buyButton.OnPointerClick").Cheat("SetBalance 30000000000000").Do(Council);
-		Assert.Contains("ConcilRessurection/availablePower: 5", p.Screen());
+		Assert.Contains("ConcilRessurection/available/availablePower: 6", p.Screen());
 		p.Do(Resurrect, "wait 12");
-		Assert.Equal(5u, Play.Save.Power);
-		Assert.Equal(30u, Play.Save.Crystals);
+		Assert.Equal(6u, Play.Save.Power);
+		Assert.Equal(31u, Play.Save.Crystals);
 		Assert.Equal("0", Play.Save.Balance.ToString());
 		Assert.Equal(0, Game.Instance.BuildingInfos[0].Level);
 		Assert.Equal(1, Play.Save.Statistics.GameRestartCount);
@@ -255,7 +255,7 @@ public class ProgressTests
 		UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase();
 		p.Do("call ConcilRessurection.BuySaveAndResurrection", "wait 15");
 		Assert.Equal(1, Play.Save.Statistics.GameRestartCount);
-		Assert.Equal(5u, Play.Save.Power);
+		Assert.Equal(6u, Play.Save.Power);
 		Assert.Equal(1, Game.Instance.BuildingInfos[0].Level);
 		Assert.True(Play.Save.Balance > 0);
 		Assert.False(Play.Save.SaveBuildings);
