@@ -81,6 +81,9 @@ namespace Example
 					foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					{
 						if (m.Name != name || m.IsGenericMethodDefinition || !TryArgs(m.GetParameters(), words, args, out var values)) continue;
+						var bound = BoundButtons(c, name, values);
+						if (bound.Count > 0 && !bound.Any(b => b.IsActive() && b.IsInteractable()))
+							throw new CommandException(name + " on " + go.name + ": its button " + PathOf(bound[0].gameObject) + " is off or hidden");
 						var result = m.Invoke(m.IsStatic ? null : c, values);
 						if (result is IEnumerator routine) c.StartCoroutine(routine);
 						if (result != null && !(result is IEnumerator)) _out.WriteLine("=> " + result);
@@ -88,6 +91,26 @@ namespace Example
 						return;
 					}
 			throw new CommandException("no method " + name + " taking (" + args + ") on " + go.name);
+		}
+
+		/// <summary>The scene's buttons bound to this handler of this component (to these arguments, where the binding gives one):
+		/// a call goes through as a touch on one of them would.</summary>
+		static List<Button> BoundButtons(Component c, string method, object[] values)
+		{
+			var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+			bool Binds(Button button)
+			{
+				foreach (var call in (IEnumerable)typeof(UnityEngine.Events.UnityEventBase).GetField("m_PersistentCalls", flags).GetValue(button.onClick) ?? new object[0])
+				{
+					object Get(string field) => call.GetType().GetField(field).GetValue(call);
+					if (Get("target") as Component == c && (string)Get("method") == method && (!(bool)Get("intArgument") || values.Length == 1 && Equals(values[0], Get("argument"))))
+						return true;
+				}
+				var calls = (IEnumerable<Delegate>)typeof(UnityEngine.Events.UnityEventBase).GetField("_calls", flags).GetValue(button.onClick);
+				return calls != null && calls.Any(d => d.Target == (object)c && d.Method.Name == method);
+			}
+			return UnityEngine.Object.FindObjectsOfType<GameObject>().Select(g => g.transform.root).Distinct()
+				.SelectMany(r => r.GetComponentsInChildren<Button>(true)).Where(Binds).ToList();
 		}
 
 		/// <summary>The first word of a line (a "quoted" part may hold spaces, e.g. "[P] Shop".Show) and the rest.</summary>

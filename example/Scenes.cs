@@ -87,13 +87,14 @@ namespace Example
 			Panel(b, panels, "[P] Card", typeof(CardPreview));
 			var bug = Panel(b, panels, "[P] Bug Report").gameObject.AddComponent<BugReportView>();  // Send hides its own object: the panel
 			Panel(b, panels, "[P] Cheats", typeof(Cheats));
-			// The crystal shop's items (each with its buy button), the offerwall's credits poll, and the card preview (it shows and
-			// hides itself, out of the panel; its first child zooms).
+			// The crystal shop's items (each with its buy button bound to Buy; the tutorial's step 8 points at Reset timers), the
+			// offerwall's credits poll, and the card preview (it shows and hides itself, out of the panel; its first child zooms).
 			foreach (var id in new[] { ShopItem.Type.GoldRain, ShopItem.Type.ResetTimers, ShopItem.Type.DoubleRevenue, ShopItem.Type.Crystals1 })
 			{
 				var item = b.Add<ShopItem>(shop.transform, id.ToString(), false);
 				item.Id = id;
-				Child<Button>(item, "Buy");
+				UnityEventTools.AddPersistentListener(Child<Button>(item, "Buy").onClick, item.Buy);
+				if (id == ShopItem.Type.ResetTimers) Set(b.Get<TutorialManager>(), "_buyReset", item);
 			}
 			b.Add<OfferWallController>();
 			var preview = b.Get<CardPreview>();
@@ -147,6 +148,15 @@ namespace Example
 			// What the code finds next to or above a referenced object.
 			var stats = b.Get<StatsView>();
 			Set(stats, "_war", Child<Text>(Child<Image>(stats, "War"), "war"));
+			// The passive revenue popup slides its rect in and out: its text and x2 button (bound to ShowX2Dialog) are in it.
+			var passive = b.Get<PassiveRevenuePopup>();
+			var passiveRect = Child<RectTransform>(passive, "rect");
+			Set(passive, "_rect", passiveRect);
+			Set(passive, "_text", Child<Text>(passiveRect, "text"));
+			var x2 = Child<Button>(passiveRect, "buttonX2");
+			UnityEventTools.AddPersistentListener(x2.onClick, passive.ShowX2Dialog);
+			Set(passive, "_buttonX2", x2);
+			passiveRect.gameObject.SetActive(false);
 			var character = b.Get<MainCharacterAnimationController>();
 			character.gameObject.AddComponent<SkeletonGraphic>();
 			var massive = Child<RectTransform>(character, "massiveRect");
@@ -210,6 +220,11 @@ namespace Example
 				var o = Child<Image>(cardsShop, "Offer" + i);
 				offers[i] = new CardsShop.CardOffer { GetPrice = b.Add<CardsShopItemPrice>(o.transform, "Price", false), Icon = Child<Image>(o, "Icon"),
 					Price = Child<Text>(o, "PriceText"), Bkg = o, ButtonBkg = Child<Image>(o, "ButtonBkg") };
+				// The offer's buy button is drawn by its background, bound to BuyCard with the offer's index.
+				var buyCard = offers[i].ButtonBkg.gameObject.AddComponent<Button>();
+				Graphic(buyCard);
+				UnityEventTools.AddIntPersistentListener(buyCard.onClick, cardsShop.BuyCard, i);
+				Set(offers[i].GetPrice, "_buyButton", buyCard);
 			}
 			Set(cardsShop, "_offers", offers);
 
@@ -438,8 +453,8 @@ namespace Example
 			return row;
 		}
 
-		/// <summary>The popups (closed), one message box per type (named as MessageBox finds them), the offers' reward prefabs, the
-		/// icons the code looks up by key, and the top layer with its "UI" (where AnimateCrystalls flies); then fills the rest.</summary>
+		/// <summary>The popups (closed), one message box per type (named as MessageBox finds them), the offers' reward prefabs and buy
+		/// button, the icons the code looks up by key, and the top layer with its "UI" (where AnimateCrystalls flies); then fills the rest.</summary>
 		static void Finish(SceneBuilder b, params Type[] popups)
 		{
 			foreach (var t in popups) b.Add(t).gameObject.SetActive(false);
@@ -464,6 +479,9 @@ namespace Example
 				Child<Text>(rewardTech, "Amount");
 				Set(offersView, "_rewardCry", rewardCry);
 				Set(offersView, "_rewardTech", rewardTech);
+				var buyOffer = Child<Button>(offersView, "buyButton");
+				UnityEventTools.AddPersistentListener(buyOffer.onClick, offersView.Buy);
+				Set(offersView, "_buyButton", buyOffer);
 			}
 			var icons = new List<IconHolder.Item>();
 			foreach (var id in new[] { "Tap", "TapTutor", "Building", "Mafia", "Autocollect", "SuperAbility", "Resurrection", "Vote" })

@@ -219,7 +219,7 @@ public class EconomyTests : IDisposable
         Assert.True(S.Balance < balance + 1000);
         Boot();
         // 6000 collections of $60, at half rate after four hours away.
-        Shows("PassiveRevenuePopup/text: While you were away: $180.0", Run("screen"));
+        Shows("PassiveRevenuePopup/rect/text: While you were away: $180.0", Run("screen"));
         var paid = S.Balance - balance;
         Assert.InRange(FastBigNumber.ToInt32(paid), 180000, 181200);
         Run("call PassiveRevenuePopup.ShowX2Dialog", "call MessageBoxInvestor.Close 1", "wait 1");
@@ -264,12 +264,12 @@ public class EconomyTests : IDisposable
     public void J10_LabRowsRaiseAnAbilityLevelForCrystals()
     {
         Run("call FastMoneyAbility.OnPointerClick", "call BuyTutor.OnAbilityAnswer true", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1");
-        Run("call TechCardManager/template(Clone).OnBuy");
-        Assert.Equal(1, S.SuperAbilityLevel[0]); // 20 crystals for level 2, 15 left
+        Run("call \"TechCardManager/template(Clone)/[B] Buy\".OnPointerClick");
+        Assert.Equal(1, S.SuperAbilityLevel[0]); // 20 crystals for level 2, 15 left: the button is off
         Shows("missingText: You need 5 more crystals.", Run("call TechCardManager/template(Clone)/labBuyButton(Clone).OnClick", "screen"));
 
-        S.Crystals = 60;
-        Run("call TechCardManager/template(Clone).OnBuy", "call TechCardManager/template(Clone)#5.OnBuy");
+        S.Crystals = 60; // the rows show it with the next change of money (a tap)
+        Run("tap", "wait 1", "call TechCardManager/template(Clone).OnBuy", "call TechCardManager/template(Clone)#5.OnBuy");
         Assert.Equal(2, S.SuperAbilityLevel[0]);
         Assert.Equal(1, S.SuperAbilityLevel[4]);
         Assert.Equal(20u, S.Crystals);
@@ -325,7 +325,7 @@ public class EconomyTests : IDisposable
         Away(0.5);
         Boot();
         Shows("While you were away: $36.0", Run("screen")); // 600 collections of $60
-        Assert.False(Find<PassiveRevenuePopup>().transform.Find("buttonX2").gameObject.activeSelf);
+        Assert.False(Find<PassiveRevenuePopup>().transform.Find("rect/buttonX2").gameObject.activeSelf);
     }
 
     [Fact]

@@ -13,7 +13,8 @@ public class PvpTests : IDisposable
     readonly Server _server;
     readonly Commands _c = new Commands(TextWriter.Null);
 
-    /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city.</summary>
+    /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city (its map button
+    /// shows once the city has the PvP info, 10 s after the start).</summary>
     public PvpTests()
     {
         NewProcess.Start();
@@ -77,7 +78,7 @@ public class PvpTests : IDisposable
     [Fact]
     public void J34_AttackARivalTapsTakesTheRewardAndLeaves()
     {
-        Run("call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
+        Run("wait 11", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 5", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
         Assert.Contains("tsNick: John", Screen());
         Run("call tsAttackSelectedButton.OnPointerClick", "call tsAttackSelectedButton.OnPointerClick", "wait 5");
         Assert.Equal(90u, Game.Storage.Crystals);
@@ -96,7 +97,7 @@ public class PvpTests : IDisposable
     [InlineData("restart", "MessageBoxInvestor/message: Resurrect once")]
     [InlineData("voting", "PvpMessageBox/message: There are no battles on voting day")]
     [InlineData("ban", "MessageBoxBoss/message: Battles are closed")]
-    [InlineData("slots", "PvpMessageBox/message: All your attacks")]
+    [InlineData("slots", "PvpManager/attackCooldown: 00:14:")] // all slots taken: no attack button, its cooldown instead
     public void AttackIsRefusedWithoutRestartDuringVotingWhenBannedOrWithNoFreeSlot(string why, string shown)
     {
         if (why == "restart") Game.Storage.SaveData.Statistics.GameRestartCount = 0;
@@ -104,7 +105,7 @@ public class PvpTests : IDisposable
         if (why == "ban") Me.Status = "ban_pvp";
         for (int i = 0; why == "slots" && i < 3; i++)
             _server.Battles.Add(new Battle { Id = i + 1, Attacker = Me, Defender = _server.Profiles[i], DefendUntil = _server.Clock().AddMinutes(15) });
-        Run("call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3");
+        Run("wait 11", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3");
         Assert.Contains(shown, Screen());
         Assert.Equal(PvpManager.State.Idle, PvpManager.Instance.PvpState);
         Assert.Equal(100u, Game.Storage.Crystals);
@@ -115,7 +116,7 @@ public class PvpTests : IDisposable
     {
         Game.Storage.SaveData.Power = 20;
         Incoming(6);
-        Run("call Game.GoToMap", "wait 5");
+        Run("wait 11", "call Game.GoToMap", "wait 5");
         // The popup announces the running attack and takes nothing for it.
         Assert.Contains("PvpUiNotification/battleItem/name: Alex", Screen());
         Run("wait 12");
@@ -137,7 +138,7 @@ public class PvpTests : IDisposable
         var lost = Incoming(9);
         lost.Result = "attacker";
         Game.Storage.SaveData.Statistics.TutorialPvpMap = false;
-        Run("call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Battles\"", "wait 1", "call PvpUiAttacksAndDefeatsView.SwitchTab false");
+        Run("wait 11", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Battles\"", "wait 1", "call PvpUiAttacksAndDefeatsView.SwitchTab false");
         Run("call contentDefeats/battleRow.CollectRevenue", "wait 1");
         Assert.Equal(110u, Game.Storage.Crystals);
         Assert.True(won.TakenByDefender);
@@ -150,7 +151,7 @@ public class PvpTests : IDisposable
     public void ThePvpTutorialLeadsToAFreeFirstAttack()
     {
         Game.Storage.SaveData.Statistics.TutorialStep = PvpTutorialManager.BeforeAttackTutorialStep;
-        Run("call Game.GoToMap", "wait 5");
+        Run("wait 11", "call Game.GoToMap", "wait 5");
         Assert.Contains("MessageBoxTutorial/message: Attack another player.", Screen());
         Run("call attackButton.OnPointerClick", "wait 4");
         Assert.Contains("MessageBoxTutorial/message: Choose your target.", Screen());
@@ -163,6 +164,7 @@ public class PvpTests : IDisposable
     public void TheMapPollsAgainAfterARetriedConnectionError()
     {
         var port = _server.Port;
+        Run("wait 11");
         _server.Stop();
         Run("call Game.GoToMap", "wait 12");
         Assert.Contains("PvpMessageBox/b1Text: Retry", Screen());
@@ -176,7 +178,7 @@ public class PvpTests : IDisposable
     [Fact]
     public void J35_ADuelWithBoughtBoostsAndTheLeaguesEndChest()
     {
-        Run("call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Boost Shop\"", "wait 1");
+        Run("wait 11", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Boost Shop\"", "wait 1");
         Run("call item(Clone)#1.Buy", "wait 1", "call item(Clone)#2.Buy", "wait 1", "call item(Clone)#3.Buy", "wait 1");
         Assert.Equal(10u, Game.Storage.Crystals);
         Run("call item(Clone)#1.Buy", "wait 1");

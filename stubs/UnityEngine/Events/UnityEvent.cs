@@ -24,6 +24,8 @@ namespace UnityEngine.Events
 			public Object target;
 			public string method;
 			public bool dynamic;
+			public bool intArgument;
+			public int argument;
 			public UnityEventCallState state = UnityEventCallState.RuntimeOnly;
 		}
 
@@ -38,24 +40,24 @@ namespace UnityEngine.Events
 
 		protected Delegate[] CurrentCalls() { return Calls.ToArray(); }
 
-		/// <summary>Runs the persistent calls that are on (a dynamic one gets the event's argument).</summary>
+		/// <summary>Runs the persistent calls that are on (a dynamic one gets the event's argument, one set with an int that int).</summary>
 		protected void InvokePersistent(object[] args)
 		{
 			if (m_PersistentCalls == null) return;
 			foreach (var c in m_PersistentCalls.ToArray())
 			{
 				if (c.state == UnityEventCallState.Off || c.target == null) continue;
-				var a = c.dynamic ? args : new object[0];
+				var a = c.dynamic ? args : c.intArgument ? new object[] { c.argument } : new object[0];
 				var m = Array.Find(c.target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
 					x => x.Name == c.method && x.GetParameters().Length == a.Length);
 				m.Invoke(c.target, a);
 			}
 		}
 
-		internal void AddPersistent(Delegate call, bool dynamic)
+		internal void AddPersistent(Delegate call, bool dynamic, int? argument = null)
 		{
 			if (!(call.Target is Object target)) throw new ArgumentException("A persistent call needs a method of an engine object.");
-			(m_PersistentCalls ?? (m_PersistentCalls = new List<PersistentCall>())).Add(new PersistentCall { target = target, method = call.Method.Name, dynamic = dynamic });
+			(m_PersistentCalls ?? (m_PersistentCalls = new List<PersistentCall>())).Add(new PersistentCall { target = target, method = call.Method.Name, dynamic = dynamic, intArgument = argument.HasValue, argument = argument ?? 0 });
 		}
 
 		public void RemoveAllListeners() { Calls.Clear(); }
@@ -98,5 +100,6 @@ namespace UnityEditor.Events
 		public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistent(call, false);
 		public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistent(call, true);
 		public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call) => unityEvent.AddPersistent(call, false);
+		public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument) => unityEvent.AddPersistent(call, false, argument);
 	}
 }
