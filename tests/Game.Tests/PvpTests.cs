@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using Example;
 using GameServer;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,25 +8,15 @@ using Xunit;
 /// <summary>J34 the PvP map, J35 the tournament, J36 the moon base: through the start's scenes and the game's handlers.</summary>
 public class PvpTests : IDisposable
 {
-    readonly Server _server;
-    readonly Commands _c = new Commands(TextWriter.Null);
+    readonly City _city = new City();
+    Server _server => _city.Server;
 
     /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city (its map button
     /// shows once the city has the PvP info, 10 s after the start).</summary>
     public PvpTests()
     {
-        NewProcess.Start();
-        Environment.SetEnvironmentVariable("GAME_DATA_DIR", Path.Combine(Path.GetTempPath(), "pvp-" + Guid.NewGuid().ToString("N")));
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-        EngineLoop.Reset();
-        ServerApi.MoonInfo = null;
-        PvpManager.OtherProfile = null;
-        _server = Host.Setup();
         // The server keeps the game's clock (frames run faster than the wall clock).
         _server.Clock = () => CoreExtensions.UnbiasedNowServer.ToUniversalTime();
-        Scenes.Register();
-        SceneManager.LoadScene(0);
-        Assert.True(_c.Boot());
         ServerApi.SignUp("Tester", "DE", null);
         EngineLoop.Run(0.5f);
         var s = Game.Storage.SaveData;
@@ -40,31 +28,15 @@ public class PvpTests : IDisposable
         Game.Storage.Crystals = 100;
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        _server.Stop();
-        Environment.SetEnvironmentVariable("GAME_HOSTS", null);
-    }
+    public void Dispose() => _city.Dispose();
 
     Profile Me => _server.Profiles.First(p => !p.Seeded);
 
-    void Run(params string[] lines)
-    {
-        foreach (var line in lines) _c.Run(line);
-    }
+    void Run(params string[] lines) => _city.Do(lines);
 
-    void Taps(int n)
-    {
-        for (int i = 0; i < n; i++) _c.Run("call PvpClicker.Tap");
-    }
+    void Taps(int n) => Run(Enumerable.Repeat("call PvpClicker.Tap", n).ToArray());
 
-    static string Screen()
-    {
-        var w = new StringWriter();
-        new Commands(w).Run("screen");
-        return w.ToString();
-    }
+    string Screen() => _city.Screen();
 
     /// <summary>An attack on the player that its attacker has finished (tapAttack taps), to defend until 15 minutes on.</summary>
     Battle Incoming(int tapAttack)
@@ -105,7 +77,8 @@ public class PvpTests : IDisposable
         if (why == "ban") Me.Status = "ban_pvp";
         for (int i = 0; why == "slots" && i < 3; i++)
             _server.Battles.Add(new Battle { Id = i + 1, Attacker = Me, Defender = _server.Profiles[i], DefendUntil = _server.Clock().AddMinutes(15) });
-        Run("wait 11", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3");
+        var said = _city.Run(true, "wait 11", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3");
+        Assert.Equal(why == "slots", said.Contains("[Cannot] Attack on PvpManager"));
         Assert.Contains(shown, Screen());
         Assert.Equal(PvpManager.State.Idle, PvpManager.Instance.PvpState);
         Assert.Equal(100u, Game.Storage.Crystals);
