@@ -287,7 +287,8 @@ public class EconomyTests : IDisposable
         Away(0.5);
         _city.Start();
         Shows("While you were away: $36.0", Run("screen")); // 600 collections of $60
-        Assert.False(Find<PassiveRevenuePopup>().transform.Find("rect/buttonX2").gameObject.activeSelf);
+        Assert.Contains("[Cannot] ShowX2Dialog", _city.Run(true, "call PassiveRevenuePopup.ShowX2Dialog")); // no x2 button
+        Assert.DoesNotContain("While you were away", Run("wait 10", "screen")); // slid out with the popup
     }
 
     [Fact]

@@ -66,9 +66,32 @@ public class HudTutorialTests
 			p.Do("call buyButton.OnPointerClick", "wait 3");
 			Assert.Equal((1, 5), (Game.Instance.BuildingInfos[0].Level, City.Save.Statistics.TutorialStep));
 
-			p.Do("call TutorialManager.OnSmallTutorTap", "wait 2");
+			string log = "";
+			Application.LogCallback hook = (c, s, t) => log += t == LogType.Exception || c.StartsWith("DOTween") ? c + "\n" : "";
+			Application.logMessageReceived += hook;
+			p.Do("call smallTutor.OnPointerClick", "wait 2");
 			Assert.True(City.Find<Panel>("[P] Upgrades").IsVisible);
 			Assert.True(TutorialManager.BuyTutorSequence.IsPlaying());
+			// The tap upgrade to level 32 turns the small tutor to the building (it shakes, then the task mark flies from its mark).
+			Game.Storage.TapLevel = 31;
+			Assert.Contains("smallTutor/smallTutorText: Raise the building to level 25", p.Run("call \"[B] Buy\".OnPointerClick", "wait 3", "screen"));
+
+			string Step(params string[] lines) => p.Run(lines.Append("screen").ToArray());
+			Assert.Contains("Here are 10 crystals. Open the laboratory.", p.Cheat("SetBalance 5000000").Run("tap", "wait 2", "screen"));
+			Assert.Contains("MessageBoxTutorial/message: Buy the ability.", Step("call labButton.set_isOn true", "wait 3"));
+			Assert.Contains("Get 70 crystals", Step("call \"Canvas/template(Clone)/[B] Buy\".OnPointerClick", "wait 45"));
+			var screen = Step("call labButton.set_isOn true", "wait 3");
+			Assert.Contains("Get 70 crystals", screen);
+			Assert.Contains("Canvas/ResetTimers/title: Reset timers", screen);
+			Assert.Equal((8, 95u), (City.Save.Statistics.TutorialStep, Game.Storage.Crystals));
+			p.Do("call Canvas/ResetTimers/Buy.OnPointerClick", "wait 2");
+			Assert.Equal((9, 15u), (City.Save.Statistics.TutorialStep, Game.Storage.Crystals));
+			Assert.Contains("Open the battle map.", p.Cheat("SetBalance 30000000000000").Run("tap", "wait 2", "screen"));
+			Assert.Contains("Open the council.", Step("wait 10", "tap", "wait 2"));
+			Assert.Contains("Resurrect to gain power and tech cards.", Step("call coucilButton.set_isOn true", "wait 3"));
+			Assert.Equal(10, City.Save.Statistics.TutorialStep);
+			Application.logMessageReceived -= hook;
+			Assert.Equal("", log);
 		}
 		finally
 		{

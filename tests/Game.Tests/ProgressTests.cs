@@ -155,8 +155,13 @@ public class ProgressTests
 	public void J24_ResurrectionGivesPowerResetsMoneyCountsARestartAndUploads()
 	{
 		using var p = new City();
-		p.SignUp().Do("call buyButton.OnPointerClick").Cheat("SetBalance 30000000000000").Do(Council);
-		Assert.Contains("ConcilRessurection/available/availablePower: 6", p.Screen());
+		p.SignUp().Do("call buyButton.OnPointerClick").Do(Council);
+		Assert.Contains("ConcilRessurection/main: You need more capital to resurrect.", p.Screen());
+		Assert.Contains("[Cannot] OnPowerPressed on ConcilRessurection", p.Run(true, "call ConcilRessurection.OnPowerPressed", "wait 12"));
+		Assert.Equal((0u, 0), (City.Save.Power, City.Save.Statistics.GameRestartCount));
+
+		p.Cheat("SetBalance 30000000000000").Do(Council);
+		Assert.Contains("ConcilRessurection/available/availablePower: 6", p.Screen()); // 5 for the first, 1 for the capital at 1.4 times $21T
 		p.Do(Resurrect, "wait 12");
 		Assert.Equal(6u, City.Save.Power);
 		Assert.Equal(31u, City.Save.Crystals);
@@ -166,8 +171,8 @@ public class ProgressTests
 		var profile = p.Server.Profiles.Single(x => x.Name == "Alice");
 		Assert.Equal(1, profile.Level);
 		Assert.NotNull(profile.Progress);
-		Game.Instance.ConcilRating.CalcPower();
-		Assert.Equal("84000000000000", Game.Instance.ConcilRating.Threshold.ToString());
+		p.Cheat("SetBalance 30000000000000").Do(Council);
+		Assert.Contains("ConcilRessurection/powerCur: $30.00T / $84.00T", p.Screen()); // $21T, times 2, times 2 restarts
 	}
 
 	[Fact]

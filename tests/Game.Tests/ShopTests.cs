@@ -60,10 +60,13 @@ public class ShopTests
     {
         using var city = new City();
         city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1");
-        var goldRain = UnityEngine.Object.FindObjectsOfType<ShopItem>().Single(i => i.Id == ShopItem.Type.GoldRain).GetComponentInChildren<UnityEngine.UI.Button>();
-        Assert.False(goldRain.interactable); // 25 crystals are too few
+        // 25 crystals are too few: the buy buttons are off.
+        var balance0 = Game.Storage.Balance;
+        var said = city.Run(true, "call GoldRain.Buy", "call CardsShop.BuyCard 0", "wait 3");
+        Assert.Contains("[Cannot] Buy on GoldRain", said);
+        Assert.Contains("[Cannot] BuyCard on CardsShop", said);
+        Assert.True(Game.Storage.Balance == balance0 && Game.Storage.Crystals == 25 && Card(Game.Storage.SaveData.ShopCard1).Level == 0);
         Game.Storage.Crystals = 1000;
-        Assert.True(goldRain.interactable);
         city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1",
             "call \"TechCardManager/template(Clone)\".OnBuy", "call PanelManager.CloseAll", "wait 1", "call FastMoneyAbility.OnPointerClick", "wait 35");
         Assert.Equal(SuperAbility.State.Restoring, Game.Instance.SuperAbilities[0].AbilityState);
@@ -93,11 +96,9 @@ public class ShopTests
     {
         using var city = new City();
         var screen = city.Run("wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
-        var buy = UnityEngine.Object.FindObjectOfType<OffersView>().GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "buyButton");
-        Assert.False(buy.interactable); // 25 crystals are too few
+        Assert.Contains("[Cannot] Buy on OffersView", city.Run(true, "call OffersView.Buy")); // 25 crystals are too few
         Game.Storage.Crystals = 100;
         screen += city.Run("call OffersView.Next", "screen", "call OffersView.Prev", "screen");
-        Assert.True(buy.interactable);
         var pages = screen.Split("Canvas/StatsView/capital:");
         Assert.Contains("buyText: Buy for 50", pages[1]);
         Assert.Equal(2, pages[1].Split("rewardTech(Clone)/Amount: Lvl +1").Length - 1);
