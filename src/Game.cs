@@ -261,7 +261,7 @@ public class Game : MonoBehaviour
                 {
                     if (ServerApi.MoonInfo.settings.lamps > Storage.Crystals)
                     {
-                        BuyTutor.Show2(null, BuyTutor.Currency.Crystalls, null, (uint)ServerApi.MoonInfo.settings.lamps);
+                        BuyTutor.Show2(null, BuyTutor.Currency.Crystalls, null, (uint)ServerApi.MoonInfo.settings.lamps - Storage.Crystals);
                     }
                 });
                 return;
@@ -783,6 +783,7 @@ public class Game : MonoBehaviour
         ServerApi.ConcilInfo(data =>
         {
             if (data != null) RequestPushToken();
+            if (data != null) StatsView.ShowWar();
             if (data == null)
                 StartCoroutine(CouncilInfoRoutine(10f));
             else

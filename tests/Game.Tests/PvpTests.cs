@@ -11,19 +11,15 @@ public class PvpTests : IDisposable
     readonly City _city = new City();
     Server _server => _city.Server;
 
-    /// <summary>A signed-up player (country DE) after one restart, past the tutorial, with 100 crystals, in the city (its map button
-    /// shows once the city has the PvP info, 10 s after the start).</summary>
+    /// <summary>A player signed up on the first-run dialog after one restart, past the tutorial, with 100 crystals, in the city (the
+    /// HUD's PvP button shows with the city's first poll, 10 s after it starts).</summary>
     public PvpTests()
     {
         // The server keeps the game's clock (frames run faster than the wall clock).
         _server.Clock = () => CoreExtensions.UnbiasedNowServer.ToUniversalTime();
-        ServerApi.SignUp("Tester", "DE", null);
-        EngineLoop.Run(0.5f);
+        _city.SignUp();
         var s = Game.Storage.SaveData;
-        s.PlayerName = "Tester";
-        s.CountryCode = "DE";
         s.Statistics.GameRestartCount = 1;
-        s.Statistics.TutorialStep = 11;
         s.Statistics.TutorialPvpMap = true;
         Game.Storage.Crystals = 100;
     }
@@ -50,7 +46,7 @@ public class PvpTests : IDisposable
     [Fact]
     public void J34_AttackARivalTapsTakesTheRewardAndLeaves()
     {
-        Run("wait 11", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 5", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
+        Run("wait 5", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 4", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
         Assert.Contains("tsNick: John", Screen());
         Run("call tsAttackSelectedButton.OnPointerClick", "call tsAttackSelectedButton.OnPointerClick", "wait 5");
         Assert.Equal(90u, Game.Storage.Crystals);
@@ -77,7 +73,7 @@ public class PvpTests : IDisposable
         if (why == "ban") Me.Status = "ban_pvp";
         for (int i = 0; why == "slots" && i < 3; i++)
             _server.Battles.Add(new Battle { Id = i + 1, Attacker = Me, Defender = _server.Profiles[i], DefendUntil = _server.Clock().AddMinutes(15) });
-        var said = _city.Run(true, "wait 11", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3");
+        var said = _city.Run(true, "wait 5", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 3");
         Assert.Equal(why == "slots", said.Contains("[Cannot] Attack on PvpManager"));
         Assert.Contains(shown, Screen());
         Assert.Equal(PvpManager.State.Idle, PvpManager.Instance.PvpState);
@@ -89,7 +85,10 @@ public class PvpTests : IDisposable
     {
         Game.Storage.SaveData.Power = 20;
         Incoming(6);
-        Run("wait 11", "call Game.GoToMap", "wait 5");
+        // The city's first poll (10 s after it starts) shows the attack; the HUD's PvP button goes to the map.
+        Run("wait 5");
+        Assert.Contains("PvpUiNotificationSimple/text: You are under attack!", Screen());
+        Run("call pvpButton.OnPointerClick", "wait 5");
         // The popup announces the running attack and takes nothing for it.
         Assert.Contains("PvpUiNotification/battleItem/name: Alex", Screen());
         Run("wait 12");
@@ -111,10 +110,13 @@ public class PvpTests : IDisposable
         var lost = Incoming(9);
         lost.Result = "attacker";
         Game.Storage.SaveData.Statistics.TutorialPvpMap = false;
-        Run("wait 11", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Battles\"", "wait 1", "call PvpUiAttacksAndDefeatsView.SwitchTab false");
+        Run("wait 5", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Battles\"", "wait 1", "call PvpUiAttacksAndDefeatsView.SwitchTab false");
         Run("call contentDefeats/battleRow.CollectRevenue", "wait 1");
         Assert.Equal(110u, Game.Storage.Crystals);
         Assert.True(won.TakenByDefender);
+        Run("call contentDefeats/battleRow.OnTap", "wait 2");
+        Assert.Contains("ProfileOther/nick: Alex", Screen());
+        Run("call \"[P] Profile Other\".Hide", "wait 1");
         Run("call contentDefeats/battleRow#2.Revange", "wait 5");
         Assert.Equal(PvpManager.State.Visit, PvpManager.Instance.PvpState);
         Assert.Contains("tsNick: Alex", Screen());
@@ -124,7 +126,7 @@ public class PvpTests : IDisposable
     public void ThePvpTutorialLeadsToAFreeFirstAttack()
     {
         Game.Storage.SaveData.Statistics.TutorialStep = PvpTutorialManager.BeforeAttackTutorialStep;
-        Run("wait 11", "call Game.GoToMap", "wait 5");
+        Run("wait 5", "call Game.GoToMap", "wait 5");
         Assert.Contains("MessageBoxTutorial/message: Attack another player.", Screen());
         Run("call attackButton.OnPointerClick", "wait 4");
         Assert.Contains("MessageBoxTutorial/message: Choose your target.", Screen());
@@ -137,7 +139,7 @@ public class PvpTests : IDisposable
     public void TheMapPollsAgainAfterARetriedConnectionError()
     {
         var port = _server.Port;
-        Run("wait 11");
+        Run("wait 5");
         _server.Stop();
         Run("call Game.GoToMap", "wait 12");
         Assert.Contains("PvpMessageBox/b1Text: Retry", Screen());
@@ -151,7 +153,7 @@ public class PvpTests : IDisposable
     [Fact]
     public void J35_ADuelWithBoughtBoostsAndTheLeaguesEndChest()
     {
-        Run("wait 11", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Boost Shop\"", "wait 1");
+        Run("wait 5", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Boost Shop\"", "wait 1");
         Run("call item(Clone)#1.Buy", "wait 1", "call item(Clone)#2.Buy", "wait 1", "call item(Clone)#3.Buy", "wait 1");
         Assert.Equal(10u, Game.Storage.Crystals);
         Run("call item(Clone)#1.Buy", "wait 1");
@@ -193,7 +195,7 @@ public class PvpTests : IDisposable
 
     [Theory]
     [InlineData(0, 100u)]
-    [InlineData(1, 40u)]
+    [InlineData(1, 30u)]
     public void TheMoonIsRefusedBelowItsLevelOrLamps(int restarts, uint crystals)
     {
         Game.Storage.SaveData.Statistics.GameRestartCount = restarts;
@@ -201,6 +203,8 @@ public class PvpTests : IDisposable
         Run("wait 11", "call Game.GoToMoon", "wait 1");
         Assert.Contains("MessageBoxInvestor/message: The moon base needs", Screen());
         Run("call MessageBoxInvestor.Close 3", "wait 1");
+        // Short of the 50 lamps, the buy tutor tells how many are missing.
+        Assert.Equal(crystals < 50, Screen().Contains("BuyTutor/missing/missingText: You need 20 more crystals."));
         Assert.Equal(("Main", crystals), (SceneManager.GetActiveScene().name, Game.Storage.Crystals));
         Assert.Null(Me.Base);
     }
