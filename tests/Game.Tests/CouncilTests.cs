@@ -209,7 +209,7 @@ public class CouncilTests : IDisposable
         // After a resurrection, once its chest is gone, the share is offered.
         _city.Cheat("SetBalance 30000000000000");
         OpenCouncil();
-        Run("call powerButton.OnPointerClick", "wait 12");
+        Run("call resurrectionButton.OnPointerClick", "call powerButton.OnPointerClick", "wait 12");
         for (int i = 0; i < 4; i++) Run("call ChestController.OnTap", "wait 3");
         var power = ConcilRessurection.LastPower;
         Assert.Contains("MessageBoxSecretary/message: I play for Germany and have " + power + " power!", Run("call MessageBoxTutorial.Close 1", "wait 3", "screen"));
