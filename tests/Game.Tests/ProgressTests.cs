@@ -22,7 +22,7 @@ public class ProgressTests
 		File.WriteAllText(parameters, File.ReadAllText(parameters).Replace(from, to));
 		return math;
 	}
-	static readonly string[] Council = { "call coucilButton.set_isOn true", "wait 3" };
+	static readonly string[] Council = { "call coucilButton.set_isOn true", "wait 3", "call resurrectionButton.OnPointerClick", "wait 1" };
 
 	[Fact]
 	public void J20_AQuitAndANewStartKeepTheProgressAndAHandChangedSaveIsRefused()
@@ -46,8 +46,8 @@ public class ProgressTests
 
 		p.Quit();
 		var json = File.ReadAllBytes(Storage.Path).Decrypt();
-		Assert.Contains("\"q\":30,", json);
-		File.WriteAllBytes(Storage.Path, json.Replace("\"q\":30,", "\"q\":99999,").Encrypt());
+		Assert.Contains("\"q\":31,", json);
+		File.WriteAllBytes(Storage.Path, json.Replace("\"q\":31,", "\"q\":99999,").Encrypt());
 		string log = "";
 		Application.LogCallback hook = (c, s, t) => log += c;
 		Application.logMessageReceived += hook;
@@ -180,11 +180,16 @@ public class ProgressTests
 	public void J24_ResurrectionGivesPowerResetsMoneyCountsARestartAndUploads()
 	{
 		using var p = new City();
-		p.SignUp().Do("call buyButton.OnPointerClick").Cheat("SetBalance 30000000000000").Do(Council);
-		Assert.Contains("ConcilRessurection/availablePower: 5", p.Screen());
+		p.SignUp().Do("call buyButton.OnPointerClick").Do(Council);
+		Assert.Contains("ConcilRessurection/main: You need more capital to resurrect.", p.Screen());
+		Assert.Contains("[Cannot] OnPowerPressed on ConcilRessurection", p.Run(true, "call ConcilRessurection.OnPowerPressed", "wait 12"));
+		Assert.Equal((0u, 0), (City.Save.Power, City.Save.Statistics.GameRestartCount));
+
+		p.Cheat("SetBalance 30000000000000").Do(Council);
+		Assert.Contains("ConcilRessurection/available/availablePower: 6", p.Screen()); // 5 for the first, 1 for the capital at 1.4 times $21T
 		p.Do(Resurrect, "wait 12");
-		Assert.Equal(5u, City.Save.Power);
-		Assert.Equal(30u, City.Save.Crystals);
+		Assert.Equal(6u, City.Save.Power);
+		Assert.Equal(31u, City.Save.Crystals);
 		Assert.Equal("0", City.Save.Balance.ToString());
 		Assert.Equal(0, Game.Instance.BuildingInfos[0].Level);
 		Assert.Equal(1, City.Save.Statistics.GameRestartCount);
@@ -192,10 +197,10 @@ public class ProgressTests
 		Assert.Equal(1, profile.Level);
 		Assert.NotNull(profile.Progress);
 		var screen = p.Run("call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "screen");
-		Assert.Contains("ProfileView/powerTransferred: Power: 5", screen);
+		Assert.Contains("ProfileView/powerTransferred: Power: 6", screen);
 		Assert.Contains("ProfileView/lvl: Level: 1", screen);
-		Game.Instance.ConcilRating.CalcPower();
-		Assert.Equal("84000000000000", Game.Instance.ConcilRating.Threshold.ToString());
+		p.Cheat("SetBalance 30000000000000").Do(Council);
+		Assert.Contains("ConcilRessurection/powerCur: $30.00T / $84.00T", p.Screen()); // $21T, times 2, times 2 restarts
 	}
 
 	[Fact]
@@ -206,7 +211,7 @@ public class ProgressTests
 		UnityEngine.Purchasing.UnityPurchasing.TestPaysNextPurchase();
 		p.Do("call ConcilRessurection.BuySaveAndResurrection", "wait 15");
 		Assert.Equal(1, City.Save.Statistics.GameRestartCount);
-		Assert.Equal(5u, City.Save.Power);
+		Assert.Equal(6u, City.Save.Power);
 		Assert.Equal(1, Game.Instance.BuildingInfos[0].Level);
 		Assert.True(City.Save.Balance > 0);
 		Assert.False(City.Save.SaveBuildings);
