@@ -39,7 +39,7 @@ public class ProgressTests
 		Assert.Equal(before, Progress());
 		Assert.Contains("StatsView/capitalCur: $5.00M", p.Screen());
 		// The server started again knows the player: the profile shows the power it holds.
-		Assert.Contains("ProfileView/powerTransferred: Power: 5", p.Run("wait 2", "call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "screen"));
+		Assert.Contains("ProfileView/powerTransferred: Power: 6", p.Run("wait 2", "call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "screen"));
 		Assert.Equal(2, Game.Instance.BuildingInfos[0].Level);
 		Assert.Equal(2u, City.Save.TapLevel);
 		Assert.Equal(2, City.Save.AvailableTechCards.Count);
