@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// What a new process starts with, for every fixture: tests share one process, so the game's statics that
-/// outlive a scene (the clock, the passive popup's flag, the downloaded parameters, the server's last answers, the sign-in, the static events) start over.
+/// outlive a scene (the clock, the loaded save, the passive popup's flag, the downloaded parameters, the server's last answers, the sign-in, the static events) start over.
 /// </summary>
 static class NewProcess
 {
@@ -19,6 +19,7 @@ static class NewProcess
 		Cheats.TimeOffsetMin = 0;
 		SetStatic(typeof(PassiveRevenuePopup), "Visible", false);
 		SetStatic(typeof(RemoteParametersOverride), "Active", false);
+		SetStatic(typeof(StorageHolder), "Storage", null);
 		// The server's last answers, and no one signed in.
 		ServerApi.SelfProfileSummary = null;
 		ServerApi.PvpInfoLast = null;
