@@ -48,6 +48,13 @@ namespace Example
 			Set(law, "_templateDate", Child<Text>(past, "date"));
 			Set(law, "_templateName", Child<Text>(past, "name"));
 			Set(law, "_templatePower", Child<Text>(past, "power"));
+			// The law's blue button votes for its light version, the red one for its greedy version.
+			foreach (var (field, vote) in new (string, UnityAction)[] { ("_btnBlue", law.VoteForLightVersion), ("_btnRed", law.VoteForHardVersion) })
+			{
+				var button = Child<Button>(law, field.TrimStart('_'));
+				UnityEventTools.AddPersistentListener(button.onClick, vote);
+				Set(law, field, button);
+			}
 			Set(b.Get<ConcilTopView>(), "_template", Row<ConcilTopViewItem>(b, b.Get<ConcilTopView>(), "template"));
 			// The resurrection view has a panel of its own in the council's, closed with it: the button that opens it (the one the
 			// tutorial points at) sits in the rating's content and in the voting's, which show once the council has answered, so the

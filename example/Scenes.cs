@@ -80,7 +80,7 @@ namespace Example
 			Panel(b, panels, "[P] Edit Player", typeof(EditPlayerController));
 			Panel(b, panels, "[P] Edit Gender");
 			Panel(b, panels, "[P] Profile", typeof(ProfileView));
-			Panel(b, panels, "[P] Offers", typeof(OffersView));
+			var offersPanel = Panel(b, panels, "[P] Offers", typeof(OffersView));
 			var offersRevenue = Panel(b, panels, "[P] Offers Revenue", typeof(OffersRevenueView));
 			Set(b.Get<OffersRevenueView>(), "_panel", offersRevenue);
 			var progress = Panel(b, panels, "[P] Progress", typeof(ProgressAlert));
@@ -138,12 +138,14 @@ namespace Example
 			Child<RectTransform>(smallTutor, "mark");
 			Set(tutor, "_smallTutor", smallTutor);
 			smallTutor.gameObject.SetActive(false);
-			// The HUD buttons to the tasks, the PvP map and the moon base (the tutorial mutes and replays their scene calls).
-			foreach (var (field, call) in new (string, UnityEngine.Events.UnityAction)[] { ("_tasksButton", tasksPanel.Toogle), ("_pvpButton", game.GoToMap), ("_moonButton", game.GoToMoon) })
+			// The HUD buttons to the tasks, the PvP map, the moon base (the tutorial mutes and replays these three's scene calls) and
+			// the offers.
+			foreach (var (field, call) in new (string, UnityEngine.Events.UnityAction)[] { ("_tasksButton", tasksPanel.Toogle), ("_pvpButton", game.GoToMap),
+				("_moonButton", game.GoToMoon), ("_offersButton", offersPanel.Show) })
 			{
 				var button = Child<Button>(b.Canvas, field.TrimStart('_'));
 				UnityEventTools.AddPersistentListener(button.onClick, call);
-				Set(tutor, field, button);
+				if (field != "_offersButton") Set(tutor, field, button);
 				if (field != "_tasksButton") Set(game, field, button);
 			}
 			Set(b.Get<ConcilRating>(), "_concilToggle", tutor.GetType().GetField("_coucilButton", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(tutor));

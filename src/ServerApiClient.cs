@@ -357,23 +357,45 @@ public static class ServerApi
                     Value = ConcilRating.IsFriend ? law.factor_friends : law.factor_enemies
                 };
                 Game.Storage.Save();
-                if (newCouncil && Game.Instance != null)
-                {
-                    NewRullerMessageBoxView.SetPopup(info.ruler);
-                    Game.Instance.StartCoroutine(NewRullerMessageBoxView.WaitPassivePopuopForShow(
-                        LocalizationManager.GetTermTranslation("Concil/NewRuller/Info"), CountryInfoProvider.GetInfo(info.ruler.iso)));
-                }
                 if (SelfProfileSummary == null)
                 {
                     GetProfileSummary();
                 }
+                // Each load of the city hides the moon and offers buttons; they show again once their info is there.
                 if (MoonInfo == null)
                 {
                     MoonGetInfo();
                 }
+                else if (Game.Instance != null)
+                {
+                    Game.Instance.MoonButton.SetActive(true);
+                }
                 if (Offers == null)
                 {
                     GetOffers();
+                }
+                else if (Offers.Count > 0 && Game.Instance != null)
+                {
+                    Game.Instance.OffersButton.SetActive(true);
+                }
+                if (newCouncil && Game.Instance != null)
+                {
+                    // The player's law power in the new council comes with the progress upload's reply: the box's cards
+                    // and the law's vote wait for it.
+                    Progress(false, ok =>
+                    {
+                        if (Game.Instance != null)
+                        {
+                            NewRullerMessageBoxView.SetPopup(info.ruler);
+                            Game.Instance.StartCoroutine(NewRullerMessageBoxView.WaitPassivePopuopForShow(
+                                LocalizationManager.GetTermTranslation("Concil/NewRuller/Info"), CountryInfoProvider.GetInfo(info.ruler.iso)));
+                        }
+                        if (callback != null)
+                        {
+                            callback(info);
+                        }
+                    });
+                    return;
                 }
             }
             if (callback != null)

@@ -142,10 +142,15 @@ public class CouncilTests : IDisposable
         Assert.Contains("MessageBoxNewRuller/message: United States now rules the council!", screen);
         Assert.Contains("MessageBoxNewRuller/item/name: United States", screen);
 
+        // The count gave the voter law power, which the upload before the box brought: the law's vote is open.
+        Assert.Contains("ConcilLaw/votingInfo: Vote for the next law.", screen);
+
         var levels = CardLevels;
         Run("call MessageBoxNewRuller.Close 1", "wait 1");
         Assert.Equal(levels + 1, CardLevels);
         Assert.True(ChestController.Instance.isActiveAndEnabled);
+        Run("call ConcilLaw.VoteForLightVersion", "call MessageBoxBoss.Close 1", "wait 1");
+        Assert.Equal(0, Me.LawMode);
     }
 
     [Fact]
@@ -243,19 +248,20 @@ public class CouncilTests : IDisposable
     {
         OpenCouncil();
         var ruler = ConcilRating.ConcilInfo.ruler;
+        // A council the save has not seen is announced once the law power the server gives the player is uploaded for.
         int Announce()
         {
             var levels = CardLevels;
-            NewRullerMessageBoxView.SetPopup(ruler);
-            Game.Instance.StartCoroutine(NewRullerMessageBoxView.WaitPassivePopuopForShow("{0}", CountryInfoProvider.GetInfo(ruler.iso)));
+            Save.CouncilPrevId = ConcilRating.ConcilInfo.prev_id + 1;
+            OpenCouncil();
             Run("wait 1", "call MessageBoxNewRuller.Close 1", "wait 1");
             return CardLevels - levels;
         }
 
         Save.CountryCode = ruler.iso;
-        Save.CouncilPrevPower = 5;
+        Me.VoteLawPower = 5;
         Assert.Equal(2, Announce());
-        Save.CouncilPrevPower = 0;
+        Me.VoteLawPower = 0;
         Assert.Equal(0, Announce());
         Save.CountryCode = "DE";
         (Save.CouncilId, Save.CouncilVoteFor) = (ConcilRating.ConcilInfo.prev_id, ruler.iso);
@@ -291,15 +297,13 @@ public class CouncilTests : IDisposable
 
         RuleWithLawPower(0);
         Assert.Contains("ConcilLaw/votingInfo: You need power to vote.", OpenCouncil());
-        Assert.False(Commands.Find("btnBlue").GetComponent<UnityEngine.UI.Button>().interactable);
+        Assert.Contains("[Cannot] VoteForLightVersion", _city.Run(true, "call ConcilLaw.VoteForLightVersion"));
 
         Save.CouncilPrevPower = 5;
         OpenCouncil();
-        Assert.True(Commands.Find("btnBlue").GetComponent<UnityEngine.UI.Button>().interactable);
         Run("call ConcilLaw.VoteForLightVersion", "call MessageBoxBoss.Close 1", "wait 1");
         Assert.Equal(0, Me.LawMode);
-        Assert.False(Commands.Find("btnBlue").GetComponent<UnityEngine.UI.Button>().interactable);
-        Assert.False(Commands.Find("btnRed").GetComponent<UnityEngine.UI.Button>().interactable);
+        Assert.Contains("[Cannot] VoteForHardVersion", _city.Run(true, "call ConcilLaw.VoteForHardVersion"));
     }
 
     [Fact]

@@ -192,6 +192,11 @@ public class PvpTests : IDisposable
         Assert.Equal("Upgrade_lvl01_upgrade", Skeleton(anim, "_skeletonUpgrade").state.GetCurrent(0).Animation.Name);
         Run("call MoonBaseManager.GoToGame", "wait 2");
         Assert.Equal("Main", SceneManager.GetActiveScene().name);
+        // Back in the city, the offers and the moon open from their buttons again.
+        Run("call offersButton.OnPointerClick", "wait 1");
+        Assert.Contains("[P] Offers/OffersView/tite: Special offer", Screen());
+        Run("call PanelManager.CloseAll", "call Game.GoToMoon", "wait 2");
+        Assert.Equal("Moon", SceneManager.GetActiveScene().name);
     }
 
     [Theory]
