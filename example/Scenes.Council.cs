@@ -48,10 +48,12 @@ namespace Example
 			Set(law, "_templateDate", Child<Text>(past, "date"));
 			Set(law, "_templateName", Child<Text>(past, "name"));
 			Set(law, "_templatePower", Child<Text>(past, "power"));
-			// The law's blue button votes for its light version, the red one for its greedy version.
+			// The law's vote, shown to the ruler's side: the blue button votes for its light version, the red one for its greedy version.
+			var lawVote = Child<RectTransform>(law, "groupVoting");
+			Set(law, "_groupVoting", lawVote);
 			foreach (var (field, vote) in new (string, UnityAction)[] { ("_btnBlue", law.VoteForLightVersion), ("_btnRed", law.VoteForHardVersion) })
 			{
-				var button = Child<Button>(law, field.TrimStart('_'));
+				var button = Child<Button>(lawVote, field.TrimStart('_'));
 				UnityEventTools.AddPersistentListener(button.onClick, vote);
 				Set(law, field, button);
 			}

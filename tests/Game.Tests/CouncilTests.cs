@@ -294,6 +294,7 @@ public class CouncilTests : IDisposable
     public void ALawVoteNeedsTheRulersSideAndLawPowerAndIsTakenOnce()
     {
         Assert.DoesNotContain("ConcilLaw/lawText", OpenCouncil());
+        Assert.Contains("[Cannot] VoteForLightVersion", _city.Run(true, "call ConcilLaw.VoteForLightVersion"));
 
         RuleWithLawPower(0);
         Assert.Contains("ConcilLaw/votingInfo: You need power to vote.", OpenCouncil());
