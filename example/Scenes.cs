@@ -302,7 +302,7 @@ namespace Example
 				typeof(CrystallPopup));
 		}
 
-		/// <summary>The PvP map: PvpManager with its views (the offers panel under it), the tournament views, the battle popups.</summary>
+		/// <summary>The PvP map: PvpManager with its views (the offers panel under it and its button), the tournament views, the battle popups.</summary>
 		static void Map()
 		{
 			var b = Scene(typeof(PvpManager), typeof(PvpCity), typeof(PvpCloudController), typeof(PvpDefenseTimer), typeof(PvpShieldTimer),
@@ -310,7 +310,10 @@ namespace Example
 				typeof(PvpUiNotificationManager), typeof(PinchZoom), typeof(AnimateCrystalls));
 			var pvp = b.Get<PvpManager>();
 			var panels = b.OnRoot<PanelManager>();
-			Panel(b, pvp, "[P] Offers", typeof(OffersView));
+			// The offers button (the code shows it once offers are there) opens the map's offers panel.
+			var offersButton = Child<Button>(b.Canvas, "offersButton");
+			UnityEventTools.AddPersistentListener(offersButton.onClick, Panel(b, pvp, "[P] Offers", typeof(OffersView)).Show);
+			Set(pvp, "_offersButton", offersButton);
 			Panel(b, pvp, "[P] Lab", typeof(TechCardManager));
 			Panel(b, pvp, "[P] Profile", typeof(ProfileView));
 			// The other player's profile, as the city holds it (a battle row's tap opens it).
@@ -402,13 +405,16 @@ namespace Example
 			static object Field(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
-		/// <summary>The moon base: MoonBaseManager with the offers panel under it, the base's animation.</summary>
+		/// <summary>The moon base: MoonBaseManager with the offers panel under it and its button, the base's animation.</summary>
 		static void Moon()
 		{
 			var b = Scene(typeof(MoonBaseManager), typeof(AnimateCrystalls));
 			var moon = b.Get<MoonBaseManager>();
 			var panels = b.OnRoot<PanelManager>();
-			Panel(b, moon, "[P] Offers", typeof(OffersView));
+			// The offers button, on screen (the offers view hides it when the offer's time runs out), opens the moon's offers panel.
+			var offersButton = Child<Button>(b.Canvas, "offersButton");
+			UnityEventTools.AddPersistentListener(offersButton.onClick, Panel(b, moon, "[P] Offers", typeof(OffersView)).Show);
+			Set(b.Get<OffersView>(), "_offersButton", offersButton);
 			Panel(b, moon, "[P] Lab", typeof(TechCardManager));
 			Set(panels, "_wait", Panel(b, moon, "[P] Wait"));
 			var baseView = b.Add<MoonBaseAnimationController>().gameObject;

@@ -419,6 +419,11 @@ public class TechCard : ScriptableObject
 
     private void ApplyBonus(Bonus bonus)
     {
+        // Off the city (the map, the moon) there are no buildings: their bonuses are left to the city,
+        // which computes them again when it loads.
+        if (Game.Instance == null && bonus.BonusType < BonusType.PassiveRevenue)
+            return;
+
         int building;
         switch (bonus.BonusType)
         {

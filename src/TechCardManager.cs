@@ -343,8 +343,8 @@ public class TechCardManager : MonoBehaviour
         FiremanPriceBonus = 1f;
         MoonBasePriceBonus = 1f;
 
-        // Building bonuses can only be reset when a Game instance exists. Otherwise ApplyBonuses
-        // still runs and relies on BuildingInfos itself.
+        // Building bonuses can only be reset when a Game instance exists; without one ApplyBonuses
+        // leaves them out too.
         if (Game.Instance != null)
         {
             // reset to default

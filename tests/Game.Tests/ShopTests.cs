@@ -117,11 +117,23 @@ public class ShopTests
         Assert.Equal(50u, Game.Storage.Crystals);
         Assert.Single(city.Server.OfferBuys);
 
-        // A new start lists the unpaid offer only: the bought one has left the player's list.
+        // A new start lists the unpaid offer only: the bought one has left the player's list (a third, of tech1, comes after it).
+        var me = city.Server.Profiles.Single(p => !p.Seeded);
+        me.Offers.Add(new GameServer.Offer { id = 3, crystals = 50, payment_type = "crystals", date_end = me.Offers[0].date_end,
+            sets = new() { new GameServer.OfferSet { id = 3, goods = new() { new GameServer.Good { card_id = 1, type = "card" } } } } });
         city.Restart(true);
         screen = city.Run("wait 12", "call PanelManager.ShowPanel \"[P] Offers\"", "wait 1", "screen");
         Assert.Contains("rewardCry(Clone)/Amount: 500", screen);
         Assert.DoesNotContain("rewardTech", screen);
+
+        // Bought on the map, where there are no buildings: the crystals are taken and the card raised and saved, with no exception.
+        screen = city.Run("call PanelManager.CloseAll", "call Game.GoToMap", "wait 10", "call offersButton.OnPointerClick", "wait 1",
+            "call OffersView.Next", "call OffersView.Buy", "wait 2", "screen");
+        Assert.Contains("PvpManager/crystalls: 0", screen);
+        Assert.Contains("ChestController/cardItem/title: Investment Fund", screen);
+        Assert.DoesNotContain("Exception", screen);
+        city.Restart(true);
+        Assert.Equal((0u, 2), (Game.Storage.Crystals, Card("tech1").Level));
     }
 
     [Fact]
