@@ -20,6 +20,7 @@ public class Storage
     private CommonInfo _defaults;
     private float _debugCryOverflowLogTimeout;
     private bool _savingRoutineRunning;
+    private Thread _savingThread;
     private static readonly object SaveFilesLock = new object();
     private BigNumber.FastBigNumber _balanceReservation;
     private ChangeChecker<BigNumber.FastBigNumber> _rpcChecker = new ChangeChecker<BigNumber.FastBigNumber>();
@@ -356,8 +357,12 @@ public class Storage
         InternalSaveServerData();
         // The save is read here, on the main thread; the thread only writes it (the game changes the data meanwhile).
         var json = GetSavedJson();
-        var t = new Thread(o =>
+        // A change made while the thread writes this json starts a save of its own, written after this one.
+        _savingRoutineRunning = false;
+        var previous = _savingThread;
+        var t = _savingThread = new Thread(o =>
         {
+            if (previous != null) previous.Join();
             InternalSave((string)o, json);
         });
         t.IsBackground = true;
@@ -367,7 +372,6 @@ public class Storage
         t.Start(path);
         while (t.IsAlive)
             yield return null;
-        _savingRoutineRunning = false;
     }
 
     private void InternalLoad()

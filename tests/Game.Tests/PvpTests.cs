@@ -197,6 +197,9 @@ public class PvpTests : IDisposable
         Assert.Contains("[P] Offers/OffersView/tite: Special offer", Screen());
         Run("call PanelManager.CloseAll", "call Game.GoToMoon", "wait 2");
         Assert.Equal("Moon", SceneManager.GetActiveScene().name);
+        // An offer bought on the moon as the save that opening it began is written: the city loads it from the save.
+        Run("call offersButton.OnPointerClick", "wait 2", "call OffersView.Buy", "wait 2", "call MoonBaseManager.GoToGame", "wait 2");
+        Assert.Equal((0u, 1), (Game.Storage.Crystals, TechCardManager.TechCards.Single(c => c.ID == "tech1").Level));
     }
 
     [Theory]

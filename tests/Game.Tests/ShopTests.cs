@@ -126,13 +126,14 @@ public class ShopTests
         Assert.Contains("rewardCry(Clone)/Amount: 500", screen);
         Assert.DoesNotContain("rewardTech", screen);
 
-        // Bought on the map, where there are no buildings: the crystals are taken and the card raised and saved, with no exception.
+        // Bought on the map, where there are no buildings: the crystals are taken and the card raised and saved, with no exception;
+        // the city loads it from the save.
         screen = city.Run("call PanelManager.CloseAll", "call Game.GoToMap", "wait 10", "call offersButton.OnPointerClick", "wait 1",
             "call OffersView.Next", "call OffersView.Buy", "wait 2", "screen");
         Assert.Contains("PvpManager/crystalls: 0", screen);
         Assert.Contains("ChestController/cardItem/title: Investment Fund", screen);
         Assert.DoesNotContain("Exception", screen);
-        city.Restart(true);
+        city.Run("call PvpManager.GoToGame", "wait 12");
         Assert.Equal((0u, 2), (Game.Storage.Crystals, Card("tech1").Level));
     }
 
