@@ -370,8 +370,6 @@ public class Storage
         t.Name = "__SavingRoutine__";
         var path = Path;
         t.Start(path);
-        while (t.IsAlive)
-            yield return null;
     }
 
     private void InternalLoad()
