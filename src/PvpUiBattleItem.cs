@@ -283,14 +283,13 @@ public class PvpUiBattleItem : MonoBehaviour
     {
         PanelManager.WaitPanel(false);
 
-        if (response.success)
+        // A battle already recorded (claimed from its popup or the results panel) is not paid again.
+        if (response.success && !Game.Storage.SaveData.LastRewardedBattleIds.ContainsKey((uint) _battle.id))
         {
             PvpManager.PerformRevenue(_battle, _collectButton.transform.position);
         }
 
-        // Add throws if the id is already recorded, and then the button is not turned off. This
-        // branch is reached after a reward was claimed from the results panel.
-        Game.Storage.SaveData.LastRewardedBattleIds.Add((uint) _battle.id, _battle.status);
+        Game.Storage.SaveData.LastRewardedBattleIds[(uint) _battle.id] = _battle.status;
         if(response.data != null)
         {
             Game.Storage.SaveData.Power = (uint)response.data.power;
