@@ -501,7 +501,8 @@ public class PvpManager : MonoBehaviour
             else if (alreadySeen && status == ServerResponsePvpInfoRaw.BattleStatus.win &&
                      battle.status == ServerResponsePvpInfoRaw.BattleStatus.defeat)
             {
-                Game.Storage.SaveData.LastRewardedBattleIds.Remove((uint) battle.id);
+                // The defeat is settled here, so it is kept as such and not settled again.
+                Game.Storage.SaveData.LastRewardedBattleIds[(uint) battle.id] = battle.status;
                 PvpUiNotificationManager.Instance.AddToQueue(battle);
 
                 if (battle.type == ServerResponsePvpInfoRaw.BattleType.defense)

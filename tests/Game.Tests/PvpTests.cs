@@ -121,6 +121,24 @@ public class PvpTests : IDisposable
     }
 
     [Fact]
+    public void AWonDefenseCollectedByItsPopupAndItsLogRowIsPaidOnceAndAFlipToDefeatCostsItsPowerOnce()
+    {
+        Game.Storage.SaveData.Power = 20;
+        Me.Power = 20;
+        var won = Incoming(2);
+        won.Result = "defender";
+        // The popup that the map shows collects the battle as it slides out; the log's row drawn before offers it still.
+        Run("wait 5", "call Game.GoToMap", "wait 5", "call Canvas.ShowPanel \"[P] Battles\"", "wait 1", "call PvpUiAttacksAndDefeatsView.SwitchTab false");
+        Run("wait 12", "call contentDefeats/battleRow.CollectRevenue", "wait 1");
+        Assert.Equal(110u, Game.Storage.Crystals);
+        Assert.False(City.Find<PvpUiBattleItem>("contentDefeats/battleRow").CollectButton.interactable);
+        // The server turns the settled win into a defeat: its crystals and power go back once, over two polls.
+        won.Result = "attacker";
+        Run("wait 62");
+        Assert.Equal((100u, 17u), (Game.Storage.Crystals, Game.Storage.SaveData.Power));
+    }
+
+    [Fact]
     public void ThePvpTutorialLeadsToAFreeFirstAttack()
     {
         Game.Storage.SaveData.Statistics.TutorialStep = PvpTutorialManager.BeforeAttackTutorialStep;
