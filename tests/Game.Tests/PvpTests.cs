@@ -151,13 +151,16 @@ public class PvpTests : IDisposable
         Assert.Equal((100u, 11), (Game.Storage.Crystals, Game.Storage.SaveData.Statistics.TutorialStep));
     }
 
-    [Fact]
-    public void TheMapPollsAgainAfterARetriedConnectionError()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)] // the rivals' request of an attack fails
+    public void TheMapPollsAgainAfterARetriedConnectionError(bool rivals)
     {
         var port = _server.Port;
         Run("wait 5");
+        if (rivals) Run("call Game.GoToMap", "wait 5");
         _server.Stop();
-        Run("call Game.GoToMap", "wait 12");
+        Run(rivals ? "call PvpManager.Attack" : "call Game.GoToMap", "wait 12");
         Assert.Contains("PvpMessageBox/b1Text: Retry", Screen());
         _server.Start(port);
         Run("call PvpMessageBox.Close 1", "wait 5");
