@@ -1082,7 +1082,7 @@ public class PvpManager : MonoBehaviour
     {
         ServerApi.PvpDefense(PvpDefendBattle.id, def =>
         {
-            if (!def.success || def.data == null)
+            if (def == null || !def.success || def.data == null)
             {
                 _messageBox.Init("Map/ConnectionError/Title", "Map/ErrorDefense/Info", null, null, "Map/Generic/Ok",
                     DefenseErrorOnClose);
