@@ -390,10 +390,9 @@ public class PvpClicker : MonoBehaviour
 
 		PanelManager.WaitPanel(false);
 		RestoreHq();
-		// Unlike the tournament callback, a null response is not checked here.
-		if (tapFinal.errors != null)
+		if (tapFinal == null || tapFinal.errors != null)
 		{
-			Logger.Info("<color=yellow>[Server][PvP] Can not attack! ({0})</color>", tapFinal.errors.AgregateErrors());
+			Logger.Info("<color=yellow>[Server][PvP] Can not attack! ({0})</color>", tapFinal != null ? tapFinal.errors.AgregateErrors() : "NULL");
 			Close();
 			return;
 		}
