@@ -142,7 +142,10 @@ public class PvpResults : MonoBehaviour
             PvpManager.PerformRevenue(_battle, _buttonText.transform.position);
         }
 
-        Game.Storage.SaveData.LastRewardedBattleIds[(uint)_battle.id] = _battle.status;
+        if (response.success)
+        {
+            Game.Storage.SaveData.LastRewardedBattleIds[(uint)_battle.id] = _battle.status;
+        }
         if (response.data != null)
         {
             Game.Storage.SaveData.Power = (uint)response.data.power;

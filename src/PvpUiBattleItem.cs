@@ -289,7 +289,10 @@ public class PvpUiBattleItem : MonoBehaviour
             PvpManager.PerformRevenue(_battle, _collectButton.transform.position);
         }
 
-        Game.Storage.SaveData.LastRewardedBattleIds[(uint) _battle.id] = _battle.status;
+        if (response.success)
+        {
+            Game.Storage.SaveData.LastRewardedBattleIds[(uint) _battle.id] = _battle.status;
+        }
         if(response.data != null)
         {
             Game.Storage.SaveData.Power = (uint)response.data.power;
