@@ -788,7 +788,7 @@ public class PvpManager : MonoBehaviour
         {
             PvpState = State.Idle;
             _cloudController.ShowMap();
-            if (response.data.rivals.Length == 0)
+            if (response.errors == null)
                 Logger.Info("<color=yellow>[Server][PvP] Rivals not recieved! Empty list</color>");
             else
                 Logger.Info("<color=yellow>[Server][PvP] Rivals not recieved! ({0})</color>", response.errors.AgregateErrors());
