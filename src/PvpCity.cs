@@ -156,6 +156,7 @@ public class PvpCity : MonoBehaviour
                     _buildings[i].state.SetAnimation(0, $"lvl{5}_idle", true);
                 }
 
+                _buildings[i].timeScale = 1f;
                 BuildingView.SetColor(_buildings[i], false);
             }
             else
