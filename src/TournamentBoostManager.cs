@@ -50,9 +50,8 @@ public class TournamentBoostManager: MonoBehaviour
     var boostsInStore = PvpManager.Instance.PvpInfo.tournament.boosts_shop;
     var purchasedBoosts = PvpManager.Instance.PvpInfo.tournament.boosts;
     
-    // Slots are created once; later calls reuse them, so a shop list that grows later would
-    // overrun _items.
-    if (_items == null)
+    // Slots are created once; later calls reuse them until the shop list changes its length.
+    if (_items == null || _items.Length != boostsInStore.Length)
        FillGameObjects(boostsInStore.Length);
     
     // Rebuilt on each fill; two shop entries with the same letter would make Add throw.
@@ -77,6 +76,8 @@ public class TournamentBoostManager: MonoBehaviour
   private void FillGameObjects(int count)
   {
     var parent = _template.transform.parent;
+    if (_items != null)
+      for (var i = 0; i < _items.Length; i++) Destroy(_items[i].gameObject);
     _items = new TournamentBoostBase[count];
     for (var i = 0; i < count; i++)
     {
