@@ -54,7 +54,7 @@ public class TournamentBoostManager: MonoBehaviour
     if (_items == null || _items.Length != boostsInStore.Length)
        FillGameObjects(boostsInStore.Length);
     
-    // Rebuilt on each fill; two shop entries with the same letter would make Add throw.
+    // Rebuilt on each fill; of two shop entries with the same letter, the later one is found.
     _dict = new Dictionary<string, TournamentBoostBase>(boostsInStore.Length);
     
     for (var i = 0; i < boostsInStore.Length; i++)
@@ -69,7 +69,7 @@ public class TournamentBoostManager: MonoBehaviour
       }
       
       _items[i].Init(boostsInStore[i].boost,count);
-      _dict.Add(_items[i].Boost, _items[i]);
+      _dict[_items[i].Boost] = _items[i];
     }
   }
 	
