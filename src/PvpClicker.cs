@@ -198,6 +198,7 @@ public class PvpClicker : MonoBehaviour
 			if (PvpManager.Instance.IsTournament)
 			{
 				var boosts = PvpManager.Instance.UsedBoostsFromLastSend.ToArray();
+				PvpManager.Instance.UsedBoostsFromLastSend.Clear();
 				// Sends a delta, not a total; lastTapCount is advanced only after the request is
 				// issued.
 				ServerApi.TournamentTap(_battleId, TapCount - lastTapCount, false, boosts, TournamentTapCallback);
@@ -217,13 +218,10 @@ public class PvpClicker : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Clears boosts sent so far, then reuses the PvP error handling with only the errors copied
-	/// over.
+	/// Reuses the PvP error handling with only the errors copied over.
 	/// </summary>
 	private void TournamentTapCallback(ServerResponseTournamentTapRaw response)
 	{
-		PvpManager.Instance.UsedBoostsFromLastSend.Clear();
-
 		var r = new ServerResponsePvpTapRaw {errors = response.errors};
 		PvpTapCallback(r);
 	}
