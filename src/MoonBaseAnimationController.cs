@@ -58,8 +58,12 @@ public class MoonBaseAnimationController : MonoBehaviour
         StartCoroutine(CarAndSpaceman());
     }
 
+    private Coroutine _upgradeBase;
+
     public void SetState(int lvl, bool force = false)
     {
+        if (_upgradeBase != null)
+            StopCoroutine(_upgradeBase);
         if (force)
         {
             var trans = string.Format("lvl{0}_idle", lvl);
@@ -70,8 +74,8 @@ public class MoonBaseAnimationController : MonoBehaviour
         }
         else
         {
-            // Running routines are not cancelled. Each one sets its own idle when its wait ends.
-            StartCoroutine(UpgradeBase(lvl));
+            // A running routine is stopped above, so an older level does not set its idle later.
+            _upgradeBase = StartCoroutine(UpgradeBase(lvl));
         }
     }
 
