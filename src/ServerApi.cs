@@ -536,7 +536,7 @@ public class ServerConnection : MonoBehaviour
                 if (dic != null && dic.ContainsKey("status"))
                 {
                     // Enum.Parse throws if the status is not a BanType name, and the catch below
-                    // swallows that, so the callback is not called.
+                    // hands the caller a failure.
                     var banStatus = (ServerResponse.BanType) Enum.Parse(typeof(ServerResponse.BanType), (string) dic["status"]);
                     Logger.Info("[SERVER] [STATUS] Received: {0}; Current: {1}", banStatus, Game.Storage.SaveData.BanType);
                     // A stored non-active status is replaced only by a different status, which may
@@ -592,16 +592,15 @@ public class ServerConnection : MonoBehaviour
 
                 if (callback != null)
                 {
-                    callback(response);
 					callbackSend = true;
+                    callback(response);
                 }
             }
             catch (Exception e)
             {
-				// Inside the catch, only sign-up requests get a failure callback here. Other
-				// requests that throw while parsing are handled by the checks below, which run
-				// only on a web error or a timeout.
-				if (www.url.Contains ("sign-up"))
+				// A request whose reply throws while parsing gets a failure callback here, unless
+				// its callback already ran.
+				if (!callbackSend)
 				{
 					var response = new ServerResponse();
 					response.Success = false;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using GameServer;
 using UnityEngine;
 using Xunit;
@@ -78,7 +79,24 @@ public class ServerApiTests : IDisposable
     public void AFailedRequestStillCallsBack()
     {
         Assert.True(SignUp());
+        // A progress reply without its power entry is a failure to the caller.
+        var port = _server.Port;
         _server.Stop();
+        using (var http = new HttpListener())
+        {
+            http.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            http.Start();
+            http.BeginGetContext(r =>
+            {
+                var c = http.EndGetContext(r);
+                var body = System.Text.Encoding.UTF8.GetBytes("{\"success\":true,\"data\":{}}");
+                c.Response.OutputStream.Write(body, 0, body.Length);
+                c.Response.Close();
+            }, null);
+            bool? uploaded = null;
+            ServerApi.Progress(false, b => uploaded = b);
+            Assert.True(Wait(() => uploaded.HasValue ? (object) uploaded : null) is false);
+        }
         DailyReport.DailyTop = null;
         var calls = 0;
         ServerResponsePvpInfoRaw info = new ServerResponsePvpInfoRaw();
