@@ -59,10 +59,11 @@ public class OfferWallController : MonoBehaviour
 
     private void OfferwallAdCreditedEvent(System.Collections.Generic.Dictionary<string, object> dict)
     {
-        // Credits that arrive while the initial tutorial dialog is showing are dropped and not
-        // granted later.
+        // Credits that arrive while the initial tutorial dialog is showing are granted once it
+        // closes.
         if (TutorialManager.Instance.InitialDialogVisible)
         {
+            StartCoroutine(CreditAfterInitialDialog(dict));
             return;
         }
 
@@ -77,6 +78,13 @@ public class OfferWallController : MonoBehaviour
         // type or a non-numeric string throws before anything is granted.
         var credits = int.Parse((string)dict["credits"]);
         Revenue(credits);
+    }
+
+    private IEnumerator CreditAfterInitialDialog(System.Collections.Generic.Dictionary<string, object> dict)
+    {
+        while (TutorialManager.Instance.InitialDialogVisible)
+            yield return null;
+        OfferwallAdCreditedEvent(dict);
     }
 
     /// <summary>

@@ -141,9 +141,14 @@ public class ShopTests
     public void OfferwallOpensThroughTheAdsStandInAndItsCreditsComeOnceAsCrystals()
     {
         using var city = new City();
-        // The first-run dialog is passed (credits that come while it shows are dropped).
-        city.Run("type nicknameStep0 Tester", "call TutorialManager.SaveName", "wait 2");
+        // Credits that come while the first-run dialog shows are granted once it is passed.
         var crystals = Game.Storage.Crystals;
+        IronSource.TestGivesOfferwallCredits(20);
+        city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1", "call OfferWallShow.ShowOfferwall", "wait 1", "call PanelManager.CloseAll");
+        Assert.Equal(crystals, Game.Storage.Crystals);
+        city.Run("type nicknameStep0 Tester", "call TutorialManager.SaveName", "wait 2");
+        Assert.Equal(crystals + 20, Game.Storage.Crystals);
+        crystals = Game.Storage.Crystals;
         city.Run("call PanelManager.ShowPanel \"[P] Shop\"", "wait 1", "call OfferWallShow.ShowOfferwall", "wait 1");
         Assert.Contains("showOfferwall:DefaultOfferWall", IronSource.Calls);
         Assert.Equal(crystals, Game.Storage.Crystals);
