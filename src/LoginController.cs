@@ -51,7 +51,8 @@ public class LoginController : MonoBehaviour
 
     public void LoginVKOauth()
     {
-        // onLogout starts a fresh Login once logout completes. onLogin only detaches itself.
+        // onLogout starts a fresh Login once logout completes. onLogin detaches itself and goes on
+        // as onVKLogin does.
         vkapi.LoggedIn += onLogin;
         vkapi.LoggedOut += onLogout;
         // forceOAuth is set before Logout so that the Login issued from onLogout uses forced web
@@ -68,6 +69,7 @@ public class LoginController : MonoBehaviour
     public void onLogin()
     {
             vkapi.LoggedIn -= onLogin;
+            onVKLogin();
     }
 
 

@@ -214,6 +214,9 @@ public class CouncilTests : IDisposable
 
         Run("call LoginController.LoginToVK", "wait 1");
         Assert.Equal(("vk", "1"), (Me.SocialNetwork, Me.SocialId));
+        // The forced web authorisation signs in the same way.
+        Run("call SocialLink.LogOutAll", "wait 1", "call LoginController.LoginVKOauth", "wait 1");
+        Assert.Equal(("vk", "1"), (Me.SocialNetwork, Me.SocialId));
 
         // After a resurrection, once its chest is gone, the share is offered.
         _city.Cheat("SetBalance 30000000000000");
