@@ -70,7 +70,7 @@ public class ProfileView : MonoBehaviour
         ShowProfileSelf(ServerApi.SelfProfileSummary);
         // Friends are fetched only once for this view; after that, updates come through
         // ProfileUpdated.
-        if (ServerApi.SelfProfileSummary.data != null && ServerApi.SelfProfileSummary.data.friends != null && ServerApi.SelfProfileSummary.data.friends.Length != 0 && !_friendsUpdated)
+        if (ServerApi.SelfProfileSummary != null && ServerApi.SelfProfileSummary.data != null && ServerApi.SelfProfileSummary.data.friends != null && ServerApi.SelfProfileSummary.data.friends.Length != 0 && !_friendsUpdated)
         {
             _friendsUpdated = true;
             if (!Application.isEditor) 
@@ -94,6 +94,8 @@ public class ProfileView : MonoBehaviour
     private void ShowProfileSelf(ServerResponseProfileSummaryRaw profile)
     {
         _nick.text = Game.Storage.SaveData.PlayerName;
+        // Until the summary has come from the server, only the name is shown.
+        if (profile == null) return;
         _id.text = "#" + profile.data.profile.hash;
         var ci = CountryInfoProvider.GetInfo(profile.data.profile.country);
         _country.text = ci.LocalizedName;

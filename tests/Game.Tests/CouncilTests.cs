@@ -178,6 +178,18 @@ public class CouncilTests : IDisposable
         Run("wait 10", "call \"ConcilTopView/list/template(Clone)\".OnTap", "wait 1", "call ProfileOther.Attack", "wait 2");
         Assert.Equal("Chen", PvpManager.OtherProfile.name);
         Assert.Equal("Map", SceneManager.GetActiveScene().name);
+
+        // Offline on a first run, no summary comes: the own profile shows the name alone.
+        _city.Dispose();
+        using var offline = new City("api.game-server.example=http://127.0.0.1:9;api.mathhost.example=http://127.0.0.1:9");
+        offline.Do("type nicknameStep0 Tester", "call TutorialManager.SaveName", "wait 2");
+        string log = "";
+        Application.LogCallback hook = (c, s, t) => log += t == LogType.Exception ? c : "";
+        Application.logMessageReceived += hook;
+        screen = offline.Run("call PanelManager.ShowPanel \"[P] Profile\"", "wait 1", "screen");
+        Application.logMessageReceived -= hook;
+        Assert.Contains("[P] Profile/ProfileView/nick: Tester", screen);
+        Assert.Equal("", log);
     }
 
     private string EditName(string name) =>
