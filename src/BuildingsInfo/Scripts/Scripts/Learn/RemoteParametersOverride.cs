@@ -138,8 +138,8 @@ using UnityEngine;
 
         /// <summary>
         /// Overwrites the files in persistentDataPath with the bundled TextAssets under
-        /// Resources/json. The asset named "params" becomes params.json and every other asset
-        /// becomes "&lt;name&gt;.txt".
+        /// Resources/json. The assets named "params" and "cards" become params.json and cards.json
+        /// (the names LoadParametersIfExist reads) and every other asset becomes "&lt;name&gt;.txt".
         /// </summary>
         public static void RestoreDefaultMath()
         {
@@ -148,9 +148,9 @@ using UnityEngine;
             {
                 string fname;
 
-                if (resources[i].name == "params")
+                if (resources[i].name == "params" || resources[i].name == "cards")
                 {
-                    fname = "params.json";
+                    fname = string.Format("{0}.json", resources[i].name);
                 }
                 else
                 {
