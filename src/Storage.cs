@@ -21,6 +21,7 @@ public class Storage
     private float _debugCryOverflowLogTimeout;
     private bool _savingRoutineRunning;
     private Thread _savingThread;
+    private Coroutine _savingRoutine;
     private static readonly object SaveFilesLock = new object();
     private BigNumber.FastBigNumber _balanceReservation;
     private ChangeChecker<BigNumber.FastBigNumber> _rpcChecker = new ChangeChecker<BigNumber.FastBigNumber>();
@@ -336,7 +337,9 @@ public class Storage
         if (Game.Initializing) return;
         if (force)
         {
-            CoroutineHelper.Instance.StopCoroutine(SavingRoutine());
+            CoroutineHelper.Instance.StopCoroutine(_savingRoutine);
+            // The forced save is written after the one the background thread is writing.
+            if (_savingThread != null) _savingThread.Join();
             InternalSaveServerData();
             InternalSave();
             _savingRoutineRunning = false;
@@ -344,7 +347,7 @@ public class Storage
         else
         {
             if (_savingRoutineRunning) return;
-            CoroutineHelper.Instance.StartCoroutine(SavingRoutine());
+            _savingRoutine = CoroutineHelper.Instance.StartCoroutine(SavingRoutine());
         }
     }
 
