@@ -70,6 +70,7 @@ public static class DailyReport
 		// A failed or empty top list skips the report, and the baseline is not advanced.
 		if (!DailyTop.success || DailyTop.data == null || DailyTop.data.players.Length == 0)
 		{
+			ReportWillBeShown = false;
 			yield break;
 		}
 		FastBigNumber dailyRevenue = Game.Storage.Capital - Game.Storage.SaveData.LastStatisticsCapital;
