@@ -136,10 +136,12 @@ public class ShopItem : MonoBehaviour, IGetPrice
     }
 
     /// <summary>
-    /// Must mirror Awake exactly, or the static events keep holding a destroyed object.
+    /// Must mirror Awake exactly, or the static events keep holding a destroyed object. The
+    /// localisation handler goes too, as OnEnable may add it to an inactive entry.
     /// </summary>
     private void OnDestroy()
     {
+        LocalizationManager.OnLocalizeEvent -= OnEnable;
         if (this._id == Type.GoldRain || this._id == Type.ResetTimers || this._id == Type.DoubleRevenue || this._id == Type.Offer)
         {
             EventManager.CrystalsChanged -= this.OnEnable;
@@ -419,7 +421,7 @@ public class ShopItem : MonoBehaviour, IGetPrice
 
                 if (this._extraIcon2 != null)
                 {
-                    this._extraIcon2.SetActive(true);
+                    this._extraIcon2.SetActive(false);
                 }
 
                 this._description.text = string.Format(LocalizationManager.GetTermTranslation("Shop/IAP/CryDescNoBonus"), 500);
