@@ -110,8 +110,8 @@ public class ConcilRessurection : MonoBehaviour
         AppMetrica.Instance.ReportEvent("Purchase", modedDic);
         PanelManager.WaitPanel(true, () =>
         {
-            // The handler is added on every call and never removed here, so repeated purchases can
-            // trigger resurrection more than once.
+            // A handler left by an earlier purchase (one whose receipt failed keeps it) is not added twice.
+            IapManager.Instance.SaveBought -= IapOnSaveBought;
             IapManager.Instance.SaveBought += IapOnSaveBought;
             IapManager.Instance.Controller.InitiatePurchase("save", IapManager.GenerateNewPayload());
         });

@@ -337,7 +337,7 @@ public class Storage
         if (Game.Initializing) return;
         if (force)
         {
-            CoroutineHelper.Instance.StopCoroutine(_savingRoutine);
+            if (_savingRoutine != null) CoroutineHelper.Instance.StopCoroutine(_savingRoutine);
             // The forced save is written after the one the background thread is writing.
             if (_savingThread != null) _savingThread.Join();
             InternalSaveServerData();
