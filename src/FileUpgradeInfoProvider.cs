@@ -98,7 +98,7 @@ public class FileUpgradeInfoProvider : UpgradeInfoProvider
 													columnOffset + 3));
 			}
 
-			var coef = float.Parse(parsed[columnOffset + 1].Replace(',', '.'));
+			var coef = float.Parse(parsed[columnOffset + 1].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 			// Rows whose coefficient is zero are dropped entirely, price included. Row positions
 			// therefore shift, and level indices count only non-zero rows.
 			if (Mathf.Abs(coef) < Mathf.Epsilon)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using BigNumber;
@@ -106,6 +107,12 @@ public class EconomyTests : IDisposable
         Assert.Equal(32u, S.TapLevel);
         Assert.Equal(6, B(0).Level);
         Assert.Equal(new FastBigNumber(100), S.Balance);
+
+        // A device whose locale writes decimals with a comma reads the price upgrade's x0.9 as the others do.
+        var price = B(0).GetBuildingPrice();
+        CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = ",", NumberGroupSeparator = "." } };
+        _city.Restart();
+        Assert.Equal(price, B(0).GetBuildingPrice());
     }
 
     [Fact]
