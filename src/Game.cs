@@ -1089,7 +1089,7 @@ public class Game : MonoBehaviour
             if (!bi.Autocollect)
                 continue;
 
-            float cycles = elapsedPassiveHours * 60 * 60 / BuildingInfos[i].CollectionTime;
+            float cycles = Mathf.Min(elapsedPassiveHours, 10) * 60 * 60 / BuildingInfos[i].CollectionTime;
 
             // вычитаем профит от пожаров
 

@@ -197,6 +197,12 @@ public class EconomyTests : IDisposable
         Run("call PassiveRevenuePopup.ShowX2Dialog", "call MessageBoxInvestor.Close 1", "wait 1");
         Assert.InRange(FastBigNumber.ToInt32(S.Balance - balance - paid), 180000, 180400);
         Assert.False(PassiveRevenuePopup.Visible);
+
+        // Twelve hours away pay for the ten that are collected: 12000 collections of $60 at half rate.
+        Away(12);
+        balance = S.Balance;
+        _city.Start();
+        Assert.InRange(FastBigNumber.ToInt32(S.Balance - balance), 360000, 361200);
     }
 
     [Fact]
