@@ -546,9 +546,9 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
                 if (AdvRevenueX2End.Year > 1900)
                 {
                     // When the 24-hour boost and the ad boost overlap, that shared time earns one
-                    // more x1 on top. It is measured over the whole of both windows rather than
-                    // the collection span, so it is clamped to seconds.
-                    rev24OverlapingDuraton = OverlapingDuration(advRevX2Start, advRevX2End, rev24Start, Revenue24HoursX2Begin);
+                    // more x1 on top. It is measured over the part of the collection span that the
+                    // ad boost covers (none gives a negative span, clamped to 0).
+                    rev24OverlapingDuraton = OverlapingDuration(from > advRevX2Start ? from : advRevX2Start, end < advRevX2End ? end : advRevX2End, rev24Start, Revenue24HoursX2Begin);
                     //  но не забываем, что повторный ускоренный доход не может быть больше требуемого периода
                     rev24OverlapingDuraton = Mathf.Clamp(rev24OverlapingDuraton, 0, seconds);
                     revenue += rps.Multiply(rev24OverlapingDuraton * (2 - 1));

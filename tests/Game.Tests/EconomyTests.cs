@@ -131,6 +131,12 @@ public class EconomyTests : IDisposable
         Assert.Equal(new FastBigNumber(50000), S.Balance);
         Run("wait 10");
         Assert.Equal(new FastBigNumber(50180), S.Balance);
+
+        // Double revenue bought four hours ago, an ad's double revenue that ended a minute ago: x2, no more.
+        S.SaveData.RevenueX2End24Hours = CoreExtensions.Now.AddHours(20);
+        BuildingInfo.AdvRevenueX2End = CoreExtensions.Now.AddMinutes(-1);
+        Run("wait 10");
+        Assert.Equal(new FastBigNumber(50540), S.Balance);
     }
 
     [Fact]
