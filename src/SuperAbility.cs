@@ -136,11 +136,12 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
                     }
                     break;
                 case State.Restoring:
-                    // A reset flag of 1 is cleared here and saved. Update also checks this flag,
-                    // and only its check shortens the cooldown.
+                    // A reset flag of 1 is cleared here and saved, and the last use is pushed back
+                    // by the full cycle as Update does, so the cooldown reads as already finished.
                     if (Game.Storage.SaveData.SuperAbilityResetTime.ContainsKey(AbilityId) && Game.Storage.SaveData.SuperAbilityResetTime[AbilityId] == 1)
                     {
                         Game.Storage.SaveData.SuperAbilityResetTime[AbilityId] = 0;
+                        Game.Storage.SuperAbilityLastUsage[AbilityId] = CoreExtensions.Now - TimeSpan.FromSeconds(UsageTime + CooldownTime);
                         Game.Storage.Save();
                     }
                     Interactable = false;
@@ -466,9 +467,11 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
         _usageTimeOverride = overrideUsageTime;
         _lastUsageOverride = CoreExtensions.Now;
 
+        // A normal use starts a new cycle, so a reset bought while the ability was ready is dropped.
         if (overrideUsageTime == -1)
         {
             Game.Storage.SuperAbilityLastUsage[AbilityId] = CoreExtensions.Now;
+            Game.Storage.SaveData.SuperAbilityResetTime[AbilityId] = 0;
         }
         // An ability with zero usage time skips InUse and goes straight into cooldown.
         if (UsageTime > 0)

@@ -298,6 +298,12 @@ public class EconomyTests : IDisposable
         Assert.Equal(SuperAbility.State.Ready, G.SuperAbilities[0].AbilityState);
         Run("call FastMoneyAbility.OnPointerClick", "wait 2");
         Assert.Equal(new FastBigNumber(29000), S.Balance);
+
+        // Timers reset while the turbo runs: its use ends with it ready.
+        S.Crystals = 100;
+        Run("call TurboBuildingAbility.OnPointerClick", "call BuyTutor.OnAbilityAnswer true", "call TurboBuildingAbility.OnPointerClick",
+            "call PanelManager.ShowPanel \"[P] Shop\"", "wait 1", "call ResetTimers.Buy", "wait 31");
+        Assert.Equal(SuperAbility.State.Ready, G.SuperAbilities[1].AbilityState);
     }
 
     [Fact]
