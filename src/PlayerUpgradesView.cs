@@ -152,7 +152,7 @@ public class PlayerUpgradesView : MonoBehaviour
     {
         var len = 4;
         var lastCost = _lastInfiniteUpgrade[idx].Cost;
-        var fn = _lastInfiniteUpgrade[idx].UpgradeLevel;
+        var fn = _lastInfiniteUpgrade[idx].UpgradeLevel + 1;
 
         // On init the batch runs up to four past the building's revenue upgrade count; later it
         // adds four levels after the last generated one.
@@ -183,9 +183,8 @@ public class PlayerUpgradesView : MonoBehaviour
         // Comparison.
         upgrades.Sort((m1, m2) => m1.Cost.CompareTo(m2.Cost));
         _allPlayerUpgrades = upgrades.ToArray();
-        // The last element after sorting is the most expensive upgrade overall, not necessarily
-        // one of this building's.
-        _lastInfiniteUpgrade[idx] = upgrades[upgrades.Count - 1];
+        // The last of this building's revenue upgrades after sorting is the one generated last.
+        _lastInfiniteUpgrade[idx] = upgrades.FindLast(m => m.Type == MetaItemType.UpgradeRevenue && m.BuildingInfo == Game.Instance.BuildingInfos[idx]);
     }
 
     public static int Comparison(MetaItem a, MetaItem b)

@@ -116,6 +116,30 @@ public class EconomyTests : IDisposable
     }
 
     [Fact]
+    public void GeneratedRevenueUpgradesGoOnFromTheBuildingsOwnLastLevelAndPrice()
+    {
+        // Every upgrade of the tables bought: the list offers the generated ones, the first after the table's last.
+        foreach (var b in G.BuildingInfos)
+        {
+            for (int j = 1; j < 6; j++) { b.SetPriceUpgradeLevel(j); b.SetRevenueUpgradeLevel(j); }
+            b.Autocollect = true;
+        }
+        for (int j = 1; j < 6; j++) G.PlayerInfo.SetRevenueUpgradeAllLevel(j);
+        Run("call PanelManager.ShowPanel \"[P] Upgrades\"", "wait 1");
+        var item = G.PlayerUpgradesView.GetUpgradeItem(Type.UpgradeRevenue).MetaItem;
+        var cost = B(0).GetRevenueUpgradeCost(5) * 75;
+        Assert.True(item.BuildingInfo == B(0) && item.UpgradeLevel == 6 && item.Cost == cost, item.ToString());
+
+        // Those bought too: the next batch goes on from each building's level 9.
+        foreach (var b in G.BuildingInfos)
+            for (int j = 6; j < 10; j++) b.SetRevenueUpgradeLevel(j);
+        Run("call PanelManager.CloseAll", "wait 1", "call PanelManager.ShowPanel \"[P] Upgrades\"", "wait 1");
+        item = G.PlayerUpgradesView.GetUpgradeItem(Type.UpgradeRevenue).MetaItem;
+        cost = cost * 83 * 91 * 100 * 75;
+        Assert.True(item.BuildingInfo == B(0) && item.UpgradeLevel == 10 && item.Cost == cost, item.ToString());
+    }
+
+    [Fact]
     public void J5_RevenueIsCollectedByHandWhenDueAndByItselfOnceAutocollectIsBought()
     {
         Run("call BuildingUpgradeView.OnBuy", "call BuildingUpgradeView.Collect");
