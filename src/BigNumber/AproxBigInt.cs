@@ -158,9 +158,9 @@ namespace BigNumber
             ushort order = leftSide._order;
             long data;
 
-            // The larger-order mantissa is scaled up, added, then the sum is scaled back, so the
-            // result keeps the larger order and is not renormalized. For example, 1.5K + 500 gives
-            // 2,000,000,000 / 1000 = 2,000,000 at order 1, which is 2K.
+            // The larger-order mantissa is scaled up, added, then the sum is scaled back to the
+            // larger order, and moves up an order while it holds a thousand or more. For example,
+            // 1.5K + 500 gives 2,000,000,000 / 1000 = 2,000,000 at order 1, which is 2K.
             if (orderDiff > 0)
             {
                 for (int i = orderDiff; i > 0; i--)
@@ -184,6 +184,10 @@ namespace BigNumber
                 data = rightSide._data + leftSide._data;
             }
             data /= suffix;
+            for (; Math.Abs(data) >= 1000000000; order++)
+            {
+                data /= 1000;
+            }
 
             return new AproxBigInt((int)data, order);
         }
@@ -199,8 +203,13 @@ namespace BigNumber
             int order;
             GetInteger((leftSide._data * rightSide._data), out data, out order);
             // The raw product carries a 1e12 scale. For 2 × 3 at order 0, the product 6e12 yields
-            // data 6,000,000 and order 4, and subtracting 4 leaves order 0, which is 6.
+            // data 6,000,000 and order 4, and subtracting 4 leaves order 0, which is 6. A product
+            // below order 0, such as 0.5 × 0.5, stays at order 0 with its mantissa scaled down.
             order -= (int)(4 - leftSide._order - rightSide._order);
+            for (; order < 0; order++)
+            {
+                data /= 1000;
+            }
             var res = new AproxBigInt();
             res._data = data;
             res._order = (ushort)order;
@@ -234,8 +243,16 @@ namespace BigNumber
                     value /= 1000;
                 }
             }
-            // Only the whole part of the quotient is kept, so 3 / 2 gives 1.
-            return new AproxBigInt((int)value);
+            // Only the whole part of the quotient is kept, so 3 / 2 gives 1. A quotient past the
+            // int range is scaled down by thousands first and its order raised to match.
+            ushort order = 0;
+            for (; Mathf.Abs(value) >= 1000000000f; order++)
+            {
+                value /= 1000;
+            }
+            var res = new AproxBigInt((int)value);
+            res._order += order;
+            return res;
         }
 
         #endregion
