@@ -337,8 +337,8 @@ public class Game : MonoBehaviour
     {
         _resources.CashExplosion.position = pos;
         _resources.CashExplosion.gameObject.SetActive(true);
-        StopCoroutine(WaitAndHideExplosion());
-        StartCoroutine(WaitAndHideExplosion());
+        StopCoroutine("WaitAndHideExplosion");
+        StartCoroutine("WaitAndHideExplosion");
 
     }
 
@@ -351,8 +351,8 @@ public class Game : MonoBehaviour
     public void ShowExplodeBig()
     {
         _resources.CashExplosionCollect.gameObject.SetActive(true);
-        StopCoroutine(WaitAndHideExplosionBig());
-        StartCoroutine(WaitAndHideExplosionBig());
+        StopCoroutine("WaitAndHideExplosionBig");
+        StartCoroutine("WaitAndHideExplosionBig");
 
     }
 
