@@ -269,9 +269,8 @@ public class PlayerUpgradesView : MonoBehaviour
             idx = DrawItems();
         }
 
-        // Between one and ten items is the separator's normal state; exactly one item leaves it as
-        // it was.
-        if (idx > 1 && !_separator.activeSelf)
+        // Between one and ten items is the separator's normal state.
+        if (idx > 0 && !_separator.activeSelf)
             _separator.SetActive(true);
         else if (idx == 0 && _separator.activeSelf)
             _separator.SetActive(false);
