@@ -598,7 +598,8 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
                                     ability.Provider.GetUsageTime(_metaItem.UpgradeLevel - 1);
                 // Upgrading extends usage and cooldown times. While the ability is active its
                 // timing is left alone; during cooldown the last use is shifted back by the gain
-                // in usage time so the cooldown end does not move later.
+                // in usage time and any gain in cooldown time so the cooldown end does not move
+                // later.
                 var time = Game.Storage.SuperAbilityLastUsage[idx];
                 time += TimeSpan.FromSeconds(ability.Provider.GetUsageTime(_metaItem.UpgradeLevel - 1));
                 if (time > CoreExtensions.Now)
@@ -607,7 +608,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
                 else if (time + TimeSpan.FromSeconds(ability.Provider.GetCooldownTime(_metaItem.UpgradeLevel - 1)) >
                          CoreExtensions.Now)
                 {
-                    Game.Storage.SuperAbilityLastUsage[idx] -= TimeSpan.FromSeconds(usageDuration);
+                    Game.Storage.SuperAbilityLastUsage[idx] -= TimeSpan.FromSeconds(usageDuration + Mathf.Max(cooldownDuration, 0));
                 }
 
                 Game.Storage.SuperAbilityLevel[idx] = _metaItem.UpgradeLevel;
