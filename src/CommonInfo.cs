@@ -337,8 +337,7 @@ public class CommonInfo : ScriptableObject, IParametersOverride {
     public void Init()
     {
         // Drops the cached revenue per click so the next read of DefaultRevenuePerClick is rebuilt
-        // from _rpc. ApplyOverride does not clear this cache itself, so calling ApplyOverride
-        // without Init leaves the old click revenue in place even though _rpc changed.
+        // from _rpc.
         _defaultRevenuePerClick = null;
         ApplyOverride();
     }
@@ -358,6 +357,7 @@ public class CommonInfo : ScriptableObject, IParametersOverride {
         _mafiaTime =    RemoteParametersOverride.Instance.CommonInfo_MafiaTime;
         _initBalance =    RemoteParametersOverride.Instance.CommonInfo_InitBalance;
         _rpc = RemoteParametersOverride.Instance.CommonInfo_Rpc;
+        _defaultRevenuePerClick = null;
         _rpcGrow =   RemoteParametersOverride.Instance.CommonInfo_RpcGrow;
         _bundleChance =    RemoteParametersOverride.Instance.CommonInfo_BundleChance;
         _bundleMultiplier = RemoteParametersOverride.Instance.CommonInfo_BundleMultiplier;
