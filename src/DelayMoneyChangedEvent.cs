@@ -12,7 +12,7 @@ public class DelayMoneyChangedEvent : MonoBehaviour
 	/// -1 or less means idle. 0 means fire on this LateUpdate. A positive value counts the frames
 	/// left.
 	/// </summary>
-	private int _skipFrames;
+	private int _skipFrames = -1;
 
 	public int DelayFrames = 3;
 
