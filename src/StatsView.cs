@@ -108,6 +108,7 @@ public class StatsView : MonoBehaviour
         EventManager.AbilityMidas -= StorageOnMoneyChanged;
         EventManager.CrystalsChanged -= EventManagerOnCrystalsChanged;
         EventManager.Fireman -= EventManagerOnFireman;
+        _powerTweener.Kill();
     }
 
     private void EventManagerOnFireman()
