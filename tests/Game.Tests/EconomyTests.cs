@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using BigNumber;
@@ -106,6 +107,36 @@ public class EconomyTests : IDisposable
         Assert.Equal(32u, S.TapLevel);
         Assert.Equal(6, B(0).Level);
         Assert.Equal(new FastBigNumber(100), S.Balance);
+
+        // A device whose locale writes decimals with a comma reads the price upgrade's x0.9 as the others do.
+        var price = B(0).GetBuildingPrice();
+        CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = ",", NumberGroupSeparator = "." } };
+        _city.Restart();
+        Assert.Equal(price, B(0).GetBuildingPrice());
+    }
+
+    [Fact]
+    public void GeneratedRevenueUpgradesGoOnFromTheBuildingsOwnLastLevelAndPrice()
+    {
+        // Every upgrade of the tables bought: the list offers the generated ones, the first after the table's last.
+        foreach (var b in G.BuildingInfos)
+        {
+            for (int j = 1; j < 6; j++) { b.SetPriceUpgradeLevel(j); b.SetRevenueUpgradeLevel(j); }
+            b.Autocollect = true;
+        }
+        for (int j = 1; j < 6; j++) G.PlayerInfo.SetRevenueUpgradeAllLevel(j);
+        Run("call PanelManager.ShowPanel \"[P] Upgrades\"", "wait 1");
+        var item = G.PlayerUpgradesView.GetUpgradeItem(Type.UpgradeRevenue).MetaItem;
+        var cost = B(0).GetRevenueUpgradeCost(5) * 75;
+        Assert.True(item.BuildingInfo == B(0) && item.UpgradeLevel == 6 && item.Cost == cost, item.ToString());
+
+        // Those bought too: the next batch goes on from each building's level 9.
+        foreach (var b in G.BuildingInfos)
+            for (int j = 6; j < 10; j++) b.SetRevenueUpgradeLevel(j);
+        Run("call PanelManager.CloseAll", "wait 1", "call PanelManager.ShowPanel \"[P] Upgrades\"", "wait 1");
+        item = G.PlayerUpgradesView.GetUpgradeItem(Type.UpgradeRevenue).MetaItem;
+        cost = cost * 83 * 91 * 100 * 75;
+        Assert.True(item.BuildingInfo == B(0) && item.UpgradeLevel == 10 && item.Cost == cost, item.ToString());
     }
 
     [Fact]
@@ -124,6 +155,12 @@ public class EconomyTests : IDisposable
         Assert.Equal(new FastBigNumber(50000), S.Balance);
         Run("wait 10");
         Assert.Equal(new FastBigNumber(50180), S.Balance);
+
+        // Double revenue bought four hours ago, an ad's double revenue that ended a minute ago: x2, no more.
+        S.SaveData.RevenueX2End24Hours = CoreExtensions.Now.AddHours(20);
+        BuildingInfo.AdvRevenueX2End = CoreExtensions.Now.AddMinutes(-1);
+        Run("wait 10");
+        Assert.Equal(new FastBigNumber(50540), S.Balance);
     }
 
     [Fact]
@@ -190,6 +227,12 @@ public class EconomyTests : IDisposable
         Run("call PassiveRevenuePopup.ShowX2Dialog", "call MessageBoxInvestor.Close 1", "wait 1");
         Assert.InRange(FastBigNumber.ToInt32(S.Balance - balance - paid), 180000, 180400);
         Assert.False(PassiveRevenuePopup.Visible);
+
+        // Twelve hours away pay for the ten that are collected: 12000 collections of $60 at half rate.
+        Away(12);
+        balance = S.Balance;
+        _city.Start();
+        Assert.InRange(FastBigNumber.ToInt32(S.Balance - balance), 360000, 361200);
     }
 
     [Fact]
@@ -279,6 +322,12 @@ public class EconomyTests : IDisposable
         Assert.Equal(SuperAbility.State.Ready, G.SuperAbilities[0].AbilityState);
         Run("call FastMoneyAbility.OnPointerClick", "wait 2");
         Assert.Equal(new FastBigNumber(29000), S.Balance);
+
+        // Timers reset while the turbo runs: its use ends with it ready.
+        S.Crystals = 100;
+        Run("call TurboBuildingAbility.OnPointerClick", "call BuyTutor.OnAbilityAnswer true", "call TurboBuildingAbility.OnPointerClick",
+            "call PanelManager.ShowPanel \"[P] Shop\"", "wait 1", "call ResetTimers.Buy", "wait 31");
+        Assert.Equal(SuperAbility.State.Ready, G.SuperAbilities[1].AbilityState);
     }
 
     [Fact]
