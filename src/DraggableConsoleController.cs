@@ -103,6 +103,7 @@ public class DraggableConsoleController : MonoBehaviour
 
         if (_isCollapse && !_silentMode)
         {
+            logList.Add(logElement);
             // Equals and GetHashCode ignore stackCount and CollapseText, so a repeat with the same
             // text, trace and type matches the existing entry.
             if (collapsedList.Contains(logElement))
@@ -190,8 +191,8 @@ public class DraggableConsoleController : MonoBehaviour
         str.AppendFormat("Device: {0} ({1}), device token: {2}\r\n", SystemInfo.deviceName, SystemInfo.deviceModel, deviceToken);
         str.AppendFormat("CPU: {0}: {1}MHz x {2} cores\r\n", SystemInfo.processorType, SystemInfo.processorFrequency, SystemInfo.processorCount);
         str.AppendFormat("VRAM: {0}Mb, MultiThreaded: {1}, ShaderLevel: {2}, RAM: {3}\r\n", SystemInfo.graphicsMemorySize, SystemInfo.graphicsMultiThreaded, SystemInfo.graphicsShaderLevel, SystemInfo.systemMemorySize);
-        // Only logList goes into the report; entries that arrive while collapsed are stored only
-        // in collapsedList.
+        // Only logList goes into the report; entries that arrive while collapsed are stored there
+        // too.
         for (int i = 0; i < logList.Count; i++)
         {
             str.AppendFormat("---------------------------------------------------------------\r\n[{0}] {1} \r\n {2}\r\n\r\n\r\n", logList[i].LogType, logList[i].Log, logList[i].StackTrace);

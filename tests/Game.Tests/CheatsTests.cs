@@ -98,6 +98,13 @@ public class CheatsTests : IDisposable
         var sent = _city.Server.Logs.Last()["data"];
         Assert.Equal(3, Regex.Matches(sent, @"\[Log\] same line").Count);
         Assert.Contains("an error", sent);
+        // Messages that arrive while collapsed go into the report too.
+        Debug.Log("same line");
+        Debug.Log("while collapsed");
+        _city.Do("call DraggableConsoleController.SendAllLogs", "wait 1");
+        sent = _city.Server.Logs.Last()["data"];
+        Assert.Equal(4, Regex.Matches(sent, @"\[Log\] same line").Count);
+        Assert.Contains("[Log] while collapsed", sent);
 
         _city.Do("call DraggableConsoleController.ClearConsole true");
         Assert.DoesNotContain("same line", _city.Screen());
