@@ -57,8 +57,8 @@ public class Panel : MonoBehaviour
 	public event Action AnimationFinished;
 
     /// <summary>
-    /// Puts the panel into its resting closed or open pose according to whether the GameObject is
-    /// active, so the first animation starts from the right place.
+    /// Puts the panel into its resting closed or open pose, and state, according to whether the
+    /// GameObject is active, so the first animation starts from the right place.
     /// </summary>
     public void Init()
     {
@@ -80,10 +80,15 @@ public class Panel : MonoBehaviour
                     var rect = GetComponent<RectTransform>();
                     rect.anchoredPosition = new Vector2(0, -rect.rect.height);
                     break;
+
+                case AnimationType.Zoom:
+                    transform.localScale = Vector3.one * 0.1f;
+                    break;
             }
         }
         else
         {
+            _state = State.Open;
             switch (_animation)
             {
                 case AnimationType.Fade:
@@ -127,6 +132,8 @@ public class Panel : MonoBehaviour
 
 	public void Show()
 	{
+		// A close still running would end after this open and turn the panel off, so it is killed.
+		DOTween.Kill(gameObject);
 		// Opening is set before SetActive, so anything that runs during activation already sees
 		// the panel as visible.
 		_state = State.Opening;

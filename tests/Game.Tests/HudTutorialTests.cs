@@ -123,6 +123,21 @@ public class HudTutorialTests
 		p.Do("call PanelManager.WaitPanel false", "wait 1");
 		Assert.False(Panel("[P] Wait").IsVisible);
 		Assert.Equal(1, waited);
+		// A fading wait overlay shown again while it fades out stays shown.
+		typeof(Panel).GetField("_animation", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(Panel("[P] Wait"), global::Panel.AnimationType.Fade);
+		PanelManager.WaitPanel(true);
+		p.Do("wait 1");
+		PanelManager.WaitPanel(false);
+		PanelManager.WaitPanel(true);
+		p.Do("wait 1");
+		Assert.True(Panel("[P] Wait").gameObject.activeSelf && Panel("[P] Wait").IsVisible);
+		p.Do("call PanelManager.WaitPanel false", "wait 1");
+		// A panel that is on when its manager starts counts as open, so its toggle hides it.
+		Panel("[P] Settings").gameObject.SetActive(true);
+		Panel("[P] Settings").Init();
+		Assert.True(Panel("[P] Settings").IsVisible);
+		p.Do("call \"[P] Settings\".Toogle", "wait 1");
+		Assert.False(Panel("[P] Settings").gameObject.activeSelf);
 
 		p.Do("call Investor.Show Crystalls");
 		var screen = p.Screen();
