@@ -50,6 +50,9 @@ public class TechUpgradePopup : MonoBehaviour
 			go.GetComponent<TechUpgradePopupItem>().Animate(cards[i]);
 			_items.Add(go);
 		}
+		// A close still pending from an earlier Show is dropped, so the new items stay their full
+		// 3 seconds.
+		StopAllCoroutines();
 		StartCoroutine(Close());
 	}
 

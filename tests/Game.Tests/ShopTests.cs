@@ -33,6 +33,14 @@ public class ShopTests
         Assert.Contains("ChestController/cardItem/title: " + I2.Loc.LocalizationManager.GetTermTranslation("Techcards/" + card.ID), screen);
         city.Run("call ChestController.OnTap", "wait 1", "call ChestController.OnTap", "wait 2");
         Assert.False(ChestController.Instance.gameObject.activeSelf);
+
+        // The upgrade popup shown again within its 3 seconds stays up 3 seconds from the second show.
+        TechUpgradePopup.Instance.Show(new[] { Card("tech4") });
+        city.Run("wait 2");
+        TechUpgradePopup.Instance.Show(new[] { card });
+        Assert.Contains("TechUpgradePopup/template(Clone)/lvl: Lvl " + card.Level, city.Run("wait 2", "screen"));
+        city.Run("wait 1.5");
+        Assert.False(TechUpgradePopup.Instance.gameObject.activeSelf);
     }
 
     [Fact]
