@@ -106,9 +106,9 @@ public class UiDailyRevenue : MonoBehaviour
             Destroy(childTr.gameObject);
         }
             
-        // The grid always shows 14 days. Days are 1-based, so day i + 1 is compared with the
-        // current day and indexes the amounts array at i.
-        for (var i = 0; i < 14; i++)
+        // The grid shows one cell per day of the amounts. Days are 1-based, so day i + 1 is
+        // compared with the current day and indexes the amounts array at i.
+        for (var i = 0; i < _dailyAmount.Length; i++)
         {
             var go = Instantiate(_template.gameObject);
             var tReward = go.transform;

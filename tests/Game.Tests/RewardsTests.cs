@@ -87,12 +87,16 @@ public class RewardsTests
         using var city = new City();
         var data = Game.Storage.SaveData;
         data.Statistics.TutorialStep = (int)TutorialManager.Step.Done;
-        foreach (var (day, gap, shown) in new[] { (5, 1, "Day 6"), (5, 3, "Day 1"), (20, 1, "Day 1") })
+        foreach (var (day, gap, shown) in new[] { (5, 1, "Day 6"), (5, 3, "Day 1"), (20, 1, "Day 1"), (15, 1, "Day 16") })
         {
             data.CurrentRevenueDay = day;
             data.LastVisitDay = CoreExtensions.Now - TimeSpan.FromDays(gap);
             UiDailyRevenue.OpenIfNeed();
             Assert.Contains("UiDailyRevenue/day: " + shown, city.Run("screen"));
+            // The grid has the day's cell, the one to take.
+            city.Run("wait 0.1");
+            var cell = UnityEngine.Object.FindObjectsOfType<UiDailyRevenueItem>().Single(i => i.GetComponentInChildren<UnityEngine.UI.Button>().interactable);
+            Assert.Equal(shown, "Day " + cell.GetComponentsInChildren<UnityEngine.UI.Text>().Single(t => t.name == "day").text);
             UnityEngine.Object.FindObjectOfType<UiDailyRevenue>().gameObject.SetActive(false);
         }
     }
