@@ -6,7 +6,7 @@ public class AdvancedScrollRect : ScrollRect
 {
     /// <summary>
     /// Assumes centred content, e.g. content 1000 and viewport 600 allow ±200. Smaller content
-    /// gives a negative limit: 400 in 600 ends at -100 or 100.
+    /// has no room to move and rests centred: 400 in 600 ends at 0.
     /// </summary>
     public void ClampScroll()
     {
@@ -14,6 +14,7 @@ public class AdvancedScrollRect : ScrollRect
         Vector2 contentSize = this.content.rect.size;
 
         Vector2 maxDif = contentSize / 2 - viewportSize / 2;
+        maxDif = new Vector2(Mathf.Max(maxDif.x, 0f), Mathf.Max(maxDif.y, 0f));
 
         Vector2 anchoredPosition = this.content.anchoredPosition;
         if(anchoredPosition.x > maxDif.x)

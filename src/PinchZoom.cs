@@ -13,7 +13,7 @@ public class PinchZoom : MonoBehaviour
     public CanvasGroup CanvasGroup;
     public AdvancedScrollRect Scroll;
 
-    public float ZoomSpeed = 0.5f;
+    public float ZoomSpeed = 0.005f;
     public float MinScale = 1f;
     public float MaxScale = 1.7f;
 
@@ -99,8 +99,8 @@ public class PinchZoom : MonoBehaviour
             var delta = previousDeltaMagnitude - currentDeltaMagnitude;
 
             var scale = _transform.localScale.x;
-            // Fingers moving 100 pixels farther apart with ZoomSpeed 0.5 gives delta -100 and adds
-            // 50 to the scale, which then clamps to MaxScale.
+            // Fingers moving 100 pixels farther apart with ZoomSpeed 0.005 gives delta -100 and adds
+            // 0.5 to the scale, which then clamps to MaxScale.
             scale -= delta * ZoomSpeed;
             
             _transform.localScale = Vector3.one * Mathf.Clamp( scale, MinScale, MaxScale );

@@ -44,7 +44,18 @@ public class PvpTests : IDisposable
     [Fact]
     public void J34_AttackARivalTapsTakesTheRewardAndLeaves()
     {
-        Run("wait 5", "call Game.GoToMap", "wait 5", "call PvpManager.Attack", "wait 4", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
+        Run("wait 5", "call Game.GoToMap", "wait 5");
+        // A pinch two pixels wider each frame zooms the map a little at a time; a map smaller than its view rests centred.
+        var zoom = UnityEngine.Object.FindObjectOfType<PinchZoom>();
+        (zoom.Scroll.content, zoom.Scroll.viewport) = (zoom.Content, (RectTransform)zoom.Scroll.transform);
+        zoom.Scroll.viewport.sizeDelta = new Vector2(600, 600);
+        Input.touches = new[] { new Touch { position = new Vector2(400, 500), deltaPosition = new Vector2(-1, 0) },
+            new Touch { position = new Vector2(600, 500), deltaPosition = new Vector2(1, 0) } };
+        Run("wait 0.1");
+        Input.touches = null;
+        Assert.InRange(zoom.transform.localScale.x, 1.01f, 1.1f);
+        Assert.Equal(Vector2.zero, zoom.Content.anchoredPosition);
+        Run("call PvpManager.Attack", "wait 4", "call PvpManager.NextRival", "wait 3", "call PvpManager.PrevRival", "wait 3");
         Assert.Contains("tsNick: John", Screen());
         Run("call tsAttackSelectedButton.OnPointerClick", "call tsAttackSelectedButton.OnPointerClick", "wait 5");
         Assert.Equal(90u, Game.Storage.Crystals);
