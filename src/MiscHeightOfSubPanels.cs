@@ -24,6 +24,9 @@ public class MiscHeightOfSubPanels : MonoBehaviour
         }
         else
         {
+            // The saving panel may resume after this one in the same frame, so the copy waits one
+            // frame more.
+            yield return null;
             var delta = rect.sizeDelta;
             delta.y = Height;
             rect.sizeDelta = delta;
