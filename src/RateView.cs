@@ -16,11 +16,14 @@ public class RateView : MonoBehaviour {
 	bool _rated;
 
 	/// <summary>
-	/// Each show resets the one-rating lock and blocks input to the panel's first child for two
-	/// seconds.
+	/// Each show resets the one-rating lock and the stars, and blocks input to the panel's first
+	/// child for two seconds.
 	/// </summary>
 	void OnEnable() {
 		_rated = false;
+		for (int i = 0; i < _stars.Length; i++) {
+			_stars[i].sprite = _off;
+		}
 		StopAllCoroutines();
 		StartCoroutine(Freeze());
 	}
