@@ -39,14 +39,14 @@ namespace UnityEngine.UI
         }
 
         /// <summary>
-        /// Screen Space - Camera canvases test with their camera. Other modes pass null, as for an
-        /// overlay.
+        /// Screen Space - Camera and World Space canvases test with their camera. An overlay passes
+        /// null.
         /// </summary>
         private Camera Camera
         {
             get
             {
-                if(this.Canvas.renderMode == RenderMode.ScreenSpaceCamera)
+                if(this.Canvas.renderMode != RenderMode.ScreenSpaceOverlay)
                 {
                     return this.Canvas.worldCamera;
                 }
