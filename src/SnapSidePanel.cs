@@ -172,7 +172,7 @@ public class SnapSidePanel : MonoBehaviour
         // _veloCoef is the remaining share of full travel, and the lerp then takes about _veloCoef
         // / MoveRatio seconds. Example: half the travel left at ratio 2 takes 0.25 s. At zero
         // distance the float division gives infinity, and Clamp01 ends the move next frame.
-        _veloCoef = Mathf.Clamp01((_rect.anchoredPosition - _newPos).magnitude / (_rect.sizeDelta.x - LabelSize));
+        _veloCoef = Mathf.Clamp01((_rect.anchoredPosition - _newPos).magnitude / _moveDistance.magnitude);
         _isMoving = true;
         _lerp = 0;
     }
