@@ -67,6 +67,7 @@ public class BugPostRender : MonoBehaviour
 			Logger.Info("<color=blue>Server:</color> /device/ticket success TRUE: {0}", www.text);
 			PopupText.text = "Your bug report successfully send. Thank you for help. ;-)";
 		}
+		www.Dispose();
 
 		if (!_silent)
 		{
