@@ -152,14 +152,15 @@ public class DraggableConsoleController : MonoBehaviour
 
     public void ClearConsole(bool clearList = true)
     {
-        for (int i = 0; i < ContetPanel.childCount; i++)
+        for (int i = ContetPanel.childCount - 1; i >= 0; i--)
         {
             // Only active children are removed, so inactive ones under the panel survive a clear.
-            // Destroy is deferred to the end of the frame, so childCount stays the same during
-            // this loop.
+            // Destroy is deferred to the end of the frame, so each row is also taken off the panel
+            // at once: a collapse right after must neither count nor reuse it.
             if (ContetPanel.transform.GetChild(i).gameObject.activeSelf)
             {
                 Destroy(ContetPanel.transform.GetChild(i).gameObject);
+                ContetPanel.transform.GetChild(i).SetParent(null);
             }
         }
 

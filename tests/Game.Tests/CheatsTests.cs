@@ -117,6 +117,14 @@ public class CheatsTests : IDisposable
     }
 
     [Fact]
+    public void AConsoleOfManyRowsStillShowsThemOnceItCollapsesByItself()
+    {
+        _city.Do("call DraggableConsoleController.ClearConsole true");
+        for (int i = 0; i <= 900; i++) Debug.Log("line " + i);
+        Assert.Contains("line 900/ButtonLog/LogText", _city.Run("wait 1", "screen"));
+    }
+
+    [Fact]
     public void BugReportNeedsMoreThanFiveCharactersAndReachesTheServer()
     {
         _city.Do("call PanelManager.ShowPanel \"[P] Bug Report\"", "wait 1", "type BugInput short", "call Send.OnPointerClick", "wait 1");
