@@ -212,6 +212,8 @@ public class DraggableConsoleController : MonoBehaviour
         {
             go = ContetPanel.GetChild(1).gameObject;
             go.transform.SetAsLastSibling();
+            // The entry whose count this row showed lets it go; a repeat of it gets a new row.
+            collapsedList.RemoveAll(e => e.CollapseText != null && e.CollapseText.transform.IsChildOf(go.transform));
         }
         else
         {
@@ -222,6 +224,8 @@ public class DraggableConsoleController : MonoBehaviour
         go.transform.localScale = Vector3.one;
         go.name = logElement.Log;
         consoleBtn = go.transform.FindChild("ButtonLog").GetComponent<ConsoleButton>();
+        // A reused row's badge starts hidden, as a new row's does.
+        consoleBtn.CollapseCount.transform.parent.gameObject.SetActive(false);
         consoleBtn.LogText.text = logElement.Log;
         consoleBtn.StackTrace.text = logElement.StackTrace;
         switch (logElement.LogType)
