@@ -133,9 +133,9 @@ public class DraggableConsoleController : MonoBehaviour
                 logElement.CollapseText = AddLogElementToUI(logElement);
             logList.Add(logElement);
 
-            // Past 900 stored entries the console switches to collapsed mode for good, and the
-            // button is disabled so it cannot be turned back.
-            if (logList.Count > 900)
+            // Past 900 stored entries the console switches to collapsed mode for good, once, and
+            // the button is disabled so it cannot be turned back.
+            if (logList.Count > 900 && !_isCollapse)
             {
                 Collapse();
                 CollapseBtn.interactable = false;
