@@ -103,6 +103,7 @@ public class DraggableConsoleController : MonoBehaviour
 
         if (_isCollapse && !_silentMode)
         {
+            logList.Add(logElement);
             // Equals and GetHashCode ignore stackCount and CollapseText, so a repeat with the same
             // text, trace and type matches the existing entry.
             if (collapsedList.Contains(logElement))
@@ -132,9 +133,9 @@ public class DraggableConsoleController : MonoBehaviour
                 logElement.CollapseText = AddLogElementToUI(logElement);
             logList.Add(logElement);
 
-            // Past 900 stored entries the console switches to collapsed mode for good, and the
-            // button is disabled so it cannot be turned back.
-            if (logList.Count > 900)
+            // Past 900 stored entries the console switches to collapsed mode for good, once, and
+            // the button is disabled so it cannot be turned back.
+            if (logList.Count > 900 && !_isCollapse)
             {
                 Collapse();
                 CollapseBtn.interactable = false;
@@ -151,14 +152,15 @@ public class DraggableConsoleController : MonoBehaviour
 
     public void ClearConsole(bool clearList = true)
     {
-        for (int i = 0; i < ContetPanel.childCount; i++)
+        for (int i = ContetPanel.childCount - 1; i >= 0; i--)
         {
             // Only active children are removed, so inactive ones under the panel survive a clear.
-            // Destroy is deferred to the end of the frame, so childCount stays the same during
-            // this loop.
+            // Destroy is deferred to the end of the frame, so each row is also taken off the panel
+            // at once: a collapse right after must neither count nor reuse it.
             if (ContetPanel.transform.GetChild(i).gameObject.activeSelf)
             {
                 Destroy(ContetPanel.transform.GetChild(i).gameObject);
+                ContetPanel.transform.GetChild(i).SetParent(null);
             }
         }
 
@@ -190,8 +192,8 @@ public class DraggableConsoleController : MonoBehaviour
         str.AppendFormat("Device: {0} ({1}), device token: {2}\r\n", SystemInfo.deviceName, SystemInfo.deviceModel, deviceToken);
         str.AppendFormat("CPU: {0}: {1}MHz x {2} cores\r\n", SystemInfo.processorType, SystemInfo.processorFrequency, SystemInfo.processorCount);
         str.AppendFormat("VRAM: {0}Mb, MultiThreaded: {1}, ShaderLevel: {2}, RAM: {3}\r\n", SystemInfo.graphicsMemorySize, SystemInfo.graphicsMultiThreaded, SystemInfo.graphicsShaderLevel, SystemInfo.systemMemorySize);
-        // Only logList goes into the report; entries that arrive while collapsed are stored only
-        // in collapsedList.
+        // Only logList goes into the report; entries that arrive while collapsed are stored there
+        // too.
         for (int i = 0; i < logList.Count; i++)
         {
             str.AppendFormat("---------------------------------------------------------------\r\n[{0}] {1} \r\n {2}\r\n\r\n\r\n", logList[i].LogType, logList[i].Log, logList[i].StackTrace);
@@ -210,6 +212,8 @@ public class DraggableConsoleController : MonoBehaviour
         {
             go = ContetPanel.GetChild(1).gameObject;
             go.transform.SetAsLastSibling();
+            // The entry whose count this row showed lets it go; a repeat of it gets a new row.
+            collapsedList.RemoveAll(e => e.CollapseText != null && e.CollapseText.transform.IsChildOf(go.transform));
         }
         else
         {
@@ -220,6 +224,8 @@ public class DraggableConsoleController : MonoBehaviour
         go.transform.localScale = Vector3.one;
         go.name = logElement.Log;
         consoleBtn = go.transform.FindChild("ButtonLog").GetComponent<ConsoleButton>();
+        // A reused row's badge starts hidden, as a new row's does.
+        consoleBtn.CollapseCount.transform.parent.gameObject.SetActive(false);
         consoleBtn.LogText.text = logElement.Log;
         consoleBtn.StackTrace.text = logElement.StackTrace;
         switch (logElement.LogType)

@@ -98,6 +98,13 @@ public class CheatsTests : IDisposable
         var sent = _city.Server.Logs.Last()["data"];
         Assert.Equal(3, Regex.Matches(sent, @"\[Log\] same line").Count);
         Assert.Contains("an error", sent);
+        // Messages that arrive while collapsed go into the report too.
+        Debug.Log("same line");
+        Debug.Log("while collapsed");
+        _city.Do("call DraggableConsoleController.SendAllLogs", "wait 1");
+        sent = _city.Server.Logs.Last()["data"];
+        Assert.Equal(4, Regex.Matches(sent, @"\[Log\] same line").Count);
+        Assert.Contains("[Log] while collapsed", sent);
 
         _city.Do("call DraggableConsoleController.ClearConsole true");
         Assert.DoesNotContain("same line", _city.Screen());
@@ -107,6 +114,14 @@ public class CheatsTests : IDisposable
         console.gameObject.SetActive(true);
         Debug.Log("after showing again");
         Assert.Contains("after showing again/ButtonLog/LogText", _city.Screen());
+    }
+
+    [Fact]
+    public void AConsoleOfManyRowsStillShowsThemOnceItCollapsesByItself()
+    {
+        _city.Do("call DraggableConsoleController.ClearConsole true");
+        for (int i = 0; i <= 900; i++) Debug.Log("line " + i);
+        Assert.Contains("line 900/ButtonLog/LogText", _city.Run("wait 1", "screen"));
     }
 
     [Fact]
