@@ -348,6 +348,11 @@ namespace Example
 			foreach (var f in typeof(PvpManager).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
 				if (f.Name.StartsWith("_ts") && f.GetValue(pvp) == null && typeof(Graphic).IsAssignableFrom(f.FieldType))
 					Set(pvp, f.Name, new GameObject(f.Name.Substring(1), f.FieldType) { transform = { parent = card } }.GetComponent(f.FieldType));
+			// The pinch zooms the map in its scroll, which moves the zoom's content in its view.
+			var mapScroll = Child<AdvancedScrollRect>(b.Get<PinchZoom>(), "mapScroll");
+			(mapScroll.viewport, mapScroll.content) = ((RectTransform)mapScroll.transform, Child<RectTransform>(mapScroll, "mapContent"));
+			Set(b.Get<PinchZoom>(), "Scroll", mapScroll);
+			Set(b.Get<PinchZoom>(), "Content", mapScroll.content);
 			b.Get<PvpDefenseTimer>().gameObject.AddComponent<CanvasGroup>();
 			b.Get<PvpShieldTimer>().gameObject.AddComponent<CanvasGroup>();
 			var buildings = Many<SkeletonAnimation>(b.Get<PvpCity>(), "building", 10);

@@ -47,7 +47,6 @@ public class PvpTests : IDisposable
         Run("wait 5", "call Game.GoToMap", "wait 5");
         // A pinch two pixels wider each frame zooms the map a little at a time; a map smaller than its view rests centred.
         var zoom = UnityEngine.Object.FindObjectOfType<PinchZoom>();
-        (zoom.Scroll.content, zoom.Scroll.viewport) = (zoom.Content, (RectTransform)zoom.Scroll.transform);
         zoom.Scroll.viewport.sizeDelta = new Vector2(600, 600);
         Input.touches = new[] { new Touch { position = new Vector2(400, 500), deltaPosition = new Vector2(-1, 0) },
             new Touch { position = new Vector2(600, 500), deltaPosition = new Vector2(1, 0) } };
