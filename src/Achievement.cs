@@ -271,6 +271,8 @@ public class Achievement
 
 	public void BuyNext()
 	{
+		// Nothing is claimed while the next star is not reached, nor on a maxed achievement.
+		if (!IsNextAvailable()) return;
 		var data = SaveData;
 		// The reward of the star being claimed, read before the star count moves on.
 		var revenue = (uint) Revenue;
@@ -303,7 +305,7 @@ public class Achievement
 				break;
 		}
 		
-		// The counter resets on every call, even if no star was gained.
+		// The counter starts over for the next star.
 		switch (_type)
 		{
 			case Type.TapCount:

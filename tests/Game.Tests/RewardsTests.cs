@@ -27,14 +27,17 @@ public class RewardsTests
     }
 
     [Fact]
-    public void EachStarPaysItsOwnRewardUpToTheFifth()
+    public void EachStarPaysItsOwnRewardOnceReachedAndNoneAfterTheFifth()
     {
         using var city = new City();
         var tap = AchievementsManager.Instance.Achievements[0];
         var stats = Game.Storage.SaveData.Statistics;
         var crystals = Game.Storage.Crystals;
-        stats.AchievementTapCount = 1000;
         Game.Storage.SaveData.Achievements[0] = 1;
+        stats.AchievementTapCount = 999;
+        tap.BuyNext();
+        Assert.Equal((crystals, 1, 999), (Game.Storage.Crystals, tap.Stars, stats.AchievementTapCount));
+        stats.AchievementTapCount = 1000;
         tap.BuyNext();
         Assert.Equal(crystals + 10, Game.Storage.Crystals);
         stats.AchievementTapCount = 100000;
@@ -43,6 +46,8 @@ public class RewardsTests
         Assert.Equal(crystals + 60, Game.Storage.Crystals);
         Assert.Equal(5, tap.Stars);
         Assert.False(tap.IsNextAvailable());
+        tap.BuyNext();
+        Assert.Equal(crystals + 60, Game.Storage.Crystals);
     }
 
     [Fact]
