@@ -286,9 +286,9 @@ public class TechCard : ScriptableObject
             return Game.Storage.SaveData.AvailableTechCards[this._id];
         }
         set {
-            // Levels above JsonLimit are silently dropped. A limit of 0 therefore rejects every
-            // positive level, and the stored byte wraps for values over 255.
-            if (value > this.JsonLimit)
+            // Levels above JsonLimit are silently dropped; a limit of 0 means no cap. The stored
+            // byte wraps for values over 255.
+            if (this.JsonLimit > 0 && value > this.JsonLimit)
             {
                 return;
             }

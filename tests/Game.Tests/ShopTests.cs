@@ -53,6 +53,14 @@ public class ShopTests
         Assert.Equal(card.JsonLimit, card.Level);
         Assert.Equal(1000u, Game.Storage.Crystals);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<MessageBoxView>(), v => v.name == "MessageBoxSecretary");
+
+        // A limit of 0, as the remote cards may give one, is no cap.
+        var limit = card.JsonLimit;
+        card.JsonLimit = 0;
+        try { city.Run("call CardsShop.BuyCard 0", "wait 1"); }
+        finally { card.JsonLimit = limit; }
+        Assert.Equal(limit + 1, card.Level);
+        Assert.Equal(card.IsGold ? 500u : 900u, Game.Storage.Crystals);
     }
 
     [Fact]
