@@ -218,7 +218,7 @@ public class TechCard : ScriptableObject
     [SerializeField] bool _isGold;
 
     [SerializeField] private float _chance;
-    private int _price;
+    [SerializeField] private int _price;
 
     [SerializeField] private Sprite _icon;
 
