@@ -70,9 +70,13 @@ namespace Example
 			var lab = Panel(b, panels, "[P] Lab", typeof(TechCardManager), typeof(CardsListAll), typeof(CardsLink));
 			var council = Panel(b, panels, "[P] Council", typeof(ConcilRating), typeof(ConcilVoting), typeof(ConcilLaw), typeof(ConcilTopView), typeof(ConcilWin));
 			Panel(b, council, "[P] Resurrection", typeof(ConcilRessurection));
-			// The tasks manager wakes with the HUD (the tutorial and the notification star use it); its rows are in the tasks panel.
+			// The tasks manager wakes with the HUD (the tutorial and the notification star use it); its rows are in the tasks panel,
+			// each with its claim button bound to Take.
 			var tasksPanel = Panel(b, panels, "[P] Tasks", typeof(AchievementsView));
 			var taskRow = b.Add<TaskItem>(tasksPanel.transform, "taskTemplate", false);
+			var take = Child<Button>(taskRow, "button");
+			Set(taskRow, "_button", take);
+			UnityEventTools.AddPersistentListener(take.onClick, taskRow.Take);
 			taskRow.gameObject.SetActive(false);
 			Set(b.Add<TasksManager>(), "_template", taskRow);
 			Panel(b, panels, "[P] Statistics", typeof(StatisticsView));

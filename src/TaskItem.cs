@@ -12,6 +12,7 @@ public class TaskItem : MonoBehaviour
 	[SerializeField] private Image _icon;
 
 	private int _taskIdx;
+	private bool _claimed;
 
 	public void Init(int taskIdx)
 	{
@@ -43,7 +44,7 @@ public class TaskItem : MonoBehaviour
 		_button.gameObject.SetActive(!_completed.enabled);
 		if (_button.gameObject.activeSelf)
 		{
-			_button.interactable = task.Achieved;
+			_button.interactable = task.Achieved && !_claimed;
 		}
 		_revard.text = task.Revard.ToString();
 		// Claimable tasks move to the top and claimed ones to the bottom. Unachieved tasks keep
@@ -65,7 +66,9 @@ public class TaskItem : MonoBehaviour
 		if (task.Achieved && !task.Completed)
 		{
 			// The reward is granted only when the crystal animation ends, and until then Achieved
-			// && !Completed still holds. Disabling at once stops a second tap from claiming again.
+			// && !Completed still holds. Disabling at once, and keeping it off on a redraw, stops a
+			// second tap from claiming again.
+			_claimed = true;
 			_button.interactable = false;
 			ReferencesHolder.Instance.Crystalls.Animate((int) task.Revard, _button.transform.position, AnimateCrystalls.Type.Crystalls, () =>
 			{

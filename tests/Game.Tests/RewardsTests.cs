@@ -55,10 +55,14 @@ public class RewardsTests
     {
         using var city = new City();
         var crystals = Game.Storage.Crystals;
-        city.Run("call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"taskTemplate(Clone)#4\".Take", "wait 3");
+        city.Cheat("SetBalance 1000000");
+        Assert.Contains("[Cannot] Take", city.Run(true, "call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"taskTemplate(Clone)#4\".Take", "wait 3"));
         Assert.Equal(crystals, Game.Storage.Crystals);
 
-        city.Run("call \"taskTemplate(Clone)#2\".Take", "wait 3", "call \"taskTemplate(Clone)#2\".Take", "wait 3");
+        // A building level bought while the reward flies checks the tasks again: the claim button stays off.
+        var said = city.Run(true, "call \"taskTemplate(Clone)#2\".Take", "call BuildingUpgradeView.OnBuy", "call \"taskTemplate(Clone)#2\".Take", "wait 3",
+            "call \"taskTemplate(Clone)#2\".Take", "wait 3");
+        Assert.Equal(3, said.Split("[Cannot] Take").Length);
         Assert.Equal(crystals + 50, Game.Storage.Crystals);
         Assert.True(Game.Storage.SaveData.Tasks["Building"]);
         Assert.False(Game.Storage.SaveData.Tasks.ContainsKey("Mafia"));
