@@ -506,10 +506,12 @@ public class TutorialManager : MonoBehaviour
                 if (storage.Balance < Game.Instance.BuildingInfos[0].GetBuildingPrice()) return;
                 stat.TutorialStep = 4;
                 SetTutorialStep();
-                // This handler is added on every pass through step 3 and is never removed. It runs
-                // when the immersive view finishes switching.
-                Game.Instance.ImmersiveView.SwitchFinished += () =>
+                // This handler runs once, when the immersive view finishes switching, and then
+                // removes itself.
+                Action onSwitch = null;
+                Game.Instance.ImmersiveView.SwitchFinished += onSwitch = () =>
                 {
+                    Game.Instance.ImmersiveView.SwitchFinished -= onSwitch;
                     Game.Instance.CurrentBuildingIndex = 0;
                     PanelManager.CloseAll();
                     

@@ -68,6 +68,9 @@ public class HudTutorialTests
 			Assert.Contains("Now buy your first building", p.Screen());
 			p.Do("call buyButton.OnPointerClick", "wait 3");
 			Assert.Equal((1, 5), (Game.Instance.BuildingInfos[0].Level, City.Save.Statistics.TutorialStep));
+			// The immersive view (its button shows from step 5) switched off and on again leaves the lesson done.
+			Assert.DoesNotContain("Now buy your first building", p.Run("call ImmersiveView.Toogle", "wait 2", "call ImmersiveView.Toogle", "wait 2", "screen"));
+			Assert.Equal(5, City.Save.Statistics.TutorialStep);
 
 			string log = "";
 			Application.LogCallback hook = (c, s, t) => log += t == LogType.Exception || c.StartsWith("DOTween") ? c + "\n" : "";
