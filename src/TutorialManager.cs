@@ -626,6 +626,7 @@ public class TutorialManager : MonoBehaviour
             _rectMeta.Restore();
             _rectMeta = null;
             view.Close(1);
+            view.GetComponent<EventTrigger>().triggers[0].callback.RemoveAllListeners();
         });
         // For 7 seconds a tap on the message box background does nothing. This stops an early tap
         // from dismissing the resurrection hint.
@@ -639,6 +640,9 @@ public class TutorialManager : MonoBehaviour
             _rectMeta = null;
             view.Close(1);
             view.GetComponent<EventTrigger>().triggers[0].callback.RemoveAllListeners();
+            // The hand goes too, without its action, so a later tap on the button does not run it.
+            _tapAction = null;
+            HandOnTap();
         });
     }
 

@@ -96,6 +96,9 @@ public class HudTutorialTests
 			Assert.Contains("Open the council.", Step("wait 10", "tap", "wait 2"));
 			Assert.Contains("Resurrect to gain power and tech cards.", Step("call coucilButton.set_isOn true", "wait 3"));
 			Assert.Equal(10, City.Save.Statistics.TutorialStep);
+			// The box closed by a tap on its background after seven seconds takes the hand away too.
+			p.Do("wait 8", "call MessageBoxTutorial.OnPointerClick", "wait 1", "call content/resurrectionButton.OnPointerClick", "wait 1");
+			Assert.True(City.Find<Panel>("[P] Resurrection").IsVisible);
 			Application.logMessageReceived -= hook;
 			Assert.Equal("", log);
 		}
@@ -103,6 +106,21 @@ public class HudTutorialTests
 		{
 			Application.systemLanguage = language;
 		}
+	}
+
+	[Fact]
+	public void TheResurrectionHintTakenByItsHandLeavesTheMoonLessonsBoxToItsOwnTaps()
+	{
+		using var p = new City();
+		p.SignUp(keepTutorial: true);
+		(City.Save.Statistics.TutorialStep, City.Save.Statistics.TutorialPvpMap) = (9, true);
+		p.Cheat("SetBalance 30000000000000").Do("tap", "wait 2", "call coucilButton.set_isOn true", "wait 3");
+		Assert.Equal(10, City.Save.Statistics.TutorialStep);
+		p.Do("call resurrectionButton.OnPointerClick", "wait 1", "call powerButton.OnPointerClick", "wait 12");
+		for (int i = 0; i < 10 && ChestController.Instance.gameObject.activeSelf; i++) p.Do("call ChestController.OnTap", "wait 2");
+		p.Do("wait 3");
+		// The moon lesson's box (the same tutorial box) is left to its own taps.
+		Assert.Contains("MessageBoxTutorial/message: Fly to your moon base.", p.Run("call MessageBoxTutorial.OnPointerClick", "wait 1", "screen"));
 	}
 
 	[Fact]
