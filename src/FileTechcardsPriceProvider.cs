@@ -73,9 +73,8 @@ public class FileTechcardsPriceProvider : TechcardsPriceProvider
 			{
 				throw new IOException(string.Format("Не верный формат файла: число стольбцов меньше {0}", columnOffset + 3));
 			}
-			// A decimal comma is turned into a point, so "1,5" parses as 1.5 in locales that use a
-			// point.
-			arrCoef.Add(float.Parse(parsed[columnOffset + 1].Replace(',', '.')));
+			// A decimal comma is turned into a point, so "1,5" parses as 1.5 in every locale.
+			arrCoef.Add(float.Parse(parsed[columnOffset + 1].Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture));
 			arrPrice.Add(int.Parse(parsed[columnOffset + 2]));
 		}
 
