@@ -111,6 +111,8 @@ public class TechCardManager : MonoBehaviour
 
     private void OnEnable()
     {
+        // Buys call OnEnable again while enabled, so the handler is taken off before it is added.
+        EventManager.CardBought -= this.UpdateList;
         EventManager.CardBought += this.UpdateList;
 
         // In NoFill mode, enabling only reloads the cards. UpdateList also returns early in this

@@ -17,6 +17,9 @@ public class ShopTests
         Assert.Contains("rps: $20/s", city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1", "screen"));
         city.Run("call TechCardManager.Buy tech4", "wait 1");
         Assert.Equal(1, Card("tech4").Level);
+        // The buy redraws the lab through its OnEnable, which leaves it listening to card purchases once.
+        var cardBought = (Delegate)typeof(EventManager).GetField("CardBought", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        Assert.Single(cardBought.GetInvocationList(), d => d.Target is TechCardManager);
         Assert.Equal(1.5f, Game.Instance.BuildingInfos[0].TechCardRevenueBonus, 3);
         Assert.Contains("rps: $30/s", city.Run("screen"));
 
