@@ -70,7 +70,8 @@ public class CardPreview : MonoBehaviour
         _title.text = LocalizationManager.GetTermTranslationOrNot(string.Format("Techcards/{0}", card.ID));
 
         // Starts from 0.2 scale at the source position and eases out to full size over 0.5 s;
-        // Close is ignored until the scale tween completes.
+        // Close is ignored until the scale tween completes. A close still running is stopped.
+        _transform.DOKill();
         _animating = true;
         _transform.localScale = Vector3.one * 0.2f;
         _transform.position = _targetTransform.position;
