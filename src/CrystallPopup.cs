@@ -80,6 +80,7 @@ public class CrystallPopup : MonoBehaviour
 	public void Show(uint cryCount, float time = -1f)
 	{
 		StopAllCoroutines();
+		DOTween.Kill(this);
 		cryCount += Game.Storage.Crystals;
 		_text.text = Game.Storage.Crystals.ToString("0");
 		// A closed panel starts off screen to the right. An open one slides from where it is now.
@@ -113,7 +114,7 @@ public class CrystallPopup : MonoBehaviour
 			{
 				cc = v;
 				_text.text = cc.ToString("0");
-			}, cryCount, 1f);
+			}, cryCount, 1f).SetId(this);
 		});
 		// Without a positive time, or while the lab is open, the popup stays on screen until Hide
 		// is called.
