@@ -506,10 +506,12 @@ public class TutorialManager : MonoBehaviour
                 if (storage.Balance < Game.Instance.BuildingInfos[0].GetBuildingPrice()) return;
                 stat.TutorialStep = 4;
                 SetTutorialStep();
-                // This handler is added on every pass through step 3 and is never removed. It runs
-                // when the immersive view finishes switching.
-                Game.Instance.ImmersiveView.SwitchFinished += () =>
+                // This handler runs once, when the immersive view finishes switching, and then
+                // removes itself.
+                Action onSwitch = null;
+                Game.Instance.ImmersiveView.SwitchFinished += onSwitch = () =>
                 {
+                    Game.Instance.ImmersiveView.SwitchFinished -= onSwitch;
                     Game.Instance.CurrentBuildingIndex = 0;
                     PanelManager.CloseAll();
                     
@@ -624,6 +626,7 @@ public class TutorialManager : MonoBehaviour
             _rectMeta.Restore();
             _rectMeta = null;
             view.Close(1);
+            view.GetComponent<EventTrigger>().triggers[0].callback.RemoveAllListeners();
         });
         // For 7 seconds a tap on the message box background does nothing. This stops an early tap
         // from dismissing the resurrection hint.
@@ -637,6 +640,9 @@ public class TutorialManager : MonoBehaviour
             _rectMeta = null;
             view.Close(1);
             view.GetComponent<EventTrigger>().triggers[0].callback.RemoveAllListeners();
+            // The hand goes too, without its action, so a later tap on the button does not run it.
+            _tapAction = null;
+            HandOnTap();
         });
     }
 

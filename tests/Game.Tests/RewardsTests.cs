@@ -27,14 +27,17 @@ public class RewardsTests
     }
 
     [Fact]
-    public void EachStarPaysItsOwnRewardUpToTheFifth()
+    public void EachStarPaysItsOwnRewardOnceReachedAndNoneAfterTheFifth()
     {
         using var city = new City();
         var tap = AchievementsManager.Instance.Achievements[0];
         var stats = Game.Storage.SaveData.Statistics;
         var crystals = Game.Storage.Crystals;
-        stats.AchievementTapCount = 1000;
         Game.Storage.SaveData.Achievements[0] = 1;
+        stats.AchievementTapCount = 999;
+        tap.BuyNext();
+        Assert.Equal((crystals, 1, 999), (Game.Storage.Crystals, tap.Stars, stats.AchievementTapCount));
+        stats.AchievementTapCount = 1000;
         tap.BuyNext();
         Assert.Equal(crystals + 10, Game.Storage.Crystals);
         stats.AchievementTapCount = 100000;
@@ -43,6 +46,8 @@ public class RewardsTests
         Assert.Equal(crystals + 60, Game.Storage.Crystals);
         Assert.Equal(5, tap.Stars);
         Assert.False(tap.IsNextAvailable());
+        tap.BuyNext();
+        Assert.Equal(crystals + 60, Game.Storage.Crystals);
     }
 
     [Fact]
@@ -50,10 +55,14 @@ public class RewardsTests
     {
         using var city = new City();
         var crystals = Game.Storage.Crystals;
-        city.Run("call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"taskTemplate(Clone)#4\".Take", "wait 3");
+        city.Cheat("SetBalance 1000000");
+        Assert.Contains("[Cannot] Take", city.Run(true, "call BuildingUpgradeView.OnBuy", Achievements, "wait 1", "call \"taskTemplate(Clone)#4\".Take", "wait 3"));
         Assert.Equal(crystals, Game.Storage.Crystals);
 
-        city.Run("call \"taskTemplate(Clone)#2\".Take", "wait 3", "call \"taskTemplate(Clone)#2\".Take", "wait 3");
+        // A building level bought while the reward flies checks the tasks again: the claim button stays off.
+        var said = city.Run(true, "call \"taskTemplate(Clone)#2\".Take", "call BuildingUpgradeView.OnBuy", "call \"taskTemplate(Clone)#2\".Take", "wait 3",
+            "call \"taskTemplate(Clone)#2\".Take", "wait 3");
+        Assert.Equal(3, said.Split("[Cannot] Take").Length);
         Assert.Equal(crystals + 50, Game.Storage.Crystals);
         Assert.True(Game.Storage.SaveData.Tasks["Building"]);
         Assert.False(Game.Storage.SaveData.Tasks.ContainsKey("Mafia"));

@@ -17,6 +17,9 @@ public class ShopTests
         Assert.Contains("rps: $20/s", city.Run("call BuildingUpgradeView.OnBuy", "call PanelManager.ShowPanel \"[P] Lab\"", "wait 1", "screen"));
         city.Run("call TechCardManager.Buy tech4", "wait 1");
         Assert.Equal(1, Card("tech4").Level);
+        // The buy redraws the lab through its OnEnable, which leaves it listening to card purchases once.
+        var cardBought = (Delegate)typeof(EventManager).GetField("CardBought", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        Assert.Single(cardBought.GetInvocationList(), d => d.Target is TechCardManager);
         Assert.Equal(1.5f, Game.Instance.BuildingInfos[0].TechCardRevenueBonus, 3);
         Assert.Contains("rps: $30/s", city.Run("screen"));
 
@@ -61,6 +64,14 @@ public class ShopTests
         Assert.Equal(card.JsonLimit, card.Level);
         Assert.Equal(1000u, Game.Storage.Crystals);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<MessageBoxView>(), v => v.name == "MessageBoxSecretary");
+
+        // A limit of 0, as the remote cards may give one, is no cap.
+        var limit = card.JsonLimit;
+        card.JsonLimit = 0;
+        try { city.Run("call CardsShop.BuyCard 0", "wait 1"); }
+        finally { card.JsonLimit = limit; }
+        Assert.Equal(limit + 1, card.Level);
+        Assert.Equal(card.IsGold ? 500u : 900u, Game.Storage.Crystals);
     }
 
     [Fact]
