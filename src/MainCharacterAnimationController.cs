@@ -253,6 +253,8 @@ public class MainCharacterAnimationController : MonoBehaviour
         _massiveObject = _massiveRect.gameObject;
         _massiveRectTarget = _massiveRect.transform.GetChild(0) as RectTransform;
         SetCharacter(Game.Storage.SaveData.PlayerType);
+        // SetCharacter has started one already; it is stopped so that only one runs.
+        StopAllCoroutines();
         StartCoroutine(IdleAnimations());
     }
 
