@@ -178,13 +178,12 @@ public class PlayerUpgradesView : MonoBehaviour
             upgrades.Add(item);
             coef = coef * (Game.Storage.Defaults.InfinitBuildingRevenueUpgradePriceFactor);
             lastCost = item.Cost;
+            _lastInfiniteUpgrade[idx] = item;
         }
         // Resorts everything by cost alone, so ties no longer fall back to upgrade level as in
         // Comparison.
         upgrades.Sort((m1, m2) => m1.Cost.CompareTo(m2.Cost));
         _allPlayerUpgrades = upgrades.ToArray();
-        // The last of this building's revenue upgrades after sorting is the one generated last.
-        _lastInfiniteUpgrade[idx] = upgrades.FindLast(m => m.Type == MetaItemType.UpgradeRevenue && m.BuildingInfo == Game.Instance.BuildingInfos[idx]);
     }
 
     public static int Comparison(MetaItem a, MetaItem b)
