@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class AutoPerformance : MonoBehaviour
 {
-    private float _c;
-    private float _cv;
+    private float _smoothedFps;
+    private float _fpsVelocity;
 
     private void Awake()
     {
@@ -20,14 +20,14 @@ public class AutoPerformance : MonoBehaviour
 
     private void LateUpdate()
     {
-        _c = Mathf.SmoothDamp(_c, 1f / Time.deltaTime, ref _cv, 0.5f);
+        _smoothedFps = Mathf.SmoothDamp(_smoothedFps, 1f / Time.deltaTime, ref _fpsVelocity, 0.5f);
 
         // Smoothing runs from the first frame, but the check waits 25 s after each scene load
-        // while _c warms up from 0.
+        // while _smoothedFps warms up from 0.
         if(Time.timeSinceLevelLoad < 25)
             return;
 
-        if(_c < 12)
+        if(_smoothedFps < 12)
         {
             DecreaseResolution();
         }
