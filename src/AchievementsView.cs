@@ -19,13 +19,13 @@ public class AchievementsView : MonoBehaviour
 
         foreach (Achievement achievement in AchievementsManager.Instance.Achievements)
         {
-            GameObject tmp = Instantiate(_template.gameObject);
-            AchievementsViewItem viewItem = tmp.GetComponent<AchievementsViewItem>();
+            GameObject itemObject = Instantiate(_template.gameObject);
+            AchievementsViewItem viewItem = itemObject.GetComponent<AchievementsViewItem>();
             viewItem.Redraw(achievement);
-            _items[counter++] = new AchievementItem { RectTransform = tmp.GetComponent<RectTransform>(), Achievement = achievement};
-            tmp.transform.SetParent(transform);
-            tmp.transform.localScale = Vector3.one;
-            tmp.SetActive(true);
+            _items[counter++] = new AchievementItem { RectTransform = itemObject.GetComponent<RectTransform>(), Achievement = achievement};
+            itemObject.transform.SetParent(transform);
+            itemObject.transform.localScale = Vector3.one;
+            itemObject.SetActive(true);
         }
     }
 
