@@ -23,7 +23,7 @@ public class AchievementsViewItem : MonoBehaviour
     [SerializeField]
     private GameObject _ready;
     private Achievement _achievement;
-    private float _t;
+    private float _sinceRedraw;
 
     public void Redraw(Achievement achievement)
     {
@@ -42,12 +42,12 @@ public class AchievementsViewItem : MonoBehaviour
         {
             return;
         }
-        _t += Time.deltaTime;
-        if (_t < 0.75f)
+        _sinceRedraw += Time.deltaTime;
+        if (_sinceRedraw < 0.75f)
         {
             return;
         }
-        _t = 0;
+        _sinceRedraw = 0;
         InternalRedraw();
     }
 
@@ -56,18 +56,18 @@ public class AchievementsViewItem : MonoBehaviour
         // Capital and building income are big numbers; every other type uses int values.
         if (_achievement.AchievementType == Achievement.Type.BuildingRPS || _achievement.AchievementType == Achievement.Type.Capital)
         {
-            var v = _achievement.CurrentValueBig;
+            var progress = _achievement.CurrentValueBig;
             // Progress is clamped to the target so the text never shows more than the goal.
-            if (v > _achievement.TargetValueBig)
+            if (progress > _achievement.TargetValueBig)
             {
-                v = _achievement.TargetValueBig;
+                progress = _achievement.TargetValueBig;
             }
-            _description.text = string.Format(LocalizationManager.GetTermTranslation(_achievement.Text) , v.MoneyFormat(false), _achievement.TargetValueBig.MoneyFormat(false));
+            _description.text = string.Format(LocalizationManager.GetTermTranslation(_achievement.Text) , progress.MoneyFormat(false), _achievement.TargetValueBig.MoneyFormat(false));
         }
         else
         {
-            int v = Mathf.Min(_achievement.CurrentValueInt, _achievement.TargetValueInt);
-            _description.text = string.Format(LocalizationManager.GetTermTranslation(_achievement.Text), v, _achievement.TargetValueInt);
+            int progress = Mathf.Min(_achievement.CurrentValueInt, _achievement.TargetValueInt);
+            _description.text = string.Format(LocalizationManager.GetTermTranslation(_achievement.Text), progress, _achievement.TargetValueInt);
         }
 
         // A negative revenue means every star is claimed: the get button is hidden and the ready
