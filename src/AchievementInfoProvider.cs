@@ -67,15 +67,15 @@ public class AchievementInfoProvider
         StringReader            reader = new StringReader(file.text);
 
         List<int> revenue = new List<int>(5);
-        List<int> tmpInt = null;
-        List<FastBigNumber> tmpBig = null;
+        List<int> intTargets = null;
+        List<FastBigNumber> bigTargets = null;
         if (_isBig)
         {
-            tmpBig = new List<FastBigNumber>(5);
+            bigTargets = new List<FastBigNumber>(5);
         }
         else
         {
-            tmpInt = new List<int>(5);
+            intTargets = new List<int>(5);
         }
         string line = string.Empty;
 
@@ -87,9 +87,9 @@ public class AchievementInfoProvider
             {
                 continue;
             }
-            string[] split = line.Split(new [] { '\t' } );
+            string[] columns = line.Split(new [] { '\t' } );
             // Column 0 is never read; it only has to be present so that columns 1 and 2 line up.
-            if (split.Length < 3)
+            if (columns.Length < 3)
             {
                 throw new IOException(string.Format("Не верный формат файла: число столбцов меньше {0}", 3));
             }
@@ -97,22 +97,22 @@ public class AchievementInfoProvider
             {
                 // Only one of the two target lists exists, chosen by _isBig, so the other
                 // parameter array stays null.
-                tmpBig.Add(new FastBigNumber(split[1]));
+                bigTargets.Add(new FastBigNumber(columns[1]));
             }
             else
             {
-                tmpInt.Add(int.Parse(split[1]));
+                intTargets.Add(int.Parse(columns[1]));
             }
-            revenue.Add(int.Parse(split[2]));
+            revenue.Add(int.Parse(columns[2]));
         }
 
         if (_isBig)
         {
-            _bigParameter = tmpBig.ToArray();
+            _bigParameter = bigTargets.ToArray();
         }
         else
         {
-            _intParameter = tmpInt.ToArray();
+            _intParameter = intTargets.ToArray();
         }
         _revenue = revenue.ToArray();
 
