@@ -85,7 +85,7 @@ public class AchievementsManager : MonoBehaviour
     /// A building upgrade can change building income, so only the BuildingRPS achievement is told
     /// about it.
     /// </summary>
-    private void EventManagerOnBuildingUpgraded(BuildingInfo buildingInfo, bool b)
+    private void EventManagerOnBuildingUpgraded(BuildingInfo buildingInfo, bool upgradedNow)
     {
         EventManagerOnAchievementUpdate(Achievement.Type.BuildingRPS);
     }
