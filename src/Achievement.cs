@@ -115,7 +115,7 @@ public class Achievement
 			{
 				// Super-ability icons follow the fixed types at the same offset as their save
 				// slots.
-				idx = 7 + _id;
+				idx = (int)Type.SuperAbility + _id;
 			}
 			else
 			{
