@@ -75,15 +75,15 @@ public class AnimateCrystalls : MonoBehaviour
         {
             // Spread up to 50 times ScreenScale around the start point and tilted up to 90 degrees
             // either way.
-            var g = EZ_PoolManager.Spawn(prefab, fromPosition + (Vector3) (Random.insideUnitCircle) * 50 * ReferencesHolder.Instance.ScreenScale, Quaternion.AngleAxis(Random.Range(-90f, 90f), Vector3.forward));
-            g.SetParent(_root);
+            var spawned = EZ_PoolManager.Spawn(prefab, fromPosition + (Vector3) (Random.insideUnitCircle) * 50 * ReferencesHolder.Instance.ScreenScale, Quaternion.AngleAxis(Random.Range(-90f, 90f), Vector3.forward));
+            spawned.SetParent(_root);
             // Reset after reparenting so the new parent's scale does not resize the sprite.
-            g.localScale = Vector3.one;
-            g.DOMove(target, duration).SetDelay(Random.Range(0, 0.5f)).SetEase(Ease.InOutCubic).OnComplete(() =>
+            spawned.localScale = Vector3.one;
+            spawned.DOMove(target, duration).SetDelay(Random.Range(0, 0.5f)).SetEase(Ease.InOutCubic).OnComplete(() =>
             {
-                EZ_PoolManager.Despawn(g);
+                EZ_PoolManager.Despawn(spawned);
             });
-            var tweener = g.DOLocalRotate(Vector3.zero, duration).SetEase(Ease.InOutCubic).SetDelay(Random.Range(0, 0.5f));
+            var tweener = spawned.DOLocalRotate(Vector3.zero, duration).SetEase(Ease.InOutCubic).SetDelay(Random.Range(0, 0.5f));
             // Only the first sprite's rotation reports completion. Its delay is random, so it can
             // finish before other sprites arrive.
             if(i == 0)
