@@ -91,11 +91,11 @@ public class AutoClickAbility : SuperAbility
 	IEnumerator Start ()
 	{
         yield return null;
-        Vector2 p = new Vector2(_autoclickRegion.rect.xMin, _autoclickRegion.rect.yMin);
+        Vector2 corner = new Vector2(_autoclickRegion.rect.xMin, _autoclickRegion.rect.yMin);
         // The corners are converted to world space so the random tap points share the coordinate
         // space used by the tap handlers.
-        _min = _autoclickRegion.TransformPoint(p);
-        p = new Vector2(_autoclickRegion.rect.xMax, _autoclickRegion.rect.yMax);
-        _max = _autoclickRegion.TransformPoint(p);
+        _min = _autoclickRegion.TransformPoint(corner);
+        corner = new Vector2(_autoclickRegion.rect.xMax, _autoclickRegion.rect.yMax);
+        _max = _autoclickRegion.TransformPoint(corner);
 	}
 }
