@@ -26,24 +26,24 @@ namespace BigNumber
         public AproxBigInt(int value)
         {
             int data = Math.Abs(value);
-            ushort i = 0;
+            ushort order = 0;
             while (data >= 1000)
             {
                 data /= 1000;
-                i++;
+                order++;
             }
-            _order = i;
+            _order = order;
             data = value;
-            if (i < 2)
+            if (order < 2)
             {
-                for (int j = i; j < 2; j++)
+                for (int j = order; j < 2; j++)
                 {
                     data *= 1000;
                 }
             }
-            else if (i > 2)
+            else if (order > 2)
             {
-                for (int j2 = i; j2 > 2; j2--)
+                for (int j = order; j > 2; j--)
                 {
                     data /= 1000;
                 }
@@ -78,27 +78,27 @@ namespace BigNumber
         /// Divides by 1000 until the value is under 1000, counting each step in order, but data
         /// keeps the value from the point it first drops below 1e9.
         /// </summary>
-        static void GetInteger(long frac, out int data, out int order)
+        static void GetInteger(long product, out int data, out int order)
         {
-            long aFrac = Math.Abs(frac);
+            long magnitude = Math.Abs(product);
 
-            long d = Math.Abs(frac);
+            long kept = Math.Abs(product);
             order = 0;
-            while (aFrac >= 1000)
+            while (magnitude >= 1000)
             {
-                if (aFrac >= 1000000000)
+                if (magnitude >= 1000000000)
                 {
-                    aFrac /= 1000;
-                    d = aFrac;
+                    magnitude /= 1000;
+                    kept = magnitude;
                 }
                 else
                 {
-                    aFrac /= 1000;
+                    magnitude /= 1000;
                 }
                 order++;
             }
 
-            data = (int)d * Math.Sign(frac);
+            data = (int)kept * Math.Sign(product);
         }
 
         public AproxBigInt Negate()
@@ -130,10 +130,10 @@ namespace BigNumber
             else
             {
                 // Orders past Q use two letters: order 6 is "aa", 7 is "ab" and 32 is "ba".
-                int oShifted = _order - Suffixes.Length;
-                int c = oShifted / 26;
-                int d = oShifted % 26;
-                suffix = new String(new[] { (char)('a' + c), (char)('a' + d) });
+                int twoLetterIndex = _order - Suffixes.Length;
+                int first = twoLetterIndex / 26;
+                int second = twoLetterIndex % 26;
+                suffix = new String(new[] { (char)('a' + first), (char)('a' + second) });
             }
 
             return string.Format("{0}{1:F2}{2}", appendSign ? "$" : string.Empty, _data / 1000000f, suffix);
@@ -154,7 +154,7 @@ namespace BigNumber
                 return rightSide;
             }
 
-            int suffix = 1;
+            int scale = 1;
             ushort order = leftSide._order;
             long data;
 
@@ -165,25 +165,25 @@ namespace BigNumber
             {
                 for (int i = orderDiff; i > 0; i--)
                 {
-                    suffix *= 1000;
+                    scale *= 1000;
                 }
-                data = rightSide._data + leftSide._data * suffix;
+                data = rightSide._data + leftSide._data * scale;
                 order = leftSide._order;
             }
             else if (orderDiff < 0)
             {
                 for (int i = orderDiff; i < 0; i++)
                 {
-                    suffix *= 1000;
+                    scale *= 1000;
                 }
-                data = rightSide._data * suffix + leftSide._data;
+                data = rightSide._data * scale + leftSide._data;
                 order = rightSide._order;
             }
             else
             {
                 data = rightSide._data + leftSide._data;
             }
-            data /= suffix;
+            data /= scale;
             for (; Math.Abs(data) >= 1000000000; order++)
             {
                 data /= 1000;
@@ -205,7 +205,7 @@ namespace BigNumber
             // The raw product carries a 1e12 scale. For 2 × 3 at order 0, the product 6e12 yields
             // data 6,000,000 and order 4, and subtracting 4 leaves order 0, which is 6. A product
             // below order 0, such as 0.5 × 0.5, stays at order 0 with its mantissa scaled down.
-            order -= (int)(4 - leftSide._order - rightSide._order);
+            order -= (4 - leftSide._order - rightSide._order);
             for (; order < 0; order++)
             {
                 data /= 1000;
@@ -228,17 +228,17 @@ namespace BigNumber
                 throw new DivideByZeroException();
 
             float value = (float)leftSide._data / (float)rightSide._data;
-            int oDiff = leftSide._order - rightSide._order;
-            if (oDiff > 0)
+            int orderDiff = leftSide._order - rightSide._order;
+            if (orderDiff > 0)
             {
-                for (int i = oDiff; i > 0; i--)
+                for (int i = orderDiff; i > 0; i--)
                 {
                     value *= 1000;
                 }
             }
-            else if (oDiff < 0)
+            else if (orderDiff < 0)
             {
-                for (int i = oDiff; i < 0; i++)
+                for (int i = orderDiff; i < 0; i++)
                 {
                     value /= 1000;
                 }
