@@ -36,17 +36,17 @@ namespace BigNumber
 		/// <summary>Text in the given radix (2..36, digits 0-9 then a-z), as ToString(radix) writes it.</summary>
 		public FastBigNumber(string value, int radix)
 		{
-			var s = value.Trim();
-			var negative = s.StartsWith("-");
-			BigInteger v = BigInteger.Zero;
-			for (var i = negative ? 1 : 0; i < s.Length; i++)
+			var text = value.Trim();
+			var negative = text.StartsWith("-");
+			BigInteger magnitude = BigInteger.Zero;
+			for (var i = negative ? 1 : 0; i < text.Length; i++)
 			{
-				var d = Digits.IndexOf(char.ToLowerInvariant(s[i]));
-				if (d < 0 || d >= radix)
+				var digit = Digits.IndexOf(char.ToLowerInvariant(text[i]));
+				if (digit < 0 || digit >= radix)
 					throw new FormatException("Bad digit in '" + value + "' for radix " + radix);
-				v = v * radix + d;
+				magnitude = magnitude * radix + digit;
 			}
-			_value = negative ? -v : v;
+			_value = negative ? -magnitude : magnitude;
 		}
 
 		public void Initialize(string value)
@@ -61,14 +61,14 @@ namespace BigNumber
 		/// </summary>
 		public static FastBigNumber IDFromString(string line)
 		{
-			var s = line.Trim();
-			var negative = s.StartsWith("-");
-			if (negative) s = s.Substring(1);
-			var parts = s.Split(new[] { ',', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
-			BigInteger v = BigInteger.Zero;
+			var text = line.Trim();
+			var negative = text.StartsWith("-");
+			if (negative) text = text.Substring(1);
+			var parts = text.Split(new[] { ',', ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+			BigInteger magnitude = BigInteger.Zero;
 			for (var i = parts.Length - 1; i >= 0; i--)
-				v = (v << 32) + uint.Parse(parts[i], CultureInfo.InvariantCulture);
-			return new FastBigNumber(negative ? -v : v);
+				magnitude = (magnitude << 32) + uint.Parse(parts[i], CultureInfo.InvariantCulture);
+			return new FastBigNumber(negative ? -magnitude : magnitude);
 		}
 
 		public bool IsZero { get { return _value.IsZero; } }
@@ -113,22 +113,22 @@ namespace BigNumber
 		{
 			if (float.IsNaN(coef) || float.IsInfinity(coef))
 				throw new OverflowException("Multiply by " + coef);
-			var s = coef.ToString("R", CultureInfo.InvariantCulture);
+			var text = coef.ToString("R", CultureInfo.InvariantCulture);
 			var exp = 0;
-			var e = s.IndexOfAny(new[] { 'E', 'e' });
-			if (e >= 0)
+			var expMark = text.IndexOfAny(new[] { 'E', 'e' });
+			if (expMark >= 0)
 			{
-				exp = int.Parse(s.Substring(e + 1), CultureInfo.InvariantCulture);
-				s = s.Substring(0, e);
+				exp = int.Parse(text.Substring(expMark + 1), CultureInfo.InvariantCulture);
+				text = text.Substring(0, expMark);
 			}
-			var dot = s.IndexOf('.');
+			var dot = text.IndexOf('.');
 			if (dot >= 0)
 			{
-				exp -= s.Length - dot - 1;
-				s = s.Remove(dot, 1);
+				exp -= text.Length - dot - 1;
+				text = text.Remove(dot, 1);
 			}
-			var r = _value * BigInteger.Parse(s, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
-			return new FastBigNumber(exp >= 0 ? r * BigInteger.Pow(10, exp) : r / BigInteger.Pow(10, -exp));
+			var product = _value * BigInteger.Parse(text, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
+			return new FastBigNumber(exp >= 0 ? product * BigInteger.Pow(10, exp) : product / BigInteger.Pow(10, -exp));
 		}
 
 		/// <summary>The approximate ratio this / divisor as a float (infinite for a zero divisor).</summary>
@@ -164,12 +164,12 @@ namespace BigNumber
 			if (radix < 2 || radix > Digits.Length)
 				throw new ArgumentOutOfRangeException("radix");
 			if (_value.IsZero) return "0";
-			var v = BigInteger.Abs(_value);
+			var magnitude = BigInteger.Abs(_value);
 			var chars = new System.Text.StringBuilder();
-			while (!v.IsZero)
+			while (!magnitude.IsZero)
 			{
 				BigInteger rem;
-				v = BigInteger.DivRem(v, radix, out rem);
+				magnitude = BigInteger.DivRem(magnitude, radix, out rem);
 				chars.Insert(0, Digits[(int)rem]);
 			}
 			if (_value.Sign < 0) chars.Insert(0, '-');
