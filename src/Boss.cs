@@ -73,26 +73,26 @@ public class Boss : MonoBehaviour
     private FastBigNumber              _target;
     private FastBigNumber              _rps;
     private FastBigNumber              _rpt;
-    private float                      _t;
+    private float                      _timeLeft;
     private bool                       _win;
     private bool _animStart;
-    private bool _alpha;
+    private bool _roundRunning;
 
     public void Init(BuildingInfo building, Action<BuildingInfo, int> onWin)
     {
         _pif.SetActive(false);
-        _alpha = true;
+        _roundRunning = true;
         transform.parent.gameObject.SetActive(true);
         _win = false;
         _onWin = onWin;
         _buildingInfo = building;
 
-        _t = CollectTime;
-        _sum = (FastBigNumber)0;
+        _timeLeft = CollectTime;
+        _sum = 0;
         _cashText.text = "0";
         _progres.value = 0;
-        _timer.text = string.Format("{0:F1} {1}", _t, LocalizationManager.GetTermTranslation("SuperAbility/Secs"));
-        _timeProgress.value = 1 - (_t / CollectTime);
+        _timer.text = string.Format("{0:F1} {1}", _timeLeft, LocalizationManager.GetTermTranslation("SuperAbility/Secs"));
+        _timeProgress.value = 1 - (_timeLeft / CollectTime);
 
         CalcTarget();
 
@@ -125,11 +125,11 @@ public class Boss : MonoBehaviour
         // reopen at the same level keeps the same value.
         if (_buildingInfo.LastMafiaLevel != _buildingInfo.BaseLevel + 1 || _buildingInfo.LastMafiaTarget == null)
         {
-            var p = _buildingInfo.GetRevenueForTime(_buildingInfo.BeginGenerating, _buildingInfo.CollectionTime,
+            var revenue = _buildingInfo.GetRevenueForTime(_buildingInfo.BeginGenerating, _buildingInfo.CollectionTime,
                 levelToMafia - 1);
             // Target = levelToMafia * (revenue up to the previous level + (restarts + 1) * factor
             // of the building); Idx is 1-based.
-            _target = levelToMafia * (p + (Game.Storage.SaveData.Statistics.GameRestartCount + 1) *
+            _target = levelToMafia * (revenue + (Game.Storage.SaveData.Statistics.GameRestartCount + 1) *
                                        Game.Storage.Defaults.BuildingMafiaFactors[_buildingInfo.Idx - 1]);
             _buildingInfo.LastMafiaTarget = _target;
             _buildingInfo.LastMafiaLevel = _buildingInfo.BaseLevel + 1;
@@ -182,9 +182,9 @@ public class Boss : MonoBehaviour
             {
                 yield break;
             }
-            // _alpha is false while the lose dialog is open, so income still builds up but no win
+            // _roundRunning is false while the lose dialog is open, so income still builds up but no win
             // is checked until a retry resets _sum.
-            if (_alpha)
+            if (_roundRunning)
             {
                 UpdateUI();
                 if (_sum >= _target)
@@ -205,7 +205,7 @@ public class Boss : MonoBehaviour
         {
             return;
         }
-        if (_alpha == false)
+        if (_roundRunning == false)
         {
             return;
         }
@@ -213,15 +213,15 @@ public class Boss : MonoBehaviour
         {
             _pif.SetActive(true);
         }
-        _t -= Time.deltaTime;
-        if (_t > 0)
+        _timeLeft -= Time.deltaTime;
+        if (_timeLeft > 0)
         {
-            _timer.text = string.Format("{0:F1} {1}", _t, LocalizationManager.GetTermTranslation("SuperAbility/Secs"));
-            _timeProgress.value = 1 - (_t / CollectTime);
+            _timer.text = string.Format("{0:F1} {1}", _timeLeft, LocalizationManager.GetTermTranslation("SuperAbility/Secs"));
+            _timeProgress.value = 1 - (_timeLeft / CollectTime);
         }
-        else if (_t > -1000)
+        else if (_timeLeft > -1000)
         {
-            _alpha = false;
+            _roundRunning = false;
             _pif.SetActive(false);
             // Stops passive income and any running animation coroutine while the lose dialog is
             // shown.
@@ -236,7 +236,7 @@ public class Boss : MonoBehaviour
                 "Msg/Boss/Loose/No",
                 null,
                 OnLoseClosed);
-            _t = -1000000;
+            _timeLeft = -1000000;
 
             var dParams = new Dictionary<string, object>();
             dParams.Add("BaseLvl", _buildingInfo.BaseLevel);
@@ -268,7 +268,7 @@ public class Boss : MonoBehaviour
     /// Income changes while a super ability starts or ends, so the per-tick amount is computed
     /// again.
     /// </summary>
-    private void EventManagerOnSuperAbilityUsed(int i)
+    private void EventManagerOnSuperAbilityUsed(int abilityId)
     {
         RecalcRpt();
     }
@@ -279,16 +279,16 @@ public class Boss : MonoBehaviour
         _rpt = _rps.Multiply(Delta);
     }
 
-    private void OnLoseClosed(int i)
+    private void OnLoseClosed(int choice)
     {
         // On a loss the building is still raised to the last level below the boss level if it is
-        // lower; i == 2 closes, any other choice restarts the round.
+        // lower; choice == 2 closes, any other choice restarts the round.
         var max = BuildingInfo.GetFirstLevelOfBaseLevel(_buildingInfo.BaseLevel + 1) - 1 ;
         if (max > _buildingInfo.Level)
         {
             _onWin(_buildingInfo, max);
         }
-        if (i == 2)
+        if (choice == 2)
         {
             Close();
         }
@@ -296,10 +296,10 @@ public class Boss : MonoBehaviour
         {
             CalcTarget();
             StartCoroutine(PassiveDamage());
-            _alpha = true;
-            _t = CollectTime;
-            _timer.text = string.Format("{0:F1} {1}", _t, LocalizationManager.GetTermTranslation("SuperAbility/Secs"));
-            _timeProgress.value = 1 - (_t / CollectTime);
+            _roundRunning = true;
+            _timeLeft = CollectTime;
+            _timer.text = string.Format("{0:F1} {1}", _timeLeft, LocalizationManager.GetTermTranslation("SuperAbility/Secs"));
+            _timeProgress.value = 1 - (_timeLeft / CollectTime);
             // Resets in place instead of assigning a new value.
             _sum.Initialize("0");
             _progres.value = 0;
@@ -322,7 +322,7 @@ public class Boss : MonoBehaviour
         {
             return;
         }
-        if (_alpha == false)
+        if (_roundRunning == false)
         {
             return;
         }
@@ -335,8 +335,8 @@ public class Boss : MonoBehaviour
         if (!_animStart)
         {
             _mafiaAnim.AnimationState.ClearTracks();
-            var startAnimTime = _mafiaAnim.AnimationState.SetAnimation(0, "tap", false).Animation.Duration;
-            StartCoroutine(StartIdleAnim(startAnimTime));
+            var tapAnimTime = _mafiaAnim.AnimationState.SetAnimation(0, "tap", false).Animation.Duration;
+            StartCoroutine(StartIdleAnim(tapAnimTime));
         }
 
         UpdateUI();
@@ -357,7 +357,7 @@ public class Boss : MonoBehaviour
     private void Win()
     {
         _win = true;
-        _alpha = false;
+        _roundRunning = false;
         _pif.SetActive(false);
         // Clearing the cached target makes the next boss compute a fresh one.
         _buildingInfo.LastMafiaLevel = 0;
@@ -386,15 +386,15 @@ public class Boss : MonoBehaviour
 
         StartCoroutine(StartIdleAnim(winAnimTime, () =>
         {
-            var old = _buildingInfo.CollectionTime;
+            var oldCollectionTime = _buildingInfo.CollectionTime;
             _onWin(_buildingInfo, _buildingInfo.Level + Game.Storage.SaveData.BuildingUpgradeCountMultiplier);
-            var nnn = _buildingInfo.CollectionTime;
+            var newCollectionTime = _buildingInfo.CollectionTime;
             transform.parent.gameObject.SetActive(false);
             MainCharacterAnimationController.MoveOutsideScreen(false);
 
             // New collection time as a percentage of the old one, e.g. 8 s after 10 s gives 80.
-            var diff = nnn / old * 100f;
-            Game.Instance.SpawnFlyingMoney(Vector3.zero, string.Format(LocalizationManager.GetTermTranslation("BuildingUpgradeView/CollectionTimeProfit"),diff));
+            var percent = newCollectionTime / oldCollectionTime * 100f;
+            Game.Instance.SpawnFlyingMoney(Vector3.zero, string.Format(LocalizationManager.GetTermTranslation("BuildingUpgradeView/CollectionTimeProfit"),percent));
 
             // Moves the tutorial on only at step 5 for the first building once it reaches level
             // 25.
@@ -406,7 +406,7 @@ public class Boss : MonoBehaviour
     [UsedImplicitly]
     public void Close()
     {
-        _alpha = false;
+        _roundRunning = false;
         _pif.SetActive(false);
         var dParams = new Dictionary<string, object>();
         dParams.Add("BaseLvl", _buildingInfo.BaseLevel);
@@ -418,9 +418,9 @@ public class Boss : MonoBehaviour
 
         _mafiaAnim.AnimationState.ClearTracks();
 
-        var winAnimTime = _mafiaAnim.AnimationState.SetAnimation(0, "end", false).Animation.Duration;
+        var endAnimTime = _mafiaAnim.AnimationState.SetAnimation(0, "end", false).Animation.Duration;
 
-        StartCoroutine(StartIdleAnim(winAnimTime, () =>
+        StartCoroutine(StartIdleAnim(endAnimTime, () =>
         {
             transform.parent.gameObject.SetActive(false);
             // References are cleared only after the end animation so the callback above can still
