@@ -113,27 +113,27 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
     {
         get
         {
-            BigNumber.FastBigNumber bn = _startRPC_Mantissa;
-            BigNumber.FastBigNumber _10 = 10;
+            BigNumber.FastBigNumber result = _startRPC_Mantissa;
+            BigNumber.FastBigNumber ten = 10;
             if (_startRPC_Order > 0)
                 for (int i = 0; i < _startRPC_Order; i++)
                 {
-                    bn *= _10;
+                    result *= ten;
                 }
-            return bn;
+            return result;
         }
     }
 
     private BigNumber.FastBigNumber DefaultCost()
     {
-        BigNumber.FastBigNumber bn = _defaultPriceMantissa;
-        BigNumber.FastBigNumber _10 = 10;
+        BigNumber.FastBigNumber result = _defaultPriceMantissa;
+        BigNumber.FastBigNumber ten = 10;
         if (_defaultPriceOrder > 0)
             for (int i = 0; i < _defaultPriceOrder; i++)
             {
-                bn *= _10;
+                result *= ten;
             }
-        return bn;
+        return result;
     }
 
     /// <summary>
@@ -158,18 +158,18 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
             // Each level multiplies revenue per collection by (1 + _revenueMult - CoefM). For
             // example, _revenueMult 0.1 with CoefM 0.02 gives x1.08 per level.
             _lastRpc = _lastRpc.Multiply(1.0f + (_revenueMult - GetCoefM(i)));
-            BigNumber.FastBigNumber rpc = _lastRpc / (int)CollectionTime;
+            BigNumber.FastBigNumber rps = _lastRpc / (int)CollectionTime;
             // If integer division makes per-second income match the previous level, per-second is
             // bumped by 1 and per-collection is rebuilt from it. This keeps the per-second value
             // strictly growing with level.
-            if (rpc == _lastRps)
+            if (rps == _lastRps)
             {
                 _lastRps = _lastRps + 1;
                 _lastRpc = _lastRps * (int)CollectionTime;
             }
             else
             {
-                _lastRps = rpc;
+                _lastRps = rps;
             }
         }
 
@@ -254,14 +254,14 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
 
     public BigNumber.FastBigNumber GetAutoCollectPrice()
     {
-        BigNumber.FastBigNumber bn = _autocollectPriceMantissa;
-        BigNumber.FastBigNumber _10 = 10;
+        BigNumber.FastBigNumber result = _autocollectPriceMantissa;
+        BigNumber.FastBigNumber ten = 10;
         if (_autocollectPriceOrder > 0)
             for (int i = 0; i < _autocollectPriceOrder; i++)
             {
-                bn *= _10;
+                result *= ten;
             }
-        return bn;
+        return result;
     }
 
     public bool Autocollect
@@ -318,10 +318,10 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
     public static int GetBaseLevelFromLevel(int level)
     {
         if (level < 75)
-            return Mathf.FloorToInt((float) level/25f) + 1;
+            return Mathf.FloorToInt(level/25f) + 1;
         if (level >= 75 && level < 100)
-            return Mathf.FloorToInt((float) level/25f);
-        return Mathf.FloorToInt((float) level / 100f) + 3;
+            return Mathf.FloorToInt(level/25f);
+        return Mathf.FloorToInt(level / 100f) + 3;
     }
 
     /// <summary>
@@ -347,9 +347,9 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         {
             if (Autocollect) return false;
             if (Level == 0) return false;
-            var dtNow = BeginGenerating;
-            var dtCompleteAt = CoreExtensions.Now;
-            return (dtCompleteAt - dtNow).TotalSeconds >= CollectionTime;
+            var begin = BeginGenerating;
+            var now = CoreExtensions.Now;
+            return (now - begin).TotalSeconds >= CollectionTime;
         }
     }
 
@@ -487,19 +487,19 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
 
     public BigNumber.FastBigNumber GetRevenuePerCollect(bool forceNow = false)
     {
-        float dif;
+        float seconds;
         if (forceNow)
         {
-            dif = (float)(CoreExtensions.Now - BeginGenerating).TotalSeconds;
+            seconds = (float)(CoreExtensions.Now - BeginGenerating).TotalSeconds;
             // A BeginGenerating in the future is taken as its absolute distance. The result is
             // capped at one full collection.
-            if (dif < 0) dif = Mathf.Abs(dif);
-            if (dif > CollectionTime) dif = CollectionTime;
+            if (seconds < 0) seconds = Mathf.Abs(seconds);
+            if (seconds > CollectionTime) seconds = CollectionTime;
         }
         else
-            dif = CollectionTime;
+            seconds = CollectionTime;
 
-        return GetRevenueForTime(BeginGenerating, dif);
+        return GetRevenueForTime(BeginGenerating, seconds);
     }
 
     public BigNumber.FastBigNumber GetRevenueForTime(DateTime from, float seconds, int lvl = -1)
@@ -577,24 +577,24 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
 
         // округление
         BigNumber.FastBigNumber
-            r = null;
+            beforeLast = null;
         int mantissaOrder = 0;
-        // Rounding: divide by 1000 until below 1000, keeping r as the value one step before the
-        // last division. m is then the remainder of that step, e.g. 1,950,000 gives revC 1, r
-        // 1950, m 950.
+        // Rounding: divide by 1000 until below 1000, keeping beforeLast as the value one step
+        // before the last division. remainder is then what that step drops, e.g. 1,950,000 gives
+        // revC 1, beforeLast 1950, remainder 950.
         while (revC >= CoreExtensions.Num1000)
         {
-            r = new BigNumber.FastBigNumber(revC);
+            beforeLast = new BigNumber.FastBigNumber(revC);
             revC /= CoreExtensions.Num1000;
             mantissaOrder++;
         }
-        if (r != null)
+        if (beforeLast != null)
         {
-            BigNumber.FastBigNumber m = r - revC * CoreExtensions.Num1000;
+            BigNumber.FastBigNumber remainder = beforeLast - revC * CoreExtensions.Num1000;
             // A remainder of 900 or more rounds up to the next whole thousand-unit, e.g. 1,950,000
             // becomes 2,000,000. mantissaOrder counts the divisions, so multiplying that many
             // times restores the scale.
-            if (m >= CoreExtensions.Num900)
+            if (remainder >= CoreExtensions.Num900)
             {
                 revenue = revC + 1;
                 for (; mantissaOrder > 0; mantissaOrder--)
@@ -603,8 +603,8 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
             // A remainder strictly between 400 and 500 is raised to x.500, e.g. 1,450,000 becomes
             // 1,500,000. The loop stops at 1 because the first factor of 1000 is already applied
             // on this line.
-            if (m > CoreExtensions.Num400 &&
-                m < CoreExtensions.Num500)
+            if (remainder > CoreExtensions.Num400 &&
+                remainder < CoreExtensions.Num500)
             {
                 revenue = revC * CoreExtensions.Num1000 + CoreExtensions.Num500;
                 for (; mantissaOrder > 1; mantissaOrder--)
@@ -816,8 +816,8 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         var timeSpend = now - State.BeginGenerating;
         // Moves the start forward by whole collection periods only, keeping the partial progress,
         // e.g. 130 s elapsed with a 60 s period shifts it by 120 s.
-        int sec = Mathf.FloorToInt((float) timeSpend.TotalSeconds/CollectionTime);
-        State.BeginGenerating += TimeSpan.FromSeconds(CollectionTime*sec);
+        int periods = Mathf.FloorToInt((float) timeSpend.TotalSeconds/CollectionTime);
+        State.BeginGenerating += TimeSpan.FromSeconds(CollectionTime*periods);
     }
 
     private void GameOnLogicTick()
@@ -825,9 +825,9 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         if (Level == 0) return;
         if (!Autocollect) return;
         if (FiremanIsActive) return;
-        var dtNow = BeginGenerating;
-        var dtCompleteAt = CoreExtensions.Now;
-        if ((dtCompleteAt - dtNow).TotalSeconds >= CollectionTime)
+        var begin = BeginGenerating;
+        var now = CoreExtensions.Now;
+        if ((now - begin).TotalSeconds >= CollectionTime)
         {
             Collect();
             if (Game.Instance.CurrentBuildingIndex == Idx - 1 && !Game.Instance.Boss.isActiveAndEnabled)
