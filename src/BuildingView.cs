@@ -62,15 +62,15 @@ public class BuildingView : MonoBehaviour
 
     public Vector2 AreaSize { get; private set; }
 
-    private Transform _tt;
+    private Transform _renderCameraRoot;
 
     public Transform RenderCameraRoot
     {
         get
         {
-            if (_tt == null)
-                _tt = _renderCamera.transform.parent;
-            return _tt;
+            if (_renderCameraRoot == null)
+                _renderCameraRoot = _renderCamera.transform.parent;
+            return _renderCameraRoot;
         }
     }
 
@@ -169,13 +169,13 @@ public class BuildingView : MonoBehaviour
         yield return new WaitForSeconds(BaseBuildingChangeTime);
 
 
-        BuildingInfo bi = Game.Instance.BuildingCurrent();
+        BuildingInfo buildingInfo = Game.Instance.BuildingCurrent();
         if (_currentBuilding.GetComponent<SkeletonAnimation>() == null)
         {
             Destroy(_currentBuilding.gameObject);
-            _currentBuilding = CreateBuilding(bi, BuildingPosition.Active);
+            _currentBuilding = CreateBuilding(buildingInfo, BuildingPosition.Active);
         }
-        int level = bi.BaseLevel;
+        int level = buildingInfo.BaseLevel;
         // Level 1 gives "to lvl1"; level 3 gives "lvl2 to lvl3" ({1} is the previous level).
         var animName = ((level == 1) ? string.Format("to lvl{0}", level) : string.Format("lvl{1} to lvl{0}", level, level - 1));
 
@@ -197,29 +197,29 @@ public class BuildingView : MonoBehaviour
             // First unlock: the lock grows 3x over 1 s and fades out over 0.8 s, then is hidden
             // and reset to its saved scale, raised position and white, ready to show again.
             // DOKill(true) first completes any earlier lock tweens.
-            if (bi.Level == 1)
+            if (buildingInfo.Level == 1)
             {
-                var lt = bi.CachedLock.transform;
-                var tt = bi.CachedLock.GetComponent<SpriteRenderer>();
-                tt.DOKill(true);
-                lt.DOKill(true);
-                var v = bi.CachedLock.transform.localScale;
-                lt.DOScale(lt.localScale * 3f, 1f).OnComplete(() =>
+                var lockTransform = buildingInfo.CachedLock.transform;
+                var lockSprite = buildingInfo.CachedLock.GetComponent<SpriteRenderer>();
+                lockSprite.DOKill(true);
+                lockTransform.DOKill(true);
+                var lockScale = buildingInfo.CachedLock.transform.localScale;
+                lockTransform.DOScale(lockTransform.localScale * 3f, 1f).OnComplete(() =>
                 {
-                    bi.CachedLock.SetActive(false);
-                    bi.CachedLock.transform.localPosition = Vector3.up;
-                    bi.CachedLock.transform.localScale = v;
-                    tt.color = Color.white;
+                    buildingInfo.CachedLock.SetActive(false);
+                    buildingInfo.CachedLock.transform.localPosition = Vector3.up;
+                    buildingInfo.CachedLock.transform.localScale = lockScale;
+                    lockSprite.color = Color.white;
                 });
-                DOTween.ToAlpha(() => tt.color, c => tt.color = c, 0f, 0.8f).SetEase(Ease.OutCubic);
+                DOTween.ToAlpha(() => lockSprite.color, c => lockSprite.color = c, 0f, 0.8f).SetEase(Ease.OutCubic);
             }
             else
             {
-                bi.CachedLock.SetActive(false);
-                bi.CachedLock.transform.localPosition = Vector3.up;
-                bi.CachedLock.transform.localScale = Vector3.one;
-                var tt = bi.CachedLock.GetComponent<SpriteRenderer>();
-                tt.color = Color.white;
+                buildingInfo.CachedLock.SetActive(false);
+                buildingInfo.CachedLock.transform.localPosition = Vector3.up;
+                buildingInfo.CachedLock.transform.localScale = Vector3.one;
+                var lockSprite = buildingInfo.CachedLock.GetComponent<SpriteRenderer>();
+                lockSprite.color = Color.white;
             }
 
             
@@ -500,14 +500,14 @@ public class BuildingView : MonoBehaviour
         // using this data asset fades together.
         for(int i = 0; i < dataAsset.atlasAssets[0].materials.Length; i++)
         {
-            Material ttt = dataAsset.atlasAssets[0].materials[i];
+            Material material = dataAsset.atlasAssets[0].materials[i];
 
-            ttt.DOKill();
+            material.DOKill();
 
             if (from >= 0f)
-                ttt.color = new Color(1f, 1f, 1f, from);
+                material.color = new Color(1f, 1f, 1f, from);
             
-            ttt.DOFade(to, duration).SetDelay(delay);
+            material.DOFade(to, duration).SetDelay(delay);
         }
 
     }
