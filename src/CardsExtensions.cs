@@ -19,41 +19,41 @@ public static class CardsExtensions
     {
         List<TechCard> result = new List<TechCard>(count);
 
-        List<TechCard> t = new List<TechCard>(25);
-        List<float> factors = new List<float>(25);
+        List<TechCard> candidates = new List<TechCard>(25);
+        List<float> bounds = new List<float>(25);
 
-        float fChance = 0f;
-        foreach (TechCard c in cards)
+        float totalChance = 0f;
+        foreach (TechCard card in cards)
         {
-            if(predicate != null && !predicate(c)) continue;
-            fChance += c.Chance;
-            t.Add(c);
+            if(predicate != null && !predicate(card)) continue;
+            totalChance += card.Chance;
+            candidates.Add(card);
         }
 
-        float factor = 100f/fChance;
+        float factor = 100f/totalChance;
 
-        fChance = 0f;
-        for (int j = 0; j < t.Count; j++)
+        totalChance = 0f;
+        for (int j = 0; j < candidates.Count; j++)
         {
-            float fs = t[j].Chance * factor;
-            factors.Add(fs + fChance);
-            fChance += fs;
+            float scaledChance = candidates[j].Chance * factor;
+            bounds.Add(scaledChance + totalChance);
+            totalChance += scaledChance;
         }
 
         for (int i = 0; i < count; i++)
         {
-            float fEval = UnityEngine.Random.Range(0f, fChance);
-            for (int j = 0; j < factors.Count; j++)
+            float roll = UnityEngine.Random.Range(0f, totalChance);
+            for (int j = 0; j < bounds.Count; j++)
             {
                 // The first slot also owns a roll of exactly zero.
-                if (j == 0 && fEval <= factors[j] || (j > 0 && fEval > factors[j-1] && fEval <= factors[j]))
+                if (j == 0 && roll <= bounds[j] || (j > 0 && roll > bounds[j-1] && roll <= bounds[j]))
                 {
-                    float width = j == 0 ? factors[j] : factors[j] - factors[j-1];
-                    result.Add(t[j]);
-                    t.RemoveAt(j);
-                    factors.RemoveAt(j);
-                    for (int k = j; k < factors.Count; k++) factors[k] -= width;
-                    fChance -= width;
+                    float width = j == 0 ? bounds[j] : bounds[j] - bounds[j-1];
+                    result.Add(candidates[j]);
+                    candidates.RemoveAt(j);
+                    bounds.RemoveAt(j);
+                    for (int k = j; k < bounds.Count; k++) bounds[k] -= width;
+                    totalChance -= width;
                     break;
                 }
             }
