@@ -22,39 +22,39 @@ public class CardsListAll : MonoBehaviour
     private void Init()
     {
         Transform transform = base.transform;
-        List<TechCard> t = new List<TechCard>(TechCardManager.TechCards);
-        _cards = new Dictionary<string, CardsListItem>(t.Count);
+        List<TechCard> cards = new List<TechCard>(TechCardManager.TechCards);
+        _cards = new Dictionary<string, CardsListItem>(cards.Count);
 
         // Ordered by the first number in each ID, so IDs sort numerically rather than as text.
         // Every ID must contain digits or int.Parse throws.
-        t.Sort((c1, c2) =>
+        cards.Sort((c1, c2) =>
         {
             string m1 = System.Text.RegularExpressions.Regex.Match(c1.ID, @"\d+").Value;
             string m2 = System.Text.RegularExpressions.Regex.Match(c2.ID, @"\d+").Value;
             return int.Parse(m1).CompareTo(int.Parse(m2));
         });
 
-        for (int i = 0; i < t.Count; i++)
+        for (int i = 0; i < cards.Count; i++)
         {
-            TechCard card = t[i];
+            TechCard card = cards[i];
             CreateCard(card, transform);
         }
     }
 
-    private void CreateCard(TechCard c, Transform parent)
+    private void CreateCard(TechCard card, Transform parent)
     {
         GameObject go = Instantiate(_template.gameObject);
         CardsListItem item = go.GetComponent<CardsListItem>();
-        item.Init(c);
-        go.name = c.ID;
+        item.Init(card);
+        go.name = card.ID;
         // Items are keyed by ID; duplicate IDs throw here, and Fill expects every current card to
         // have an entry.
-        _cards.Add(c.ID, item);
+        _cards.Add(card.ID, item);
 
-        Transform t = go.transform;
-        t.SetParent(parent);
-        t.localScale = Vector3.one;
-        t.SetAsLastSibling();
+        Transform itemTransform = go.transform;
+        itemTransform.SetParent(parent);
+        itemTransform.localScale = Vector3.one;
+        itemTransform.SetAsLastSibling();
 
         go.SetActive(true);
     }
