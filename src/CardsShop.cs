@@ -163,7 +163,7 @@ public class CardsShop : MonoBehaviour
             cards.Add(CardsExtensions.GetRandomCards(TechCardManager.TechCards, 1, CardsExtensions.AllActiveGoldCards)[0]);
             cards.AddRange(CardsExtensions.GetRandomCards(TechCardManager.TechCards, 4, CardsExtensions.AllActiveSimpleCards));
         }
-        bool buy = false;
+        bool anyLeveledUp = false;
         for (int i = 0; i < cards.Count; i++)
         {
             // A JsonLimit of zero means no level cap; otherwise a card levels up only while below
@@ -171,13 +171,13 @@ public class CardsShop : MonoBehaviour
             if (cards[i].JsonLimit == 0 || cards[i].JsonLimit > cards[i].Level)
             {
                 cards[i].Level++;
-                buy = true;
+                anyLeveledUp = true;
             }
         }
 
         // Crystals are charged only if at least one card actually leveled up; otherwise a message
         // is shown and nothing is spent.
-        if (buy)
+        if (anyLeveledUp)
         {
             ChestController.Instance.Show(cards.ToArray(), 0, 0);
             SoundManager.PlayAward();
