@@ -10,8 +10,8 @@ public class ChangeUiLanguage : MonoBehaviour
         var code = LocalizationManager.CurrentLanguageCode;
         // The current code must be in Lngs; LngsFlags is matched to it by index.
         var idx = Game.Lngs.FindIndex(s => s == code);
-        Sprite sp = Resources.Load<Sprite>("FlagsISO/" + Game.LngsFlags[idx]);
-        _image.sprite = sp;
+        Sprite flag = Resources.Load<Sprite>("FlagsISO/" + Game.LngsFlags[idx]);
+        _image.sprite = flag;
     }
     public void Click()
     {
