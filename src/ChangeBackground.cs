@@ -48,15 +48,15 @@ public class ChangeBackground : MonoBehaviour
 
     private void SetTo(string fname)
     {
-        var sp = Image.sprite;
+        var current = Image.sprite;
         // Nothing is unloaded if the wanted sprite is already shown.
-        if (sp.name == fname)
+        if (current.name == fname)
             return;
 
         // The sprite reference must be cleared before UnloadUnusedAssets so the old texture can be
         // freed before the new one loads.
         Image.sprite = null;
-        sp = null;
+        current = null;
         Resources.UnloadUnusedAssets();
         System.GC.Collect();
 
