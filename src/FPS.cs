@@ -5,9 +5,9 @@ public class FPS : MonoBehaviour
 {
 	private Text _txt;
 
-	private float _c;
+	private float _smoothedFps;
 
-	private float _cv;
+	private float _smoothVelocity;
 
 	private void Awake()
 	{
@@ -18,7 +18,7 @@ public class FPS : MonoBehaviour
 	{
 		// Smooths the instant frame rate over about 1 second, so the text does not flicker every
 		// frame.
-		_c = Mathf.SmoothDamp(_c, 1f / Time.deltaTime, ref _cv, 1f);
-		_txt.text = _c.ToString("0");
+		_smoothedFps = Mathf.SmoothDamp(_smoothedFps, 1f / Time.deltaTime, ref _smoothVelocity, 1f);
+		_txt.text = _smoothedFps.ToString("0");
 	}
 }
