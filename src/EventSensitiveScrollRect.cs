@@ -17,41 +17,41 @@ public class EventSensitiveScrollRect : MonoBehaviour
 	{
 		yield return null;
 		sr = gameObject.GetComponent<ScrollRect>();
-		Dropdown componentInParent = GetComponentInParent<Dropdown>();
-		int count = componentInParent.options.Count;
-		int value = componentInParent.value;
+		Dropdown dropdown = GetComponentInParent<Dropdown>();
+		int count = dropdown.options.Count;
+		int value = dropdown.value;
 		sr.normalizedPosition = (1f - (float)value / (float)count - SCROLL_MARGIN) * Vector2.up;
 	}
 
 	public void OnUpdateSelected(BaseEventData eventData)
 	{
-		float height = sr.content.rect.height;
-		float height2 = sr.viewport.rect.height;
+		float contentHeight = sr.content.rect.height;
+		float viewportHeight = sr.viewport.rect.height;
 		float y = eventData.selectedObject.transform.localPosition.y;
-		float num = y + eventData.selectedObject.GetComponent<RectTransform>().rect.height / 2f;
-		float num2 = y - eventData.selectedObject.GetComponent<RectTransform>().rect.height / 2f;
-		// num3 and num4 are the bottom and top of the visible window in content-local y, taken
+		float itemTop = y + eventData.selectedObject.GetComponent<RectTransform>().rect.height / 2f;
+		float itemBottom = y - eventData.selectedObject.GetComponent<RectTransform>().rect.height / 2f;
+		// viewBottom and viewTop are the bottom and top of the visible window in content-local y, taken
 		// from the current normalized position.
-		float num3 = (height - height2) * sr.normalizedPosition.y - height;
-		float num4 = num3 + height2;
-		float num5;
+		float viewBottom = (contentHeight - viewportHeight) * sr.normalizedPosition.y - contentHeight;
+		float viewTop = viewBottom + viewportHeight;
+		float targetY;
 		// An item above the window is scrolled so its top edge aligns with the top, plus a small
 		// margin. One below aligns its bottom edge. A fully visible item does not scroll.
-		if (num > num4)
+		if (itemTop > viewTop)
 		{
-			num5 = num - height2 + eventData.selectedObject.GetComponent<RectTransform>().rect.height * SCROLL_MARGIN;
+			targetY = itemTop - viewportHeight + eventData.selectedObject.GetComponent<RectTransform>().rect.height * SCROLL_MARGIN;
 		}
 		else
 		{
-			if (!(num2 < num3))
+			if (!(itemBottom < viewBottom))
 			{
 				return;
 			}
-			num5 = num2 - eventData.selectedObject.GetComponent<RectTransform>().rect.height * SCROLL_MARGIN;
+			targetY = itemBottom - eventData.selectedObject.GetComponent<RectTransform>().rect.height * SCROLL_MARGIN;
 		}
 		// Maps the target y back to a 0..1 normalized position. This divides by zero when content
 		// is no taller than the viewport.
-		float num6 = (num5 + height) / (height - height2);
-		sr.normalizedPosition = new Vector2(0f, Mathf.Clamp01(num6));
+		float normalizedY = (targetY + contentHeight) / (contentHeight - viewportHeight);
+		sr.normalizedPosition = new Vector2(0f, Mathf.Clamp01(normalizedY));
 	}
 }
