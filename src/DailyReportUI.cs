@@ -33,25 +33,25 @@ public class DailyReportUI : MonoBehaviour
 		Transform parent = Template.transform.parent;
 		// Destroys the active clones from the last display. The inactive Template is kept, because
 		// only active children are removed.
-		for (int num = parent.childCount - 1; num >= 0; num--)
+		for (int i = parent.childCount - 1; i >= 0; i--)
 		{
-			GameObject gameObject = parent.GetChild(num).gameObject;
-			if (gameObject.activeSelf)
+			GameObject child = parent.GetChild(i).gameObject;
+			if (child.activeSelf)
 			{
-				Object.Destroy(gameObject);
+				Object.Destroy(child);
 			}
 		}
-		int num2 = 1;
+		int rank = 1;
 		ServerResponseDailyTopRaw.Player[] players = DailyReport.DailyTop.data.players;
 		foreach (ServerResponseDailyTopRaw.Player player in players)
 		{
-			GameObject gameObject2 = Object.Instantiate(Template.gameObject);
-			gameObject2.transform.SetParent(parent);
-			gameObject2.transform.localScale = Vector3.one;
-			gameObject2.transform.SetAsLastSibling();
+			GameObject item = Object.Instantiate(Template.gameObject);
+			item.transform.SetParent(parent);
+			item.transform.localScale = Vector3.one;
+			item.transform.SetAsLastSibling();
 			// Ranks start at 1 and follow the server order.
-			gameObject2.GetComponent<DailyTopUserItem>().Init(player.name, player.country, player.Power, num2++, 0);
-			gameObject2.SetActive(true);
+			item.GetComponent<DailyTopUserItem>().Init(player.name, player.country, player.Power, rank++, 0);
+			item.SetActive(true);
 		}
 	}
 }
