@@ -22,8 +22,8 @@ public class DelayMoneyChangedEvent : MonoBehaviour
 		{
 			if (_instance == null)
 			{
-				GameObject gameObject = new GameObject("DelayMoneyChangedEvent");
-				_instance = gameObject.AddComponent<DelayMoneyChangedEvent>();
+				GameObject host = new GameObject("DelayMoneyChangedEvent");
+				_instance = host.AddComponent<DelayMoneyChangedEvent>();
 			}
 			return _instance;
 		}
