@@ -77,14 +77,14 @@ public static class DailyReport
 		FastBigNumber lastDailyRevenue = Game.Storage.SaveData.LastStatisticsDailyRevenue;
 		if (lastDailyRevenue == null)
 		{
-			lastDailyRevenue = (FastBigNumber)0;
+			lastDailyRevenue = 0;
 		}
 		// -1 marks "no previous revenue", which gives numF = -101. Otherwise the ratio is a
 		// percentage. For example, 150 today against 100 before gives 150, so numF = 50.
-		FastBigNumber num = (FastBigNumber)(-1);
-		if (lastDailyRevenue > (FastBigNumber)0)
+		FastBigNumber num = -1;
+		if (lastDailyRevenue > 0)
 		{
-			num = (dailyRevenue * (FastBigNumber)100 / lastDailyRevenue);
+			num = (dailyRevenue * 100 / lastDailyRevenue);
 		}
 		// Capped at Num1M before the Int32 conversion below.
 		if (num > CoreExtensions.Num1M)
