@@ -79,27 +79,27 @@ public static class DailyReport
 		{
 			lastDailyRevenue = 0;
 		}
-		// -1 marks "no previous revenue", which gives numF = -101. Otherwise the ratio is a
-		// percentage. For example, 150 today against 100 before gives 150, so numF = 50.
-		FastBigNumber num = -1;
+		// -1 marks "no previous revenue", which gives changePercent = -101. Otherwise the ratio is a
+		// percentage. For example, 150 today against 100 before gives 150, so changePercent = 50.
+		FastBigNumber revenuePercent = -1;
 		if (lastDailyRevenue > 0)
 		{
-			num = (dailyRevenue * 100 / lastDailyRevenue);
+			revenuePercent = (dailyRevenue * 100 / lastDailyRevenue);
 		}
 		// Capped at Num1M before the Int32 conversion below.
-		if (num > CoreExtensions.Num1M)
+		if (revenuePercent > CoreExtensions.Num1M)
 		{
-			num = CoreExtensions.Num1M;
+			revenuePercent = CoreExtensions.Num1M;
 		}
-		float numF = FastBigNumber.ToInt32(num) * 1f - 100f;
-		Game.Instance.StartCoroutine(WaitForReportShow(dailyRevenue, lastDailyRevenue, numF));
+		float changePercent = FastBigNumber.ToInt32(revenuePercent) * 1f - 100f;
+		Game.Instance.StartCoroutine(WaitForReportShow(dailyRevenue, lastDailyRevenue, changePercent));
 	}
 
 	/// <summary>
 	/// Waits until no message box or panel is visible. Only then does it save the new baseline and
 	/// show the report.
 	/// </summary>
-	private static IEnumerator WaitForReportShow(FastBigNumber dailyRevenue, FastBigNumber lastDailyRevenue, float div)
+	private static IEnumerator WaitForReportShow(FastBigNumber dailyRevenue, FastBigNumber lastDailyRevenue, float changePercent)
 	{
 		while (MessageBox.AnyMessageActive || PanelManager.IsAnyVisible)
 		{
@@ -112,7 +112,7 @@ public static class DailyReport
 		Game.Storage.SaveData.LastStatisticsCapital = Game.Storage.Capital;
 		Game.Storage.SaveData.LastStatisticsDailyRevenue = dailyRevenue;
 		Game.Storage.Save(true);
-		Debug.LogFormat("div: {0:F3}% rev: {1} lstRev: {2}", div, CoreExtensions.MoneyFormat(dailyRevenue, true), CoreExtensions.MoneyFormat(lastDailyRevenue, true));
+		Debug.LogFormat("div: {0:F3}% rev: {1} lstRev: {2}", changePercent, CoreExtensions.MoneyFormat(dailyRevenue, true), CoreExtensions.MoneyFormat(lastDailyRevenue, true));
 		MessageBox.Show(MessageBox.ViewType.DayliReport, "Msg/Secretary/Report/Title", " ", null, null, "Msg/Secretary/Report/OK");
 		ReportWillBeShown = false;
 	}
