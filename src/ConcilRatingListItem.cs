@@ -27,16 +27,16 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
         Init(item, -1, 0);
     }
 
-    public void Init(ServerResponseConcilRatings.Item item, int num, int maxPower)
+    public void Init(ServerResponseConcilRatings.Item item, int rank, int maxPower)
     {
-        Init(item.iso, item.power, num, maxPower, float.MinValue);
+        Init(item.iso, item.power, rank, maxPower, float.MinValue);
     }
 
     /// <summary>
-    /// A negative num hides the rank; coef at float.MinValue hides the multiplier; maxPower 0 skips
+    /// A negative rank hides the rank; coef at float.MinValue hides the multiplier; maxPower 0 skips
     /// the bar.
     /// </summary>
-    public void Init(string isoCode, int power, int num, int maxPower, float coef)
+    public void Init(string isoCode, int power, int rank, int maxPower, float coef)
     {
         int concilId = ConcilRating.ConcilInfo.id;
         Storage.Data saveData = Game.Storage.SaveData;
@@ -71,9 +71,9 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
         }
 
         IsoCode = isoCode;
-        if (num > 0 && _num != null)
+        if (rank > 0 && _num != null)
         {
-            _num.text = num.ToString();
+            _num.text = rank.ToString();
         }
 
         CountryInfo info = CountryInfoProvider.GetInfo(isoCode);

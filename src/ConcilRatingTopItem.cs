@@ -13,19 +13,19 @@ public class ConcilRatingTopItem : MonoBehaviour
     private float _initSliderWidth = -1;
 
     /// <summary>
-    /// A negative num hides the rank; a null or empty isoCode hides the flag; maxPower 0 skips the
+    /// A negative rank hides the rank; a null or empty isoCode hides the flag; maxPower 0 skips the
     /// bar.
     /// </summary>
-    public void Init(string name, int power, int num, int maxPower, string isoCode)
+    public void Init(string name, int power, int rank, int maxPower, string isoCode)
     {
         if (_initSliderWidth < 0 && _fill != null)
         {
             _initSliderWidth = _fill.rect.width;
         }
 
-        if (num > 0 && _num != null)
+        if (rank > 0 && _num != null)
         {
-            _num.text = num.ToString();
+            _num.text = rank.ToString();
         }
 
         _name.text = name;

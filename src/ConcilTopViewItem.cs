@@ -20,7 +20,7 @@ public class ConcilTopViewItem : MonoBehaviour
     /// <summary>
     /// Ranks 1 to 3 get the gold, silver and bronze badge; any other rank hides the badge.
     /// </summary>
-    public void Init(ServerResponseTop.Player player, int num)
+    public void Init(ServerResponseTop.Player player, int rank)
     {
         _profile = player.Profile;
         if (_profile != null && _friendName != null)
@@ -29,13 +29,13 @@ public class ConcilTopViewItem : MonoBehaviour
         }
 
         _playerHash = player.hash;
-        _num.text = num.ToString("0");
+        _num.text = rank.ToString("0");
         _level.text = player.level.ToString("0");
         _nick.text = player.name;
         _power.text = ((uint) player.power).MoneyFormat();
         _moon.text = player.moon_level.ToString("0");
         _flag.sprite = Resources.Load<Sprite>("FlagsISO/" + player.country);
-        switch (num)
+        switch (rank)
         {
             case 1:
                 _badge.enabled = true;

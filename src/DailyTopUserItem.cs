@@ -21,7 +21,7 @@ public class DailyTopUserItem : MonoBehaviour
 
 	private float _initSliderWidth = -1f;
 
-	public void Init(string name, string country, FastBigNumber power, int num, int maxPower)
+	public void Init(string name, string country, FastBigNumber power, int rank, int maxPower)
 	{
 		// Records the fill bar's width once, on the first Init. Since -1 means unset, it is never
 		// re-read.
@@ -29,10 +29,10 @@ public class DailyTopUserItem : MonoBehaviour
 		{
 			_initSliderWidth = _fill.rect.width;
 		}
-		// A non-positive num leaves the rank text unchanged.
-		if (num > 0 && _num != null)
+		// A non-positive rank leaves the rank text unchanged.
+		if (rank > 0 && _num != null)
 		{
-			_num.text = num.ToString();
+			_num.text = rank.ToString();
 		}
 		_flag.sprite = Resources.Load<Sprite>("FlagsISO/" + country);
 		_name.text = name;
