@@ -99,8 +99,8 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
                 // Shrinks the bar by the share of power missing from maxPower and shifts it by
                 // half, keeping the left edge fixed. Example: width 400, max 100, power 75 gives
                 // sizeDelta -100 and offset -50.
-                float flagSpriteOffset = _initSliderWidth / (float) maxPower;
-                float anchorOffset = -(maxPower - power) * flagSpriteOffset;
+                float widthPerPower = _initSliderWidth / (float) maxPower;
+                float anchorOffset = -(maxPower - power) * widthPerPower;
                 _fill.sizeDelta = Vector2.right * anchorOffset;
                 _fill.anchoredPosition = Vector2.right * (anchorOffset / 2f);
             }
@@ -108,9 +108,9 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
             {
                 // In voting the width is set absolutely from the saved original width, with height
                 // fixed at 106.
-                float all = _initSliderWidth;
-                float iso = all / (float) maxPower;
-                float curColored = power * iso;
+                float fullWidth = _initSliderWidth;
+                float widthPerPower = fullWidth / (float) maxPower;
+                float curColored = power * widthPerPower;
                 _fill.sizeDelta = new Vector2(curColored, 106f);
             }
         }
