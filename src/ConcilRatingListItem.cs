@@ -99,7 +99,7 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
                 // Shrinks the bar by the share of power missing from maxPower and shifts it by
                 // half, keeping the left edge fixed. Example: width 400, max 100, power 75 gives
                 // sizeDelta -100 and offset -50.
-                float widthPerPower = _initSliderWidth / (float) maxPower;
+                float widthPerPower = _initSliderWidth / maxPower;
                 float anchorOffset = -(maxPower - power) * widthPerPower;
                 _fill.sizeDelta = Vector2.right * anchorOffset;
                 _fill.anchoredPosition = Vector2.right * (anchorOffset / 2f);
@@ -109,7 +109,7 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
                 // In voting the width is set absolutely from the saved original width, with height
                 // fixed at 106.
                 float fullWidth = _initSliderWidth;
-                float widthPerPower = fullWidth / (float) maxPower;
+                float widthPerPower = fullWidth / maxPower;
                 float curColored = power * widthPerPower;
                 _fill.sizeDelta = new Vector2(curColored, 106f);
             }

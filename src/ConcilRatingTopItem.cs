@@ -44,7 +44,7 @@ public class ConcilRatingTopItem : MonoBehaviour
         {
             // Same bar rule as the rating rows: width 400, max 100, power 75 gives sizeDelta -100,
             // shifted -50 so the left edge stays put.
-            float widthPerPower = _initSliderWidth / (float) maxPower;
+            float widthPerPower = _initSliderWidth / maxPower;
             float anchorOffset = -(maxPower - power) * widthPerPower;
             _fill.sizeDelta = Vector2.right * anchorOffset;
             _fill.anchoredPosition = Vector2.right * (anchorOffset / 2f);
