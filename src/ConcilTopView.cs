@@ -83,14 +83,14 @@ public class ConcilTopView : MonoBehaviour
         for (int i = 0; i < _dataPlayers.Length; i++)
         {
             var data = _dataPlayers[i];
-            GameObject obj = Instantiate(_template.gameObject);
-            obj.GetComponent<ConcilTopViewItem>().Init(data, i + 1);
-            Transform tr = obj.transform;
+            GameObject row = Instantiate(_template.gameObject);
+            row.GetComponent<ConcilTopViewItem>().Init(data, i + 1);
+            Transform tr = row.transform;
             tr.SetParent(templateParent);
             tr.localScale = Vector3.one;
             tr.SetAsLastSibling();
-            obj.SetActive(true);
-            _list.Add(obj);
+            row.SetActive(true);
+            _list.Add(row);
         }
     }
 }
