@@ -65,8 +65,7 @@ public class ConcilRating : MonoBehaviour
         {
             if (ConcilInfo != null)
             {
-                var timeSpan = ConcilInfo.DateUTC - CoreExtensions.UnbiasedNowServer;
-                return timeSpan;
+                return ConcilInfo.DateUTC - CoreExtensions.UnbiasedNowServer;
             }
 
             return TimeSpan.Zero;
@@ -154,19 +153,19 @@ public class ConcilRating : MonoBehaviour
 
         // Capital-to-threshold ratio, capped at 8, adds the "additional" bonus per whole multiple
         // reached.
-        BigNumber.FastBigNumber t = capital / _threshold;
-        if (t > 8)
-            t = 8;
+        BigNumber.FastBigNumber ratio = capital / _threshold;
+        if (ratio > 8)
+            ratio = 8;
 
-        uint qq = Game.Storage.Defaults.ResurrectionPowerCoef;
-        uint qqq = Game.Storage.Defaults.ResurrectionPowerCoefAdditional;
+        uint coef = Game.Storage.Defaults.ResurrectionPowerCoef;
+        uint additionalCoef = Game.Storage.Defaults.ResurrectionPowerCoefAdditional;
         // Example: coef 10, additional 5, 1 restart, ratio 3 gives 10*2 + 5*3 = 35 power. Tech
         // below uses the same formula with its own coefficients.
-        _power = (uint) (qq * (restarts + 1) + qqq * BigNumber.FastBigNumber.ToInt32(t));
+        _power = (uint) (coef * (restarts + 1) + additionalCoef * BigNumber.FastBigNumber.ToInt32(ratio));
 
-        qq = Game.Storage.Defaults.ResurrectionTechPointsCoef;
-        qqq = Game.Storage.Defaults.ResurrectionTechPointsCoefAdditional;
-        _tech = (uint) (qq * (restarts + 1) + qqq * BigNumber.FastBigNumber.ToInt32(t));
+        coef = Game.Storage.Defaults.ResurrectionTechPointsCoef;
+        additionalCoef = Game.Storage.Defaults.ResurrectionTechPointsCoefAdditional;
+        _tech = (uint) (coef * (restarts + 1) + additionalCoef * BigNumber.FastBigNumber.ToInt32(ratio));
 
         // Below the threshold the shown power is "0", but _power and _tech still hold the computed
         // values.
@@ -185,8 +184,8 @@ public class ConcilRating : MonoBehaviour
     private IEnumerator WaitForSendLog()
     {
         yield return new WaitForSeconds(0.5f);
-        var str = FindObjectOfType<DraggableConsoleController>().GetAllLogs();
-        ServerApi.DebugLogBug("!!! [Server] error", str, true);
+        var logs = FindObjectOfType<DraggableConsoleController>().GetAllLogs();
+        ServerApi.DebugLogBug("!!! [Server] error", logs, true);
     }
 
     /// <summary>
@@ -285,15 +284,15 @@ public class ConcilRating : MonoBehaviour
     /// <summary>
     /// Starts at 2 so the first Update after enable redraws the countdown at once.
     /// </summary>
-    private float _t = 2f;
+    private float _redrawTimer = 2f;
     private void Update()
     {
         TimeSpan delta = TimeToVoting;
         if (delta.TotalSeconds > 0)
         {
-            // _t is never reset here, so after the first second the text is rebuilt every frame.
-            _t += Time.deltaTime;
-            if (_t < 1f)
+            // _redrawTimer is never reset here, so after the first second the text is rebuilt every frame.
+            _redrawTimer += Time.deltaTime;
+            if (_redrawTimer < 1f)
             {
                 return;
             }
@@ -319,13 +318,13 @@ public class ConcilRating : MonoBehaviour
         Transform templateParent = _topPlayersTemplate.transform.parent;
         for (int i = templateParent.childCount - 1; i >= 0; i--)
         {
-            var obj = templateParent.GetChild(i).gameObject;
-            if (!obj.activeSelf)
+            var child = templateParent.GetChild(i).gameObject;
+            if (!child.activeSelf)
             {
                 continue;
             }
 
-            Destroy(obj);
+            Destroy(child);
         }
 
         PanelManager.WaitPanel(true);
@@ -345,17 +344,17 @@ public class ConcilRating : MonoBehaviour
         (templateParent as RectTransform).anchoredPosition = Vector2.zero;
         for (int i = 0; i < top.top.Length; i++)
         {
-            var obj = Instantiate(_topPlayersTemplate);
-            obj.name = string.Format("{0} #{1}/{2}", isoCode, i, top.top.Length);
-            RectTransform rect = obj.GetComponent<RectTransform>();
+            var row = Instantiate(_topPlayersTemplate);
+            row.name = string.Format("{0} #{1}/{2}", isoCode, i, top.top.Length);
+            RectTransform rect = row.GetComponent<RectTransform>();
             rect.SetParent(templateParent);
             rect.localScale = Vector3.one;
             rect.SetAsLastSibling();
-            ConcilRatingTopItem item = obj.GetComponent<ConcilRatingTopItem>();
+            ConcilRatingTopItem item = row.GetComponent<ConcilRatingTopItem>();
             // Bars are scaled against the first entry's power. The country flag is passed only
             // when showFlag was requested.
             item.Init(top.top[i].name, top.top[i].power, i+1, top.top[0].power, _topShowFlag ? top.top[i].country : null);
-            obj.SetActive(true);
+            row.SetActive(true);
         }
     }
 }
