@@ -48,9 +48,9 @@ public class ConcilVoting : MonoBehaviour
 	/// </summary>
 	private void OnEnable()
 	{
-		bool flag = false;
-		bool flag2 = false;
-		bool flag3 = false;
+		bool voted = false;
+		bool alreadyVotedFor = false;
+		bool ownCountryListed = false;
 		Storage.Data saveData = Game.Storage.SaveData;
 		if (ConcilRating.ConcilInfo != null && ConcilRating.ConcilInfo.voting != null)
 		{
@@ -61,7 +61,7 @@ public class ConcilVoting : MonoBehaviour
 				// the player voted for in this same council id.
 				if (ConcilRating.ConcilInfo.voting[i].iso == saveData.CountryCode || (ConcilRating.ConcilInfo.voting[i].iso == saveData.CouncilVoteFor && saveData.CouncilId == id))
 				{
-					flag2 = true;
+					alreadyVotedFor = true;
 					break;
 				}
 			}
@@ -72,15 +72,15 @@ public class ConcilVoting : MonoBehaviour
 				// country.
 				if (ConcilRating.ConcilInfo.voting[j].iso == saveData.CountryCode && saveData.CouncilId == id)
 				{
-					flag3 = true;
+					ownCountryListed = true;
 					break;
 				}
 			}
 			// Also counts as voted when the saved vote went to the sitting ruler of this council
 			// id, even if the ruler is missing from the voting list.
-			flag = ConcilRating.ConcilInfo != null && (flag2 || (Game.Storage.SaveData.CouncilVoteFor == ConcilRating.ConcilInfo.ruler.iso && Game.Storage.SaveData.CouncilId == ConcilRating.ConcilInfo.id));
+			voted = ConcilRating.ConcilInfo != null && (alreadyVotedFor || (Game.Storage.SaveData.CouncilVoteFor == ConcilRating.ConcilInfo.ruler.iso && Game.Storage.SaveData.CouncilId == ConcilRating.ConcilInfo.id));
 		}
-		if (flag3)
+		if (ownCountryListed)
 		{
 			_country = LocalizationManager.GetTermTranslation("Countries/" + saveData.CountryCode);
 		}
@@ -88,7 +88,7 @@ public class ConcilVoting : MonoBehaviour
 		{
 			_country = LocalizationManager.GetTermTranslation("Countries/" + saveData.CouncilVoteFor);
 		}
-		if (flag)
+		if (voted)
 		{
 			string termTranslation = LocalizationManager.GetTermTranslation("Concil/Voting/InfoVoted");
 			_text.text = string.Format(termTranslation, _country);
@@ -121,13 +121,13 @@ public class ConcilVoting : MonoBehaviour
 			{
 				PanelManager.WaitPanel(true);
 				Logger.Info("Voted for " + _items[idx].IsoCode);
-				ServerApi.ConcilVote(_items[idx].IsoCode, delegate(bool b)
+				ServerApi.ConcilVote(_items[idx].IsoCode, delegate(bool success)
 				{
 					// Refreshes the text before the result popup appears, so the panel already
 					// shows the new vote state.
 					OnEnable();
 					PanelManager.WaitPanel(false);
-					if (b)
+					if (success)
 					{
 						MessageBox.Show(MessageBox.ViewType.Boss, "Concil/Ressurection/Title", string.Format(LocalizationManager.GetTermTranslation("Concil/Voting/Msg"), _country, Game.Storage.SaveData.Power), null, null, "OK");
 						Game.Storage.SaveData.Statistics.AchievementVotesCount++;
@@ -154,18 +154,18 @@ public class ConcilVoting : MonoBehaviour
 		_curPower.text = (CoreExtensions.MoneyFormat(new BigNumber.FastBigNumber((long)Game.Storage.SaveData.Power), false));
 		TimeSpan timeRemaining = TimeRemaining;
 		_timeToVoting.text = $"{(int)timeRemaining.TotalHours:0}:{timeRemaining.Minutes:00}";
-		int num = 0;
+		int totalPower = 0;
 		// The summed power is passed to every item, likely as the denominator for its share.
 		for (int i = 0; i < response.Length; i++)
 		{
-			num += response[i].power;
+			totalPower += response[i].power;
 		}
 		for (int j = 0; j < _items.Length; j++)
 		{
 			if (response.Length > j)
 			{
 				_items[j].gameObject.SetActive(true);
-				_items[j].Init(response[j].iso, response[j].power, j + 1, num, response[j].reduction_factor);
+				_items[j].Init(response[j].iso, response[j].power, j + 1, totalPower, response[j].reduction_factor);
 			}
 			else
 			{
