@@ -184,12 +184,12 @@ public class ConcilLaw : MonoBehaviour
 		{
 			// Throws if the icon dictionary lacks a "Law<bonus id>" key.
 			_lawIcon.sprite = IconHolder.Instance.Dictionary[$"Law{(int)response.next.bonus_id}"];
-			var totalVoters = response.next.modes.common.power + response.next.modes.greedy.power;
+			var totalPower = response.next.modes.common.power + response.next.modes.greedy.power;
 			_lightVersionFriends.text = $"{response.next.modes.common.factor_friends.ToPercent()} {LocalizationManager.GetTermTranslation($"Laws/{response.next.bonus_id}")}";
 			_lightVersionEnemies.text = $"{response.next.modes.common.factor_enemies.ToPercent()} {LocalizationManager.GetTermTranslation($"Laws/{response.next.bonus_id}")}";
 			_hardVersionFriend.text = $"{response.next.modes.greedy.factor_friends.ToPercent()} {LocalizationManager.GetTermTranslation($"Laws/{response.next.bonus_id}")}";
 			_hardVersionEnemies.text = $"{response.next.modes.greedy.factor_enemies.ToPercent()} {LocalizationManager.GetTermTranslation($"Laws/{response.next.bonus_id}")}";
-			_slider.maxValue = totalVoters;
+			_slider.maxValue = totalPower;
 			_slider.value = response.next.modes.common.power;
 			// Text shows common/greedy power while the slider fills with the common share of the
 			// total.
@@ -253,9 +253,9 @@ public class ConcilLaw : MonoBehaviour
 			// Active children are earlier copies; the inactive template itself is kept and reused.
 			for (var i = tr.childCount - 1; i >= 0; i--)
 			{
-				var o = tr.GetChild(i).gameObject;
-				if (o.activeSelf)
-					Destroy(o);
+				var child = tr.GetChild(i).gameObject;
+				if (child.activeSelf)
+					Destroy(child);
 			}
 
 			foreach (var version in response.history)
@@ -267,20 +267,20 @@ public class ConcilLaw : MonoBehaviour
 				_templateName.text = LocalizationManager.GetTermTranslation($"Laws/{version.bonus_id}/Title");
 				_templatePower.text = new FastBigNumber(version.power).MoneyFormat(false);
 				
-				var o = Instantiate(_template);
-				o.transform.SetParent(tr);
-				o.transform.localScale = Vector3.one;
-				o.transform.SetAsLastSibling();
-				o.SetActive(true);
+				var row = Instantiate(_template);
+				row.transform.SetParent(tr);
+				row.transform.localScale = Vector3.one;
+				row.transform.SetAsLastSibling();
+				row.SetActive(true);
 			}
 			
 			_scroll.ProcessDelayed();
 		}
 		
 		_container.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
-		var t = GetComponent<RectTransform>();
-		var ct = _container.GetComponent<RectTransform>();
-		LayoutRebuilder.MarkLayoutForRebuild(ct);
+		var panelRect = GetComponent<RectTransform>();
+		var containerRect = _container.GetComponent<RectTransform>();
+		LayoutRebuilder.MarkLayoutForRebuild(containerRect);
 
 		// Waits one frame so the layout rebuild sets the container size before it is read.
 		yield return null;
@@ -288,8 +288,8 @@ public class ConcilLaw : MonoBehaviour
 		_groupHistoryHeight.ProcessDelayed();
 		
 		// Panel height is the container height plus a fixed 239 extra, e.g. 500 becomes 739.
-		var h = ct.sizeDelta.y + 239f;
-		t.sizeDelta = new Vector2(t.sizeDelta.x, h);
+		var height = containerRect.sizeDelta.y + 239f;
+		panelRect.sizeDelta = new Vector2(panelRect.sizeDelta.x, height);
 		
 		_wait.DOKill();
 		_wait.gameObject.SetActive(false);
