@@ -52,21 +52,21 @@ public static class EventManager
 	/// <summary>
 	/// This overload reports the upgrade with upgradedNow set to false.
 	/// </summary>
-	public static void OnBuildingUpgraded(BuildingInfo obj)
+	public static void OnBuildingUpgraded(BuildingInfo buildingInfo)
 	{
 		Action<BuildingInfo, bool> buildingUpgraded = EventManager.BuildingUpgraded;
 		if (buildingUpgraded != null)
 		{
-			buildingUpgraded(obj, false);
+			buildingUpgraded(buildingInfo, false);
 		}
 	}
 
-	public static void OnBuildingUpgraded(BuildingInfo obj, bool upgradedNow)
+	public static void OnBuildingUpgraded(BuildingInfo buildingInfo, bool upgradedNow)
 	{
 		Action<BuildingInfo, bool> buildingUpgraded = EventManager.BuildingUpgraded;
 		if (buildingUpgraded != null)
 		{
-			buildingUpgraded(obj, upgradedNow);
+			buildingUpgraded(buildingInfo, upgradedNow);
 		}
 	}
 
@@ -145,30 +145,30 @@ public static class EventManager
 		}
 	}
 
-	public static void OnAchievementUpdate(Achievement.Type obj)
+	public static void OnAchievementUpdate(Achievement.Type type)
 	{
 		Action<Achievement.Type> achievementUpdate = EventManager.AchievementUpdate;
 		if (achievementUpdate != null)
 		{
-			achievementUpdate(obj);
+			achievementUpdate(type);
 		}
 	}
 
-	public static void OnSuperAbilityUsed(int obj)
+	public static void OnSuperAbilityUsed(int abilityId)
 	{
 		Action<int> superAbilityUsed = EventManager.SuperAbilityUsed;
 		if (superAbilityUsed != null)
 		{
-			superAbilityUsed(obj);
+			superAbilityUsed(abilityId);
 		}
 	}
 
-	public static void OnSuperAbilityEndUsage(int obj)
+	public static void OnSuperAbilityEndUsage(int abilityId)
 	{
 		Action<int> superAbilityEndUsage = EventManager.SuperAbilityEndUsage;
 		if (superAbilityEndUsage != null)
 		{
-			superAbilityEndUsage(obj);
+			superAbilityEndUsage(abilityId);
 		}
 	}
 
