@@ -36,8 +36,8 @@ public class DropItem : MonoBehaviour
     public float PredictY(float time)
     {
         var step = _step.y * time;
-        var transform = base.transform as RectTransform;
-        return transform.anchoredPosition.y + step;
+        var rect = base.transform as RectTransform;
+        return rect.anchoredPosition.y + step;
     }
 
     private void Awake()
@@ -81,18 +81,18 @@ public class DropItem : MonoBehaviour
     private System.Collections.IEnumerator Fall()
     {
         yield return new WaitForEndOfFrame();
-        var t = base.transform as RectTransform;
-        var parent = t.parent as RectTransform;
+        var rect = base.transform as RectTransform;
+        var parent = rect.parent as RectTransform;
 
         // TransformDirection ignores scale but not rotation, so a rotated item falls along its own
         // down axis.
-        _step = t.TransformDirection(0f, _dropSpeed, 0f);
+        _step = rect.TransformDirection(0f, _dropSpeed, 0f);
         do
         {
-            t.anchoredPosition += _step * Time.deltaTime;
+            rect.anchoredPosition += _step * Time.deltaTime;
             yield return new WaitForEndOfFrame();
         }
-        while (t.localPosition.y > parent.rect.yMin + t.sizeDelta.y + 30f - _offset);
+        while (rect.localPosition.y > parent.rect.yMin + rect.sizeDelta.y + 30f - _offset);
         if (_skeletonGraphic != null)
         {
             if (!_isGold)
@@ -108,7 +108,7 @@ public class DropItem : MonoBehaviour
         if (!_isBuks && !_isGold)
         {
             yield return new WaitForSeconds(3f);
-            EZ_Pooling.EZ_PoolManager.Despawn(t);
+            EZ_Pooling.EZ_PoolManager.Despawn(rect);
         }
     }
 
