@@ -23,9 +23,9 @@ public static class ServerExtensions
         var ret = new ServerErrors[error.codes.Length];
         for(var i = 0; i < error.codes.Length; i++)
         {
-            var s = error.codes[i];
-            s = s.Substring(1);
-            ret[i] = (ServerErrors) int.Parse(s);
+            var code = error.codes[i];
+            code = code.Substring(1);
+            ret[i] = (ServerErrors) int.Parse(code);
         }
         return ret;
     }
