@@ -109,11 +109,11 @@ public class CrystallPopup : MonoBehaviour
 		{
 			// Captures the crystal count at callback time, not at Show time, as the count-up
 			// start.
-			uint cc = Game.Storage.Crystals;
-			DOTween.To(() => cc, delegate(uint v)
+			uint shownCount = Game.Storage.Crystals;
+			DOTween.To(() => shownCount, delegate(uint v)
 			{
-				cc = v;
-				_text.text = cc.ToString("0");
+				shownCount = v;
+				_text.text = shownCount.ToString("0");
 			}, cryCount, 1f).SetId(this);
 		});
 		// Without a positive time, or while the lab is open, the popup stays on screen until Hide
