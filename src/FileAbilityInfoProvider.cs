@@ -27,10 +27,10 @@ public class FileAbilityInfoProvider : AbilityInfoProvider
 				path = System.IO.Path.Combine(Application.persistentDataPath, path);
 				if (System.IO.File.Exists(path))
 				{
-					string continuedTextFromFile = File.ReadAllText(path, System.Text.Encoding.UTF8);
-					if (!string.IsNullOrEmpty(continuedTextFromFile))
+					string overrideText = File.ReadAllText(path, System.Text.Encoding.UTF8);
+					if (!string.IsNullOrEmpty(overrideText))
 					{
-						Load(continuedTextFromFile);
+						Load(overrideText);
 						return;
 					}
 				}
@@ -82,23 +82,23 @@ public class FileAbilityInfoProvider : AbilityInfoProvider
 	{
 		return _usageTime.Length;
 	}
-	private void Load(string file)
+	private void Load(string text)
 	{
-		StringReader streamReader = new StringReader(file);
+		StringReader reader = new StringReader(text);
 		var arrUsageTime = new System.Collections.Generic.List<int>(10);
 		var arrCooldownTime = new System.Collections.Generic.List<int>(10);
 		var arrPrice = new System.Collections.Generic.List<FastBigNumber>(10);
 		var arrParameter = new System.Collections.Generic.List<int>(10);
 
-		string content = string.Empty;
-		while ((content = streamReader.ReadLine()) != null)
+		string line = string.Empty;
+		while ((line = reader.ReadLine()) != null)
 		{
 			// Lines starting with "//" are comment rows and produce no level.
-			if (content.StartsWith("//"))
+			if (line.StartsWith("//"))
 			{
 				continue;
 			}
-			var parsed = content.Split('\t');
+			var parsed = line.Split('\t');
 			// Every data row needs at least five columns, including an empty trailing line, so a
 			// blank line aborts the whole load.
 			if (parsed.Length < 5)
@@ -118,7 +118,7 @@ public class FileAbilityInfoProvider : AbilityInfoProvider
 		_price = arrPrice.ToArray();
 		_parameter = arrParameter.ToArray();
 
-		streamReader.Dispose();
+		reader.Dispose();
 		GC.Collect();
 	}
 }

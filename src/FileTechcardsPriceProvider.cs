@@ -57,18 +57,18 @@ public class FileTechcardsPriceProvider : TechcardsPriceProvider
 			throw new FileNotFoundException("Файл коефициентов не найден");
 		}
 
-		StringReader streamReader = new StringReader(file.text);
+		StringReader reader = new StringReader(file.text);
 		var arrCoef = new System.Collections.Generic.List<float>(200);
 		var arrPrice = new System.Collections.Generic.List<int>(200);
 
-		string content = string.Empty;
-		while ((content = streamReader.ReadLine()) != null)
+		string line = string.Empty;
+		while ((line = reader.ReadLine()) != null)
 		{
-			if (content.StartsWith("//"))
+			if (line.StartsWith("//"))
 			{
 				continue;
 			}
-			var parsed = content.Split('\t');
+			var parsed = line.Split('\t');
 			if (parsed.Length <= columnOffset + 2)
 			{
 				throw new IOException(string.Format("Не верный формат файла: число стольбцов меньше {0}", columnOffset + 3));
@@ -81,6 +81,6 @@ public class FileTechcardsPriceProvider : TechcardsPriceProvider
 		_coefs = arrCoef.ToArray();
 		_prices = arrPrice.ToArray();
 
-		streamReader.Dispose();
+		reader.Dispose();
 	}
 }

@@ -22,10 +22,10 @@ public class FileUpgradeInfoProvider : UpgradeInfoProvider
 				path = System.IO.Path.Combine(Application.persistentDataPath, path);
 				if (System.IO.File.Exists(path))
 				{
-					string continuedTextFromFile = File.ReadAllText(path, System.Text.Encoding.UTF8);
-					if (!string.IsNullOrEmpty(continuedTextFromFile))
+					string overrideText = File.ReadAllText(path, System.Text.Encoding.UTF8);
+					if (!string.IsNullOrEmpty(overrideText))
 					{
-						Load(continuedTextFromFile, columnOffset);
+						Load(overrideText, columnOffset);
 						return;
 					}
 				}
@@ -71,26 +71,26 @@ public class FileUpgradeInfoProvider : UpgradeInfoProvider
 	{
 		return _coefs.Length;
 	}
-	private void Load(string file, int columnOffset)
+	private void Load(string text, int columnOffset)
 	{
-		if (string.IsNullOrEmpty(file))
+		if (string.IsNullOrEmpty(text))
 		{
 			throw new FileNotFoundException("Файл коефициентов не найден");
 		}
 
-		StringReader streamReader = new StringReader(file);
+		StringReader reader = new StringReader(text);
 		var arrCoef = new System.Collections.Generic.List<float>(200);
 		var arrPrice = new System.Collections.Generic.List<FastBigNumber>(200);
-		string content = string.Empty;
+		string line = string.Empty;
 
-		while ((content = streamReader.ReadLine()) != null)
+		while ((line = reader.ReadLine()) != null)
 		{
-			if (content.StartsWith("//"))
+			if (line.StartsWith("//"))
 			{
 				continue;
 			}
 
-			var parsed = content.Split('\t');
+			var parsed = line.Split('\t');
 			if (parsed.Length <= columnOffset + 2)
 			{
 				throw new IOException(
@@ -114,6 +114,6 @@ public class FileUpgradeInfoProvider : UpgradeInfoProvider
 		_coefs = arrCoef.ToArray();
 		_prices = arrPrice.ToArray();
 
-		streamReader.Dispose();
+		reader.Dispose();
 	}
 }
