@@ -281,12 +281,12 @@ namespace CustomSerialization {
 					// at least that many. Read always builds a 13-slot array and leaves unwritten
 					// slots at zero. More than 13 stored entries would make the copy in Read
 					// throw.
-					var largestAchievement = data.Achievements.Length;
+					var achievementCount = data.Achievements.Length;
 					if(version < 18) {
-						largestAchievement = 12;
+						achievementCount = 12;
 					}
 				
-					for(var j = 0; j < largestAchievement; j++) {
+					for(var j = 0; j < achievementCount; j++) {
 						wr.WriteValue(data.Achievements[j]);
 					}
 				}
@@ -591,9 +591,7 @@ namespace CustomSerialization {
 			}
 			wr.WriteEndObject();
 			
-			var json = textWriter.ToString();
-			
-			return json;
+			return textWriter.ToString();
 		}
 		
 		/// <summary>
@@ -603,12 +601,12 @@ namespace CustomSerialization {
 		/// </summary>
 		public static Storage.Data Read(string json) {
 			var data = new Storage.Data();
-			var wr = new System.IO.StringReader(json);
-			var rd = new JsonTextReader(wr);
+			var textReader = new System.IO.StringReader(json);
+			var rd = new JsonTextReader(textReader);
 
 			// Achievement values are collected here and copied into a fixed 13-slot array when the
 			// "Y" array closes.
-			var buildingAchievements = new List<int>(12);
+			var achievements = new List<int>(12);
 			{
 				string name = null;
 				string blockName = null;
@@ -819,7 +817,7 @@ namespace CustomSerialization {
 						case JsonToken.EndArray: {
 							if(blockName == "Y") {
 								data.Achievements = new int[13];
-								buildingAchievements.CopyTo(data.Achievements);
+								achievements.CopyTo(data.Achievements);
 							}
 							blockName = null;
 							break;
@@ -953,22 +951,22 @@ namespace CustomSerialization {
 										// The string is split on "|" and then on ";". An entry
 										// without both parts, or with a non-numeric part, makes
 										// parsing throw.
-										var tArr = ((string)rd.Value).Split(new char[] {'|'}, StringSplitOptions.RemoveEmptyEntries);
-										var tDic = new Dictionary<uint, ServerResponsePvpInfoRaw.BattleStatus>(tArr.Length);
-										for(var i = 0; i < tArr.Length; i++) {
-											var t2 = tArr[i].Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
-											tDic.Add(uint.Parse(t2[0]), (ServerResponsePvpInfoRaw.BattleStatus)uint.Parse(t2[1]));
+										var entries = ((string)rd.Value).Split(new char[] {'|'}, StringSplitOptions.RemoveEmptyEntries);
+										var rewardedBattles = new Dictionary<uint, ServerResponsePvpInfoRaw.BattleStatus>(entries.Length);
+										for(var i = 0; i < entries.Length; i++) {
+											var parts = entries[i].Split(new char[] {';'}, StringSplitOptions.RemoveEmptyEntries);
+											rewardedBattles.Add(uint.Parse(parts[0]), (ServerResponsePvpInfoRaw.BattleStatus)uint.Parse(parts[1]));
 										}
-										data.LastRewardedBattleIds = tDic;
+										data.LastRewardedBattleIds = rewardedBattles;
 										break;
 									
 									case "ch":
-										tArr = ((string)rd.Value).Split(new char[] {'|'}, StringSplitOptions.RemoveEmptyEntries);
-										var tList = new List<uint>(tArr.Length);
-										for(var i = 0; i < tArr.Length; i++) {
-											tList.Add(uint.Parse(tArr[i]));
+										entries = ((string)rd.Value).Split(new char[] {'|'}, StringSplitOptions.RemoveEmptyEntries);
+										var shownBattles = new List<uint>(entries.Length);
+										for(var i = 0; i < entries.Length; i++) {
+											shownBattles.Add(uint.Parse(entries[i]));
 										}
-										data.LastShownBattleIds = tList;
+										data.LastShownBattleIds = shownBattles;
 										break;
 
 									case "ck":
@@ -1053,7 +1051,7 @@ namespace CustomSerialization {
 									break;
 								
 								case "Y":
-									buildingAchievements.Add((int)(long)rd.Value);
+									achievements.Add((int)(long)rd.Value);
 									break;
 								
 								case "b":
@@ -1228,13 +1226,13 @@ namespace CustomSerialization {
 		/// </summary>
 		private static void ParseBuildingStates(ref Storage.Data data, ref JsonTextReader rd) {
 			string name = null;
-			byte bracket = 1;
+			byte depth = 1;
 
 			Storage.Data.BuildingState state = null;
-			string tBuildingId = null;
-			List<bool> bl = null;
-			List<DateTime> tPlan = null;
-			List<TimeSpan> tDuration = null;
+			string buildingId = null;
+			List<bool> upgradeLevels = null;
+			List<DateTime> beginWorkPlan = null;
+			List<TimeSpan> durationPlan = null;
 
 			while(rd.Read()) {
 				switch(rd.TokenType) {
@@ -1249,15 +1247,15 @@ namespace CustomSerialization {
 							case "aq":
 								// "an" and "aq" each get a fresh list, so the two arrays never
 								// share values.
-								bl = new List<bool>(500);
+								upgradeLevels = new List<bool>(500);
 								break;
 							
 							case "ao":
-								tPlan = new List<DateTime>(5);
+								beginWorkPlan = new List<DateTime>(5);
 								break;
 							
 							case "ap":
-								tDuration = new List<TimeSpan>(5);
+								durationPlan = new List<TimeSpan>(5);
 								break;
 						}
 						break;
@@ -1273,7 +1271,7 @@ namespace CustomSerialization {
 								break;
 							
 							case "ap":
-								tDuration.Add(CoreExtensions.DeserializeTimespan(rd.Value as string));
+								durationPlan.Add(CoreExtensions.DeserializeTimespan(rd.Value as string));
 								break;
 							
 							case "al":
@@ -1289,7 +1287,7 @@ namespace CustomSerialization {
 								break;
 							
 							case "ao":
-								tPlan.Add((rd.Value as string).Deserialize());
+								beginWorkPlan.Add((rd.Value as string).Deserialize());
 								break;
 						}
 						break;
@@ -1298,19 +1296,19 @@ namespace CustomSerialization {
 					case JsonToken.EndArray: {
 						switch(name) {
 							case "an":
-								state.RevenueUpgradeLevel = bl.ToArray();
+								state.RevenueUpgradeLevel = upgradeLevels.ToArray();
 								break;
 							
 							case "aq":
-								state.PriceUpgradeLevel = bl.ToArray();
+								state.PriceUpgradeLevel = upgradeLevels.ToArray();
 								break;
 							
 							case "ao":
-								state.FiremanBeginWorkPlan = tPlan;
+								state.FiremanBeginWorkPlan = beginWorkPlan;
 								break;
 							
 							case "ap":
-								state.FiremanDurationPlan = tDuration;
+								state.FiremanDurationPlan = durationPlan;
 								break;
 						}
 						break;
@@ -1336,19 +1334,19 @@ namespace CustomSerialization {
 							
 							case "an":
 							case "aq":
-								bl.Add(((long)rd.Value) == 1);
+								upgradeLevels.Add(((long)rd.Value) == 1);
 								break;
 						}
 						break;
 					}
 
 					case JsonToken.StartObject: {
-						bracket++;
-						switch(bracket) {
+						depth++;
+						switch(depth) {
 							case 2: {
 								// The id is the last property name read, meaning the key that
 								// opened this building object.
-								tBuildingId = name;
+								buildingId = name;
 								state = new Storage.Data.BuildingState();
 								break;
 							}
@@ -1357,8 +1355,8 @@ namespace CustomSerialization {
 					}
 
 					case JsonToken.EndObject: {
-						bracket--;
-						switch(bracket) {
+						depth--;
+						switch(depth) {
 							// Depth 0 is the closing brace of "ae". Returning here consumes that
 							// brace, so Read's EndObject handling does not run for it.
 							case 0: {
@@ -1368,7 +1366,7 @@ namespace CustomSerialization {
 							case 1: {
 								// Buildings are stored through the indexer, so a repeated id
 								// replaces the earlier state instead of throwing.
-								data.BuildingStates[tBuildingId] = state;
+								data.BuildingStates[buildingId] = state;
 								break;
 							}
 						}
