@@ -14,7 +14,7 @@ namespace CustomSerialization {
 		/// Version, and the newest block is gated on that constant, so both must move together when
 		/// a format step is added.
 		/// </summary>
-		public static string Write(Storage.Data data, int version = 29) {
+		public static string Write(Storage.Data data, int version = Version) {
 			var textWriter = new System.IO.StringWriter();
 			var wr = new JsonTextWriter(textWriter);
 			wr.Formatting = Formatting.None;
