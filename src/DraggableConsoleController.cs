@@ -40,9 +40,9 @@ public class DraggableConsoleController : MonoBehaviour
             return string.Format("{0} {1} {2}", Log, StackTrace, LogType).GetHashCode();
         }
 
-        public bool Equals(LogElement obj)
+        public bool Equals(LogElement other)
         {
-            return this.Log == obj.Log && this.StackTrace == obj.StackTrace && this.LogType == obj.LogType;
+            return this.Log == other.Log && this.StackTrace == other.StackTrace && this.LogType == other.LogType;
         }
 
         public void UpdateText()
@@ -185,22 +185,22 @@ public class DraggableConsoleController : MonoBehaviour
 
     public string GetAllLogs()
     {
-        System.Text.StringBuilder str = new System.Text.StringBuilder(500);
-        str.AppendLine("Console Log");
-        str.AppendFormat("Version: {0}\r\n", Application.version);
+        System.Text.StringBuilder report = new System.Text.StringBuilder(500);
+        report.AppendLine("Console Log");
+        report.AppendFormat("Version: {0}\r\n", Application.version);
         string deviceToken = Game.Storage.ServerData.DeviceToken;
-        str.AppendFormat("Device: {0} ({1}), device token: {2}\r\n", SystemInfo.deviceName, SystemInfo.deviceModel, deviceToken);
-        str.AppendFormat("CPU: {0}: {1}MHz x {2} cores\r\n", SystemInfo.processorType, SystemInfo.processorFrequency, SystemInfo.processorCount);
-        str.AppendFormat("VRAM: {0}Mb, MultiThreaded: {1}, ShaderLevel: {2}, RAM: {3}\r\n", SystemInfo.graphicsMemorySize, SystemInfo.graphicsMultiThreaded, SystemInfo.graphicsShaderLevel, SystemInfo.systemMemorySize);
+        report.AppendFormat("Device: {0} ({1}), device token: {2}\r\n", SystemInfo.deviceName, SystemInfo.deviceModel, deviceToken);
+        report.AppendFormat("CPU: {0}: {1}MHz x {2} cores\r\n", SystemInfo.processorType, SystemInfo.processorFrequency, SystemInfo.processorCount);
+        report.AppendFormat("VRAM: {0}Mb, MultiThreaded: {1}, ShaderLevel: {2}, RAM: {3}\r\n", SystemInfo.graphicsMemorySize, SystemInfo.graphicsMultiThreaded, SystemInfo.graphicsShaderLevel, SystemInfo.systemMemorySize);
         // Only logList goes into the report; entries that arrive while collapsed are stored there
         // too.
         for (int i = 0; i < logList.Count; i++)
         {
-            str.AppendFormat("---------------------------------------------------------------\r\n[{0}] {1} \r\n {2}\r\n\r\n\r\n", logList[i].LogType, logList[i].Log, logList[i].StackTrace);
+            report.AppendFormat("---------------------------------------------------------------\r\n[{0}] {1} \r\n {2}\r\n\r\n\r\n", logList[i].LogType, logList[i].Log, logList[i].StackTrace);
         }
-        str.AppendLine("EOF");
+        report.AppendLine("EOF");
 
-        return str.ToString();
+        return report.ToString();
     }
 
     private Text AddLogElementToUI(LogElement logElement)
