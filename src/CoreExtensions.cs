@@ -28,14 +28,14 @@ public static class CoreExtensions
     {
         get
         {
-            var t = Time.realtimeSinceStartup;
-            if (t < _engineLast)
+            var engineNow = Time.realtimeSinceStartup;
+            if (engineNow < _engineLast)
             {
                 _deviceBase += TimeSpan.FromSeconds(_engineLast - _engineBase);
-                _engineBase = t;
+                _engineBase = engineNow;
             }
-            _engineLast = t;
-            var now = _deviceBase + TimeSpan.FromSeconds(t - _engineBase);
+            _engineLast = engineNow;
+            var now = _deviceBase + TimeSpan.FromSeconds(engineNow - _engineBase);
             return _lastReading = now > _lastReading ? now : _lastReading.AddTicks(1);
         }
     }
@@ -209,21 +209,21 @@ public static class CoreExtensions
     /// </summary>
     public static FastBigNumber ParseBigFloat(this string text)
     {
-        var s = text.Trim().Replace(',', '.');
+        var number = text.Trim().Replace(',', '.');
         var exponent = 0;
-        var e = s.IndexOfAny(new[] {'e', 'E'});
-        if (e >= 0)
+        var exponentAt = number.IndexOfAny(new[] {'e', 'E'});
+        if (exponentAt >= 0)
         {
-            exponent = int.Parse(s.Substring(e + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
-            s = s.Substring(0, e);
+            exponent = int.Parse(number.Substring(exponentAt + 1), NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
+            number = number.Substring(0, exponentAt);
         }
-        var dot = s.IndexOf('.');
+        var dot = number.IndexOf('.');
         if (dot >= 0)
         {
-            exponent -= s.Length - dot - 1;
-            s = s.Remove(dot, 1);
+            exponent -= number.Length - dot - 1;
+            number = number.Remove(dot, 1);
         }
-        var value = new FastBigNumber(s);
+        var value = new FastBigNumber(number);
         for (; exponent > 0; exponent--) value *= 10;
         for (; exponent < 0; exponent++) value /= 10;
         return value;
