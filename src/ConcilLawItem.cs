@@ -9,13 +9,13 @@ public class ConcilLawItem : MonoBehaviour
 	[SerializeField] private Text _countText;
 	[SerializeField] private Slider _slider;
 	
-	public void Init(ServerResponseConcilLaw.Version v, int maxVotes)
+	public void Init(ServerResponseConcilLaw.Version version, int maxVotes)
 	{
-		_liderBonus.text = v.factor_friends.ToString();
-		_otherBonus.text = v.factor_enemies.ToString();
+		_liderBonus.text = version.factor_friends.ToString();
+		_otherBonus.text = version.factor_enemies.ToString();
 		// Slider shows power as a fraction of maxVotes; with maxVotes 0 the division gives NaN or
 		// infinity.
-		_slider.value = (float)v.power / (float)maxVotes;
-		_countText.text = new FastBigNumber(v.power).MoneyFormat(false);
+		_slider.value = (float)version.power / (float)maxVotes;
+		_countText.text = new FastBigNumber(version.power).MoneyFormat(false);
 	}
 }
