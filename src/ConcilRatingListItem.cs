@@ -27,16 +27,16 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
         Init(item, -1, 0);
     }
 
-    public void Init(ServerResponseConcilRatings.Item item, int num, int maxPower)
+    public void Init(ServerResponseConcilRatings.Item item, int rank, int maxPower)
     {
-        Init(item.iso, item.power, num, maxPower, float.MinValue);
+        Init(item.iso, item.power, rank, maxPower, float.MinValue);
     }
 
     /// <summary>
-    /// A negative num hides the rank; coef at float.MinValue hides the multiplier; maxPower 0 skips
+    /// A negative rank hides the rank; coef at float.MinValue hides the multiplier; maxPower 0 skips
     /// the bar.
     /// </summary>
-    public void Init(string isoCode, int power, int num, int maxPower, float coef)
+    public void Init(string isoCode, int power, int rank, int maxPower, float coef)
     {
         int concilId = ConcilRating.ConcilInfo.id;
         Storage.Data saveData = Game.Storage.SaveData;
@@ -71,9 +71,9 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
         }
 
         IsoCode = isoCode;
-        if (num > 0 && _num != null)
+        if (rank > 0 && _num != null)
         {
-            _num.text = num.ToString();
+            _num.text = rank.ToString();
         }
 
         CountryInfo info = CountryInfoProvider.GetInfo(isoCode);
@@ -99,8 +99,8 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
                 // Shrinks the bar by the share of power missing from maxPower and shifts it by
                 // half, keeping the left edge fixed. Example: width 400, max 100, power 75 gives
                 // sizeDelta -100 and offset -50.
-                float flagSpriteOffset = _initSliderWidth / (float) maxPower;
-                float anchorOffset = -(maxPower - power) * flagSpriteOffset;
+                float widthPerPower = _initSliderWidth / maxPower;
+                float anchorOffset = -(maxPower - power) * widthPerPower;
                 _fill.sizeDelta = Vector2.right * anchorOffset;
                 _fill.anchoredPosition = Vector2.right * (anchorOffset / 2f);
             }
@@ -108,9 +108,9 @@ public class ConcilRatingListItem : MonoBehaviour, IPointerClickHandler
             {
                 // In voting the width is set absolutely from the saved original width, with height
                 // fixed at 106.
-                float all = _initSliderWidth;
-                float iso = all / (float) maxPower;
-                float curColored = power * iso;
+                float fullWidth = _initSliderWidth;
+                float widthPerPower = fullWidth / maxPower;
+                float curColored = power * widthPerPower;
                 _fill.sizeDelta = new Vector2(curColored, 106f);
             }
         }
