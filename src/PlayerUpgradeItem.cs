@@ -119,7 +119,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
 
         // True when the incoming item matches the one already shown, so titles, icons and sprites
         // can be left as they are and only prices and button state are refreshed.
-        bool ingredient = _metaItem.Type == metaItem.Type &&
+        bool sameItem = _metaItem.Type == metaItem.Type &&
                           _metaItem.UpgradeLevel == metaItem.UpgradeLevel &&
                           _metaItem.Ability == metaItem.Ability &&
                           _metaItem.BuildingInfo == metaItem.BuildingInfo && !forceUpdateText;
@@ -225,7 +225,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
         // rewritten.
         string nameWithoutPrefix = string.Empty;
 
-        if (_metaItem.BuildingInfo != null && !ingredient)
+        if (_metaItem.BuildingInfo != null && !sameItem)
         {
             nameWithoutPrefix = LocalizationManager.GetTermTranslation(_metaItem.BuildingInfo.BuildingName);
             // Falls back to the raw building name when no translation exists.
@@ -267,7 +267,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
         {
             case PlayerUpgradesView.MetaItemType.UpgradePrice:
             {
-                if (!ingredient)
+                if (!sameItem)
                 {
                     (_buyButton.targetGraphic as Image).sprite = _buyButtonImage;
                     _overlay.sprite = _overlayUpgradeCost;
@@ -285,7 +285,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
             }
             case PlayerUpgradesView.MetaItemType.UpgradeRevenue:
             {
-                if (!ingredient)
+                if (!sameItem)
                 {
                     (_buyButton.targetGraphic as Image).sprite = _buyButtonImage;
                     _overlay.sprite = _overlayUpgradeRevenue;
@@ -304,7 +304,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
             {
                 // The player name can change without the item changing, so the tap row is redrawn
                 // when the title no longer matches it.
-                if (!ingredient || _title.text != Game.Storage.SaveData.PlayerName)
+                if (!sameItem || _title.text != Game.Storage.SaveData.PlayerName)
                 {
                     if (_vkButton.activeSelf != SocialLink._vkButton)
                     {
@@ -370,7 +370,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
             }
             case PlayerUpgradesView.MetaItemType.UpgradeRevenueAll:
             {
-                if (!ingredient)
+                if (!sameItem)
                 {
                     (_buyButton.targetGraphic as Image).sprite = _buyButtonImage;
                     _overlay.sprite = null;
@@ -388,7 +388,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
             }
             case PlayerUpgradesView.MetaItemType.AutoCollect:
             {
-                if (!ingredient)
+                if (!sameItem)
                 {
                     _overlay.sprite = _overlayAutocollect;
                     (_buyButton.targetGraphic as Image).sprite = _buyButtonImage;
@@ -408,7 +408,7 @@ public class PlayerUpgradeItem : MonoBehaviour, IGetPrice
             case PlayerUpgradesView.MetaItemType.UpgradeAbilityBundleChance:
             case PlayerUpgradesView.MetaItemType.UpgradeAbilityHandOfMidas:
             {
-                if (!ingredient)
+                if (!sameItem)
                 {
                     _crystallsIcon.SetActive(true);
                     if (_metaItem.UpgradeLevel == 1)
