@@ -150,22 +150,22 @@ public class PlayerUpgradesView : MonoBehaviour
     /// </summary>
     private void CalacNextRevenueBatch(int idx,bool init = false)
     {
-        var len = 4;
+        var endLevel = 4;
         var lastCost = _lastInfiniteUpgrade[idx].Cost;
-        var fn = _lastInfiniteUpgrade[idx].UpgradeLevel + 1;
+        var level = _lastInfiniteUpgrade[idx].UpgradeLevel + 1;
 
         // On init the batch runs up to four past the building's revenue upgrade count; later it
         // adds four levels after the last generated one.
         if(init)
-            len = len + Game.Instance.BuildingInfos[idx].State.RevenueUpgradeLevel.Length;
+            endLevel = endLevel + Game.Instance.BuildingInfos[idx].State.RevenueUpgradeLevel.Length;
         else
-            len += fn;
+            endLevel += level;
 
         float coef = Game.Storage.Defaults.InfinitBuildingRevenueUpgradePriceCoef;
         // The capacity is only a hint; the list also receives every existing upgrade.
-        var upgrades = new List<MetaItem>(len);
+        var upgrades = new List<MetaItem>(endLevel);
         upgrades.AddRange(_allPlayerUpgrades);
-        for (; fn < len; fn++)
+        for (; level < endLevel; level++)
         {
             MetaItem item;
             item = new MetaItem
@@ -173,7 +173,7 @@ public class PlayerUpgradesView : MonoBehaviour
                 BuildingInfo = Game.Instance.BuildingInfos[idx],
                 Type = MetaItemType.UpgradeRevenue,
                 Cost = lastCost * (Mathf.CeilToInt(coef)),
-                UpgradeLevel = fn
+                UpgradeLevel = level
             };
             upgrades.Add(item);
             coef = coef * (Game.Storage.Defaults.InfinitBuildingRevenueUpgradePriceFactor);
@@ -188,16 +188,15 @@ public class PlayerUpgradesView : MonoBehaviour
 
     public static int Comparison(MetaItem a, MetaItem b)
     {
-        var r = a.Cost.CompareTo(b.Cost);
-        if (r != 0)
-            return r;
+        var byCost = a.Cost.CompareTo(b.Cost);
+        if (byCost != 0)
+            return byCost;
         return a.UpgradeLevel.CompareTo(b.UpgradeLevel);
     }
 
     public static int AbilityComparison(MetaItem a, MetaItem b)
     {
-        var r = a.Ability.AbilityId.CompareTo(b.Ability.AbilityId);
-        return r;
+        return a.Ability.AbilityId.CompareTo(b.Ability.AbilityId);
     }
 
     private void Awake()
@@ -318,9 +317,9 @@ public class PlayerUpgradesView : MonoBehaviour
                 case MetaItemType.UpgradeAbilityHandOfMidas:
                     // The ability types are declared one after another, so subtracting the first
                     // gives the index into SuperAbilityLevel, from 0 to 4.
-                    var level = (int) info.Type - (int) MetaItemType.UpgradeAbilityFastMoney;
+                    var abilityIdx = (int) info.Type - (int) MetaItemType.UpgradeAbilityFastMoney;
                     // Only the very next level of each ability is offered.
-                    if (Game.Storage.SuperAbilityLevel[level]+1 != info.UpgradeLevel)
+                    if (Game.Storage.SuperAbilityLevel[abilityIdx]+1 != info.UpgradeLevel)
                         continue;
                     break;
                 default:
