@@ -97,8 +97,8 @@ public class ProfileView : MonoBehaviour
         // Until the summary has come from the server, only the name is shown.
         if (profile == null) return;
         _id.text = "#" + profile.data.profile.hash;
-        var ci = CountryInfoProvider.GetInfo(profile.data.profile.country);
-        _country.text = ci.LocalizedName;
+        var countryInfo = CountryInfoProvider.GetInfo(profile.data.profile.country);
+        _country.text = countryInfo.LocalizedName;
         
         _powerTransferred.text = string.Format(LocalizationManager.GetTermTranslationOrNot("Statistics/Main/Power"), profile.data.profile.total_power);
         _lvl.text = string.Format(LocalizationManager.GetTermTranslationOrNot("Statistics/Main/Level"), profile.data.profile.level);
@@ -117,8 +117,8 @@ public class ProfileView : MonoBehaviour
         _otherProfile = profile;
         _nick.text = profile.name;
         _id.text = "#" + profile.hash;
-        var ci = CountryInfoProvider.GetInfo(profile.country);
-        _country.text = ci.LocalizedName;
+        var countryInfo = CountryInfoProvider.GetInfo(profile.country);
+        _country.text = countryInfo.LocalizedName;
         
         _powerTransferred.text = string.Format(LocalizationManager.GetTermTranslationOrNot("Statistics/Main/Power"), profile.total_power);
         _lvl.text = string.Format(LocalizationManager.GetTermTranslationOrNot("Statistics/Main/Level"), profile.level);
@@ -180,23 +180,23 @@ public class ProfileView : MonoBehaviour
         var parent = _template.transform.parent;
         for (var i = 0; i < profile.data.friends.Length; i++)
         {
-            var serverResponseProfileSummaryRawProfile = profile.data.friends[i];
+            var friend = profile.data.friends[i];
             var item = new ServerResponseTop.Player
             {
-                country = serverResponseProfileSummaryRawProfile.country,
-                level = serverResponseProfileSummaryRawProfile.level,
-                name = serverResponseProfileSummaryRawProfile.name,
-                moon_level =serverResponseProfileSummaryRawProfile.base_level,
-                power = serverResponseProfileSummaryRawProfile.total_power,
-                Profile = serverResponseProfileSummaryRawProfile
+                country = friend.country,
+                level = friend.level,
+                name = friend.name,
+                moon_level =friend.base_level,
+                power = friend.total_power,
+                Profile = friend
             };
             var go = Instantiate(_template.gameObject);
             // Rank numbers start at 1.
             go.GetComponent<ConcilTopViewItem>().Init(item, i + 1);
-            var t = go.transform;
-            t.SetParent(parent);
-            t.localScale = Vector3.one;
-            t.SetAsLastSibling();
+            var itemTransform = go.transform;
+            itemTransform.SetParent(parent);
+            itemTransform.localScale = Vector3.one;
+            itemTransform.SetAsLastSibling();
             go.SetActive(true);
             _list.Add(go);
         }
@@ -256,9 +256,9 @@ public class ProfileView : MonoBehaviour
 
     private bool CheckCanAttack()
     {
-        var flag = CanAttack();
-        _attackButton.interactable = flag;
-        return flag;
+        var canAttack = CanAttack();
+        _attackButton.interactable = canAttack;
+        return canAttack;
     }
 
     private bool CanAttack()
@@ -268,10 +268,10 @@ public class ProfileView : MonoBehaviour
         var activeBattles = 0;
         for (int i = 0; i < ServerApi.PvpInfoLast.battles.Length; i++)
         {
-            var b = ServerApi.PvpInfoLast.battles[i];
-            if(b.type != ServerResponsePvpInfoRaw.BattleType.attack)
+            var battle = ServerApi.PvpInfoLast.battles[i];
+            if(battle.type != ServerResponsePvpInfoRaw.BattleType.attack)
                 continue;
-            if(b.status != ServerResponsePvpInfoRaw.BattleStatus.in_progress)
+            if(battle.status != ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                 continue;
             activeBattles++;
         }
