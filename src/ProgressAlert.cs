@@ -56,9 +56,9 @@ public class ProgressAlert : MonoBehaviour
             return;
         }
         var sourceText = _source == ProgressSource.Server ? "ProgressAlert/Msg/InfoServer" : "ProgressAlert/Msg/InfoLocal";
-        var counter = _source == ProgressSource.Server ? _remoteData : Game.Storage.SaveData;
+        var chosenData = _source == ProgressSource.Server ? _remoteData : Game.Storage.SaveData;
         var text = LocalizationManager.GetTermTranslation(sourceText);
-        text = string.Format(text, counter.Statistics.GameRestartCount);
+        text = string.Format(text, chosenData.Statistics.GameRestartCount);
         MessageBox.Show(MessageBox.ViewType.Secretary,
             "ProgressAlert/Msg/Title",
             text,
