@@ -31,10 +31,10 @@ public class PvpCar : MonoBehaviour
 
         for (var i = 0; i < _positions.Length; i++)
         {
-            var p = _transform.GetChild(i).position;
+            var point = _transform.GetChild(i).position;
             // Positions are turned into parent space because the car moves with localPosition.
-            p = _transform.parent.InverseTransformPoint(p);
-            _positions[i] = p.x;
+            point = _transform.parent.InverseTransformPoint(point);
+            _positions[i] = point.x;
         }
 
         var curPos = _transform.localPosition;
