@@ -48,10 +48,10 @@ public class PvpCity : MonoBehaviour
         
         // Building keys are two-digit strings from "01" upwards, and _buildings must have at least
         // as many entries as BuildingStates.
-        var m1 = Game.Storage.SaveData.BuildingStates;
-        for (var i = 0; i < m1.Count; i++)
+        var buildingStates = Game.Storage.SaveData.BuildingStates;
+        for (var i = 0; i < buildingStates.Count; i++)
         {
-            var curLevel = m1[(i + 1).ToString("00")].BuildingLevel;
+            var curLevel = buildingStates[(i + 1).ToString("00")].BuildingLevel;
             
             if (curLevel > 0)
             {
@@ -73,10 +73,10 @@ public class PvpCity : MonoBehaviour
                 _buildings[i].timeScale = 1f;
                 BuildingView.SetColor(_buildings[i], false);
 
-                var fireDuration = m1[(i + 1).ToString("00")].FiremanDuration;
+                var fireDuration = buildingStates[(i + 1).ToString("00")].FiremanDuration;
                 var fireBeginTime = CoreExtensions.Now - fireDuration;
                 // A building burns while its fireman work started less than FiremanDuration ago.
-                if (m1[(i + 1).ToString("00")].FiremanBeginWork > fireBeginTime)
+                if (buildingStates[(i + 1).ToString("00")].FiremanBeginWork > fireBeginTime)
                 {
                     var go = Instantiate( Resources.Load<GameObject>( "Fire" ) );
                     go.name = "Fire";
