@@ -64,9 +64,9 @@ public class PvpClicker : MonoBehaviour
 
 		// Sprites are reloaded only when the folder changes, and unused assets are then released
 		// to drop the previous set.
-		if (folder != _lastHqTexture)
+		if (folder != _lastHqFolder)
 		{
-			_lastHqTexture = folder;
+			_lastHqFolder = folder;
 			_lastHqSprites = Resources.LoadAll<Sprite>(folder);
 			Resources.UnloadUnusedAssets();
 		}
@@ -222,8 +222,7 @@ public class PvpClicker : MonoBehaviour
 	/// </summary>
 	private void TournamentTapCallback(ServerResponseTournamentTapRaw response)
 	{
-		var r = new ServerResponsePvpTapRaw {errors = response.errors};
-		PvpTapCallback(r);
+		PvpTapCallback(new ServerResponsePvpTapRaw {errors = response.errors});
 	}
 
 	private void PvpTapCallback(ServerResponsePvpTapRaw response)
@@ -285,11 +284,11 @@ public class PvpClicker : MonoBehaviour
 	{
 		if (PvpManager.Instance.CountDownBeforeAttack > 0)
 		return;
-		var t = (float)(_endOfTaping - CoreExtensions.Now).TotalSeconds;
-		_timeProgress.value = t / _tapPeriod;
-		_timer.text = Mathf.Max(t, 0).ToString("F1");
+		var secondsLeft = (float)(_endOfTaping - CoreExtensions.Now).TotalSeconds;
+		_timeProgress.value = secondsLeft / _tapPeriod;
+		_timer.text = Mathf.Max(secondsLeft, 0).ToString("F1");
 
-		if (t <= 0)
+		if (secondsLeft <= 0)
 		{
 			_timerRunning = false;
 			PanelManager.WaitPanel(true);
@@ -327,12 +326,12 @@ public class PvpClicker : MonoBehaviour
 			TapCount += xBoost.BoostPower - 1;
 		}
 
-		if (_shakeAnchorPos != null)
+		if (_hqPunch != null)
 		{
 			// The previous punch is completed first so punches do not stack and drift the scale.
-			_shakeAnchorPos.Kill(true);
+			_hqPunch.Kill(true);
 		}
-		_shakeAnchorPos = _hq.DOPunchScale(Vector3.one * 0.08f, 0.5f, 10);
+		_hqPunch = _hq.DOPunchScale(Vector3.one * 0.08f, 0.5f, 10);
 
 		if (_battle == null)
 		{
@@ -451,7 +450,7 @@ public class PvpClicker : MonoBehaviour
 		// Null after restore, so repeated calls from Close, Update and the callbacks are harmless.
 		if (_rectMeta != null)
 		{
-			_shakeAnchorPos.Complete();
+			_hqPunch.Complete();
 			_rectMeta.Restore();
 		}
 		_rectMeta = null;
@@ -471,8 +470,7 @@ public class PvpClicker : MonoBehaviour
 			if (_inited) return;
 			// Empty entries are dropped, so "ru,,by," yields two codes; codes must be lowercase to
 			// match.
-			var arr = Codes.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-			CountryIsoCodes = new List<string>(arr);
+			CountryIsoCodes = new List<string>(Codes.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 			_inited = true;
 		}
 	}
@@ -497,7 +495,7 @@ public class PvpClicker : MonoBehaviour
 	private bool _timerRunning;
 	private DateTime _endOfTaping;
 	private ServerResponsePvpInfoRaw.Battle _battle;
-	private Tweener _shakeAnchorPos;
+	private Tweener _hqPunch;
 
 	[SerializeField] private Text _timer;
 	[SerializeField] private Text _curText;
@@ -517,7 +515,7 @@ public class PvpClicker : MonoBehaviour
 	[SerializeField] private TournamentBattleResults _tournamentBattleResults;
 	[SerializeField] private HqData[] _hqDatas;
 
-	private string _lastHqTexture = string.Empty;
+	private string _lastHqFolder = string.Empty;
 	private Sprite[] _lastHqSprites;
 
 	/// <summary>
