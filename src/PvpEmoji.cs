@@ -82,10 +82,10 @@ public class PvpEmoji : MonoBehaviour
 		_icon.SetAlpha(0);
 		_pif.gameObject.SetActive(true);
 
-		var x = 100;
-		if (!right) x *= -1;
+		var shift = 100;
+		if (!right) shift *= -1;
 
-		_rect.DOMoveAnchoredX(pos.x + x, 0.5f);
+		_rect.DOMoveAnchoredX(pos.x + shift, 0.5f);
 
 		// Fades in over 0.5 s, holds 2 s, then hides, about 2.5 s on screen.
 		var seq = DOTween.Sequence();
