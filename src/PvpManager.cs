@@ -362,7 +362,7 @@ public class PvpManager : MonoBehaviour
 
             // Counts only attacks still in progress. Finished or defense battles do not use up a
             // slot.
-            int cbattles = 0;
+            int runningAttacks = 0;
             if (PvpInfo != null && PvpInfo.battles != null)
             {
                 for (int i = 0; i < PvpInfo.battles.Length; i++)
@@ -370,10 +370,10 @@ public class PvpManager : MonoBehaviour
                     var battle = PvpInfo.battles[i];
                     if (battle.type != ServerResponsePvpInfoRaw.BattleType.attack ||
                         battle.status != ServerResponsePvpInfoRaw.BattleStatus.in_progress) continue;
-                    cbattles++;
+                    runningAttacks++;
                 }
 
-                _availableAttacks.text = (PvpInfo.max_attacks + TechCardManager.PvpAttacksBonus - cbattles).ToString("0");
+                _availableAttacks.text = (PvpInfo.max_attacks + TechCardManager.PvpAttacksBonus - runningAttacks).ToString("0");
             }
             else
             {
@@ -480,11 +480,11 @@ public class PvpManager : MonoBehaviour
     private void GetSilentReward()
     {
         bool dirty = false;
-        var list = new List<ServerResponsePvpInfoRaw.Battle>(PvpInfo.battles);
-        list.Sort((a, b) => a.id.CompareTo(b.id));
-        for (int i = 0; i < list.Count; i++)
+        var sortedBattles = new List<ServerResponsePvpInfoRaw.Battle>(PvpInfo.battles);
+        sortedBattles.Sort((a, b) => a.id.CompareTo(b.id));
+        for (int i = 0; i < sortedBattles.Count; i++)
         {
-            ServerResponsePvpInfoRaw.Battle battle = list[i];
+            ServerResponsePvpInfoRaw.Battle battle = sortedBattles[i];
             ServerResponsePvpInfoRaw.BattleStatus status;
             var alreadySeen = Game.Storage.SaveData.LastRewardedBattleIds.TryGetValue((uint) battle.id, out status);
 
@@ -553,9 +553,8 @@ public class PvpManager : MonoBehaviour
     /// </summary>
     public void UpdateLogsCount()
     {
-        // The constant name does not say what it does. It is compared with taken, so battles with
-        // taken == true are skipped.
-        const bool exceptThisWeek = true;
+        // It is compared with taken, so battles with taken == true are skipped.
+        const bool skipWhenTaken = true;
 
         if (PvpInfo == null || PvpInfo.battles == null)
             return;
@@ -571,7 +570,7 @@ public class PvpManager : MonoBehaviour
                 PvpInfo.battles[i].status == ServerResponsePvpInfoRaw.BattleStatus.overdue ||
                 PvpInfo.battles[i].status == ServerResponsePvpInfoRaw.BattleStatus.canceled) continue;
             if (Game.Storage.SaveData.LastRewardedBattleIds.ContainsKey((uint) PvpInfo.battles[i].id)) continue;
-            if (PvpInfo.battles[i].taken == exceptThisWeek) continue;
+            if (PvpInfo.battles[i].taken == skipWhenTaken) continue;
             counter++;
         }
 
@@ -608,23 +607,23 @@ public class PvpManager : MonoBehaviour
                 var minAttackDate = new DateTime(2100, 1, 1);
                 for (var i = 0; i < PvpInfo.battles.Length; i++)
                 {
-                    var b = PvpInfo.battles[i];
-                    if (b.type == ServerResponsePvpInfoRaw.BattleType.attack && b.status ==
+                    var battle = PvpInfo.battles[i];
+                    if (battle.type == ServerResponsePvpInfoRaw.BattleType.attack && battle.status ==
                         ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                     {
                         battlesInProcess++;
-                        if (b.DefendUntil < minAttackDate)
-                            minAttackDate = b.DefendUntil;
+                        if (battle.DefendUntil < minAttackDate)
+                            minAttackDate = battle.DefendUntil;
                     }
 
-                    if (b.type != ServerResponsePvpInfoRaw.BattleType.defense || b.status !=
+                    if (battle.type != ServerResponsePvpInfoRaw.BattleType.defense || battle.status !=
                         ServerResponsePvpInfoRaw.BattleStatus.in_progress)
                         continue;
-                    _defenseTimer.Show(b.DefendUntil);
-                    _clicker.SetHQ(b.tap_attack);
-                    LastSelfHqDamage = b.tap_attack;
+                    _defenseTimer.Show(battle.DefendUntil);
+                    _clicker.SetHQ(battle.tap_attack);
+                    LastSelfHqDamage = battle.tap_attack;
                     hasDef = true;
-                    PvpDefendBattle = b;
+                    PvpDefendBattle = battle;
                     break;
                 }
 
@@ -681,9 +680,9 @@ public class PvpManager : MonoBehaviour
     /// <summary>
     /// Button 1 retries the whole startup sequence. Any other button leaves to the main game scene.
     /// </summary>
-    private void StartErrorOnClose(int i)
+    private void StartErrorOnClose(int btn)
     {
-        if (i == 1)
+        if (btn == 1)
         {
             StopAllCoroutines();
             StartCoroutine(UpdateInfo());
@@ -866,7 +865,7 @@ public class PvpManager : MonoBehaviour
         if (revange)
             _tsAttackSelectedButton.interactable = false;
         else
-            _tsAttackSelectedButton.interactable = PvpTutorialManager.IsAttackTutorialStep || !(Game.Storage.Crystals < AttackCost);
+            _tsAttackSelectedButton.interactable = PvpTutorialManager.IsAttackTutorialStep || Game.Storage.Crystals >= AttackCost;
         var left = rival.ShieldUntil - CoreExtensions.UnbiasedNowServer;
         if (left.TotalSeconds > 0)
         {
@@ -1097,10 +1096,10 @@ public class PvpManager : MonoBehaviour
     /// <summary>
     /// The data is refreshed first. Button 1 retries the defense.
     /// </summary>
-    private void DefenseErrorOnClose(int obj)
+    private void DefenseErrorOnClose(int btn)
     {
         UpdatePvpInfo();
-        if (obj == 1)
+        if (btn == 1)
             Defense();
     }
     #endregion
@@ -1263,10 +1262,10 @@ public class PvpManager : MonoBehaviour
         }
     }
 
-    private static void OnStateChanged(State obj)
+    private static void OnStateChanged(State state)
     {
         var handler = StateChanged;
-        if (handler != null) handler(obj);
+        if (handler != null) handler(state);
     }
 
     public enum State
@@ -1332,26 +1331,26 @@ public class PvpManager : MonoBehaviour
         }
 
         var reward = new Dictionary<string, int>();
-        foreach (var r in PvpInfo.tournament.prev_reward)
+        foreach (var boostKey in PvpInfo.tournament.prev_reward)
         {
-            if (reward.ContainsKey(r))
+            if (reward.ContainsKey(boostKey))
             {
-                reward[r]++;
+                reward[boostKey]++;
             } else
             {
-                reward.Add(r, 1);
+                reward.Add(boostKey, 1);
             }
         }
 
         var chestRewardBoosters = new ChestController.ChestBoosterData[reward.Count];
 
         int j = 0;
-        foreach (var r in reward)
+        foreach (var pair in reward)
         {
             chestRewardBoosters[j] = new ChestController.ChestBoosterData
             {
-                BoostItem = BoostManager.GetBoost(r.Key.Substring(0, 1)),
-                Count = r.Value
+                BoostItem = BoostManager.GetBoost(pair.Key.Substring(0, 1)),
+                Count = pair.Value
             };
             j++;
         }
