@@ -141,10 +141,10 @@ public class PvpTutorialManager : MonoBehaviour
         }
     }
 
-    private void HandOnTap(bool arg0)
+    private void HandOnTap(bool isOn)
     {
         // A Toggle also reports being turned off, and only the on event counts as a tap.
-        if (!arg0)
+        if (!isOn)
         {
             return;
         }

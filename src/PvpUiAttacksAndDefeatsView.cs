@@ -105,13 +105,13 @@ public class PvpUiAttacksAndDefeatsView : MonoBehaviour
     {
         for (int i = 0; i < battles.Count; i++)
         {
-            var chest = EZ_PoolManager.Spawn(_template.transform, Vector3.zero, Quaternion.identity).gameObject;
+            var item = EZ_PoolManager.Spawn(_template.transform, Vector3.zero, Quaternion.identity).gameObject;
             // Pooled items come back with their old parent and scale, so both are reset before
             // Init.
-            chest.transform.SetParent(content);
-            chest.transform.localScale = Vector3.one;
-            chest.GetComponent<PvpUiBattleItem>().Init(battles[i]);
-            chest.SetActive(true);
+            item.transform.SetParent(content);
+            item.transform.localScale = Vector3.one;
+            item.GetComponent<PvpUiBattleItem>().Init(battles[i]);
+            item.SetActive(true);
         }
     }
 

@@ -49,7 +49,7 @@ public class PvpUiNotificationManager : MonoBehaviour
         ShowBattlePopups(PvpManager.Instance.PvpInfo.battles);
     }
 
-    public void ShowBattlePopups(ServerResponsePvpInfoRaw.Battle[] battles1)
+    public void ShowBattlePopups(ServerResponsePvpInfoRaw.Battle[] allBattles)
     {
         // Battle popups are not shown until the PvP map tutorial is complete.
         if (!Game.Storage.SaveData.Statistics.TutorialPvpMap)
@@ -57,7 +57,7 @@ public class PvpUiNotificationManager : MonoBehaviour
             return;
         }
         
-        var battles = new List<ServerResponsePvpInfoRaw.Battle>(battles1);
+        var battles = new List<ServerResponsePvpInfoRaw.Battle>(allBattles);
 
         // The map shows every finished battle except canceled, overdue and our own attacks still
         // in progress; other scenes show only incoming attacks in progress and our attacks that

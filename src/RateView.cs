@@ -31,10 +31,10 @@ public class RateView : MonoBehaviour {
 	IEnumerator Freeze() {
 		// Needs a Panel parent with at least one child; a CanvasGroup is added if that child has
 		// none.
-		var o = GetComponentInParent<Panel>().transform.GetChild(0).gameObject;
-		var canvasGroup = o.GetComponent<CanvasGroup>();
+		var firstChild = GetComponentInParent<Panel>().transform.GetChild(0).gameObject;
+		var canvasGroup = firstChild.GetComponent<CanvasGroup>();
 		if (canvasGroup == null) {
-			canvasGroup = o.AddComponent<CanvasGroup>();
+			canvasGroup = firstChild.AddComponent<CanvasGroup>();
 		}
 
 		canvasGroup.blocksRaycasts = false;
@@ -43,16 +43,16 @@ public class RateView : MonoBehaviour {
 	}
 
 	[UsedImplicitly]
-	public void SetStars(int c) {
-		// Only the first tap counts; c must not be above the number of star images.
+	public void SetStars(int rating) {
+		// Only the first tap counts; rating must not be above the number of star images.
 		if (_rated) return;
 		_rated = true;
 		//отрисовываем
-		for (int i = 0; i < c; i++) {
+		for (int i = 0; i < rating; i++) {
 			_stars[i].sprite = _on;
 		}
 
-		StartCoroutine(Delay(c));
+		StartCoroutine(Delay(rating));
 	}
 
 	[UsedImplicitly]
@@ -61,11 +61,11 @@ public class RateView : MonoBehaviour {
 		StartCoroutine(Delay(5));
 	}
 
-	IEnumerator Delay(int c) {
+	IEnumerator Delay(int rating) {
 		yield return new WaitForSeconds(1);
 		GetComponentInParent<Panel>().Hide();
 		//перекидываем в магазин или показываем сообщение
-		if (c >= 4) {
+		if (rating >= 4) {
 			Application.OpenURL("market://details?id=com.lorlato.tapinc");
 		}
 		else {
