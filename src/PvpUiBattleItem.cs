@@ -137,13 +137,13 @@ public class PvpUiBattleItem : MonoBehaviour
 
                 // This is time left until the defense ends. When it has passed, fresh battle info
                 // is asked for and 00:00 is shown.
-                var elapsed = _battle.DefendUntil - CoreExtensions.UnbiasedNowServer;
-                if (elapsed.TotalSeconds <= 0)
+                var timeLeft = _battle.DefendUntil - CoreExtensions.UnbiasedNowServer;
+                if (timeLeft.TotalSeconds <= 0)
                 {
-                    elapsed = TimeSpan.Zero;
+                    timeLeft = TimeSpan.Zero;
                     UpdateBattlesInfo();
                 }
-                _progressTime.text = elapsed.ToProgressTime();
+                _progressTime.text = timeLeft.ToProgressTime();
                 break;
 
             case ServerResponsePvpInfoRaw.BattleStatus.win:
@@ -247,23 +247,23 @@ public class PvpUiBattleItem : MonoBehaviour
 
         if (_battle.status == ServerResponsePvpInfoRaw.BattleStatus.in_progress)
         {
-            StartCoroutine(UpdateV());
+            StartCoroutine(UpdateProgressTime());
         }
     }
 
-    private IEnumerator UpdateV()
+    private IEnumerator UpdateProgressTime()
     {
         while (true)
         {
-            var elapsed = _battle.DefendUntil - CoreExtensions.UnbiasedNowServer;
-            if (elapsed.TotalSeconds <= 0)
+            var timeLeft = _battle.DefendUntil - CoreExtensions.UnbiasedNowServer;
+            if (timeLeft.TotalSeconds <= 0)
             {
-                elapsed = TimeSpan.Zero;
+                timeLeft = TimeSpan.Zero;
                 // Once time is up, this asks for new info every second until a refresh re-Inits
                 // the row with another status.
                 UpdateBattlesInfo();
             }
-            _progressTime.text = elapsed.ToProgressTime();
+            _progressTime.text = timeLeft.ToProgressTime();
             yield return new WaitForSeconds(1);
         }
     }
@@ -351,7 +351,7 @@ public class PvpUiBattleItem : MonoBehaviour
             return;
         }
 
-        if ((long)Game.Storage.Crystals < PvpManager.Instance.AttackCost)
+        if (Game.Storage.Crystals < PvpManager.Instance.AttackCost)
         {
             GetComponentInParent<Panel>().Hide();
             PvpManager.Instance.MessageBox.Init("Map/Revange/Title", "Map/Revange/InfoNoCrystalls", null, null, "Map/Revange/OK", null);
