@@ -408,7 +408,7 @@ public class PvpClicker : MonoBehaviour
 		}
 	}
 
-	private void OnClose(int i)
+	private void OnClose(int btn)
 	{
 		RestoreHq();
 
