@@ -184,17 +184,17 @@ using UnityEngine;
             
             try
             {
-                string status = File.ReadAllText(fp, Encoding.UTF8);
-                var obj = JsonConvert.DeserializeObject<RemoteParametersOverride>(status);
+                string json = File.ReadAllText(fp, Encoding.UTF8);
+                var parameters = JsonConvert.DeserializeObject<RemoteParametersOverride>(json);
 
                 fp = Path.Combine(Application.persistentDataPath, "cards.json");
                 if (File.Exists(fp))
                 {
-                    status = File.ReadAllText(fp, Encoding.UTF8);
-                    obj.CommonInfo_Tech = JsonConvert.DeserializeObject<TechInfo>(status);
+                    json = File.ReadAllText(fp, Encoding.UTF8);
+                    parameters.CommonInfo_Tech = JsonConvert.DeserializeObject<TechInfo>(json);
                 }
 
-                _instance = obj;
+                _instance = parameters;
                 Active = true;
             }
             catch (Exception e)
@@ -214,22 +214,22 @@ using UnityEngine;
         }
 
         /// <summary>
-        /// Records path -&gt; path2 in ResourceOverride, then copies the Resources asset to
-        /// persistentDataPath/path2. Dictionary.Add throws on a repeated path, and the entry is
+        /// Records path -&gt; fileName in ResourceOverride, then copies the Resources asset to
+        /// persistentDataPath/fileName. Dictionary.Add throws on a repeated path, and the entry is
         /// added even when the asset is then missing.
         /// </summary>
-        private static void ExportAbility(string path, string path2) // пересохраняем необходимые настройки
+        private static void ExportAbility(string path, string fileName) // пересохраняем необходимые настройки
         {
-            Instance.ResourceOverride.Add(path, path2);
+            Instance.ResourceOverride.Add(path, fileName);
             
-            var obj = Resources.Load<TextAsset>(path); // загружаем настройки способностей
-            if (obj == null)
+            var asset = Resources.Load<TextAsset>(path); // загружаем настройки способностей
+            if (asset == null)
             {
                 throw new FileNotFoundException("Файл настроек способности не найден: " + path, path);
             }
 
-            var fs = new FileStream(Path.Combine(Application.persistentDataPath, path2), FileMode.Create);
-            fs.Write(obj.bytes, 0, obj.bytes.Length);
+            var fs = new FileStream(Path.Combine(Application.persistentDataPath, fileName), FileMode.Create);
+            fs.Write(asset.bytes, 0, asset.bytes.Length);
             fs.Flush();
             fs.Dispose();
         }
@@ -270,26 +270,26 @@ using UnityEngine;
             
             for (int i = 0; i < Game.Instance.BuildingInfos.Length; i++)                            // Здания
             {
-                string r = Game.Instance.BuildingInfos[i].name;
+                string buildingName = Game.Instance.BuildingInfos[i].name;
                 int idx = Game.Instance.BuildingInfos[i].Idx;
-                ExportAbility("Buildings/"+r, string.Format("building_{0}.txt", idx)); 
+                ExportAbility("Buildings/"+buildingName, string.Format("building_{0}.txt", idx)); 
             } 
 
             // Параметры
             var json = JsonConvert.SerializeObject(Instance, Formatting.Indented);
-            var w = new StreamWriter(Path.Combine(Application.persistentDataPath, "export params.json"), false,
+            var writer = new StreamWriter(Path.Combine(Application.persistentDataPath, "export params.json"), false,
                 Encoding.UTF8);
-            w.Write(json);
-            w.Flush();
-            w.Dispose();
+            writer.Write(json);
+            writer.Flush();
+            writer.Dispose();
 
 
             // Parameters of tech cards
             json = JsonConvert.SerializeObject(Instance.CommonInfo_Tech, Formatting.Indented);
-            w = new StreamWriter(Path.Combine(Application.persistentDataPath, "export cards.json"), false, Encoding.UTF8);
-            w.Write(json);
-            w.Flush();
-            w.Dispose();
+            writer = new StreamWriter(Path.Combine(Application.persistentDataPath, "export cards.json"), false, Encoding.UTF8);
+            writer.Write(json);
+            writer.Flush();
+            writer.Dispose();
         }
 
         /// <summary>
@@ -354,11 +354,11 @@ using UnityEngine;
 
             yield return new WaitForSeconds(1);
 
-            var wr = new FileStream(Path.Combine(Application.persistentDataPath, "math.zip"), FileMode.Create);
+            var zipStream = new FileStream(Path.Combine(Application.persistentDataPath, "math.zip"), FileMode.Create);
             // Writes only the bytes actually received.
-            wr.Write(www.bytes, 0, www.bytesDownloaded);
-            wr.Flush();
-            wr.Dispose();
+            zipStream.Write(www.bytes, 0, www.bytesDownloaded);
+            zipStream.Flush();
+            zipStream.Dispose();
 	       
 
             try
@@ -375,20 +375,20 @@ using UnityEngine;
                 zip.ExtractAll(Application.persistentDataPath, ExtractExistingFileAction.OverwriteSilently);
                 zip.Dispose();
                 sbLog.AppendLine("Start read timestamp");
-                string dt;
+                string lastModified;
                 // With no Last-Modified header, math.zipt is not written and any earlier timestamp
                 // stays.
-                if (www.responseHeaders.TryGetValue("LAST-MODIFIED", out dt))
+                if (www.responseHeaders.TryGetValue("LAST-MODIFIED", out lastModified))
                 {
                     string format;
                     // Picks the literal zone suffix for the HTTP date pattern. An unknown suffix
                     // falls back to the 'UTC' pattern, and ParseExact then throws into the catch
                     // below.
-                    if (dt.Contains("UTC"))
+                    if (lastModified.Contains("UTC"))
                     {
                         format = "ddd, dd MMM yyyy HH:mm:ss 'UTC'";
                     }
-                    else if (dt.Contains("GMT"))
+                    else if (lastModified.Contains("GMT"))
                     {
                         format = "ddd, dd MMM yyyy HH:mm:ss 'GMT'";
                     }
@@ -396,16 +396,16 @@ using UnityEngine;
                     {
                         format = "ddd, dd MMM yyyy HH:mm:ss 'UTC'";
                     }
-                    var timestamp = DateTime.ParseExact(dt, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeUniversal);
+                    var timestamp = DateTime.ParseExact(lastModified, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.AssumeUniversal);
                     sbLog.AppendLine("timestamp is " + timestamp.ToUniversalTime().ToString("dd/MM/yy HH:mm:ss"));
 
-                    var streamWriter = new FileStream(Path.Combine(Application.persistentDataPath, "math.zipt"), FileMode.Create);
+                    var timestampFile = new FileStream(Path.Combine(Application.persistentDataPath, "math.zipt"), FileMode.Create);
                     sbLog.AppendLine("path: " + Path.Combine(Application.persistentDataPath, "math.zipt"));
                     // Stored in UTC as "dd/MM/yy HH:mm:ss".
                     byte[] stringBytes = Encoding.UTF8.GetBytes(timestamp.ToUniversalTime().ToString("dd/MM/yy HH:mm:ss"));
-                    streamWriter.Write(stringBytes, 0, stringBytes.Length);
-                    streamWriter.Flush();
-                    streamWriter.Close();
+                    timestampFile.Write(stringBytes, 0, stringBytes.Length);
+                    timestampFile.Flush();
+                    timestampFile.Close();
                 }
             }
             catch (Exception e)
