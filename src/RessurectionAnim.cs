@@ -103,8 +103,8 @@ public class RessurectionAnim : MonoBehaviour
         EventManager.OnMoneyChanged();
         DOTween.ToAlpha(() => Flash.color, c => Flash.color = c, 0f, 1f).SetEase(Ease.InCirc);
 
-        var bs = FindObjectOfType<BuildingSelector>();
-        bs.DoWork();
+        var buildingSelector = FindObjectOfType<BuildingSelector>();
+        buildingSelector.DoWork();
         yield return new WaitForSeconds(1f);
         Flash.enabled = false;
         Flash2.enabled = false;
