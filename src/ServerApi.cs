@@ -83,12 +83,12 @@ public class ServerConnection : MonoBehaviour
     /// Returns true when the installed bundle version is lower than the server's minimum. It then
     /// closes every panel, and the box opens the store page and quits the app.
     /// </summary>
-    private static bool CheckVersion(int ver)
+    private static bool CheckVersion(int minVersion)
     {
         const string url = "https://play.google.com/store/apps/details?id=com.lorlato.tapinc";
 
-        bool version = CurrentBundleVersion.Version < ver;
-        if (version)
+        bool outdated = CurrentBundleVersion.Version < minVersion;
+        if (outdated)
         {
             PanelManager.CloseAll();
             MessageBox.Show(MessageBox.ViewType.Boss, "Msg/Version/Title", "Msg/Version/Info", closeTitleTerm: "Msg/Version/Close", action: i =>
@@ -97,7 +97,7 @@ public class ServerConnection : MonoBehaviour
                     Application.Quit();
                 });
         }
-        return version;
+        return outdated;
     }
 
     /// <summary>
@@ -413,106 +413,88 @@ public class ServerConnection : MonoBehaviour
                     {
                         // The typed deserializers re-read the whole reply text, not the MiniJSON
                         // dictionary.
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseOffers>(result);
-                        response.Offers = responseOffers;
+                        response.Offers = JsonConvert.DeserializeObject<ServerResponseOffers>(result);
                     }
                     else if (www.url.Contains("council/country/") && dic.ContainsKey("data"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseConcilTopRaw>(result);
-                        response.Top = responseOffers;
+                        response.Top = JsonConvert.DeserializeObject<ServerResponseConcilTopRaw>(result);
                     }
                     else if (www.url.Contains("stat/top-power") && dic.ContainsKey("data"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseDailyTopRaw>(result);
-                        response.DailyTop = responseOffers;
+                        response.DailyTop = JsonConvert.DeserializeObject<ServerResponseDailyTopRaw>(result);
                     }
                     else if (www.url.Contains("pvp/info"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponsePvpInfoRaw>(result);
-                        response.PvpInfo = responseOffers;
+                        response.PvpInfo = JsonConvert.DeserializeObject<ServerResponsePvpInfoRaw>(result);
                     }
                     else if (www.url.Contains("profile/purchase"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponsePurchaseRaw>(result);
-                        response.Purchase = responseOffers;
+                        response.Purchase = JsonConvert.DeserializeObject<ServerResponsePurchaseRaw>(result);
                     }
                     else if (www.url.Contains("base/info"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseMoonInfoRaw>(result);
-                        response.MoonInfo = responseOffers;
+                        response.MoonInfo = JsonConvert.DeserializeObject<ServerResponseMoonInfoRaw>(result);
                     }
                     else if (www.url.Contains("base/"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseMoonInfoRaw>(result);
-                        response.MoonInfo = responseOffers;
+                        response.MoonInfo = JsonConvert.DeserializeObject<ServerResponseMoonInfoRaw>(result);
                     }
                     else if (www.url.Contains("pvp/rivals"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponsePvpRivalsRaw>(result);
-                        response.PvpRivals = responseOffers;
+                        response.PvpRivals = JsonConvert.DeserializeObject<ServerResponsePvpRivalsRaw>(result);
                     }
                     else if (www.url.Contains("tournament/info"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseTournamentInfoRaw>(result);
-                        response.TournamentInfo = responseOffers;
+                        response.TournamentInfo = JsonConvert.DeserializeObject<ServerResponseTournamentInfoRaw>(result);
                     }
             else if (www.url.Contains("pvp/attack") || www.url.Contains("pvp/duel"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponsePvpAttackRaw>(result);
-                        response.PvpAttack = responseOffers;
+                        response.PvpAttack = JsonConvert.DeserializeObject<ServerResponsePvpAttackRaw>(result);
                     }
                     else if (www.url.Contains("pvp/take"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponsePvpTakeRaw>(result);
-                        response.PvpTake = responseOffers;
+                        response.PvpTake = JsonConvert.DeserializeObject<ServerResponsePvpTakeRaw>(result);
                     }
                     else if (www.url.Contains("pvp/defense") && dic.ContainsKey("data"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponsePvpDefenseRaw>(result);
-                        response.PvpDefense = responseOffers;
+                        response.PvpDefense = JsonConvert.DeserializeObject<ServerResponsePvpDefenseRaw>(result);
                     }
                     else if (www.url.Contains("profile/summary") && dic.ContainsKey("data"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseProfileSummaryRaw>(result);
-                        response.ProfileSummary = responseOffers;
+                        response.ProfileSummary = JsonConvert.DeserializeObject<ServerResponseProfileSummaryRaw>(result);
                     }
                     else if (www.url.Contains("stat/top-level") && dic.ContainsKey("data"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseTop>(result);
-                        response.CouncilTop50 = responseOffers;
+                        response.CouncilTop50 = JsonConvert.DeserializeObject<ServerResponseTop>(result);
                     }
 					else if (www.url.Contains("pvp/tap"))
 					{
-						var resp = JsonConvert.DeserializeObject<ServerResponsePvpTapRaw>(result);
-						response.PvpTap = resp;
+						response.PvpTap = JsonConvert.DeserializeObject<ServerResponsePvpTapRaw>(result);
 					}
 					else if (www.url.Contains("pvp/damage"))
 					{
-						var resp = JsonConvert.DeserializeObject<ServerResponseTournamentTapRaw>(result);
-						response.TournamentTap = resp;
+						response.TournamentTap = JsonConvert.DeserializeObject<ServerResponseTournamentTapRaw>(result);
 					}
 					else if (www.url.Contains("pvp/buy-boost") || www.url.Contains("pvp/win-boosts"))
 					{
-						var resp = JsonConvert.DeserializeObject<ServerResponseTournamentBuyBoostRaw>(result);
-						response.TournamentBuyBoost = resp;
+						response.TournamentBuyBoost = JsonConvert.DeserializeObject<ServerResponseTournamentBuyBoostRaw>(result);
 					}
                     else if (www.url.Contains("device/update") && dic.ContainsKey("data"))
                     {
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseUpdateRaw>(result);
+                        var update = JsonConvert.DeserializeObject<ServerResponseUpdateRaw>(result);
                         // For device/update the version is only checked. No typed result is stored
                         // on the response.
-                        if (responseOffers != null && responseOffers.data.settings != null)
+                        if (update != null && update.data.settings != null)
                         {
-                            int version = responseOffers.data.settings.version_android;
-                            CheckVersion(version);
+                            CheckVersion(update.data.settings.version_android);
                         }
                     }
                     else if (www.url.Contains("council/info") && dic.ContainsKey("data"))
                     {
                         // Unlike the other typed branches, council info is URL-unescaped before
                         // Newtonsoft parses it, and only its inner data is stored.
-                        var responseOffers = JsonConvert.DeserializeObject<ServerResponseConcilInfoRaw>(WWW.UnEscapeURL(result));
-                        response.ConcilInfo = responseOffers.data;
+                        var councilInfo = JsonConvert.DeserializeObject<ServerResponseConcilInfoRaw>(WWW.UnEscapeURL(result));
+                        response.ConcilInfo = councilInfo.data;
                     }
                 }
 
@@ -574,9 +556,9 @@ public class ServerConnection : MonoBehaviour
                             var subErrors = error.Value as List<object>;
                             if (subErrors != null)
                             {
-                                foreach (var se in subErrors)
+                                foreach (var subError in subErrors)
                                 {
-                                    msg += se.ToString() + "\n";
+                                    msg += subError.ToString() + "\n";
                                 }
                             }
                             else
@@ -659,12 +641,12 @@ public class ServerConnection : MonoBehaviour
     /// Builds a form body "key=value&amp;key=value" without URL-encoding, so keys and values must
     /// not contain "&amp;" or "=". An empty dictionary yields "-", so a POST always has a body.
     /// </summary>
-    private static byte[] GetBody(Dictionary<string, string> headers)
+    private static byte[] GetBody(Dictionary<string, string> fields)
     {
         var sb = new StringBuilder(200);
 
         var first = true;
-        foreach (var header in headers)
+        foreach (var field in fields)
         {
             if (!first)
             {
@@ -674,7 +656,7 @@ public class ServerConnection : MonoBehaviour
             {
                 first = false;
             }
-            sb.AppendFormat("{0}={1}", header.Key, header.Value);
+            sb.AppendFormat("{0}={1}", field.Key, field.Value);
         }
 
         if (sb.Length == 0)
