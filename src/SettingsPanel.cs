@@ -39,18 +39,18 @@ public class SettingsPanel : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		var isSndMuted = SaveData.IsSoundMuted;
+		var soundMuted = SaveData.IsSoundMuted;
 		// The images are "off" markers, so they show when the flag is true.
-		_soundImg.enabled = isSndMuted;
-		_soundText.text = LocalizationManager.GetTermTranslation(isSndMuted ? "Settings/SoundOff" : "Settings/SoundOn");
+		_soundImg.enabled = soundMuted;
+		_soundText.text = LocalizationManager.GetTermTranslation(soundMuted ? "Settings/SoundOff" : "Settings/SoundOn");
 
-		var isMsuMuted = SaveData.IsMusicMuted;
-		_musicImg.enabled = isMsuMuted;
-		_musicText.text = LocalizationManager.GetTermTranslation(isMsuMuted ? "Settings/MusicOff" : "Settings/MusicOn");
+		var musicMuted = SaveData.IsMusicMuted;
+		_musicImg.enabled = musicMuted;
+		_musicText.text = LocalizationManager.GetTermTranslation(musicMuted ? "Settings/MusicOff" : "Settings/MusicOn");
 
-		var notifState = SaveData.IsNotifDisabled;
-		_notifOffImg.enabled = notifState;
-		_notiftext.text = LocalizationManager.GetTermTranslation(notifState ? "Settings/NotificationsOff" : "Settings/NotificationsOn");
+		var notifDisabled = SaveData.IsNotifDisabled;
+		_notifOffImg.enabled = notifDisabled;
+		_notiftext.text = LocalizationManager.GetTermTranslation(notifDisabled ? "Settings/NotificationsOff" : "Settings/NotificationsOn");
 
 		var investorDisabled = SaveData.IsInvestorDisabled;
 		_investorOffImg.enabled = investorDisabled;
@@ -67,8 +67,8 @@ public class SettingsPanel : MonoBehaviour {
 		// "math.zipt"; the check is only on the archive.
 		var path = Path.Combine(Application.persistentDataPath, "math.zip");
 		if (File.Exists(path)) {
-			var str = File.ReadAllText(path + "t");
-			_version.text += string.Format("; MVer.: {0}", str);
+			var mathVersion = File.ReadAllText(path + "t");
+			_version.text += string.Format("; MVer.: {0}", mathVersion);
 		}
 	}
 
@@ -102,8 +102,8 @@ public class SettingsPanel : MonoBehaviour {
 
 	[UsedImplicitly]
 	public void FB() {
-		var fb = FindObjectOfType<SocialLink>();
-		fb.Login();
+		var socialLink = FindObjectOfType<SocialLink>();
+		socialLink.Login();
 		GetComponentInParent<Panel>().Hide();
 	}
 	
