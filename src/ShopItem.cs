@@ -302,7 +302,7 @@ public class ShopItem : MonoBehaviour, IGetPrice
                 DateTime now = CoreExtensions.Now;
                 // Gold rain pays 24 hours of revenue, 86400 seconds, summed over buildings with a
                 // level above zero.
-                int timeIs = 24 * 60 * 60;
+                int seconds = 24 * 60 * 60;
                 BigNumber.FastBigNumber sum = 0;
                 for (int i = 0; i < Game.Instance.BuildingInfos.Length; ++i)
                 {
@@ -311,7 +311,7 @@ public class ShopItem : MonoBehaviour, IGetPrice
                         continue;
                     }
 
-                    sum += Game.Instance.BuildingInfos[i].GetRevenueForTime(now, timeIs);
+                    sum += Game.Instance.BuildingInfos[i].GetRevenueForTime(now, seconds);
                 }
 
                 this._goldRainRevenue = sum;
@@ -545,8 +545,7 @@ public class ShopItem : MonoBehaviour, IGetPrice
                 // moment of purchase. The money chest adds it to balance and capital.
                 Game.Instance.DropMoneyChest(this._goldRainRevenue);
 
-                var values = new Dictionary<string, object> { { "requestedProduct", "GoldRain" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "GoldRain" } });
 
                 AppMetrica.Instance.ReportEvent("Purchase:Buy:GoldRain");
                 break;
@@ -561,8 +560,7 @@ public class ShopItem : MonoBehaviour, IGetPrice
                     Game.Storage.SaveData.SuperAbilityResetTime[i] = 1;
                 }
 
-                var value = new Dictionary<string, object> { { "requestedProduct", "ResetTimers" } };
-                AppMetrica.Instance.ReportEvent("Purchase", value);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "ResetTimers" } });
 
                 PanelManager.CloseAll();
                 break;
@@ -572,54 +570,46 @@ public class ShopItem : MonoBehaviour, IGetPrice
                 // still left on it. Update reads this value to show the countdown.
                 Game.Storage.SaveData.RevenueX2End24Hours = CoreExtensions.Now + TimeSpan.FromHours(24);
                 EventManager.OnAchievementUpdate(Achievement.Type.InvestorBonus);
-                var value1 = new Dictionary<string, object> { { "requestedProduct", "DoubleRevenue" } };
-                AppMetrica.Instance.ReportEvent("Purchase", value1);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "DoubleRevenue" } });
 
                 break;
             case Type.Crystals1:
-                var values2 = new Dictionary<string, object> { { "requestedProduct", "crystals1" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values2);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "crystals1" } });
                 print(IapManager.Instance.Controller);
                 PanelManager.WaitPanel(true, () => IapManager.Instance.Controller.InitiatePurchase("crystals1", IapManager.GenerateNewPayload()));
                 break;
             case Type.Crystals2:
-                var values3 = new Dictionary<string, object> { { "requestedProduct", "crystals2" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values3);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "crystals2" } });
 
                 PanelManager.WaitPanel(true, () => IapManager.Instance.Controller.InitiatePurchase("crystals2", IapManager.GenerateNewPayload()));
 
                 break;
             case Type.Crystals3:
-                var values4 = new Dictionary<string, object> { { "requestedProduct", "crystals3" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values4);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "crystals3" } });
 
                 PanelManager.WaitPanel(true, () => IapManager.Instance.Controller.InitiatePurchase("crystals3", IapManager.GenerateNewPayload()));
 
                 break;
             case Type.Pack1:
-                var values5 = new Dictionary<string, object> { { "requestedProduct", "pack1" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values5);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "pack1" } });
 
                 PanelManager.WaitPanel(true, () => IapManager.Instance.Controller.InitiatePurchase("pack1", IapManager.GenerateNewPayload()));
 
                 break;
             case Type.Pack2:
-                var values6 = new Dictionary<string, object> { { "requestedProduct", "pack2" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values6);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "pack2" } });
 
                 PanelManager.WaitPanel(true, () => { IapManager.Instance.Controller.InitiatePurchase("pack2", IapManager.GenerateNewPayload()); });
 
                 break;
             case Type.Pack3:
-                var values7 = new Dictionary<string, object> { { "requestedProduct", "pack3" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values7);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "pack3" } });
 
                 PanelManager.WaitPanel(true, () => IapManager.Instance.Controller.InitiatePurchase("pack3", IapManager.GenerateNewPayload()));
 
                 break;
             case Type.SaveBuildings:
-                var values8 = new Dictionary<string, object> { { "requestedProduct", "save" } };
-                AppMetrica.Instance.ReportEvent("Purchase", values8);
+                AppMetrica.Instance.ReportEvent("Purchase", new Dictionary<string, object> { { "requestedProduct", "save" } });
 
                 PanelManager.WaitPanel(true, () => IapManager.Instance.Controller.InitiatePurchase("save", IapManager.GenerateNewPayload()));
                 break;
@@ -627,33 +617,33 @@ public class ShopItem : MonoBehaviour, IGetPrice
                 var offer = ServerApi.Offers[this._offerIdx];
 
                 ServerResponseOffers.Set selectedSet;
-                int idx;
+                int setIndex;
                 // A single set skips the weighted draw, so its weight is never read.
                 if (offer.sets.Count == 1)
                 {
                     selectedSet = offer.sets[0];
-                    idx = 0;
+                    setIndex = 0;
                 }
                 else
                 {
                     // Weighted pick: each set index is added once per unit of weight. For example,
                     // weights 1 and 3 give [0,1,1,1], so set 1 comes up three times in four. If
                     // every weight is zero the list is empty and the index lookup throws.
-                    List<int> _tempList = new List<int>();
+                    List<int> weightedIndices = new List<int>();
                     for (int i = 0; i < offer.sets.Count; i++)
                     {
                         for (int j = 0; j < offer.sets[i].weight; j++)
                         {
-                            _tempList.Add(i);
+                            weightedIndices.Add(i);
                         }
                     }
-                    int rnd = UnityEngine.Random.Range(0, _tempList.Count);
-                    idx = _tempList[rnd];
-                    selectedSet = offer.sets[idx];
+                    int rnd = UnityEngine.Random.Range(0, weightedIndices.Count);
+                    setIndex = weightedIndices[rnd];
+                    selectedSet = offer.sets[setIndex];
                 }
 
                 ServerApi.PurchasingOfferIndex = this._offerIdx;
-                ServerApi.PurchasingSetIndex = idx;
+                ServerApi.PurchasingSetIndex = setIndex;
 
                 if (offer.payment_type == ServerResponseOffers.PaymentType.money)
                 {
