@@ -95,12 +95,12 @@ public class SnapSidePanel : MonoBehaviour
 
         // Min and max are needed because _moveDistance can be negative. In the example above, x is
         // held to [-350, 0] when StartPosition.x is 0.
-        float miY = Mathf.Min(StartPosition.y + _moveDistance.y, StartPosition.y);
-        float mayY = Mathf.Max(StartPosition.y + _moveDistance.y, StartPosition.y);
-        float miX = Mathf.Min(StartPosition.x + _moveDistance.x, StartPosition.x);
-        float mayX = Mathf.Max(StartPosition.x + _moveDistance.x, StartPosition.x);
-        _rect.anchoredPosition = new Vector2(Mathf.Clamp(_rect.anchoredPosition.x, miX, mayX),
-            Mathf.Clamp(_rect.anchoredPosition.y, miY, mayY));
+        float minY = Mathf.Min(StartPosition.y + _moveDistance.y, StartPosition.y);
+        float maxY = Mathf.Max(StartPosition.y + _moveDistance.y, StartPosition.y);
+        float minX = Mathf.Min(StartPosition.x + _moveDistance.x, StartPosition.x);
+        float maxX = Mathf.Max(StartPosition.x + _moveDistance.x, StartPosition.x);
+        _rect.anchoredPosition = new Vector2(Mathf.Clamp(_rect.anchoredPosition.x, minX, maxX),
+            Mathf.Clamp(_rect.anchoredPosition.y, minY, maxY));
     }
 
     public void BeginDrag()
