@@ -62,8 +62,7 @@ public class SocialLink : MonoBehaviour
     void OnInitComplete()
     {
         FB.ActivateApp();
-        var text = string.Format("OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'", FB.IsLoggedIn, FB.IsInitialized);
-        Logger.Info(text);
+        Logger.Info(string.Format("OnInitCompleteCalled IsLoggedIn='{0}' IsInitialized='{1}'", FB.IsLoggedIn, FB.IsInitialized));
         if(FB.IsInitialized && FB.IsLoggedIn)
         {
             LoginComplete();
@@ -111,8 +110,8 @@ public class SocialLink : MonoBehaviour
         string firstName = (string)result.ResultDictionary["first_name"];
         string accessToken = AccessToken.CurrentAccessToken.TokenString;
 
-        var server = Game.Storage.ServerData;
-        server.SocialToken = accessToken;
+        var serverData = Game.Storage.ServerData;
+        serverData.SocialToken = accessToken;
 
         ServerApi.LoginSocial(firstName, ServerApi.SocialNetwork.fb, id, accessToken);
     }
@@ -186,10 +185,10 @@ public class SocialLink : MonoBehaviour
             ServerApi.LogOutSocial();
     }
 
-    private static void OnLoginSuccess(bool obj) {
+    private static void OnLoginSuccess(bool success) {
         // Copied so that a handler removed between the check and the call cannot cause a null
         // call.
         var handler = LoginSuccess;
-        if (handler != null) handler(obj);
+        if (handler != null) handler(success);
     }
 }
