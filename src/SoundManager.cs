@@ -71,35 +71,35 @@ public class SoundManager : MonoBehaviour
         }
         _inited = true;
 
-        var obj = new GameObject("Click AudioSource");
-        obj.transform.SetParent(transform);
-        _audioSourceClick = obj.AddComponent<AudioSource>();
+        var sourceObject = new GameObject("Click AudioSource");
+        sourceObject.transform.SetParent(transform);
+        _audioSourceClick = sourceObject.AddComponent<AudioSource>();
         _audioSourceClick.bypassEffects = true;
         _audioSourceClick.loop = false;
         _audioSourceClick.mute = false;
         _audioSourceClick.playOnAwake = false;
         _audioSourceClick.clip = _click;
 
-        obj = new GameObject("Other AudioSource");
-        obj.transform.SetParent(transform);
-        _otherAudioSource = obj.AddComponent<AudioSource>();
+        sourceObject = new GameObject("Other AudioSource");
+        sourceObject.transform.SetParent(transform);
+        _otherAudioSource = sourceObject.AddComponent<AudioSource>();
         _otherAudioSource.bypassEffects = true;
         _otherAudioSource.loop = false;
         _otherAudioSource.mute = false;
         _otherAudioSource.playOnAwake = false;
 
-        obj = new GameObject("Wand AudioSource");
-        obj.transform.SetParent(transform);
-        _wandAudioSource = obj.AddComponent<AudioSource>();
+        sourceObject = new GameObject("Wand AudioSource");
+        sourceObject.transform.SetParent(transform);
+        _wandAudioSource = sourceObject.AddComponent<AudioSource>();
         _wandAudioSource.bypassEffects = true;
         _wandAudioSource.loop = false;
         _wandAudioSource.mute = false;
         _wandAudioSource.playOnAwake = false;
         _wandAudioSource.clip = _feiWand;
 
-        obj = new GameObject("Siren AudioSource");
-        obj.transform.SetParent(transform);
-        _fireSirenAudioSource = obj.AddComponent<AudioSource>();
+        sourceObject = new GameObject("Siren AudioSource");
+        sourceObject.transform.SetParent(transform);
+        _fireSirenAudioSource = sourceObject.AddComponent<AudioSource>();
         _fireSirenAudioSource.bypassEffects = true;
         // The siren loops silently at volume 0. PlayFireSiren fades it in and out instead of
         // cutting it.
@@ -109,18 +109,18 @@ public class SoundManager : MonoBehaviour
         _fireSirenAudioSource.volume = 0;
         _fireSirenAudioSource.clip = _fireSiren;
 
-        obj = new GameObject("clips AudioSource");
-        obj.transform.SetParent(transform);
-        _clipsAudioSource = obj.AddComponent<AudioSource>();
+        sourceObject = new GameObject("clips AudioSource");
+        sourceObject.transform.SetParent(transform);
+        _clipsAudioSource = sourceObject.AddComponent<AudioSource>();
         _clipsAudioSource.bypassEffects = true;
         _clipsAudioSource.loop = false;
         _clipsAudioSource.mute = false;
         _clipsAudioSource.playOnAwake = false;
         _clipsAudioSource.volume = 1;
 
-        obj = new GameObject("Music AudioSource");
-        obj.transform.SetParent(transform);
-        _musicAudioSource = obj.AddComponent<AudioSource>();
+        sourceObject = new GameObject("Music AudioSource");
+        sourceObject.transform.SetParent(transform);
+        _musicAudioSource = sourceObject.AddComponent<AudioSource>();
         _musicAudioSource.bypassEffects = true;
         _musicAudioSource.loop = true;
         _musicAudioSource.mute = false;
