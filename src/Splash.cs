@@ -30,7 +30,7 @@ public class Splash : MonoBehaviour {
 	/// </summary>
 	IEnumerator Start()
 	{
-		float t = Time.realtimeSinceStartup + 5f;
+		float logoEnd = Time.realtimeSinceStartup + 5f;
 		DontDestroyOnLoad(gameObject);
 		Application.backgroundLoadingPriority = ThreadPriority.High;
 
@@ -71,7 +71,7 @@ public class Splash : MonoBehaviour {
 
 		StartCoroutine(LoadScene());
 
-		yield return new WaitForSeconds(Mathf.Max(0, t - Time.realtimeSinceStartup));
+		yield return new WaitForSeconds(Mathf.Max(0, logoEnd - Time.realtimeSinceStartup));
 
 		_logo.SetActive(false);
 
@@ -106,8 +106,8 @@ public class Splash : MonoBehaviour {
 		Time.timeScale = 0;
 		_sceneAsyncOperation.allowSceneActivation = true;
 
-		float td = Time.realtimeSinceStartup + .5f;
-		while (td >= Time.realtimeSinceStartup)
+		float activationEnd = Time.realtimeSinceStartup + .5f;
+		while (activationEnd >= Time.realtimeSinceStartup)
 		{
 			yield return null;
 		}
@@ -152,10 +152,10 @@ public class Splash : MonoBehaviour {
 		}
 
 		float t = 0;
-		int j = Random.Range(0, idxs.Count);
+		int pick = Random.Range(0, idxs.Count);
 
-		HintsText.text = hints[idxs[j]];
-		idxs.RemoveAt(j);
+		HintsText.text = hints[idxs[pick]];
+		idxs.RemoveAt(pick);
 
 		yield break;
 	}
