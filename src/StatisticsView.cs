@@ -33,10 +33,10 @@ public class StatisticsView : MonoBehaviour
 		ServerApi.Restore(false, OnRestoreProgressComplete);
 	}
 	
-	static void OnRestoreProgressComplete(bool b, Storage.Data data)
+	static void OnRestoreProgressComplete(bool success, Storage.Data data)
 	{
 		// A failed call and a success with no data both show the same no-restore message.
-		if (!b || data == null)
+		if (!success || data == null)
 		{
 			MessageBox.Show(
 				MessageBox.ViewType.Secretary,
