@@ -148,12 +148,12 @@ public class StatsView : MonoBehaviour
     /// </summary>
     private void GameOnBuildingUpgraded(BuildingInfo building, bool b = false)
     {
-        FastBigNumber fb = 0;
-        Game.AllBuildingRPS(out fb, true);
-        RPS = fb;
+        FastBigNumber totalRps = 0;
+        Game.AllBuildingRPS(out totalRps, true);
+        RPS = totalRps;
         GoogleAchievementsController.ReportRentier();
         _rps.text = string.Format(Regex.Unescape(LocalizationManager.GetTermTranslation("StatsView/bRPS"))
-            , fb.MoneyFormat(true)).Replace("\n", " ").Replace("\r", " ");
+            , totalRps.MoneyFormat(true)).Replace("\n", " ").Replace("\r", " ");
 
         _crystals.text = string.Format(LocalizationManager.GetTermTranslation("StatsView/Lvl"), Game.Storage.SaveData.Statistics.GameRestartCount);
     }
@@ -161,29 +161,29 @@ public class StatsView : MonoBehaviour
     public int CalcPowerFill()
     {
         int fill;
-        FastBigNumber c = Game.Storage.Capital;
-        FastBigNumber t = _concilRating.Threshold;
+        FastBigNumber capital = Game.Storage.Capital;
+        FastBigNumber threshold = _concilRating.Threshold;
         // A null threshold means there is no council target yet, so the bar stays empty instead of
         // dividing by null.
-        if (t == null)
+        if (threshold == null)
         {
             fill = 0;
         }
         else
         {
-            if (c > t)
+            if (capital > threshold)
             {
-                c = t;
+                capital = threshold;
             }
 
             // Capital is clamped to the threshold first, so the percentage lies in 0..100 for
             // positive values; e.g. capital 450 against threshold 600 gives 45000 / 600 = 75.
-            FastBigNumber p = (c * 100) / t;
+            FastBigNumber percent = (capital * 100) / threshold;
             // The short.MaxValue guard keeps the Int32 conversion in range; anything at or above
             // it is shown as a full bar.
-            if (p < short.MaxValue)
+            if (percent < short.MaxValue)
             {
-                fill = FastBigNumber.ToInt32(p);
+                fill = FastBigNumber.ToInt32(percent);
             }
             else
             {
@@ -205,13 +205,13 @@ public class StatsView : MonoBehaviour
         {
             _nextPowerSliderUpdate = Time.realtimeSinceStartup + 2;
 
-            float ps;
+            float fillWidth;
             FastBigNumber fill = CalcPowerFill();
             if (fill >= 100)
             {
                 // 276 is the bar width at 100 percent; partial fills scale it linearly, so 50
                 // percent gives 138.
-                ps = 276;
+                fillWidth = 276;
                 // The colour is reset to its original alpha before pulsing, so the fade always
                 // runs between 0.5 and 1 and never starts from a faded alpha.
                 _powerFillImage.color = _fillInitColor;
@@ -233,7 +233,7 @@ public class StatsView : MonoBehaviour
             }
             else if (fill < 0)
             {
-                ps = 0;
+                fillWidth = 0;
                 // Kill on a null sequence is a DOTween extension call that tolerates null, so this
                 // branch is also reached when no pulse was ever started.
                 _powerTweener.Kill();
@@ -243,7 +243,7 @@ public class StatsView : MonoBehaviour
             }
             else
             {
-                ps = FastBigNumber.ToInt32(fill) / 100f * 276;
+                fillWidth = FastBigNumber.ToInt32(fill) / 100f * 276;
 
                 _powerTweener.Kill();
                 _powerTweener = null;
@@ -252,7 +252,7 @@ public class StatsView : MonoBehaviour
             }
 
             Vector2 size = _powerFill.sizeDelta;
-            size.x = ps;
+            size.x = fillWidth;
             _powerFill.sizeDelta = size;
 
         }
@@ -284,15 +284,15 @@ public class StatsView : MonoBehaviour
     {
         _investorX2Timer.enabled = false;
         yield return null;
-        bool t1 = false;
-        bool t2 = false;
+        bool adX2Active = false;
+        bool dayX2Active = false;
         while (true)
         {
-            t1 = false;
-            t2 = false;
+            adX2Active = false;
+            dayX2Active = false;
             if (BuildingInfo.AdvRevenueX2)
             {
-                t1 = true;
+                adX2Active = true;
             }
 
             // Income is recomputed only when a boost flag flips, not on every tick.
@@ -304,7 +304,7 @@ public class StatsView : MonoBehaviour
             _lastAdvX2 = BuildingInfo.AdvRevenueX2;
             if (BuildingInfo.Revenue24HoursX2)
             {
-                t2 = true;
+                dayX2Active = true;
             }
             
             if (_lastRevenue24Hours!= BuildingInfo.Revenue24HoursX2)
@@ -314,7 +314,7 @@ public class StatsView : MonoBehaviour
 
             _lastRevenue24Hours = BuildingInfo.Revenue24HoursX2;
 
-            if (t1 || t2)
+            if (adX2Active || dayX2Active)
             {
                 if (!_investorX2Timer.enabled)
                 {
@@ -327,7 +327,7 @@ public class StatsView : MonoBehaviour
                 // boost ending or the 24-hour boost's begin time, because the combined x4 lasts
                 // only until one of them changes. The multiplier shown is 4 for both and 2 for
                 // one.
-                if (t1 && t2)
+                if (adX2Active && dayX2Active)
                 {
                     if (BuildingInfo.Revenue24HoursX2Begin > BuildingInfo.AdvRevenueX2End)
                     {
@@ -338,7 +338,7 @@ public class StatsView : MonoBehaviour
                         end = BuildingInfo.Revenue24HoursX2Begin;
                     }
                 }
-                else if (t1 && !t2)
+                else if (adX2Active && !dayX2Active)
                 {
                     end = BuildingInfo.AdvRevenueX2End;
                 }
@@ -348,7 +348,7 @@ public class StatsView : MonoBehaviour
                 }
 
                 _investorX2Timer.text = string.Format(LocalizationManager.GetTermTranslation("StatsView/DoubleRevenue"),
-                    (end - CoreExtensions.Now).ToProgressTime(), t1 && t2 ? 4 : 2) ;
+                    (end - CoreExtensions.Now).ToProgressTime(), adX2Active && dayX2Active ? 4 : 2) ;
                 
             }
             else
@@ -359,24 +359,24 @@ public class StatsView : MonoBehaviour
                 }
             }
 
-            bool any = false;
+            bool anyFireman = false;
             for (int i = 0; i < Game.Instance.BuildingInfos.Length; i++)
             {
                 if (Game.Instance.BuildingInfos[i].FiremanIsActive)
                 {
-                    any = true;
+                    anyFireman = true;
                     break;
                 }
             }
 
             // Fireman is raised only on a transition, from no active fireman to some or the
             // reverse, so listeners are not flooded every half second.
-            if (any != _lastFiremanAny)
+            if (anyFireman != _lastFiremanAny)
             {
                 EventManager.OnFireman();
             }
 
-            _lastFiremanAny = any;
+            _lastFiremanAny = anyFireman;
             
             if (_warShown)
                 UpdateTimeToVoting();
@@ -387,23 +387,23 @@ public class StatsView : MonoBehaviour
 
     private void UpdateTimeToVoting()
     {
-        TimeSpan ts;
+        TimeSpan remaining;
         string color;
-        string mess;
+        string term;
         // In the standard state it counts down to voting in red; in the voting state it counts
         // down to the end of voting in green. Negative spans or other states leave the previous
         // text unchanged.
         if (ConcilRating.TimeToVoting.TotalSeconds >= 0 && ConcilRating.ConcilInfo.state == ServerResponseConcilInfoRawData.State.reign)
         {
-            ts = ConcilRating.TimeToVoting;
+            remaining = ConcilRating.TimeToVoting;
             color = "red";
-            mess = "StatsView/VoteRemaining";
+            term = "StatsView/VoteRemaining";
         }
         else if (ConcilVoting.TimeRemaining.TotalSeconds >= 0 && ConcilRating.ConcilInfo.state == ServerResponseConcilInfoRawData.State.voting)
         {
-            mess = "StatsView/VoteToEnd";
+            term = "StatsView/VoteToEnd";
             color = "green";
-            ts = ConcilVoting.TimeRemaining;
+            remaining = ConcilVoting.TimeRemaining;
         }
         else
         {
@@ -413,24 +413,24 @@ public class StatsView : MonoBehaviour
         string time;
         // The day/hour/minute format is used only for spans longer than one day; shorter spans use
         // the format without days, though days are still passed as the first argument.
-        if (ts.TotalDays > 1)
+        if (remaining.TotalDays > 1)
         {
             time = string.Format(LocalizationManager.GetTermTranslation("StatsView/Format"), 
-                ts.Days, 
-                ts.Hours,
-                ts.Minutes);
+                remaining.Days, 
+                remaining.Hours,
+                remaining.Minutes);
         }
         else
         {
             time = string.Format(LocalizationManager.GetTermTranslation("StatsView/FormatLessDay"), 
-                ts.Days, 
-                ts.Hours,
-                ts.Minutes);
+                remaining.Days, 
+                remaining.Hours,
+                remaining.Minutes);
         }
         // The time is wrapped in a Unity rich-text colour tag, so the text component must have
         // rich text enabled.
         time = string.Format("<color={1}>{0}</color>", time, color);
-        _war.text = string.Format(LocalizationManager.GetTermTranslation(mess), time);
+        _war.text = string.Format(LocalizationManager.GetTermTranslation(term), time);
     }
 
     /// <summary>
