@@ -146,7 +146,7 @@ public class StatsView : MonoBehaviour
     /// This recomputes income per second and the restart-level label. Boost, fireman, turbo and
     /// investor events all route here because each of them changes income.
     /// </summary>
-    private void GameOnBuildingUpgraded(BuildingInfo building, bool b = false)
+    private void GameOnBuildingUpgraded(BuildingInfo building, bool upgradedNow = false)
     {
         FastBigNumber totalRps = 0;
         Game.AllBuildingRPS(out totalRps, true);
