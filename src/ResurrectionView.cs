@@ -22,10 +22,10 @@ public class ResurrectionView : MonoBehaviour {
 	}
 
 	void OnEnable() {
-		var capital = Threshold();
-		_text.text = string.Format(LocalizationManager.GetTermTranslation("Ressurection/Description"), capital.MoneyFormat(true));
+		var threshold = Threshold();
+		_text.text = string.Format(LocalizationManager.GetTermTranslation("Ressurection/Description"), threshold.MoneyFormat(true));
 		// A capital exactly equal to the threshold is enough to enable the button.
-		if (Game.Storage.Capital >= capital) {
+		if (Game.Storage.Capital >= threshold) {
 			_button.interactable = true;
 		}
 		else {
