@@ -180,9 +180,9 @@ public class Storage
             var result = new DateTime();
             for (int i = 0; i < Game.Instance.BuildingInfos.Length; i++)
             {
-                var t = Game.Instance.BuildingInfos[i].FiremanBeginWork + Fireman.Duration(Game.Instance.BuildingInfos[i]);
-                if (t > result)
-                    result = t;
+                var workEnd = Game.Instance.BuildingInfos[i].FiremanBeginWork + Fireman.Duration(Game.Instance.BuildingInfos[i]);
+                if (workEnd > result)
+                    result = workEnd;
             }
             return result;
         }
@@ -195,18 +195,18 @@ public class Storage
             var result = new DateTime();
             for (int i = 0; i < Game.Instance.BuildingInfos.Length; i++)
             {
-                var b = Game.Instance.BuildingInfos[i];
-                var t = b.FiremanBeginWork + b.FiremanDuration;
-                if (t > result)
-                    result = t;
+                var building = Game.Instance.BuildingInfos[i];
+                var workEnd = building.FiremanBeginWork + building.FiremanDuration;
+                if (workEnd > result)
+                    result = workEnd;
 
-                if (b.FiremanBeginWorkPlan != null)
+                if (building.FiremanBeginWorkPlan != null)
                 {
-                    for (int k = 0; k < b.FiremanBeginWorkPlan.Count; k++)
+                    for (int k = 0; k < building.FiremanBeginWorkPlan.Count; k++)
                     {
-                        t = b.FiremanBeginWorkPlan[k] + b.FiremanDurationPlan[k];
-                        if (t > result)
-                            result = t;
+                        workEnd = building.FiremanBeginWorkPlan[k] + building.FiremanDurationPlan[k];
+                        if (workEnd > result)
+                            result = workEnd;
                     }
                 }
             }
@@ -224,12 +224,12 @@ public class Storage
         if (_data.LastTapUpgradeLevel != TapLevel)
             CalcRPC();
         
-        var t = _data.LastTapUpgrade;
+        var revenue = _data.LastTapUpgrade;
         if(!ignoreAbilities)
-            t *= RpcMidasMultiplier;
+            revenue *= RpcMidasMultiplier;
 
-        t = t.Multiply(TechCardManager.TapRevenueBonus);
-        return t;
+        revenue = revenue.Multiply(TechCardManager.TapRevenueBonus);
+        return revenue;
     }
 
     public void CalcRPC()
@@ -275,11 +275,11 @@ public class Storage
         if (_rpcCostCache.Count <= 0)
         {
             Logger.Info("Cache begin");
-            var t = Time.realtimeSinceStartup;
+            var startTime = Time.realtimeSinceStartup;
             var asset = Resources.Load<TextAsset>("TapCostCache");
             var reader = new StringReader(asset.text);
             var i = 0u;
-            var s = Time.realtimeSinceStartup;
+            var lastYieldTime = Time.realtimeSinceStartup;
 
             string line;
             while ((line = reader.ReadLine()) != null)
@@ -288,13 +288,13 @@ public class Storage
                 if (i <= TapLevel + 1) continue;
                 if (i > TapLevel + 1000) break;
                 _rpcCostCache.Add(i - 1, BigNumber.FastBigNumber.IDFromString(line));
-                if (Time.realtimeSinceStartup - s > 0.15f)
+                if (Time.realtimeSinceStartup - lastYieldTime > 0.15f)
                 {
-                    s = Time.realtimeSinceStartup;
+                    lastYieldTime = Time.realtimeSinceStartup;
                     yield return null;
                 }
             }
-            Logger.Info("Cache End: " + (Time.realtimeSinceStartup - t));
+            Logger.Info("Cache End: " + (Time.realtimeSinceStartup - startTime));
         }
     }
 
@@ -363,16 +363,15 @@ public class Storage
         // A change made while the thread writes this json starts a save of its own, written after this one.
         _savingRoutineRunning = false;
         var previous = _savingThread;
-        var t = _savingThread = new Thread(o =>
+        var thread = _savingThread = new Thread(o =>
         {
             if (previous != null) previous.Join();
             InternalSave((string)o, json);
         });
-        t.IsBackground = true;
-        t.Priority = System.Threading.ThreadPriority.BelowNormal;
-        t.Name = "__SavingRoutine__";
-        var path = Path;
-        t.Start(path);
+        thread.IsBackground = true;
+        thread.Priority = System.Threading.ThreadPriority.BelowNormal;
+        thread.Name = "__SavingRoutine__";
+        thread.Start(Path);
     }
 
     private void InternalLoad()
@@ -496,19 +495,19 @@ public class Storage
     private static string GetSaltHash(string json, bool hashWithToken = false)
     {
         var hashMd5 = System.Security.Cryptography.MD5.Create();
-        byte[] data;
+        byte[] hash;
         if (hashWithToken)
         {
-            var aPName = Game.Storage.ServerData.ProfileToken;
-            data = hashMd5.ComputeHash(Encoding.UTF8.GetBytes(json + aPName + ServerApi.Salt));
+            var profileToken = Game.Storage.ServerData.ProfileToken;
+            hash = hashMd5.ComputeHash(Encoding.UTF8.GetBytes(json + profileToken + ServerApi.Salt));
         }
         else
         {
-            data = hashMd5.ComputeHash(Encoding.UTF8.GetBytes(json + ServerApi.Salt));
+            hash = hashMd5.ComputeHash(Encoding.UTF8.GetBytes(json + ServerApi.Salt));
         }
-        var sBuilder = new StringBuilder(data.Length * 2);
-        for (int i = 0; i < data.Length; i++)
-            sBuilder.Append(data[i].ToString("x2"));
+        var sBuilder = new StringBuilder(hash.Length * 2);
+        for (int i = 0; i < hash.Length; i++)
+            sBuilder.Append(hash[i].ToString("x2"));
         return sBuilder.ToString();
     }
 
@@ -534,15 +533,15 @@ public class Storage
         if (!File.Exists(PathServer)) return;
 
         var json = File.ReadAllBytes(PathServer).Decrypt();
-        var value = JsonConvert.DeserializeObject<Server>(json, _jsonSerializerSettings);
+        var serverData = JsonConvert.DeserializeObject<Server>(json, _jsonSerializerSettings);
 
-        if (value == null)
+        if (serverData == null)
         {
             Debug.LogException(new JsonSerializationException("Can not deserialize"));
             return;
         }
 
-        ServerData = value;
+        ServerData = serverData;
     }
 
     private void InternalSaveServerData()
