@@ -227,7 +227,7 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
         {
             // The law factor applies only while a cooldown law is active and not expired.
             // Otherwise it stays 1.
-            float law = 1;
+            float lawFactor = 1;
             var lawBonus = Game.Storage.SaveData.CurrentLaw;
             if (lawBonus != null)
             {
@@ -235,13 +235,13 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
                 {
                    if (lawBonus.EndTime >= CoreExtensions.Now.ToUniversalTime())
                     {
-                        law = lawBonus.Value;
+                        lawFactor = lawBonus.Value;
                     }
                 }                
             }
 
             // All factors multiply before truncation. Example: 600 s × 0.9 × 0.5 × 1 gives 270 s.
-            return (int)(Provider.GetCooldownTime(Level) * TechCardManager.CooldownTimeBonus * law * CooldownTechBonus);
+            return (int)(Provider.GetCooldownTime(Level) * TechCardManager.CooldownTimeBonus * lawFactor * CooldownTechBonus);
         }
     }
 
@@ -362,7 +362,7 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
                 TimeSpan interval = now - LastUsage;
                 // A last use time in the future, for example after a clock change, ends the usage
                 // at once.
-                bool ovf = interval.TotalSeconds < 0;
+                bool startsInFuture = interval.TotalSeconds < 0;
                 _progress.fillAmount = 1 - ((float)interval.TotalSeconds) / UsageTime;
                 if (_progress2 != null)
                 {
@@ -374,7 +374,7 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
                 {
                     _timeLeft2.text = _timeLeft.text;
                 }
-                if (interval.TotalSeconds <= 0 || ovf)
+                if (interval.TotalSeconds <= 0 || startsInFuture)
                 {
 
                     if (Game.Storage.SuperAbilityLevel[AbilityId] == 0)
