@@ -10,9 +10,9 @@ public class TaskFirstSuperability : TaskBase
             if (Completed)
                 return true;
 
-            foreach (var buildingState in SaveData.SuperAbilityLevel)
+            foreach (var abilityLevel in SaveData.SuperAbilityLevel)
             {
-                if (buildingState.Value > 0)
+                if (abilityLevel.Value > 0)
                 {
                     return true;
                 }
