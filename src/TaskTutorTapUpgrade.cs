@@ -10,7 +10,7 @@ public class TaskTutorTapUpgrade : TaskBase
             if (Completed)
                 return true;
 
-            return SaveData.TapLevel >= 32;
+            return SaveData.TapLevel >= TutorialManager.SmallTutorialTapLevel;
         }
     }
 
