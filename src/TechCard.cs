@@ -38,23 +38,23 @@ public class TechCard : ScriptableObject
             // into the decreasing branch.
             if (Multiplier > 1)
             {
-                var ptr = isGold ? Game.Storage.Defaults.CardProgressionGoldUp : Game.Storage.Defaults.CardProgressionSimpleUp;
+                var steps = isGold ? Game.Storage.Defaults.CardProgressionGoldUp : Game.Storage.Defaults.CardProgressionSimpleUp;
                 lvl--;
                 // Levels beyond the table reuse the full sum, so the multiplier stops changing
                 // once the level exceeds the table length plus one.
-                if (lvl > ptr.Length)
-                    lvl = ptr.Length;
+                if (lvl > steps.Length)
+                    lvl = steps.Length;
                 for (int i = 0; i < lvl; i++)
-                    mult += ptr[i];
+                    mult += steps[i];
             }
             else
             {
-                var ptr = isGold ? Game.Storage.Defaults.CardProgressionGoldDown : Game.Storage.Defaults.CardProgressionSimpleDown;
+                var steps = isGold ? Game.Storage.Defaults.CardProgressionGoldDown : Game.Storage.Defaults.CardProgressionSimpleDown;
                 lvl--;
-                if (lvl > ptr.Length)
-                    lvl = ptr.Length;
+                if (lvl > steps.Length)
+                    lvl = steps.Length;
                 for (int i = 0; i < lvl; i++)
-                    mult -= ptr[i];
+                    mult -= steps[i];
             }
             return mult;
         }
@@ -71,11 +71,11 @@ public class TechCard : ScriptableObject
             float multiplier;
             if (isGold)
             {
-                multiplier = 1f + (float)(lvl - 1) * 0.5f;
+                multiplier = 1f + (lvl - 1) * 0.5f;
             }
             else
             {
-                multiplier = 1f + (float)(lvl - 1) * 0.15f;
+                multiplier = 1f + (lvl - 1) * 0.15f;
             }
             // Every BonusType has to be listed here. An unlisted value throws instead of falling
             // back to a default.
@@ -390,14 +390,14 @@ public class TechCard : ScriptableObject
 
         for (int i = 0; i < RemoteParametersOverride.Instance.CommonInfo_Tech.Cards.Length; i++)
         {
-            var temp = RemoteParametersOverride.Instance.CommonInfo_Tech.Cards[i];
+            var remoteCard = RemoteParametersOverride.Instance.CommonInfo_Tech.Cards[i];
             // The first entry with a matching ID wins, and any later duplicates are ignored.
-            if (temp.ID != this.ID)
+            if (remoteCard.ID != this.ID)
                 continue;
 
-            this._price = temp.JsonPrice;
-            this._bonuses = temp.JsonBonuses;
-            this._limit = temp.JsonLimit;
+            this._price = remoteCard.JsonPrice;
+            this._bonuses = remoteCard.JsonBonuses;
+            this._limit = remoteCard.JsonLimit;
             break;
         }
     }
@@ -424,7 +424,7 @@ public class TechCard : ScriptableObject
         if (Game.Instance == null && bonus.BonusType < BonusType.PassiveRevenue)
             return;
 
-        int building;
+        int buildingIndex;
         switch (bonus.BonusType)
         {
             // "All" bonuses multiply every building, so they stack with any per-building card.
@@ -446,8 +446,8 @@ public class TechCard : ScriptableObject
             case BonusType.RevenueOil:
             case BonusType.RevenueIt:
                 // The enum value is the building index directly.
-                building = (int)bonus.BonusType;
-                Game.Instance.BuildingInfos[building].TechCardRevenueBonus *= bonus.GetMultiplier(this.Level, IsGold);
+                buildingIndex = (int)bonus.BonusType;
+                Game.Instance.BuildingInfos[buildingIndex].TechCardRevenueBonus *= bonus.GetMultiplier(this.Level, IsGold);
                 break;
             case BonusType.PriceAll:
                 for (int i = 0; i < Game.Instance.BuildingInfos.Length; i++)
@@ -467,8 +467,8 @@ public class TechCard : ScriptableObject
             case BonusType.PriceOil:
             case BonusType.PriceIt:
                 // Price enum values start at 10, so subtracting 10 gives the building index.
-                building = (int)bonus.BonusType - 10;
-                Game.Instance.BuildingInfos[building].TechCardPriceBonus *= bonus.GetMultiplier(this.Level, IsGold);
+                buildingIndex = (int)bonus.BonusType - 10;
+                Game.Instance.BuildingInfos[buildingIndex].TechCardPriceBonus *= bonus.GetMultiplier(this.Level, IsGold);
                 break;
             case BonusType.PassiveRevenue:
                 TechCardManager.PassiveRevenueBonus *= bonus.GetMultiplier(this.Level, IsGold);
