@@ -146,20 +146,20 @@ public class TechCardManager : MonoBehaviour
             for (int i = 0; i < TechCards.Length; i++)
             {
                 TechCard card = TechCards[i];
-                LaboratoryViewItem obj = this._labObjects[i];
-                obj.Icon.sprite = card.Icon;
-                obj.Title.text = I2.Loc.LocalizationManager.GetTermTranslation(string.Format("Techcards/{0}", card.ID));
-                obj.Info.text = I2.Loc.LocalizationManager.GetTermTranslation(string.Format("Techcards/{0}/Descr", card.ID)) +
+                LaboratoryViewItem labItem = this._labObjects[i];
+                labItem.Icon.sprite = card.Icon;
+                labItem.Title.text = I2.Loc.LocalizationManager.GetTermTranslation(string.Format("Techcards/{0}", card.ID));
+                labItem.Info.text = I2.Loc.LocalizationManager.GetTermTranslation(string.Format("Techcards/{0}/Descr", card.ID)) +
                                   Environment.NewLine + card.NextBonusesString;
-                obj.Level.text = string.Format(I2.Loc.LocalizationManager.GetTermTranslation("BuildingUpgradeView/Lvl"), card.Level);
-                obj.Price.text = card.Price.ToString();
-                obj.CardId = card.ID;
+                labItem.Level.text = string.Format(I2.Loc.LocalizationManager.GetTermTranslation("BuildingUpgradeView/Lvl"), card.Level);
+                labItem.Price.text = card.Price.ToString();
+                labItem.CardId = card.ID;
 
                 // Buttons are re-bound on every refresh. Clearing them first prevents one click
                 // from buying several times.
-                obj.Button.onClick.RemoveAllListeners();
-                obj.Button.onClick.AddListener(() => Buy(card.ID));
-                obj.gameObject.SetActive(true);
+                labItem.Button.onClick.RemoveAllListeners();
+                labItem.Button.onClick.AddListener(() => Buy(card.ID));
+                labItem.gameObject.SetActive(true);
             }
         }
 
@@ -234,20 +234,20 @@ public class TechCardManager : MonoBehaviour
     {
         List<PlayerUpgradesView.MetaItem> items = new List<PlayerUpgradesView.MetaItem>(100);
 
-        foreach (var item in FindObjectsOfType<SuperAbility>())
+        foreach (var ability in FindObjectsOfType<SuperAbility>())
         {
-            PlayerUpgradesView.MetaItem mItem;
-            for (int i = 1; i < item.Provider.GetLevelsCount(); i++)
+            PlayerUpgradesView.MetaItem metaItem;
+            for (int i = 1; i < ability.Provider.GetLevelsCount(); i++)
             {
-                mItem = new PlayerUpgradesView.MetaItem
+                metaItem = new PlayerUpgradesView.MetaItem
                 {
-                    Type = (PlayerUpgradesView.MetaItemType)(5 + item.AbilityId),
-                    Cost = item.Provider.GetPrice(i),
+                    Type = (PlayerUpgradesView.MetaItemType)(5 + ability.AbilityId),
+                    Cost = ability.Provider.GetPrice(i),
                     UpgradeLevel = i,
-                    Ability = item,
+                    Ability = ability,
                 };
 
-                items.Add(mItem);
+                items.Add(metaItem);
             }
         }
 
@@ -284,19 +284,19 @@ public class TechCardManager : MonoBehaviour
                 item.transform.localScale = Vector3.one;
                 item.transform.SetAsLastSibling();
 
-                RectTransform rtr = this._itemObjects[i].BuyButton.GetComponent<RectTransform>();
+                RectTransform buyButtonRect = this._itemObjects[i].BuyButton.GetComponent<RectTransform>();
 
                 GameObject abilityIcon = Instantiate(this.Prefab.gameObject);
-                RectTransform AbilityIconRT = abilityIcon.GetComponent<RectTransform>();
-                AbilityIconRT.SetParent(rtr.parent);
-                AbilityIconRT.localScale = Vector3.one;
+                RectTransform abilityIconRect = abilityIcon.GetComponent<RectTransform>();
+                abilityIconRect.SetParent(buyButtonRect.parent);
+                abilityIconRect.localScale = Vector3.one;
                 // Offsets the buy-button icon relative to its sibling button. It is inserted right
                 // after that button in the hierarchy.
-                AbilityIconRT.anchoredPosition = new Vector2(-9.51f, 0.37f);
-                AbilityIconRT.SetSiblingIndex(rtr.GetSiblingIndex() + 1);
+                abilityIconRect.anchoredPosition = new Vector2(-9.51f, 0.37f);
+                abilityIconRect.SetSiblingIndex(buyButtonRect.GetSiblingIndex() + 1);
 
-                LabBuyButton lbb = abilityIcon.GetComponent<LabBuyButton>();
-                lbb.ButtonTarget = this._itemObjects[i].BuyButton;
+                LabBuyButton labBuyButton = abilityIcon.GetComponent<LabBuyButton>();
+                labBuyButton.ButtonTarget = this._itemObjects[i].BuyButton;
 
                 item.SetActive(false);
             }
