@@ -107,21 +107,21 @@ public class TournamentBattleResults : MonoBehaviour
 		// Null or empty leaves the row empty, since Clear has already removed old items.
 		if (boosts == null || boosts.Length == 0) return;
 		
-		var dict = new Dictionary<string, int>(3);
+		var boostCounts = new Dictionary<string, int>(3);
 
 		for (var i = 0; i < boosts.Length; i++)
 		{
-			if(dict.ContainsKey(boosts[i]))
-				dict[boosts[i]] += 1;
+			if(boostCounts.ContainsKey(boosts[i]))
+				boostCounts[boosts[i]] += 1;
 			else
 			{
-				dict.Add(boosts[i],1);
+				boostCounts.Add(boosts[i],1);
 			}
 		}
 
 		var parent = template.transform.parent;
 		
-		foreach (var pair in dict)
+		foreach (var pair in boostCounts)
 		{
 			var go = Instantiate(template.gameObject);
 			var item = go.GetComponent<TournamentBoostBase>();
