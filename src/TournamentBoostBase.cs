@@ -102,12 +102,12 @@ public class TournamentBoostBase : MonoBehaviour
 				go.SetActive(true);
 				var image = go.GetComponent<Image>();
 				image.sprite = _bombSelf;
-				var tr = (RectTransform)go.transform;
-				tr.SetParent(GetComponentInParent<Canvas>().transform);
-				tr.localScale = Vector3.one;
-				tr.position = _icon.transform.position;
-				tr.sizeDelta = _icon.rectTransform.sizeDelta;
-				tr.DOMove(PvpManager.Instance.Clicker.BombParticleSystem.transform.position, 0.3f)
+				var bombTransform = (RectTransform)go.transform;
+				bombTransform.SetParent(GetComponentInParent<Canvas>().transform);
+				bombTransform.localScale = Vector3.one;
+				bombTransform.position = _icon.transform.position;
+				bombTransform.sizeDelta = _icon.rectTransform.sizeDelta;
+				bombTransform.DOMove(PvpManager.Instance.Clicker.BombParticleSystem.transform.position, 0.3f)
 					.OnComplete(() =>
 					{
 						// Restarts the particle system even if it is still playing from an earlier
