@@ -14,14 +14,14 @@ public class TournamentBoostManager: MonoBehaviour
   [SerializeField] VerticalLayoutGroup _layoutGroup;
   
   private TournamentBoostBase[] _items;
-  private Dictionary<string,TournamentBoostBase> _dict = new Dictionary<string,TournamentBoostBase>();
+  private Dictionary<string,TournamentBoostBase> _boostsByType = new Dictionary<string,TournamentBoostBase>();
 
   public TournamentBoostBase[] Boosts { get { return _items; } }
 
   public TournamentBoostBase GetBoost(string boostType)
   {
     TournamentBoostBase result;
-    if (_dict.TryGetValue(boostType, out result))
+    if (_boostsByType.TryGetValue(boostType, out result))
     {
       return result;
     }
@@ -55,7 +55,7 @@ public class TournamentBoostManager: MonoBehaviour
        FillGameObjects(boostsInStore.Length);
     
     // Rebuilt on each fill; of two shop entries with the same letter, the later one is found.
-    _dict = new Dictionary<string, TournamentBoostBase>(boostsInStore.Length);
+    _boostsByType = new Dictionary<string, TournamentBoostBase>(boostsInStore.Length);
     
     for (var i = 0; i < boostsInStore.Length; i++)
     {
@@ -69,7 +69,7 @@ public class TournamentBoostManager: MonoBehaviour
       }
       
       _items[i].Init(boostsInStore[i].boost,count);
-      _dict[_items[i].Boost] = _items[i];
+      _boostsByType[_items[i].Boost] = _items[i];
     }
   }
 	
