@@ -69,9 +69,7 @@ public class TournamentBoostShopItem : MonoBehaviour
     // price 50 asks for 20.
     if (Game.Storage.Crystals < _cost)
     {
-      var crystallsRemainder = BuyTutor.Currency.Crystalls;
-      var crystalls = (Game.Storage.Crystals);            
-      BuyTutor.Show2(transform,crystallsRemainder,null, _cost - crystalls);
+      BuyTutor.Show2(transform,BuyTutor.Currency.Crystalls,null, _cost - Game.Storage.Crystals);
       return;
     }
     ServerApi.TournamentBuyBoost(_boost+_boostPower,Callback);
@@ -95,7 +93,7 @@ public class TournamentBoostShopItem : MonoBehaviour
   {
     // Relies on the boost manager having a slot for this letter; the flight target is taken from
     // it.
-    var boostInShop = PvpManager.Instance.BoostManager.GetBoost(_boost);
+    var boostSlot = PvpManager.Instance.BoostManager.GetBoost(_boost);
     var go = Instantiate(_animTemplate);
     go.SetActive(true);
     var image = go.GetComponent<Image>();
@@ -114,12 +112,12 @@ public class TournamentBoostShopItem : MonoBehaviour
         throw new ArgumentOutOfRangeException();
     }
         
-    var tr = (RectTransform)go.transform;
-    tr.SetParent(GetComponentInParent<Canvas>().transform);
-    tr.localScale = Vector3.one;
-    tr.position = _icon.transform.position;
-    tr.sizeDelta = _icon.rectTransform.sizeDelta;
-    tr.DOMove(boostInShop.transform.position, 1f)
+    var flyingTransform = (RectTransform)go.transform;
+    flyingTransform.SetParent(GetComponentInParent<Canvas>().transform);
+    flyingTransform.localScale = Vector3.one;
+    flyingTransform.position = _icon.transform.position;
+    flyingTransform.sizeDelta = _icon.rectTransform.sizeDelta;
+    flyingTransform.DOMove(boostSlot.transform.position, 1f)
       .OnComplete(() =>
       {
         // The bar is refilled only after the flight lands, so its count updates when the icon
@@ -128,6 +126,6 @@ public class TournamentBoostShopItem : MonoBehaviour
         Destroy(go);
       });
     
-    tr.DOSizeDelta(((RectTransform) boostInShop.transform).sizeDelta,1f);
+    flyingTransform.DOSizeDelta(((RectTransform) boostSlot.transform).sizeDelta,1f);
   }
 }
