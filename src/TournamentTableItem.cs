@@ -25,10 +25,10 @@ public class TournamentTableItem : MonoBehaviour
 	[SerializeField] Sprite[] _bkgs = new Sprite[2];
 	[SerializeField] Color[] _textColors = new Color[4];
 
-	public void Init(ServerResponseTournamentInfoRaw.Player player, int idx)
+	public void Init(ServerResponseTournamentInfoRaw.Player player, int rank)
 	{
 		_player = player;
-		_num.text = idx.ToString("0");
+		_num.text = rank.ToString("0");
 		_wins.text = player.wins.ToString("0");
 		_nick.text = player.name;
 		_flag.sprite = Resources.Load<Sprite>("FlagsISO/"+player.country);
@@ -43,15 +43,15 @@ public class TournamentTableItem : MonoBehaviour
 		  _bkg.sprite = _bkgs[1];
       _attackButton.SetActive(false);
 		}
-		switch (idx)
+		switch (rank)
 		{
 		  case 1:
 		  case 2:
 		  case 3:
-		    _badge.sprite = _badges[idx - 1];
-		    _winsBadge.sprite = _badgesWins[idx - 1];
-		    _num.color = _textColors[idx - 1];
-		    _wins.color = _textColors[idx - 1];
+		    _badge.sprite = _badges[rank - 1];
+		    _winsBadge.sprite = _badgesWins[rank - 1];
+		    _num.color = _textColors[rank - 1];
+		    _wins.color = _textColors[rank - 1];
 		    break;
 		  default:
 		    _badge.sprite = _badges[3];
