@@ -85,27 +85,27 @@ public class TournamentTableView : MonoBehaviour
 	private void FillRewards(ServerResponseTournamentInfoRaw.Data info)
 	{
 		// Duplicate boost ids collapse into one entry with a count.
-		var newItems = new Dictionary<string, int>();
-		foreach (var l in PvpManager.Instance.PvpInfo.tournament.reward_boosts)
+		var boostCounts = new Dictionary<string, int>();
+		foreach (var boost in PvpManager.Instance.PvpInfo.tournament.reward_boosts)
 		{
-			if (newItems.ContainsKey(l))
+			if (boostCounts.ContainsKey(boost))
 			{
-				newItems[l]++;
+				boostCounts[boost]++;
 			}
 			else
 			{
-				newItems.Add(l, 1);
+				boostCounts.Add(boost, 1);
 			}
 		}
 
 		// Objects are rebuilt only when the number of distinct boosts changes.
-		if (_items == null || _items.Length != newItems.Count)
+		if (_items == null || _items.Length != boostCounts.Count)
 		{
-			FillRewardsGameObjects(newItems.Count);
+			FillRewardsGameObjects(boostCounts.Count);
 		}
 
 		var index = 0;
-		foreach (var item in newItems)
+		foreach (var item in boostCounts)
 		{
 			_items[index].Init(item.Key, item.Value);
 			index++;
@@ -132,10 +132,10 @@ public class TournamentTableView : MonoBehaviour
 		{
 			var go = Instantiate(_template.gameObject);
 			_items[i] = go.GetComponent<TournamentBoostBase>();
-			var t = go.transform;
-			t.SetParent(parent);
-			t.localScale = Vector3.one;
-			t.SetAsLastSibling();
+			var goTransform = go.transform;
+			goTransform.SetParent(parent);
+			goTransform.localScale = Vector3.one;
+			goTransform.SetAsLastSibling();
 			go.SetActive(true);
 			// Clearing the tag keeps clones from being skipped by the next rebuild.
 			go.tag = "Untagged";
@@ -156,10 +156,10 @@ public class TournamentTableView : MonoBehaviour
 		{
 			var go = Instantiate(_itemTemplate.gameObject);
 			_tableItems[i] = go.GetComponent<TournamentTableItem>();
-			var t = go.transform;
-			t.SetParent(parent);
-			t.localScale = Vector3.one;
-			t.SetAsLastSibling();
+			var goTransform = go.transform;
+			goTransform.SetParent(parent);
+			goTransform.localScale = Vector3.one;
+			goTransform.SetAsLastSibling();
 			go.SetActive(true);
 
 			if (i == 2)
@@ -196,14 +196,14 @@ public class TournamentTableView : MonoBehaviour
 	/// <summary>
 	/// Any negative value means "work out progress from elapsed time"; 0..1 is used as given.
 	/// </summary>
-	private void SetLeagueSlider(float val = float.MinValue)
+	private void SetLeagueSlider(float progress = float.MinValue)
 	{
-		if (val < 0)
+		if (progress < 0)
 		{
 			var left = PvpManager.Instance.PvpInfo.tournament.EndTime - CoreExtensions.UnbiasedNowServer;
 			var total = PvpManager.Instance.PvpInfo.tournament.EndTime - PvpManager.Instance.PvpInfo.tournament.StartTime;
 			// Elapsed share of the league: 0 at start, 1 at end.
-			val = 1f - (float) (left.TotalSeconds / total.TotalSeconds);
+			progress = 1f - (float) (left.TotalSeconds / total.TotalSeconds);
 		}
 
 		var level = PvpManager.Instance.PvpInfo.tournament.level;
@@ -212,8 +212,7 @@ public class TournamentTableView : MonoBehaviour
 		if (level == 1)
 		{
 			// Level 1 maps progress into 0.13..0.37 of the slider, e.g. half way gives 0.25.
-			var totalVal = val * (0.37f - 0.13f) + 0.13f;
-			_leagueSlider.value = totalVal;
+			_leagueSlider.value = progress * (0.37f - 0.13f) + 0.13f;
 		}
 
 		else if (level == PvpManager.Instance.PvpInfo.tournament.last_level)
@@ -224,8 +223,7 @@ public class TournamentTableView : MonoBehaviour
 		else
 		{
 			// Middle levels map into 0.65..0.9.
-			var totalVal = val * 0.25f + 0.65f;
-			_leagueSlider.value = totalVal;
+			_leagueSlider.value = progress * 0.25f + 0.65f;
 		}
 	}
 
@@ -346,7 +344,7 @@ public class TournamentTableView : MonoBehaviour
 	{
 		var data = PvpManager.Instance.PvpInfo.tournament;
 
-		var list = new List<ServerResponseTournamentInfoRaw.Player>(data.table.Length);
+		var opponents = new List<ServerResponseTournamentInfoRaw.Player>(data.table.Length);
 
 		for (var i = 0; i < data.table.Length; i++)
 		{
@@ -360,18 +358,16 @@ public class TournamentTableView : MonoBehaviour
 				continue;
 			}
 
-			list.Add(data.table[i]);
+			opponents.Add(data.table[i]);
 		}
 
-		if (list.Count == 0)
+		if (opponents.Count == 0)
 		{
 			return;
 		}
 
 		// Opponents already beaten and the player themself are excluded; nothing happens when none
 		// remain.
-		var player = list[Random.Range(0, list.Count)];
-
-		PvpManager.Instance.TournamentAttackPlayer(player);
+		PvpManager.Instance.TournamentAttackPlayer(opponents[Random.Range(0, opponents.Count)]);
 	}
 }
