@@ -34,13 +34,13 @@ public class TurboBuildingAbility : SuperAbility
         _animation.SetActive(true);
         Game.Instance.DoWorkaholicAnimation();
         BuildingInfo.TurboMultiplier = Provider.GetParameter(Level > 0 ? Level : 1);
-        Storage.Data sd = Game.Storage.SaveData;
+        Storage.Data saveData = Game.Storage.SaveData;
         // Only the 10 most recent use times are kept; the oldest is dropped first.
-        if (sd.TuboBuildingUsageHistory.Count == 10)
+        if (saveData.TuboBuildingUsageHistory.Count == 10)
         {
-            sd.TuboBuildingUsageHistory.RemoveAt(0);
+            saveData.TuboBuildingUsageHistory.RemoveAt(0);
         }
-        sd.TuboBuildingUsageHistory.Add(CoreExtensions.Now);
+        saveData.TuboBuildingUsageHistory.Add(CoreExtensions.Now);
         EventManager.OnAbilityTurboBuilding();
     }
 
