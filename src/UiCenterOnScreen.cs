@@ -9,9 +9,9 @@ public class UiCenterOnScreen : MonoBehaviour
     private void OnEnable()
     {
         transform.position = ReferencesHolder.Instance.ScreenCenter;
-        var tr = (RectTransform) transform;
-        var pos = tr.anchoredPosition;
+        var rect = (RectTransform) transform;
+        var pos = rect.anchoredPosition;
         pos.y -= 150;
-        tr.anchoredPosition = pos;
+        rect.anchoredPosition = pos;
     }
 }
