@@ -67,8 +67,8 @@ public class UiDailyRevenue : MonoBehaviour
         if ((lastValue != _currentRevenueDay || diff.Days > 1) && _currentRevenueDay > 0)
         {
             Logger.Info("[Daily] lastValue: {0} != CurrentRevenueDay: {1}", Color.green, lastValue, _currentRevenueDay);
-            var revenue = ReferencesHolder.Instance.GetComponentInChildren<UiDailyRevenue>(true);
-            revenue.gameObject.SetActive(true);
+            var popup = ReferencesHolder.Instance.GetComponentInChildren<UiDailyRevenue>(true);
+            popup.gameObject.SetActive(true);
         }
         else
         {
@@ -96,14 +96,14 @@ public class UiDailyRevenue : MonoBehaviour
         
         // Only active children are destroyed, so the inactive template survives and can be cloned
         // again.
-        var tr = _template.transform.parent;
-        for (int i = tr.childCount - 1; i >=0; i--)
+        var grid = _template.transform.parent;
+        for (int i = grid.childCount - 1; i >=0; i--)
         {
-            var childTr = tr.GetChild(i);
-            if (!childTr.gameObject.activeSelf)
+            var child = grid.GetChild(i);
+            if (!child.gameObject.activeSelf)
                 continue;
             
-            Destroy(childTr.gameObject);
+            Destroy(child.gameObject);
         }
             
         // The grid shows one cell per day of the amounts. Days are 1-based, so day i + 1 is
@@ -111,11 +111,11 @@ public class UiDailyRevenue : MonoBehaviour
         for (var i = 0; i < _dailyAmount.Length; i++)
         {
             var go = Instantiate(_template.gameObject);
-            var tReward = go.transform;
+            var cellTransform = go.transform;
             // SetParent keeps world scale by default, so the local scale is reset afterwards.
-            tReward.SetParent(tr);
-            tReward.localScale = Vector3.one;
-            tReward.SetAsLastSibling();
+            cellTransform.SetParent(grid);
+            cellTransform.localScale = Vector3.one;
+            cellTransform.SetAsLastSibling();
             var state = State.NotTaken;
             if (i + 1 == _currentRevenueDay)
                 state = State.Current;
