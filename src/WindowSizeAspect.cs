@@ -9,7 +9,7 @@ public class WindowSizeAspect : MonoBehaviour
         // Aspect is width over height. Above 0.7 (3:4 gives 0.75), the panel is shorter (419) and
         // placed higher (175). On tall screens (9:16 gives 0.5625), it is 612 high at 79. This is
         // checked only on enable.
-        var aspect = (float) Screen.width / (float) Screen.height;
+        var aspect = (float) Screen.width / Screen.height;
         if (aspect > 0.7f)
         {
             _pif.anchoredPosition = Vector2.up * 175;
