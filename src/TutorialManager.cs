@@ -207,9 +207,9 @@ public class TutorialManager : MonoBehaviour
     /// </summary>
     public void SetTutorialStep(bool init = false)
     {
-        var b = (RectTransform) _bottomBar.transform;
-        b.anchorMin = Vector2.up;
-        b.anchorMax = Vector2.one;
+        var bottomBarTransform = (RectTransform) _bottomBar.transform;
+        bottomBarTransform.anchorMin = Vector2.up;
+        bottomBarTransform.anchorMax = Vector2.one;
         var stat = Game.Storage.SaveData.Statistics;
         if (stat.TutorialStep <= 3)
         {
@@ -218,7 +218,7 @@ public class TutorialManager : MonoBehaviour
                 Game.Instance.ImmersiveView.SetImmersiveMode(true, true, 1);
                 // The bottom bar is pushed a full canvas height plus its own height below the
                 // screen, so it stays hidden during the first steps.
-                b.anchoredPosition = (b.sizeDelta.y + Game.Instance.CanvasHeight) * Vector2.down;
+                bottomBarTransform.anchoredPosition = (bottomBarTransform.sizeDelta.y + Game.Instance.CanvasHeight) * Vector2.down;
             }
         }
         
@@ -291,11 +291,11 @@ public class TutorialManager : MonoBehaviour
                     _smallTutorText.OnLocalize(true);
                     if (!init)
                     {
-                        var up = (RectTransform) _smallTutor.transform;
+                        var smallTutorTransform = (RectTransform) _smallTutor.transform;
                         PanelManager.CloseAll();
                         var seq = DOTween.Sequence();
                         seq.AppendInterval(0.5f);
-                        seq.Append(up.DOShakeAnchorPos(1f, Vector2.right * 120f, 10));
+                        seq.Append(smallTutorTransform.DOShakeAnchorPos(1f, Vector2.right * 120f, 10));
                         seq.AppendCallback(() => Game.Instance.TasksManager.AnimateTaskMark(_smallTutor.transform.GetChild(1).position));
                         seq.Play();
                     }
@@ -307,11 +307,11 @@ public class TutorialManager : MonoBehaviour
                     _smallTutorText.OnLocalize(true);
                     if (!init)
                     {
-                        var up = (RectTransform) _smallTutor.transform;
+                        var smallTutorTransform = (RectTransform) _smallTutor.transform;
                         PanelManager.CloseAll();
                         var seq = DOTween.Sequence();
                         seq.AppendInterval(0.5f);
-                        seq.Append(up.DOShakeAnchorPos(1f, Vector2.right * 120f, 10));
+                        seq.Append(smallTutorTransform.DOShakeAnchorPos(1f, Vector2.right * 120f, 10));
                         seq.AppendCallback(() => Game.Instance.TasksManager.AnimateTaskMark(_smallTutor.transform.GetChild(1).position));
                         seq.Play();
                     }
@@ -323,11 +323,11 @@ public class TutorialManager : MonoBehaviour
                     _smallTutorText.OnLocalize(true);
                     if (!init)
                     {
-                        var up = (RectTransform) _smallTutor.transform;
+                        var smallTutorTransform = (RectTransform) _smallTutor.transform;
                         PanelManager.CloseAll();
                         var seq = DOTween.Sequence();
                         seq.AppendInterval(0.5f);
-                        seq.Append(up.DOShakeAnchorPos(1f, Vector2.right * 120f, 10));
+                        seq.Append(smallTutorTransform.DOShakeAnchorPos(1f, Vector2.right * 120f, 10));
                         seq.AppendCallback(() => Game.Instance.TasksManager.AnimateTaskMark(_smallTutor.transform.GetChild(1).position));
                         seq.Play();
                     }                            
@@ -698,12 +698,12 @@ public class TutorialManager : MonoBehaviour
         string txt = I2.Loc.LocalizationManager.GetTermTranslation("Tutorial/Step4.1/Info");
         // The player is given exactly the crystals needed for ability 2 at level 1, so the forced
         // purchase that follows always has enough funds. The price is truncated to int.
-        int victory = BigNumber.FastBigNumber.ToInt32(Game.Instance.SuperAbilities[2].Provider.GetPrice(1));
+        int abilityPrice = BigNumber.FastBigNumber.ToInt32(Game.Instance.SuperAbilities[2].Provider.GetPrice(1));
         // A negative price would wrap when cast to uint and grant a huge crystal amount.
-        Game.Storage.Crystals += (uint) victory;
+        Game.Storage.Crystals += (uint) abilityPrice;
         Game.Storage.Save();
         var view = MessageBox.Show(MessageBox.ViewType.Tutorial, 
-            "Tutorial/Title", string.Format(txt, victory), 
+            "Tutorial/Title", string.Format(txt, abilityPrice), 
             "Tutorial/Ok", null, null, null);
         _rectMeta = (_labButton.transform as RectTransform).Pop();
         ShowArrow(_labButton, -90);
@@ -977,10 +977,10 @@ public class TutorialManager : MonoBehaviour
         _arrow.gameObject.SetActive(true);
     }
 
-    private void HandOnTap(bool arg0)
+    private void HandOnTap(bool isOn)
     {
         // Toggle events also fire on switch-off; only switching on counts as the tap.
-        if (!arg0) return;
+        if (!isOn) return;
         (_tapTarget as Toggle).onValueChanged.RemoveListener(HandOnTap);
         HandOnTapExecute();
     }
@@ -1045,10 +1045,10 @@ public class TutorialManager : MonoBehaviour
         _initDialogSpinner2.Spin();
         _countryDropdown.interactable = false;
         _countryDropdown.options.Clear();
-        var cc = new List<CounrtyEntry>(_countriesTopGDP.Length);
+        var countries = new List<CounrtyEntry>(_countriesTopGDP.Length);
         for (int i = 0; i < _countriesTopGDP.Length; i++)
         {
-            cc.Add(new CounrtyEntry
+            countries.Add(new CounrtyEntry
             {
                 Code = _countriesTopGDP[i],
                 Name = I2.Loc.LocalizationManager.GetTermTranslation("Countries/" + _countriesTopGDP[i])
@@ -1056,16 +1056,16 @@ public class TutorialManager : MonoBehaviour
         }
         // Countries are sorted ordinally by their localized name, so the order can differ between
         // languages. _countryCodes keeps the same order as the dropdown indices.
-        cc.Sort((c1, c2) => string.Compare(c1.Name, c2.Name, StringComparison.Ordinal));
-        _countryCodes = new List<string>(cc.Count);
-        for (int i = 0; i < cc.Count; i++)
+        countries.Sort((c1, c2) => string.Compare(c1.Name, c2.Name, StringComparison.Ordinal));
+        _countryCodes = new List<string>(countries.Count);
+        for (int i = 0; i < countries.Count; i++)
         {
-            _countryDropdown.options.Add(new Dropdown.OptionData(cc[i].Name, Resources.Load<Sprite>("FlagsISO/" + cc[i].Code)));
-            _countryCodes.Add(cc[i].Code);
+            _countryDropdown.options.Add(new Dropdown.OptionData(countries[i].Name, Resources.Load<Sprite>("FlagsISO/" + countries[i].Code)));
+            _countryCodes.Add(countries[i].Code);
         }
         // FindIndex returns -1 when there is no match. DoAfterPermissionsGrandet treats an
         // out-of-range index as "US".
-        var localeIndex = cc.FindIndex(s => s.Code == LocateUser.BySystemLanguageVal());
+        var localeIndex = countries.FindIndex(s => s.Code == LocateUser.BySystemLanguageVal());
         _countryDropdown.value = localeIndex;
         LocateUser.GetCountryCode(this, (b, s) =>
         {
@@ -1076,7 +1076,7 @@ public class TutorialManager : MonoBehaviour
             
             countryCode = countryCode.ToUpperInvariant();
 
-            localeIndex = cc.FindIndex(si => si.Code == countryCode);
+            localeIndex = countries.FindIndex(si => si.Code == countryCode);
             _countryDropdown.value = localeIndex;
             _initDialogSpinner2.gameObject.SetActive(false);
             _initDialogSpinner2.DOKill(false);
@@ -1219,8 +1219,8 @@ public class TutorialManager : MonoBehaviour
             var instance = Game.Instance.TechCardManager.ItemObjects[i];
             // Ability ids are taken to sit five below the tech card meta type, so a type of 7 maps
             // to ability 2. Reordering that enum breaks the lookup.
-            int ids = (int) instance.MetaItem.Type - 5;
-            if (ids != id) continue;
+            int abilityId = (int) instance.MetaItem.Type - 5;
+            if (abilityId != id) continue;
 
             // The scroll math assumes each item sits under its content parent, which sits under
             // the viewport. Example: item y -600, content height 2000, viewport 800 gives 0.3 *
@@ -1389,8 +1389,8 @@ public class TutorialManager : MonoBehaviour
 
         // The resurrection button is shaken to point it out; the event system stays off until the
         // shake ends.
-        var _rt = _resurrectionButton.transform as RectTransform;
-        _rt.DOShakeAnchorPos(1f, Vector2.right * 120f, 10).OnComplete(
+        var resurrectionButtonTransform = _resurrectionButton.transform as RectTransform;
+        resurrectionButtonTransform.DOShakeAnchorPos(1f, Vector2.right * 120f, 10).OnComplete(
             () => Game.Instance.EventSystem.enabled = true
         );
     }
