@@ -163,8 +163,8 @@ public class Game : MonoBehaviour
     private int _currentBuildingIndex;
     private bool _firemanRoutineRunning;
     private bool _passiveRevenueRoutineRunning;
-    private readonly FastBigNumber _capital20M = new FastBigNumber(50000000L);
-    private readonly FastBigNumber _capital500M = new FastBigNumber(1000000000L);
+    private readonly FastBigNumber _firstFireCapital = new FastBigNumber(50000000L);
+    private readonly FastBigNumber _secondFireCapital = new FastBigNumber(1000000000L);
 
     public int CurrentBuildingIndex
     {
@@ -1471,7 +1471,7 @@ public class Game : MonoBehaviour
                 continue;
             lvlCounter++;
         }
-        bool res = lvlCounter >= 3 && Storage.Capital >= _capital20M;
+        bool res = lvlCounter >= 3 && Storage.Capital >= _firstFireCapital;
         return res;
     }
 
@@ -1484,20 +1484,20 @@ public class Game : MonoBehaviour
                 continue;
             lvlCounter++;
         }
-        bool res = lvlCounter >= 5 && Storage.Capital >= _capital500M && CanFirstFire();
+        bool res = lvlCounter >= 5 && Storage.Capital >= _secondFireCapital && CanFirstFire();
         return res;
     }
 
     private void PlanFireAtTime(DateTime utcNow, bool forPassive, bool second = false)
     {
-        bool can20m = CanFirstFire();
-        bool can500m = CanSecondFire();
+        bool canFirstFire = CanFirstFire();
+        bool canSecondFire = CanSecondFire();
 
-        if (!second && !can20m)
+        if (!second && !canFirstFire)
         {
             return;
         }
-        if (second && !can500m)
+        if (second && !canSecondFire)
         {
             return;
         }
@@ -1592,7 +1592,7 @@ public class Game : MonoBehaviour
         {
             return;
         }
-        else if (occupiedBySecondCounter >= 1 && !can500m)
+        else if (occupiedBySecondCounter >= 1 && !canSecondFire)
         {
             return;
         }
