@@ -1464,28 +1464,26 @@ public class Game : MonoBehaviour
 
     private bool CanFirstFire()
     {
-        int lvlCounter = 0;
+        int builtCount = 0;
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
             if (BuildingInfos[i].Level == 0)
                 continue;
-            lvlCounter++;
+            builtCount++;
         }
-        bool res = lvlCounter >= 3 && Storage.Capital >= _firstFireCapital;
-        return res;
+        return builtCount >= 3 && Storage.Capital >= _firstFireCapital;
     }
 
     private bool CanSecondFire()
     {
-        int lvlCounter = 0;
+        int builtCount = 0;
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
             if (BuildingInfos[i].Level == 0)
                 continue;
-            lvlCounter++;
+            builtCount++;
         }
-        bool res = lvlCounter >= 5 && Storage.Capital >= _secondFireCapital && CanFirstFire();
-        return res;
+        return builtCount >= 5 && Storage.Capital >= _secondFireCapital && CanFirstFire();
     }
 
     private void PlanFireAtTime(DateTime utcNow, bool forPassive, bool second = false)
