@@ -1443,21 +1443,21 @@ public class Game : MonoBehaviour
 
     private void PlanFireForFuture()
     {
-        DateTime nowUtc = Storage.LastFireman;
-        if (Math.Abs((CoreExtensions.Now - nowUtc).TotalDays) > 1)
+        DateTime startUtc = Storage.LastFireman;
+        if (Math.Abs((CoreExtensions.Now - startUtc).TotalDays) > 1)
         {
-            nowUtc = CoreExtensions.Now;
+            startUtc = CoreExtensions.Now;
         }
 
-        DateTime dtDestEndUtc = nowUtc + TimeSpan.FromDays(1);
-        TimeSpan minDt2 = TimeSpan.FromMinutes(Storage.Defaults.FiremanPassiveModeCheckEveryMin);
+        DateTime dtDestEndUtc = startUtc + TimeSpan.FromDays(1);
+        TimeSpan checkStep = TimeSpan.FromMinutes(Storage.Defaults.FiremanPassiveModeCheckEveryMin);
 
-        DateTime dtCur = nowUtc;
+        DateTime dtCur = startUtc;
         while (dtCur < dtDestEndUtc)
         {
             PlanFireAtTime(dtCur, true);
             PlanFireAtTime(dtCur, true, true);
-            dtCur += minDt2;
+            dtCur += checkStep;
         }
         Storage.Save(true);
     }
@@ -1534,13 +1534,13 @@ public class Game : MonoBehaviour
             return;
         }
 
-        float minsX = second
+        float timeoutMinutes = second
             ? Storage.Defaults.FiremanTimeoutBeforeNextFireMin2
             : Storage.Defaults.FiremanTimeoutBeforeNextFireMin;
-        TimeSpan minsDt = TimeSpan.FromMinutes(minsX);
-        TimeSpan minsDt2 = TimeSpan.FromMinutes(Storage.Defaults.FiremanTimeoutOppositeMin);
+        TimeSpan nextFireTimeout = TimeSpan.FromMinutes(timeoutMinutes);
+        TimeSpan oppositeFireTimeout = TimeSpan.FromMinutes(Storage.Defaults.FiremanTimeoutOppositeMin);
         DateTime lastFireStart = !second ? Storage.SaveData.LastFireStartB : Storage.SaveData.LastFireStartA;
-        if (lastFire + minsDt > utcNow || lastFireStart + minsDt2 > utcNow)
+        if (lastFire + nextFireTimeout > utcNow || lastFireStart + oppositeFireTimeout > utcNow)
         {
             return;
         }
@@ -1579,12 +1579,12 @@ public class Game : MonoBehaviour
                 continue;
             }
 
-            if (BuildingInfos[i].FiremanBeginWork + BuildingInfos[i].FiremanDuration + minsDt > utcNow)
+            if (BuildingInfos[i].FiremanBeginWork + BuildingInfos[i].FiremanDuration + nextFireTimeout > utcNow)
                 continue;
 
-            float d = Storage.Defaults.FiremanBuildingDistribution[i];
-            validBuildings.Add(new FireChance {Chance = d, Idx = i});
-            distTotal += d;
+            float weight = Storage.Defaults.FiremanBuildingDistribution[i];
+            validBuildings.Add(new FireChance {Chance = weight, Idx = i});
+            distTotal += weight;
         }
         if (occupiedBySecondCounter >= 2)
         {
