@@ -1782,41 +1782,40 @@ public class Game : MonoBehaviour
             }
         }
 
-        int bi_idx = 0;
-        DateTime fireDt = new DateTime();
+        int lastFireIdx = 0;
+        DateTime lastFireBegin = new DateTime();
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
-            if (BuildingInfos[i].FiremanBeginWork <= fireDt) continue;
-            fireDt = BuildingInfos[i].FiremanBeginWork;
-            bi_idx = i;
+            if (BuildingInfos[i].FiremanBeginWork <= lastFireBegin) continue;
+            lastFireBegin = BuildingInfos[i].FiremanBeginWork;
+            lastFireIdx = i;
         }
-        if (BuildingInfos[bi_idx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[bi_idx]) >
+        if (BuildingInfos[lastFireIdx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[lastFireIdx]) >
             CoreExtensions.Now)
         {
-            TimeSpan dt = BuildingInfos[bi_idx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[bi_idx]) - CoreExtensions.Now;
-            double fin = dt.TotalSeconds;
+            TimeSpan dt = BuildingInfos[lastFireIdx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[lastFireIdx]) - CoreExtensions.Now;
             UnityEngine.MonoBehaviour.print("Fire notif after: " + dt.ToShortProgressTime());
             UTNotifications.Manager.Instance.ScheduleNotification(
-                (int) fin,
+                (int) dt.TotalSeconds,
                 LocalizationManager.GetTermTranslation("Notif/Fire/Title"),
-                string.Format(LocalizationManager.GetTermTranslation("Notif/Fire/Info"), LocalizationManager.GetTermTranslation(BuildingInfos[bi_idx].BuildingName)),
+                string.Format(LocalizationManager.GetTermTranslation("Notif/Fire/Info"), LocalizationManager.GetTermTranslation(BuildingInfos[lastFireIdx].BuildingName)),
                 (int) NotificationTypes.FireInBuilding,
                 _notifUserData);
         }
 
-        DateTime x = CoreExtensions.Now;
+        DateTime lastReadyAt = CoreExtensions.Now;
         foreach (SuperAbility ability in SuperAbilities)
         {
             if (ability.AbilityState == SuperAbility.State.Restoring || ability.AbilityState == SuperAbility.State.InUse)
             {
-                if (ability.ReadyAt > x)
-                    x = ability.ReadyAt;
+                if (ability.ReadyAt > lastReadyAt)
+                    lastReadyAt = ability.ReadyAt;
             }
         }
-        if ((x - CoreExtensions.Now).TotalSeconds > 60)
+        if ((lastReadyAt - CoreExtensions.Now).TotalSeconds > 60)
         {
             UTNotifications.Manager.Instance.ScheduleNotification(
-                (int) (x - CoreExtensions.Now).TotalSeconds,
+                (int) (lastReadyAt - CoreExtensions.Now).TotalSeconds,
                 LocalizationManager.GetTermTranslation("Notif/Abilities/Title"),
                 LocalizationManager.GetTermTranslation("Notif/Abilities/Info"),
                 (int) NotificationTypes.ReturnForAbility,
