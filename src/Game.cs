@@ -990,7 +990,7 @@ public class Game : MonoBehaviour
             UTNotifications.Manager.Instance.CancelAllNotifications();
             if (!map)
             {
-                CoreExtensions.TimeIsCorrected += adf;
+                CoreExtensions.TimeIsCorrected += OnTimeCorrected;
             }
         }
     }
@@ -1747,8 +1747,8 @@ public class Game : MonoBehaviour
 
 
         _passiveNotifId = 20;
-        DailyNotification((int) TimeSpan.FromHours(1).TotalSeconds, Callback);
-        DailyNotification((int) TimeSpan.FromHours(8).TotalSeconds, Callback);
+        DailyNotification((int) TimeSpan.FromHours(1).TotalSeconds, ScheduleRevenueNotification);
+        DailyNotification((int) TimeSpan.FromHours(8).TotalSeconds, ScheduleRevenueNotification);
 
         if (!Storage.SaveData.NotifCrystalsShown)
         {
@@ -1824,7 +1824,7 @@ public class Game : MonoBehaviour
 #endregion UniversalNotifications
     }
     int _passiveNotifId;
-    void Callback(FastBigNumber revenue, int delaySeconds)
+    void ScheduleRevenueNotification(FastBigNumber revenue, int delaySeconds)
     {
         Logger.Info(
             "<color=yellow>{0} ({3}) for {1}. {2}</color>", 
@@ -1850,7 +1850,7 @@ public class Game : MonoBehaviour
 
     #endregion
     
-    void adf()
+    void OnTimeCorrected()
     {
         Debug.Log($"Restored: Calculating passive revenue for {(CoreExtensions.Now - Storage.SaveData.AppPaused).ToProgressTime()}"); 
         Debug.Log($"Restored: Calculating passive revenue for {(CoreExtensions.Now-Storage.SaveData.AppPaused)}");
