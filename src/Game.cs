@@ -537,29 +537,29 @@ public class Game : MonoBehaviour
         sum = 0;
         for (var i = 0; i < Instance.BuildingInfos.Length; i++)
         {
-            var b = Instance.BuildingInfos[i];
-            if (b.Level == 0 || (skipFire && b.FiremanIsActive))
+            var building = Instance.BuildingInfos[i];
+            if (building.Level == 0 || (skipFire && building.FiremanIsActive))
                 continue;
-            sum += b.GetRevenuePerSecond(ignoreTurbo);
+            sum += building.GetRevenuePerSecond(ignoreTurbo);
         }
     }
 
     public int WrapAroundIndex(int idx)
     {
-        var bc = BuildingSelector.IconsCount;
+        var count = BuildingSelector.IconsCount;
         if (idx < 0)
-            idx = bc - 1;
-        if (idx >= bc)
+            idx = count - 1;
+        if (idx >= count)
             idx = 0;
         return idx;
     }
 
     public int WrapAroundIndexFull(int idx)
     {
-        var bc = BuildingInfos.Length;
+        var count = BuildingInfos.Length;
         if (idx < 0)
-            idx = bc - 1;
-        if (idx >= bc)
+            idx = count - 1;
+        if (idx >= count)
             idx = 0;
         return idx;
     }
@@ -660,11 +660,11 @@ public class Game : MonoBehaviour
         _eventSystem = FindObjectOfType<EventSystem>();
         SetDragThreshold(false);
 
-        var sas = new List<SuperAbility>(FindObjectsOfType<SuperAbility>());
-        sas.Sort((a, b) => a.AbilityId.CompareTo(b.AbilityId));
+        var abilities = new List<SuperAbility>(FindObjectsOfType<SuperAbility>());
+        abilities.Sort((a, b) => a.AbilityId.CompareTo(b.AbilityId));
 
-        SuperAbilities = sas.ToArray();
-        sas.Clear();
+        SuperAbilities = abilities.ToArray();
+        abilities.Clear();
 
         BuildingView = FindObjectOfType<BuildingView>();
         BuildingView.Awake();
@@ -704,8 +704,8 @@ public class Game : MonoBehaviour
         _playerUpgradesView.Init();
 
 
-        MainCharacterAnimationController m = _canvasTransform.GetComponentInChildren<MainCharacterAnimationController>(true);
-        m.Awake();
+        MainCharacterAnimationController mainCharacter = _canvasTransform.GetComponentInChildren<MainCharacterAnimationController>(true);
+        mainCharacter.Awake();
         _canvasTransform = (RectTransform)_canvas.transform;
         StartCoroutine(CheckNewFire());
         SetFlag();
@@ -830,9 +830,9 @@ public class Game : MonoBehaviour
         Splash.RpcCostCache = new FastBigNumber[10000];
         float watchdog = Time.realtimeSinceStartup;
         float begin = Time.realtimeSinceStartup;
-        int min = Mathf.Min((int)Storage.TapLevel + 2000, 10000);
+        int end = Mathf.Min((int)Storage.TapLevel + 2000, 10000);
         FastBigNumber cost = new FastBigNumber(0);
-        for (uint i = 1; i < min; i++)
+        for (uint i = 1; i < end; i++)
         {
             cost += Storage.GetRevenuePerClickCost(i, false);
             Splash.RpcCostCacheSum[i] = cost;
@@ -860,10 +860,10 @@ public class Game : MonoBehaviour
             BuildingInfos[i].Idx = i+1;
             BuildingInfos[i].Init();
         }
-        var BuildingInfos_list = new List<BuildingInfo>(BuildingInfos);
-        BuildingInfos_list.Sort((b1, b2) => String.CompareOrdinal(b1.name, b2.name));
-        BuildingInfos = BuildingInfos_list.ToArray();
-        BuildingInfos_list.Clear();
+        var buildingInfoList = new List<BuildingInfo>(BuildingInfos);
+        buildingInfoList.Sort((b1, b2) => String.CompareOrdinal(b1.name, b2.name));
+        BuildingInfos = buildingInfoList.ToArray();
+        buildingInfoList.Clear();
         
 
         var template = _buildingSelector.GetChild(0).gameObject;
@@ -1065,7 +1065,7 @@ public class Game : MonoBehaviour
         else
             now = to.Value;
 
-        Stopwatch t = Stopwatch.StartNew();
+        Stopwatch stopwatch = Stopwatch.StartNew();
         
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
@@ -1131,12 +1131,12 @@ public class Game : MonoBehaviour
             }
             sum += rpc.Multiply(cycles);
             
-            if (!forNotif && t.ElapsedMilliseconds > 12)
+            if (!forNotif && stopwatch.ElapsedMilliseconds > 12)
             {
                 
                 yield return null;
-                t.Reset();
-                t.Start();
+                stopwatch.Reset();
+                stopwatch.Start();
             }
         }
 
@@ -1224,7 +1224,7 @@ public class Game : MonoBehaviour
         else
             now = to.Value;
 
-        Stopwatch t = Stopwatch.StartNew();
+        Stopwatch stopwatch = Stopwatch.StartNew();
         
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
@@ -1301,11 +1301,11 @@ public class Game : MonoBehaviour
                 else
                 {
                     sum += bi.GetRevenueForTime(from - collectionTimeSpan, bi.CollectionTime);
-                    if (!forNotif && t.ElapsedMilliseconds > 12)
+                    if (!forNotif && stopwatch.ElapsedMilliseconds > 12)
                     {
                         yield return null;
-                        t.Reset();
-                        t.Start();
+                        stopwatch.Reset();
+                        stopwatch.Start();
                     }
                 }
 
@@ -1408,8 +1408,8 @@ public class Game : MonoBehaviour
 
     public void SpawnFlyingMoney(Vector3 pos, FastBigNumber revenue)
     {
-        Vector3 p = _tapMoneyRect.InverseTransformPoint(pos);
-        SpawnFlyingMoney(p, revenue.MoneyFormat(true));
+        Vector3 locPos = _tapMoneyRect.InverseTransformPoint(pos);
+        SpawnFlyingMoney(locPos, revenue.MoneyFormat(true));
     }
 
     public void SpawnFlyingMoney(Vector3 locPos, string revenue)
