@@ -219,11 +219,11 @@ public class MainCharacterAnimationController : MonoBehaviour
             return;
         }
         for (int i = 0; i < _buks.Count; i++) {
-            RectTransform brokenRect = _buks[i].Rect;
+            RectTransform rect = _buks[i].Rect;
 
-            if (brokenRect != null)
+            if (rect != null)
             {
-                EZ_PoolManager.Despawn(brokenRect);
+                EZ_PoolManager.Despawn(rect);
             }
         }
 
@@ -342,9 +342,9 @@ public class MainCharacterAnimationController : MonoBehaviour
         {
             _skeleton.AnimationState.ClearTracks();
             var duration = _skeleton.AnimationState.SetAnimation(0, _animJump, false).Animation.Duration;
-            var t = Time.realtimeSinceStartup + duration;
+            var jumpEnd = Time.realtimeSinceStartup + duration;
 
-            while (Time.realtimeSinceStartup < t)
+            while (Time.realtimeSinceStartup < jumpEnd)
             {
                 if (NeedCatchMoney() != null)
                 {
@@ -353,7 +353,7 @@ public class MainCharacterAnimationController : MonoBehaviour
                     yield break;
                 }
 
-                var left = t - Time.realtimeSinceStartup;
+                var left = jumpEnd - Time.realtimeSinceStartup;
                 if (left < 0.65f)
                 {
                     yield return new WaitForSeconds(left);
@@ -381,19 +381,19 @@ public class MainCharacterAnimationController : MonoBehaviour
 
     private QueueItem NeedCatchMoney()
     {
-        QueueItem res = null;
+        QueueItem item = null;
         bool needCatch = false;
         var catchList = new List<QueueItem>(_buks.Count / 2);
         for (int i = _buks.Count - 1; i >= 0; i--)
         {
-            res = _buks[i];
-            if (res.Rect == null)
+            item = _buks[i];
+            if (item.Rect == null)
             {
                 CleanBuks(true);
                 return null;
             }
             try {
-                float y = res.Rect.anchoredPosition.y-_transform.anchoredPosition.y;
+                float y = item.Rect.anchoredPosition.y-_transform.anchoredPosition.y;
 
                 if (y >= yMax) {
                     continue;
@@ -401,8 +401,8 @@ public class MainCharacterAnimationController : MonoBehaviour
             } catch (NullReferenceException e) {
                 Logger.Info("<color=yellow>!!! BUKS NULL REFERENCE !!!</color>");
                 try {
-                    Logger.Info("<color=yellow>!!! BUKS NULL REFERENCE buks {0} !!!</color>", res);
-                    Logger.Info("<color=yellow>!!! BUKS NULL REFERENCE buks.Rect {0} !!!</color>", res.Rect);
+                    Logger.Info("<color=yellow>!!! BUKS NULL REFERENCE buks {0} !!!</color>", item);
+                    Logger.Info("<color=yellow>!!! BUKS NULL REFERENCE buks.Rect {0} !!!</color>", item.Rect);
                     Logger.Info("<color=yellow>!!! BUKS NULL REFERENCE _transform {0} !!!</color>", _transform);
                 } catch {
                     
@@ -411,7 +411,7 @@ public class MainCharacterAnimationController : MonoBehaviour
                 ServerApi.DebugLogBug("!!! BUKS NULL REFERENCE !!!", allLogs, false);
             }
             needCatch = true;
-            catchList.Add(res);
+            catchList.Add(item);
         }
 
         return needCatch ? catchList[Random.Range(0,catchList.Count)] : null;
@@ -577,8 +577,8 @@ public class MainCharacterAnimationController : MonoBehaviour
                 _srcPos = _anchorMiddleCenter;
 
                 string catchGoldAnim = _animGold[Random.Range(0, _animGold.Length)];
-                var duration2 = _skeleton.AnimationState.SetAnimation(0, catchGoldAnim, false).Animation.Duration;
-                yield return new WaitForSeconds(duration2);
+                var goldDuration = _skeleton.AnimationState.SetAnimation(0, catchGoldAnim, false).Animation.Duration;
+                yield return new WaitForSeconds(goldDuration);
 
                 _skeleton.AnimationState.ClearTracks();
                 _skeleton.AnimationState.SetAnimation(0, _animsIdle[Random.Range(0, _animsIdle.Length)], true);
