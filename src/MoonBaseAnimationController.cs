@@ -66,9 +66,9 @@ public class MoonBaseAnimationController : MonoBehaviour
             StopCoroutine(_upgradeBase);
         if (force)
         {
-            var trans = string.Format("lvl{0}_idle", lvl);
+            var animationName = string.Format("lvl{0}_idle", lvl);
             _skeleton.state.ClearTracks();
-            _skeleton.state.SetAnimation(0, trans, true);
+            _skeleton.state.SetAnimation(0, animationName, true);
             _renderer.enabled = true;
             _skeleton.timeScale = 1f;
         }
@@ -81,27 +81,27 @@ public class MoonBaseAnimationController : MonoBehaviour
 
     private IEnumerator UpgradeBase(int lvl)
     {
-        string trans;
+        string animationName;
         // Level 0 plays "to_lvl0". Other levels play, for example, "lvl2_to_lvl3" for level 3. The
         // skeleton must contain these names.
         if (lvl == 0)
         {
-            trans = string.Format("to_lvl{0}", lvl);
+            animationName = string.Format("to_lvl{0}", lvl);
         }
         else
         {
-            trans = string.Format("lvl{1}_to_lvl{0}", lvl, lvl-1);
+            animationName = string.Format("lvl{1}_to_lvl{0}", lvl, lvl-1);
         }
         _skeleton.state.ClearTracks();
-        var duration = _skeleton.state.SetAnimation(0, trans, false).Animation.Duration;
+        var duration = _skeleton.state.SetAnimation(0, animationName, false).Animation.Duration;
         _renderer.enabled = true;
         _skeleton.timeScale = 1f;
         // Switches to the idle one frame before the non-looping transition ends.
         yield return new WaitForSeconds(duration - Time.deltaTime);
 
-        trans = string.Format("lvl{0}_idle", lvl);
+        animationName = string.Format("lvl{0}_idle", lvl);
         _skeleton.state.ClearTracks();
-        _skeleton.state.SetAnimation(0, trans, true);
+        _skeleton.state.SetAnimation(0, animationName, true);
     }
 
     public void SetUpgrade(int lvl, bool force = false)
@@ -116,9 +116,9 @@ public class MoonBaseAnimationController : MonoBehaviour
 
         if (force)
         {
-            var trans = string.Format("Upgrade_lvl{0}_upgrade", UpgradeAnimIndex(lvl));
+            var animationName = string.Format("Upgrade_lvl{0}_upgrade", UpgradeAnimIndex(lvl));
             _skeletonUpgrade.state.ClearTracks();
-            _skeletonUpgrade.state.SetAnimation(0, trans, true);
+            _skeletonUpgrade.state.SetAnimation(0, animationName, true);
             _rendererUpgrade.enabled = true;
             _skeletonUpgrade.timeScale = 1f;
         }
@@ -130,16 +130,16 @@ public class MoonBaseAnimationController : MonoBehaviour
 
     private IEnumerator SetUpgradeRoutine(int lvl)
     {
-        var trans = string.Format("Upgrade_lvl{0}_start", UpgradeAnimIndex(lvl));
+        var animationName = string.Format("Upgrade_lvl{0}_start", UpgradeAnimIndex(lvl));
         _skeletonUpgrade.state.ClearTracks();
-        var duration = _skeletonUpgrade.state.SetAnimation(0, trans, false).Animation.Duration;
+        var duration = _skeletonUpgrade.state.SetAnimation(0, animationName, false).Animation.Duration;
         _rendererUpgrade.enabled = true;
         _skeletonUpgrade.timeScale = 1f;
         yield return new WaitForSeconds(duration - Time.deltaTime);
 
-        trans = string.Format("Upgrade_lvl{0}_upgrade", UpgradeAnimIndex(lvl));
+        animationName = string.Format("Upgrade_lvl{0}_upgrade", UpgradeAnimIndex(lvl));
         _skeletonUpgrade.state.ClearTracks();
-        _skeletonUpgrade.state.SetAnimation(0, trans, true);
+        _skeletonUpgrade.state.SetAnimation(0, animationName, true);
     }
 
     /// <summary>
@@ -272,9 +272,9 @@ public class MoonBaseAnimationController : MonoBehaviour
 
     private IEnumerator SpacemanFromTo(bool fromLeft, float from, float to)
     {
-        string car = fromLeft ? "Walk1" : "Walk2";
+        string walk = fromLeft ? "Walk1" : "Walk2";
         _spaceman.localPosition = new Vector3(from, _spaceman.localPosition.y);
-        _skeletonSpaceman.state.SetAnimation(0, car, true);
+        _skeletonSpaceman.state.SetAnimation(0, walk, true);
         var tweener = _spaceman.DOLocalMoveX(to, 64f).SetEase(Ease.Linear).SetSpeedBased();
         while (tweener.IsPlaying())
         {
@@ -308,18 +308,18 @@ public class MoonBaseAnimationController : MonoBehaviour
 
     private IEnumerator Spaceman(bool fromLeft)
     {
-        string car = fromLeft ? "Walk1" : "Walk2";
+        string walk = fromLeft ? "Walk1" : "Walk2";
         Tweener tweener;
         if (fromLeft)
         {
             _spaceman.localPosition = new Vector3(-800f, _spaceman.localPosition.y);
-            _skeletonSpaceman.state.SetAnimation(0, car, true);
+            _skeletonSpaceman.state.SetAnimation(0, walk, true);
             tweener = _spaceman.DOLocalMoveX(800f, 64f).SetEase(Ease.Linear).SetSpeedBased();
         }
         else
         {
             _spaceman.localPosition = new Vector3(800f, _spaceman.localPosition.y);
-            _skeletonSpaceman.state.SetAnimation(0, car, true);
+            _skeletonSpaceman.state.SetAnimation(0, walk, true);
             tweener = _spaceman.DOLocalMoveX(-800f, 64f).SetEase(Ease.Linear).SetSpeedBased();
         }
         while (tweener.IsPlaying())
