@@ -177,11 +177,11 @@ public class Panel : MonoBehaviour
 				break;
 
 			case AnimationType.Zoom:
-				var rect2 = GetComponent<RectTransform>();
+				var zoomRect = GetComponent<RectTransform>();
 				// The start position is stored so Hide can move the panel back there.
-				_zoomInitPos = rect2.anchoredPosition;
-				rect2.DOScale(Vector3.one, AnimationDuration).SetEase(_ease).SetId(gameObject);
-				DOTween.To(() => rect2.anchoredPosition, value => rect2.anchoredPosition = value, new Vector2(0, 0), AnimationDuration)
+				_zoomInitPos = zoomRect.anchoredPosition;
+				zoomRect.DOScale(Vector3.one, AnimationDuration).SetEase(_ease).SetId(gameObject);
+				DOTween.To(() => zoomRect.anchoredPosition, value => zoomRect.anchoredPosition = value, new Vector2(0, 0), AnimationDuration)
 				       .SetEase(_ease)
 				       .SetId(gameObject)
 					   .OnComplete(() =>
@@ -243,9 +243,9 @@ public class Panel : MonoBehaviour
 						   });
 				break;
 			case AnimationType.Zoom:
-				var rect2 = GetComponent<RectTransform>();
-				rect2.DOScale(Vector3.one * 0.1f, AnimationDuration).SetEase(_ease).SetId(gameObject);
-				DOTween.To(() => rect2.anchoredPosition, value => rect2.anchoredPosition = value, _zoomInitPos, AnimationDuration)
+				var zoomRect = GetComponent<RectTransform>();
+				zoomRect.DOScale(Vector3.one * 0.1f, AnimationDuration).SetEase(_ease).SetId(gameObject);
+				DOTween.To(() => zoomRect.anchoredPosition, value => zoomRect.anchoredPosition = value, _zoomInitPos, AnimationDuration)
 				       .SetEase(_ease)
 					   .SetId(gameObject)
 					   .OnComplete(() =>
