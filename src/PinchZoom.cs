@@ -23,7 +23,7 @@ public class PinchZoom : MonoBehaviour
     /// Countdown in seconds until scrolling and raycasts come back after a pinch; -1000 means they
     /// are already back.
     /// </summary>
-    private float _t;
+    private float _resumeCountdown;
 
     private void Awake()
     {
@@ -50,18 +50,18 @@ public class PinchZoom : MonoBehaviour
 
     private void Update()
     {
-        // Runs once after the countdown ends, then parks _t at -1000 so the switches are not set
+        // Runs once after the countdown ends, then parks _resumeCountdown at -1000 so the switches are not set
         // again each frame.
-        if (_t <= 0f && _t > -100f)
+        if (_resumeCountdown <= 0f && _resumeCountdown > -100f)
         {
             Image.raycastTarget = true;
             CanvasGroup.blocksRaycasts = true;
             Scroll.enabled = true;
-            _t = -1000f;
+            _resumeCountdown = -1000f;
         }
-        else if (_t > 0f)
+        else if (_resumeCountdown > 0f)
         {
-            _t -= Time.deltaTime;
+            _resumeCountdown -= Time.deltaTime;
         }
         
         if ( PvpManager.Instance.PvpState != PvpManager.State.Idle 
@@ -80,21 +80,21 @@ public class PinchZoom : MonoBehaviour
         {
             // Each pinch frame resets the 0.2 s countdown, so scrolling resumes 0.2 s after the
             // last two-finger frame.
-            _t = 0.2f;
+            _resumeCountdown = 0.2f;
             Image.raycastTarget = false;
             CanvasGroup.blocksRaycasts = false;
             Scroll.StopMovement();
             Scroll.enabled = false;
 
-            var tFinger1 = Input.GetTouch(0);
-            var tFinger2 = Input.GetTouch(1);
+            var touch1 = Input.GetTouch(0);
+            var touch2 = Input.GetTouch(1);
             // Finger positions from the previous frame are found by subtracting this frame's
             // movement.
-            var finger1 = tFinger1.position - tFinger1.deltaPosition;
-            var finger2 = tFinger2.position - tFinger2.deltaPosition;
+            var previousPosition1 = touch1.position - touch1.deltaPosition;
+            var previousPosition2 = touch2.position - touch2.deltaPosition;
 
-            var previousDeltaMagnitude = (finger1 - finger2).magnitude;
-            var currentDeltaMagnitude = (tFinger1.position - tFinger2.position).magnitude;
+            var previousDeltaMagnitude = (previousPosition1 - previousPosition2).magnitude;
+            var currentDeltaMagnitude = (touch1.position - touch2.position).magnitude;
 
             var delta = previousDeltaMagnitude - currentDeltaMagnitude;
 
