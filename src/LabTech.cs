@@ -18,11 +18,11 @@ public class LabTech : ScriptableObject{
             // Level 0 is treated as level 1 so an unbought upgrade still yields the base
             // multiplier rather than a scale below one.
             if (lvl == 0) lvl = 1;
-            float gol;
+            float levelScale;
             if (isGold){
-                gol = 1f + ((lvl - 1) * 0.5f);
+                levelScale = 1f + ((lvl - 1) * 0.5f);
             }else{
-                gol = 1f + ((lvl - 1) * 0.2f);
+                levelScale = 1f + ((lvl - 1) * 0.2f);
             }
             
             switch (BonusType){
@@ -37,7 +37,7 @@ public class LabTech : ScriptableObject{
                 case BonusType.RevenueCasino:
                 case BonusType.RevenueOil:
                 case BonusType.RevenueIt:
-                    return Multiplier * gol;
+                    return Multiplier * levelScale;
                 
                 case BonusType.PriceAll:
                 case BonusType.PriceCourierService:
@@ -52,15 +52,15 @@ public class LabTech : ScriptableObject{
                 case BonusType.PriceIt:
                     // Dividing makes higher levels push the factor toward zero, so a 0.9 price
                     // factor at gold level 3 becomes 0.45, a cheaper purchase.
-                    return Multiplier / gol;
+                    return Multiplier / levelScale;
 
                 case BonusType.PassiveRevenue:
                 case BonusType.TapRevenue:
                 case BonusType.AdvDuration:
-                    return Multiplier * gol;
+                    return Multiplier * levelScale;
 
                 case BonusType.CooldownTime:
-                    return Multiplier / gol;
+                    return Multiplier / levelScale;
                     
                 default:
                     // Any enum value not listed above, including one added later without a case
