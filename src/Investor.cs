@@ -48,11 +48,11 @@ public class Investor : MonoBehaviour
 
     public void Show()
     {
-        float r = Random.value * Sum(_chance);
+        float roll = Random.value * Sum(_chance);
         int type = 0;
-        while (type < _chance.Length - 1 && r > _chance[type])
+        while (type < _chance.Length - 1 && roll > _chance[type])
         {
-            r -= _chance[type];
+            roll -= _chance[type];
             type++;
         }
         Show((RevenueType) type);
