@@ -105,11 +105,11 @@ public class MessageBoxView : MonoBehaviour
     private IEnumerator Freeze()
     {
         // Assumes the box has at least one child; a CanvasGroup is added to it if missing.
-        GameObject o = transform.GetChild(0).gameObject;
-        CanvasGroup canvasGroup = o.GetComponent<CanvasGroup>();
+        GameObject firstChild = transform.GetChild(0).gameObject;
+        CanvasGroup canvasGroup = firstChild.GetComponent<CanvasGroup>();
         if (canvasGroup == null)
         {
-            canvasGroup = o.AddComponent<CanvasGroup>();
+            canvasGroup = firstChild.AddComponent<CanvasGroup>();
         }
         canvasGroup.blocksRaycasts = false;
         yield return new WaitForSeconds(_freezeTimeout);
