@@ -47,14 +47,14 @@ public class OfferWallController : MonoBehaviour
         IronSourceEvents.onOfferwallAvailableEvent -= OfferwallAvailableEvent;
     }
 
-    private void OfferwallAvailableEvent(bool obj)
+    private void OfferwallAvailableEvent(bool available)
     {
-        Debug.LogFormat("<color=yellow>OfferwallAvailableEvent: {0}</color>", obj);
+        Debug.LogFormat("<color=yellow>OfferwallAvailableEvent: {0}</color>", available);
     }
     
-    private void GetOfferwallCreditsFailedEvent(IronSourceError obj)
+    private void GetOfferwallCreditsFailedEvent(IronSourceError error)
     {
-        Debug.LogErrorFormat("<color=red>GetOfferwallCreditsFailedEvent: {0}</color>", obj.ToString());
+        Debug.LogErrorFormat("<color=red>GetOfferwallCreditsFailedEvent: {0}</color>", error.ToString());
     }
 
     private void OfferwallAdCreditedEvent(System.Collections.Generic.Dictionary<string, object> dict)
@@ -91,31 +91,31 @@ public class OfferWallController : MonoBehaviour
     /// Adds crystals, saves, plays the award sound and starts the fly-in animation from the screen
     /// center.
     /// </summary>
-    public static void Revenue(int cry)
+    public static void Revenue(int crystals)
     {
         // Zero is skipped so that no sound or animation plays for an empty grant.
-        if (cry == 0)
+        if (crystals == 0)
         {
             return;
         }
             
         // A negative amount cast to uint wraps to a very large value, so callers must pass zero or
         // more.
-        Game.Storage.Crystals += (uint) cry;
+        Game.Storage.Crystals += (uint) crystals;
         Game.Storage.Save(true);
             
         SoundManager.PlayAward();
 
         ReferencesHolder.Instance.Crystalls.Animate(
-            cry, 
+            crystals, 
             ReferencesHolder.Instance.ScreenCenter,
             AnimateCrystalls.Type.Crystalls,
             EventManager.OnCrystalsChanged);
     }
 
-    private void OfferwallShowFailedEvent(IronSourceError obj)
+    private void OfferwallShowFailedEvent(IronSourceError error)
     {
-        Debug.LogErrorFormat("<color=red>OfferwallShowFailedEvent: {0}</color>", obj.ToString());
+        Debug.LogErrorFormat("<color=red>OfferwallShowFailedEvent: {0}</color>", error.ToString());
     }
 
     private void OfferwallOpenedEvent()
