@@ -105,17 +105,17 @@ public class LoginController : MonoBehaviour
                 // empty list or any other shape throws and is caught below, so the server login is
                 // skipped.
                 var root = Json.Deserialize(vkRequest.response) as Dictionary<string, object>;
-                var rsp = (List<object>) root["response"];
-                var firstPart = rsp[0] as Dictionary<string, object>;
+                var users = (List<object>) root["response"];
+                var profile = users[0] as Dictionary<string, object>;
 
-                var storage = Game.Storage.ServerData;
-                storage.SocialToken = VkApi.CurrentToken.access_token;
+                var serverData = Game.Storage.ServerData;
+                serverData.SocialToken = VkApi.CurrentToken.access_token;
 
                 // MiniJSON yields whole numbers as long, hence the cast on "id".
                 ServerApi.LoginSocial(
-                    (string)firstPart["first_name"],
+                    (string)profile["first_name"],
                     ServerApi.SocialNetwork.vk,
-                    ((long)firstPart["id"]).ToString(),
+                    ((long)profile["id"]).ToString(),
                     VkApi.CurrentToken.access_token);
             }
             catch (Exception e)
