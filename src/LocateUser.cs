@@ -29,46 +29,46 @@ public static class LocateUser
 
     private static IEnumerator ByIp()
     {
-        var myExtIPWWW =  new WWW("http://checkip.dyndns.org");
+        var request =  new WWW("http://checkip.dyndns.org");
         // Each request has a 3 s budget of frame time. On timeout isDone stays false, and the code
         // falls back to the system language.
         var timer = 3f;
 
-        while (!myExtIPWWW.isDone)
+        while (!request.isDone)
         {
             yield return null;
             timer -= Time.deltaTime;
             if (timer <= 0f) break;
         }
-        if (!string.IsNullOrEmpty(myExtIPWWW.error) || !myExtIPWWW.isDone)
+        if (!string.IsNullOrEmpty(request.error) || !request.isDone)
         {
-            Logger.Error("<color=magenta>checkip.dyndns.org error: </color>" + myExtIPWWW.error);
+            Logger.Error("<color=magenta>checkip.dyndns.org error: </color>" + request.error);
             BySystemLanguage();
             yield break;
         }
-        string myExtIP = myExtIPWWW.data;
+        string myExtIP = request.data;
         // The address is read between the first ": " and the next "<". If no "<" follows,
         // Substring throws and no callback is made.
         myExtIP = (myExtIP.Substring(myExtIP.IndexOf(":") + 2));
         myExtIP = (myExtIP.Substring(0, myExtIP.IndexOf("<")));
         Logger.Info("<color=magenta>Ext IP: {0}</color>", myExtIP);
 
-        myExtIPWWW = new WWW("http://freegeoip.net/json/" + myExtIP);
+        request = new WWW("http://freegeoip.net/json/" + myExtIP);
         timer = 3f;
 
-        while (!myExtIPWWW.isDone)
+        while (!request.isDone)
         {
             yield return null;
             timer -= Time.deltaTime;
             if (timer <= 0f) break;
         }
-        if (!string.IsNullOrEmpty(myExtIPWWW.error) || !myExtIPWWW.isDone)
+        if (!string.IsNullOrEmpty(request.error) || !request.isDone)
         {
-            Logger.Info("<color=magenta>freegeoip.net error: {0}; {1}</color>", myExtIPWWW.error, myExtIPWWW.url);
+            Logger.Info("<color=magenta>freegeoip.net error: {0}; {1}</color>", request.error, request.url);
             BySystemLanguage();
             yield break;
         }
-        var answer = JsonConvert.DeserializeObject<JsonAnswer>(myExtIPWWW.text);
+        var answer = JsonConvert.DeserializeObject<JsonAnswer>(request.text);
         Logger.Info("Country CODE {0}", answer.country_code);
         Logger.Info("Country name {0}", answer.country_name);
         // Only an exactly two-letter code is accepted, upper-cased. Anything else falls back to
@@ -88,7 +88,7 @@ public static class LocateUser
     /// </summary>
     public static string BySystemLanguageVal()
     {
-        var list = new System.Collections.Generic.Dictionary<SystemLanguage, string>
+        var countryByLanguage = new System.Collections.Generic.Dictionary<SystemLanguage, string>
         {
             {SystemLanguage.Afrikaans, "ZA"},
             {SystemLanguage.Arabic, "SA"},
@@ -136,7 +136,7 @@ public static class LocateUser
         };
 
         string code;
-        return list.TryGetValue(Application.systemLanguage, out code) ? code : list[SystemLanguage.Unknown];
+        return countryByLanguage.TryGetValue(Application.systemLanguage, out code) ? code : countryByLanguage[SystemLanguage.Unknown];
     }
 
     private static void BySystemLanguage()
