@@ -22,9 +22,9 @@ public static class GoogleAchievementsController
 
     public static void ReportMultitap()
     {
-        var bigNumber = Game.Storage.SaveData.Statistics.TapCount / (float) 10000;
+        var fraction = Game.Storage.SaveData.Statistics.TapCount / (float) 10000;
 
-        ReportProgress(Achievement.Multitap, bigNumber * 100);
+        ReportProgress(Achievement.Multitap, fraction * 100);
     }
 
     public static void ReportCapitalist()
@@ -155,7 +155,7 @@ public static class GoogleAchievementsController
         }
     }
 
-    private static void Callback(bool b)
+    private static void Callback(bool success)
     {
     }
 
