@@ -30,7 +30,7 @@ public static class GoogleAchievementsController
     public static void ReportCapitalist()
     {
         const long maxValue = 750L * 1000 * 1000 * 1000;
-        var procent = Game.Storage.Capital * (BigNumber.FastBigNumber)100 / (BigNumber.FastBigNumber)maxValue;
+        var procent = Game.Storage.Capital * 100 / maxValue;
         var totalProgress = ToInt32(procent) / 1f;
 
         ReportProgress(Achievement.Capitalist, totalProgress);
@@ -39,7 +39,7 @@ public static class GoogleAchievementsController
     public static void ReportRentier()
     {
         const int maxValue = 250 * 1000 * 1000;
-        var procent = Game.Instance.StatsView.RPS * (BigNumber.FastBigNumber)100 / (BigNumber.FastBigNumber)maxValue;
+        var procent = Game.Instance.StatsView.RPS * 100 / maxValue;
         var totalProgress = ToInt32(procent) / 1f;
 
         ReportProgress(Achievement.Rentier, totalProgress);
@@ -161,7 +161,7 @@ public static class GoogleAchievementsController
 
     private static int ToInt32(BigNumber.FastBigNumber big)
     {
-        if (big > (BigNumber.FastBigNumber)1000)
+        if (big > 1000)
         {
             return 1000;
         }
