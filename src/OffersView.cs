@@ -306,12 +306,12 @@ public class OffersView : MonoBehaviour
 
         // The countdown always follows the first offer, whichever offer is on screen.
         var offer = Offers[0];
-        var tm = offer.DateUTC - CoreExtensions.UnbiasedNowServer;
+        var timeLeft = offer.DateUTC - CoreExtensions.UnbiasedNowServer;
         // Under one hour the shorter time format is used.
-        _timeRemaining.text = tm.TotalHours >= 1 ? tm.ToProgressTime() : tm.ToShortProgressTime();
+        _timeRemaining.text = timeLeft.TotalHours >= 1 ? timeLeft.ToProgressTime() : timeLeft.ToShortProgressTime();
         // Once time runs out the panel closes, the offers button is hidden and a new list is
         // requested. While the panel stays active this repeats every frame.
-        if (tm.TotalSeconds <= 0)
+        if (timeLeft.TotalSeconds <= 0)
         {
             GetComponentInParent<Panel>().Hide();
             if (Game.Instance != null)
