@@ -277,17 +277,17 @@ public class IapManager : MonoBehaviour, IStoreListener
         return true;
     }
 
-    public void OnPurchaseFailed(Product item, PurchaseFailureReason r)
+    public void OnPurchaseFailed(Product item, PurchaseFailureReason reason)
     {
         SaveBought = null;
         PanelManager.WaitPanel(false);
         Logger.Info("Purchase failed: " + item.definition.id);
-        Logger.Info(r.ToString());
+        Logger.Info(reason.ToString());
 
-        if (r == PurchaseFailureReason.UserCancelled)
+        if (reason == PurchaseFailureReason.UserCancelled)
             return;
 
-        ServerApi.Purchase(item.transactionID, item.definition.id, item.metadata, item.receipt, ServerApi.PurchaseStatus.remote_error, r);
+        ServerApi.Purchase(item.transactionID, item.definition.id, item.metadata, item.receipt, ServerApi.PurchaseStatus.remote_error, reason);
     }
 
     public void OnInitializeFailed(InitializationFailureReason error)
@@ -403,14 +403,14 @@ public class IapManager : MonoBehaviour, IStoreListener
         {
             var offersSKU = new HashSet<ProductDefinition>();
 
-            for (int id = 0; id < ServerApi.Offers.Count; id++)
+            for (int offerIndex = 0; offerIndex < ServerApi.Offers.Count; offerIndex++)
             {
-                if (ServerApi.Offers[id].payment_type != ServerResponseOffers.PaymentType.money)
+                if (ServerApi.Offers[offerIndex].payment_type != ServerResponseOffers.PaymentType.money)
                 {
                     continue;
                 }
 
-                var offerKey = ServerApi.Offers[id].product_id;
+                var offerKey = ServerApi.Offers[offerIndex].product_id;
 
                 Product existingProduct = null;
                 for (int k = 0; k < _controller.products.all.Length; k++)
