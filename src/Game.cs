@@ -163,8 +163,8 @@ public class Game : MonoBehaviour
     private int _currentBuildingIndex;
     private bool _firemanRoutineRunning;
     private bool _passiveRevenueRoutineRunning;
-    private readonly FastBigNumber _capital20M = new FastBigNumber(50000000L);
-    private readonly FastBigNumber _capital500M = new FastBigNumber(1000000000L);
+    private readonly FastBigNumber _firstFireCapital = new FastBigNumber(50000000L);
+    private readonly FastBigNumber _secondFireCapital = new FastBigNumber(1000000000L);
 
     public int CurrentBuildingIndex
     {
@@ -537,29 +537,29 @@ public class Game : MonoBehaviour
         sum = 0;
         for (var i = 0; i < Instance.BuildingInfos.Length; i++)
         {
-            var b = Instance.BuildingInfos[i];
-            if (b.Level == 0 || (skipFire && b.FiremanIsActive))
+            var building = Instance.BuildingInfos[i];
+            if (building.Level == 0 || (skipFire && building.FiremanIsActive))
                 continue;
-            sum += b.GetRevenuePerSecond(ignoreTurbo);
+            sum += building.GetRevenuePerSecond(ignoreTurbo);
         }
     }
 
     public int WrapAroundIndex(int idx)
     {
-        var bc = BuildingSelector.IconsCount;
+        var count = BuildingSelector.IconsCount;
         if (idx < 0)
-            idx = bc - 1;
-        if (idx >= bc)
+            idx = count - 1;
+        if (idx >= count)
             idx = 0;
         return idx;
     }
 
     public int WrapAroundIndexFull(int idx)
     {
-        var bc = BuildingInfos.Length;
+        var count = BuildingInfos.Length;
         if (idx < 0)
-            idx = bc - 1;
-        if (idx >= bc)
+            idx = count - 1;
+        if (idx >= count)
             idx = 0;
         return idx;
     }
@@ -660,11 +660,11 @@ public class Game : MonoBehaviour
         _eventSystem = FindObjectOfType<EventSystem>();
         SetDragThreshold(false);
 
-        var sas = new List<SuperAbility>(FindObjectsOfType<SuperAbility>());
-        sas.Sort((a, b) => a.AbilityId.CompareTo(b.AbilityId));
+        var abilities = new List<SuperAbility>(FindObjectsOfType<SuperAbility>());
+        abilities.Sort((a, b) => a.AbilityId.CompareTo(b.AbilityId));
 
-        SuperAbilities = sas.ToArray();
-        sas.Clear();
+        SuperAbilities = abilities.ToArray();
+        abilities.Clear();
 
         BuildingView = FindObjectOfType<BuildingView>();
         BuildingView.Awake();
@@ -704,8 +704,8 @@ public class Game : MonoBehaviour
         _playerUpgradesView.Init();
 
 
-        MainCharacterAnimationController m = _canvasTransform.GetComponentInChildren<MainCharacterAnimationController>(true);
-        m.Awake();
+        MainCharacterAnimationController mainCharacter = _canvasTransform.GetComponentInChildren<MainCharacterAnimationController>(true);
+        mainCharacter.Awake();
         _canvasTransform = (RectTransform)_canvas.transform;
         StartCoroutine(CheckNewFire());
         SetFlag();
@@ -830,9 +830,9 @@ public class Game : MonoBehaviour
         Splash.RpcCostCache = new FastBigNumber[10000];
         float watchdog = Time.realtimeSinceStartup;
         float begin = Time.realtimeSinceStartup;
-        int min = Mathf.Min((int)Storage.TapLevel + 2000, 10000);
+        int end = Mathf.Min((int)Storage.TapLevel + 2000, 10000);
         FastBigNumber cost = new FastBigNumber(0);
-        for (uint i = 1; i < min; i++)
+        for (uint i = 1; i < end; i++)
         {
             cost += Storage.GetRevenuePerClickCost(i, false);
             Splash.RpcCostCacheSum[i] = cost;
@@ -860,10 +860,10 @@ public class Game : MonoBehaviour
             BuildingInfos[i].Idx = i+1;
             BuildingInfos[i].Init();
         }
-        var BuildingInfos_list = new List<BuildingInfo>(BuildingInfos);
-        BuildingInfos_list.Sort((b1, b2) => String.CompareOrdinal(b1.name, b2.name));
-        BuildingInfos = BuildingInfos_list.ToArray();
-        BuildingInfos_list.Clear();
+        var buildingInfoList = new List<BuildingInfo>(BuildingInfos);
+        buildingInfoList.Sort((b1, b2) => String.CompareOrdinal(b1.name, b2.name));
+        BuildingInfos = buildingInfoList.ToArray();
+        buildingInfoList.Clear();
         
 
         var template = _buildingSelector.GetChild(0).gameObject;
@@ -990,7 +990,7 @@ public class Game : MonoBehaviour
             UTNotifications.Manager.Instance.CancelAllNotifications();
             if (!map)
             {
-                CoreExtensions.TimeIsCorrected += adf;
+                CoreExtensions.TimeIsCorrected += OnTimeCorrected;
             }
         }
     }
@@ -1065,7 +1065,7 @@ public class Game : MonoBehaviour
         else
             now = to.Value;
 
-        Stopwatch t = Stopwatch.StartNew();
+        Stopwatch stopwatch = Stopwatch.StartNew();
         
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
@@ -1131,12 +1131,12 @@ public class Game : MonoBehaviour
             }
             sum += rpc.Multiply(cycles);
             
-            if (!forNotif && t.ElapsedMilliseconds > 12)
+            if (!forNotif && stopwatch.ElapsedMilliseconds > 12)
             {
                 
                 yield return null;
-                t.Reset();
-                t.Start();
+                stopwatch.Reset();
+                stopwatch.Start();
             }
         }
 
@@ -1224,7 +1224,7 @@ public class Game : MonoBehaviour
         else
             now = to.Value;
 
-        Stopwatch t = Stopwatch.StartNew();
+        Stopwatch stopwatch = Stopwatch.StartNew();
         
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
@@ -1301,11 +1301,11 @@ public class Game : MonoBehaviour
                 else
                 {
                     sum += bi.GetRevenueForTime(from - collectionTimeSpan, bi.CollectionTime);
-                    if (!forNotif && t.ElapsedMilliseconds > 12)
+                    if (!forNotif && stopwatch.ElapsedMilliseconds > 12)
                     {
                         yield return null;
-                        t.Reset();
-                        t.Start();
+                        stopwatch.Reset();
+                        stopwatch.Start();
                     }
                 }
 
@@ -1408,8 +1408,8 @@ public class Game : MonoBehaviour
 
     public void SpawnFlyingMoney(Vector3 pos, FastBigNumber revenue)
     {
-        Vector3 p = _tapMoneyRect.InverseTransformPoint(pos);
-        SpawnFlyingMoney(p, revenue.MoneyFormat(true));
+        Vector3 locPos = _tapMoneyRect.InverseTransformPoint(pos);
+        SpawnFlyingMoney(locPos, revenue.MoneyFormat(true));
     }
 
     public void SpawnFlyingMoney(Vector3 locPos, string revenue)
@@ -1443,61 +1443,59 @@ public class Game : MonoBehaviour
 
     private void PlanFireForFuture()
     {
-        DateTime nowUtc = Storage.LastFireman;
-        if (Math.Abs((CoreExtensions.Now - nowUtc).TotalDays) > 1)
+        DateTime startUtc = Storage.LastFireman;
+        if (Math.Abs((CoreExtensions.Now - startUtc).TotalDays) > 1)
         {
-            nowUtc = CoreExtensions.Now;
+            startUtc = CoreExtensions.Now;
         }
 
-        DateTime dtDestEndUtc = nowUtc + TimeSpan.FromDays(1);
-        TimeSpan minDt2 = TimeSpan.FromMinutes(Storage.Defaults.FiremanPassiveModeCheckEveryMin);
+        DateTime dtDestEndUtc = startUtc + TimeSpan.FromDays(1);
+        TimeSpan checkStep = TimeSpan.FromMinutes(Storage.Defaults.FiremanPassiveModeCheckEveryMin);
 
-        DateTime dtCur = nowUtc;
+        DateTime dtCur = startUtc;
         while (dtCur < dtDestEndUtc)
         {
             PlanFireAtTime(dtCur, true);
             PlanFireAtTime(dtCur, true, true);
-            dtCur += minDt2;
+            dtCur += checkStep;
         }
         Storage.Save(true);
     }
 
     private bool CanFirstFire()
     {
-        int lvlCounter = 0;
+        int builtCount = 0;
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
             if (BuildingInfos[i].Level == 0)
                 continue;
-            lvlCounter++;
+            builtCount++;
         }
-        bool res = lvlCounter >= 3 && Storage.Capital >= _capital20M;
-        return res;
+        return builtCount >= 3 && Storage.Capital >= _firstFireCapital;
     }
 
     private bool CanSecondFire()
     {
-        int lvlCounter = 0;
+        int builtCount = 0;
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
             if (BuildingInfos[i].Level == 0)
                 continue;
-            lvlCounter++;
+            builtCount++;
         }
-        bool res = lvlCounter >= 5 && Storage.Capital >= _capital500M && CanFirstFire();
-        return res;
+        return builtCount >= 5 && Storage.Capital >= _secondFireCapital && CanFirstFire();
     }
 
     private void PlanFireAtTime(DateTime utcNow, bool forPassive, bool second = false)
     {
-        bool can20m = CanFirstFire();
-        bool can500m = CanSecondFire();
+        bool canFirstFire = CanFirstFire();
+        bool canSecondFire = CanSecondFire();
 
-        if (!second && !can20m)
+        if (!second && !canFirstFire)
         {
             return;
         }
-        if (second && !can500m)
+        if (second && !canSecondFire)
         {
             return;
         }
@@ -1536,13 +1534,13 @@ public class Game : MonoBehaviour
             return;
         }
 
-        float minsX = second
+        float timeoutMinutes = second
             ? Storage.Defaults.FiremanTimeoutBeforeNextFireMin2
             : Storage.Defaults.FiremanTimeoutBeforeNextFireMin;
-        TimeSpan minsDt = TimeSpan.FromMinutes(minsX);
-        TimeSpan minsDt2 = TimeSpan.FromMinutes(Storage.Defaults.FiremanTimeoutOppositeMin);
+        TimeSpan nextFireTimeout = TimeSpan.FromMinutes(timeoutMinutes);
+        TimeSpan oppositeFireTimeout = TimeSpan.FromMinutes(Storage.Defaults.FiremanTimeoutOppositeMin);
         DateTime lastFireStart = !second ? Storage.SaveData.LastFireStartB : Storage.SaveData.LastFireStartA;
-        if (lastFire + minsDt > utcNow || lastFireStart + minsDt2 > utcNow)
+        if (lastFire + nextFireTimeout > utcNow || lastFireStart + oppositeFireTimeout > utcNow)
         {
             return;
         }
@@ -1581,18 +1579,18 @@ public class Game : MonoBehaviour
                 continue;
             }
 
-            if (BuildingInfos[i].FiremanBeginWork + BuildingInfos[i].FiremanDuration + minsDt > utcNow)
+            if (BuildingInfos[i].FiremanBeginWork + BuildingInfos[i].FiremanDuration + nextFireTimeout > utcNow)
                 continue;
 
-            float d = Storage.Defaults.FiremanBuildingDistribution[i];
-            validBuildings.Add(new FireChance {Chance = d, Idx = i});
-            distTotal += d;
+            float weight = Storage.Defaults.FiremanBuildingDistribution[i];
+            validBuildings.Add(new FireChance {Chance = weight, Idx = i});
+            distTotal += weight;
         }
         if (occupiedBySecondCounter >= 2)
         {
             return;
         }
-        else if (occupiedBySecondCounter >= 1 && !can500m)
+        else if (occupiedBySecondCounter >= 1 && !canSecondFire)
         {
             return;
         }
@@ -1749,8 +1747,8 @@ public class Game : MonoBehaviour
 
 
         _passiveNotifId = 20;
-        DailyNotification((int) TimeSpan.FromHours(1).TotalSeconds, Callback);
-        DailyNotification((int) TimeSpan.FromHours(8).TotalSeconds, Callback);
+        DailyNotification((int) TimeSpan.FromHours(1).TotalSeconds, ScheduleRevenueNotification);
+        DailyNotification((int) TimeSpan.FromHours(8).TotalSeconds, ScheduleRevenueNotification);
 
         if (!Storage.SaveData.NotifCrystalsShown)
         {
@@ -1784,41 +1782,40 @@ public class Game : MonoBehaviour
             }
         }
 
-        int bi_idx = 0;
-        DateTime fireDt = new DateTime();
+        int lastFireIdx = 0;
+        DateTime lastFireBegin = new DateTime();
         for (int i = 0; i < BuildingInfos.Length; i++)
         {
-            if (BuildingInfos[i].FiremanBeginWork <= fireDt) continue;
-            fireDt = BuildingInfos[i].FiremanBeginWork;
-            bi_idx = i;
+            if (BuildingInfos[i].FiremanBeginWork <= lastFireBegin) continue;
+            lastFireBegin = BuildingInfos[i].FiremanBeginWork;
+            lastFireIdx = i;
         }
-        if (BuildingInfos[bi_idx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[bi_idx]) >
+        if (BuildingInfos[lastFireIdx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[lastFireIdx]) >
             CoreExtensions.Now)
         {
-            TimeSpan dt = BuildingInfos[bi_idx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[bi_idx]) - CoreExtensions.Now;
-            double fin = dt.TotalSeconds;
+            TimeSpan dt = BuildingInfos[lastFireIdx].FiremanBeginWork + global::Fireman.Duration(BuildingInfos[lastFireIdx]) - CoreExtensions.Now;
             UnityEngine.MonoBehaviour.print("Fire notif after: " + dt.ToShortProgressTime());
             UTNotifications.Manager.Instance.ScheduleNotification(
-                (int) fin,
+                (int) dt.TotalSeconds,
                 LocalizationManager.GetTermTranslation("Notif/Fire/Title"),
-                string.Format(LocalizationManager.GetTermTranslation("Notif/Fire/Info"), LocalizationManager.GetTermTranslation(BuildingInfos[bi_idx].BuildingName)),
+                string.Format(LocalizationManager.GetTermTranslation("Notif/Fire/Info"), LocalizationManager.GetTermTranslation(BuildingInfos[lastFireIdx].BuildingName)),
                 (int) NotificationTypes.FireInBuilding,
                 _notifUserData);
         }
 
-        DateTime x = CoreExtensions.Now;
+        DateTime lastReadyAt = CoreExtensions.Now;
         foreach (SuperAbility ability in SuperAbilities)
         {
             if (ability.AbilityState == SuperAbility.State.Restoring || ability.AbilityState == SuperAbility.State.InUse)
             {
-                if (ability.ReadyAt > x)
-                    x = ability.ReadyAt;
+                if (ability.ReadyAt > lastReadyAt)
+                    lastReadyAt = ability.ReadyAt;
             }
         }
-        if ((x - CoreExtensions.Now).TotalSeconds > 60)
+        if ((lastReadyAt - CoreExtensions.Now).TotalSeconds > 60)
         {
             UTNotifications.Manager.Instance.ScheduleNotification(
-                (int) (x - CoreExtensions.Now).TotalSeconds,
+                (int) (lastReadyAt - CoreExtensions.Now).TotalSeconds,
                 LocalizationManager.GetTermTranslation("Notif/Abilities/Title"),
                 LocalizationManager.GetTermTranslation("Notif/Abilities/Info"),
                 (int) NotificationTypes.ReturnForAbility,
@@ -1827,7 +1824,7 @@ public class Game : MonoBehaviour
 #endregion UniversalNotifications
     }
     int _passiveNotifId;
-    void Callback(FastBigNumber revenue, int delaySeconds)
+    void ScheduleRevenueNotification(FastBigNumber revenue, int delaySeconds)
     {
         Logger.Info(
             "<color=yellow>{0} ({3}) for {1}. {2}</color>", 
@@ -1853,7 +1850,7 @@ public class Game : MonoBehaviour
 
     #endregion
     
-    void adf()
+    void OnTimeCorrected()
     {
         Debug.Log($"Restored: Calculating passive revenue for {(CoreExtensions.Now - Storage.SaveData.AppPaused).ToProgressTime()}"); 
         Debug.Log($"Restored: Calculating passive revenue for {(CoreExtensions.Now-Storage.SaveData.AppPaused)}");

@@ -22,15 +22,15 @@ public static class GoogleAchievementsController
 
     public static void ReportMultitap()
     {
-        var bigNumber = Game.Storage.SaveData.Statistics.TapCount / (float) 10000;
+        var fraction = Game.Storage.SaveData.Statistics.TapCount / (float) 10000;
 
-        ReportProgress(Achievement.Multitap, bigNumber * 100);
+        ReportProgress(Achievement.Multitap, fraction * 100);
     }
 
     public static void ReportCapitalist()
     {
         const long maxValue = 750L * 1000 * 1000 * 1000;
-        var procent = Game.Storage.Capital * (BigNumber.FastBigNumber)100 / (BigNumber.FastBigNumber)maxValue;
+        var procent = Game.Storage.Capital * 100 / maxValue;
         var totalProgress = ToInt32(procent) / 1f;
 
         ReportProgress(Achievement.Capitalist, totalProgress);
@@ -39,7 +39,7 @@ public static class GoogleAchievementsController
     public static void ReportRentier()
     {
         const int maxValue = 250 * 1000 * 1000;
-        var procent = Game.Instance.StatsView.RPS * (BigNumber.FastBigNumber)100 / (BigNumber.FastBigNumber)maxValue;
+        var procent = Game.Instance.StatsView.RPS * 100 / maxValue;
         var totalProgress = ToInt32(procent) / 1f;
 
         ReportProgress(Achievement.Rentier, totalProgress);
@@ -155,13 +155,13 @@ public static class GoogleAchievementsController
         }
     }
 
-    private static void Callback(bool b)
+    private static void Callback(bool success)
     {
     }
 
     private static int ToInt32(BigNumber.FastBigNumber big)
     {
-        if (big > (BigNumber.FastBigNumber)1000)
+        if (big > 1000)
         {
             return 1000;
         }
