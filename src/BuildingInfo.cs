@@ -25,7 +25,7 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         set { Game.Storage.SaveData.AdvRevenueX2End = value; }
     }
 
-    public static DateTime Revenue24HoursX2Begin
+    public static DateTime Revenue24HoursX2End
     {
         get { return Game.Storage.SaveData.RevenueX2End24Hours; }
         set { Game.Storage.SaveData.RevenueX2End24Hours = value; }
@@ -533,12 +533,12 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         }
         
         // подсчет ускорения от карты
-        if (Revenue24HoursX2Begin.Year > 1900)
+        if (Revenue24HoursX2End.Year > 1900)
         {
-            // Revenue24HoursX2Begin holds the end of the 24-hour window despite its name, so the
-            // window starts 24 hours earlier.
-            DateTime rev24Start = Revenue24HoursX2Begin - TimeSpan.FromHours(24);
-            float rev24OverlapingDuraton = OverlapingDuration(from, end,  rev24Start, Revenue24HoursX2Begin);
+            // Revenue24HoursX2End holds the end of the 24-hour window, so the window starts 24
+            // hours earlier.
+            DateTime rev24Start = Revenue24HoursX2End - TimeSpan.FromHours(24);
+            float rev24OverlapingDuraton = OverlapingDuration(from, end,  rev24Start, Revenue24HoursX2End);
             revenue += rps.Multiply(rev24OverlapingDuraton * (2 - 1));
             if (rev24OverlapingDuraton > 0)
             {
@@ -548,7 +548,7 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
                     // When the 24-hour boost and the ad boost overlap, that shared time earns one
                     // more x1 on top. It is measured over the part of the collection span that the
                     // ad boost covers (none gives a negative span, clamped to 0).
-                    rev24OverlapingDuraton = OverlapingDuration(from > advRevX2Start ? from : advRevX2Start, end < advRevX2End ? end : advRevX2End, rev24Start, Revenue24HoursX2Begin);
+                    rev24OverlapingDuraton = OverlapingDuration(from > advRevX2Start ? from : advRevX2Start, end < advRevX2End ? end : advRevX2End, rev24Start, Revenue24HoursX2End);
                     //  но не забываем, что повторный ускоренный доход не может быть больше требуемого периода
                     rev24OverlapingDuraton = Mathf.Clamp(rev24OverlapingDuraton, 0, seconds);
                     revenue += rps.Multiply(rev24OverlapingDuraton * (2 - 1));
@@ -780,7 +780,7 @@ public class BuildingInfo : ScriptableObject, IParametersOverride
         State.AutoCollect = false;
         TurboMultiplier = 1;
         AdvRevenueX2End = new DateTime();
-        Revenue24HoursX2Begin = new DateTime();
+        Revenue24HoursX2End = new DateTime();
 
         // Visual objects are created only once and kept across repeated Init calls.
         if (CachedLevelAnimation == null)

@@ -329,13 +329,13 @@ public class StatsView : MonoBehaviour
                 // one.
                 if (adX2Active && dayX2Active)
                 {
-                    if (BuildingInfo.Revenue24HoursX2Begin > BuildingInfo.AdvRevenueX2End)
+                    if (BuildingInfo.Revenue24HoursX2End > BuildingInfo.AdvRevenueX2End)
                     {
                         end = BuildingInfo.AdvRevenueX2End;
                     }
                     else
                     {
-                        end = BuildingInfo.Revenue24HoursX2Begin;
+                        end = BuildingInfo.Revenue24HoursX2End;
                     }
                 }
                 else if (adX2Active && !dayX2Active)
@@ -344,7 +344,7 @@ public class StatsView : MonoBehaviour
                 }
                 else
                 {
-                    end = BuildingInfo.Revenue24HoursX2Begin;
+                    end = BuildingInfo.Revenue24HoursX2End;
                 }
 
                 _investorX2Timer.text = string.Format(LocalizationManager.GetTermTranslation("StatsView/DoubleRevenue"),
