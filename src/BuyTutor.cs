@@ -42,7 +42,7 @@ public class BuyTutor : MonoBehaviour
     /// <summary>
     /// With no next, a yes takes the player to the crystals in the shop.
     /// </summary>
-    public static void Show2(Transform anchor, Currency currency, Action<bool> next, uint missingAmount)
+    public static void ShowMissing(Transform anchor, Currency currency, Action<bool> next, uint missingAmount)
     {
         var tutor = Instance;
         tutor._onMissingAnswer = next;

@@ -25,7 +25,7 @@ public class EarlyCollectView : MonoBehaviour
         uint price = (uint) _buildingInfo.GetCollectBoosPrice();
         if (price > Game.Storage.Crystals)
         {
-            BuyTutor.Show2(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
+            BuyTutor.ShowMissing(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
             return;
         }
         Game.Storage.Crystals -= price;

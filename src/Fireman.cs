@@ -89,7 +89,7 @@ public class Fireman : MonoBehaviour
         uint price = Price;
         if (Game.Storage.Crystals < price)
         {
-            BuyTutor.Show2(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
+            BuyTutor.ShowMissing(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
             return;
         }
         Game.Storage.Crystals -= price;

@@ -261,7 +261,7 @@ public class Game : MonoBehaviour
                 {
                     if (ServerApi.MoonInfo.settings.lamps > Storage.Crystals)
                     {
-                        BuyTutor.Show2(null, BuyTutor.Currency.Crystalls, null, (uint)ServerApi.MoonInfo.settings.lamps - Storage.Crystals);
+                        BuyTutor.ShowMissing(null, BuyTutor.Currency.Crystalls, null, (uint)ServerApi.MoonInfo.settings.lamps - Storage.Crystals);
                     }
                 });
                 return;

@@ -21,7 +21,7 @@ public class LabBuyButton : MonoBehaviour
         uint price = ButtonTarget.GetComponentInParent<PlayerUpgradeItem>().GetPrice();
         if (price > Game.Storage.Crystals)
         {
-            BuyTutor.Show2(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
+            BuyTutor.ShowMissing(transform, BuyTutor.Currency.Crystalls, null, price - Game.Storage.Crystals);
         }
     }
 }

@@ -431,7 +431,7 @@ public abstract class SuperAbility : MonoBehaviour, IPointerClickHandler
                         return;
                     if (Provider.GetPrice(1).ToUInt32() > Game.Storage.Crystals)
                     {
-                        BuyTutor.Show2(transform, BuyTutor.Currency.Crystalls, next =>
+                        BuyTutor.ShowMissing(transform, BuyTutor.Currency.Crystalls, next =>
                         {
                             if (!next)
                                 return;

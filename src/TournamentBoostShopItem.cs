@@ -69,7 +69,7 @@ public class TournamentBoostShopItem : MonoBehaviour
     // price 50 asks for 20.
     if (Game.Storage.Crystals < _cost)
     {
-      BuyTutor.Show2(transform,BuyTutor.Currency.Crystalls,null, _cost - Game.Storage.Crystals);
+      BuyTutor.ShowMissing(transform,BuyTutor.Currency.Crystalls,null, _cost - Game.Storage.Crystals);
       return;
     }
     ServerApi.TournamentBuyBoost(_boost+_boostPower,Callback);
