@@ -429,26 +429,26 @@ public class BuildingView : MonoBehaviour
 
         result.SetParent(_prefabParent);
         Game.Instance.Fireman.Init(building, result);
-        SkeletonAnimation skeletonPnimation = result.GetComponent<SkeletonAnimation>();
+        SkeletonAnimation skeletonAnimation = result.GetComponent<SkeletonAnimation>();
         // Animations follow BaseLevel, capped at the lvl5 idle; the lock follows Level.
         if(building.Level > 0)
         {
             int level = building.BaseLevel;
 
-            skeletonPnimation.state.ClearTracks();
+            skeletonAnimation.state.ClearTracks();
             if (level <= 5)
             {
-                skeletonPnimation.state.SetAnimation(0, string.Format("lvl{0}_idle", level), true);
+                skeletonAnimation.state.SetAnimation(0, string.Format("lvl{0}_idle", level), true);
             }
             else
             {
-                skeletonPnimation.state.SetAnimation(0, string.Format("lvl{0}_idle", 5), true);
+                skeletonAnimation.state.SetAnimation(0, string.Format("lvl{0}_idle", 5), true);
             }
 
 
 
-            skeletonPnimation.timeScale = 1f;
-            SetColor(skeletonPnimation, false);
+            skeletonAnimation.timeScale = 1f;
+            SetColor(skeletonAnimation, false);
         }
         else
         {
@@ -456,19 +456,19 @@ public class BuildingView : MonoBehaviour
 
             // Locked buildings freeze on the first idle frame (timeScale 0) in grey; Idx 8 uses
             // its noLight variant.
-            skeletonPnimation.state.ClearTracks();
+            skeletonAnimation.state.ClearTracks();
             
             if(building.Idx == 8)
             {
-                skeletonPnimation.state.SetAnimation(0, string.Format("lvl{0}_idle_noLight", 1), true);
+                skeletonAnimation.state.SetAnimation(0, string.Format("lvl{0}_idle_noLight", 1), true);
             }
             else
             {
-                skeletonPnimation.state.SetAnimation(0, string.Format("lvl{0}_idle", 1), true);
+                skeletonAnimation.state.SetAnimation(0, string.Format("lvl{0}_idle", 1), true);
             }
             
-            skeletonPnimation.timeScale = 0f;
-            SetColor(skeletonPnimation, true);
+            skeletonAnimation.timeScale = 0f;
+            SetColor(skeletonAnimation, true);
 
         }
 
@@ -484,7 +484,7 @@ public class BuildingView : MonoBehaviour
 
         building.CachedLock.SetActive(building.Level == 0);
 
-        Fade(skeletonPnimation.skeletonDataAsset, 0f, 0.2f, 3f);
+        Fade(skeletonAnimation.skeletonDataAsset, 0f, 0.2f, 3f);
 
 
 
