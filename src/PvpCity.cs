@@ -67,7 +67,7 @@ public class PvpCity : MonoBehaviour
                 }
                 else
                 {
-                    _buildings[i].state.SetAnimation(0, $"lvl{5}_idle", true);
+                    _buildings[i].state.SetAnimation(0, "lvl5_idle", true);
                 }
 
                 _buildings[i].timeScale = 1f;
@@ -153,7 +153,7 @@ public class PvpCity : MonoBehaviour
                 }
                 else
                 {
-                    _buildings[i].state.SetAnimation(0, $"lvl{5}_idle", true);
+                    _buildings[i].state.SetAnimation(0, "lvl5_idle", true);
                 }
 
                 _buildings[i].timeScale = 1f;
