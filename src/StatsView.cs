@@ -96,7 +96,7 @@ public class StatsView : MonoBehaviour
         _warImage.enabled = false;
 
         
-        StartCoroutine(UpdateV());
+        StartCoroutine(PollBoostsAndTimers());
     }
 
     private void OnDestroy()
@@ -280,7 +280,7 @@ public class StatsView : MonoBehaviour
     /// fireman state and the voting countdown. The first frame is skipped so other components can
     /// finish Start before it runs.
     /// </summary>
-    private IEnumerator UpdateV()
+    private IEnumerator PollBoostsAndTimers()
     {
         _investorX2Timer.enabled = false;
         yield return null;
